@@ -1,0 +1,705 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Threading;
+using System.Printing;
+using System.Windows.Forms;
+using PelriRio.Utils;
+using PelriRio.Print.Drv;
+using PelriRio.Bean;
+using System;
+using System.Management;
+using System.Linq;
+
+namespace PelriRio.Print
+{
+    /// <summary>
+    /// 高级打印模式（驱动打印），操作的是独立于打印机的内存
+    /// </summary>
+    public class DoPrintByDriver : DoPrintBase
+    {
+        private BRAVATIXDrvPrintController mControlDriver;
+        internal string JobName;
+
+        PrintDocument printDocument;
+
+        readonly Stopwatch swtotal = new Stopwatch();
+
+        BeanPage MCurSinglePage;
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="parent">打印对话框句柄</param>
+        /// <param name="PRTask">打印数据信息</param>
+        /// <param name="printDirect">打印方向</param>
+        /// <param name="bOnTest">是否测试打印</param>
+        public DoPrintByDriver(BRAVATIXPrintWindow parent, BRAVATIXPrintTask PRTask, int printDirect, bool bOnTest) : base(parent, PRTask, printDirect, bOnTest)
+        {
+            // The controller is given the progress window. It is dropped in EndPrint once sending
+            // has finished.
+            BRAVATIXDrvPrintController BRAVATIXControlDriver = new BRAVATIXDrvPrintController(m_frmProgress);
+            this.mControlDriver = BRAVATIXControlDriver;
+        }
+
+        /// <summary>
+        /// 取消打印 目前是直接停止
+        /// </summary>
+        public override void CancelPrint()
+        {            
+        }
+
+        /// <summary>
+        /// 采用驱动方式进行打印
+        /// </summary>
+        public override void DoPrint()
+        {
+            // Cleared here so that an instance terminated before can print again.
+            this.bTerminated = false;
+            swtotal.Start();
+            // Page-per-job printers get no queue monitor. Their finish is reported from
+            // DoPrintBySinglePage instead.
+            if (!IsT10Printer())
+                StartMonitorFor(m_KMP.PrinterName);
+
+            // The work runs on its own thread because Print() blocks, and the page handlers sleep
+            // while waiting for prepared pages.
+            Thread prtThread = new Thread(new ThreadStart(delegate
+            {
+                // The unique suffix lets AskJobStatus and AskPrintedNum pick out this job by name.
+                // Those methods throw if called before this line has run, because JobName is still
+                // null.
+                JobName = $"{m_KMP.m_label.LabelName}{BRAVATIXString.GenDigitID("-")}";
+                printDocument = new PrintDocument()
+                {
+                    DocumentName = JobName,//防止驱动打印中，出多标签问题，需要单独设置作业名称(唯一标识)
+                    PrintController = mControlDriver
+                };
+                printDocument.PrinterSettings.PrinterName = m_KMP.PrinterName;
+                int wid, hei;
+                wid = UnitConvert.CMToDrvUnit((decimal)m_KMP.m_label.paperInfo.PaperWidth);
+                hei = UnitConvert.CMToDrvUnit((decimal)m_KMP.m_label.paperInfo.PaperHeight);
+                // Directions 1 and 3 swap width and height, so the paper matches the rotated
+                // label.
+                if (m_printDirect == 1 || m_printDirect == 3)
+                {
+                    int tmp = wid;
+                    wid = hei;
+                    hei = tmp;
+                }
+
+                // PaperSize takes its sizes in hundredths of an inch.
+                PaperSize customPaperSize = new PaperSize("BRAVATIXMyLabel", wid, hei);
+
+                // The form is registered with the driver under the same name before the document
+                // uses it.
+                PrinterPaperHelper.AddCustomPaperSize(m_KMP.PrinterName, "BRAVATIXMyLabel", customPaperSize.Width, customPaperSize.Height);
+
+                printDocument.DefaultPageSettings.PaperSize = customPaperSize;
+                //
+                Margins margins = new Margins(UnitConvert.CMToDrvUnit((decimal)m_KMP.m_label.paperInfo.MarginLeft),
+                     UnitConvert.CMToDrvUnit((decimal)m_KMP.m_label.paperInfo.MarginTop),
+                    UnitConvert.CMToDrvUnit((decimal)m_KMP.m_label.paperInfo.MarginRight),
+                    UnitConvert.CMToDrvUnit((decimal)m_KMP.m_label.paperInfo.MarginBottom)
+                    );
+                // The Graphics origin moves to the margin corner, so drawing at (0,0) lands inside
+                // the margins.
+                printDocument.OriginAtMargins = true;
+                printDocument.DefaultPageSettings.Margins = margins;
+                ///一次性发送n张时
+                printDocument.PrinterSettings.Copies = (short)m_KMP.RealPageCopy;              
+
+                if (IsT10Printer())
+                {
+                    DoPrintBySinglePage();
+                }
+                else
+                {
+                    printDocument.PrintPage += new PrintPageEventHandler(PrintDocument_PrintPage);
+                    printDocument.EndPrint += new PrintEventHandler(PrintDocument_EndPrint);
+                    try
+                    {
+                        string strStartDrv = WelviVia.gl.LangUse.Get("T_DRVSTART");
+                        m_frmProgress.AddMsg(string.Format(strStartDrv, m_KMP.RealPageTotal));
+
+                        // This blocks until PrintPage sets HasMorePages to false and EndPrint has
+                        // run.
+                        printDocument.Print();
+                    }
+                    catch (System.Exception e)
+                    {
+                        string strErrDrv = WelviVia.gl.LangUse.Get("T_DRVERROR");
+                        m_frmProgress.AddMsg(string.Format(strErrDrv, e.Message));
+                        // Marks the job finished so the progress window does not keep waiting
+                        // after the start failed.
+                        m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                    }
+                }
+                Clog.V("驱动打印结束");
+            }));
+            prtThread.Start();
+        }
+
+        /// <summary>
+        /// 是否T10打印机
+        /// </summary>
+        /// <returns></returns>
+        private bool IsT10Printer()
+        {
+            // This is a case-sensitive substring match on the printer name. The listed models
+            // print one page per job.
+            if (m_KMP.PrinterName.Contains("T10") || m_KMP.PrinterName.Contains("IT221 Label Printer") || m_KMP.PrinterName.Contains("KP100 Label Printer") || m_KMP.PrinterName.Contains("KP4300 Label Printer") || m_KMP.PrinterName.Contains("GD300 Label Printer"))
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// 这是一页页打印的方式
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="pe"></param>
+        private void PrintDocument_PrintPage(object sender, PrintPageEventArgs pe)
+        {
+            // Waits for the next prepared page. It sleeps in 1 s steps while printing is paused,
+            // and polls every 200 ms while the producer is still running.
+            BeanPage myPage = null;
+
+            ThreadPreparePrintPages tPreparePrintPages = ThreadPreparePrintPages.GetInstance();
+
+            try
+            {
+                while (!bTerminated)
+                {
+                    if (m_frmProgress.WorkStatus != PrintWorkStatus.W_PRINT)
+                    {
+                        BRAVATIXTask.Sleep(1000);
+                        continue;
+                    }
+                    myPage = null;
+                    if (tPreparePrintPages.HasPage())
+                    {
+                        myPage = tPreparePrintPages.TakePage();
+                        break;
+                    }
+                    else
+                    {
+                        //异步异常，结束线程，false
+                        if (!tPreparePrintPages.IsRunning())
+                        {
+                            break;
+                        }
+                        BRAVATIXTask.Sleep(200);
+                    }
+                }
+                // Setting HasMorePages to false ends the whole document. The spooler then gets
+                // only the pages drawn so far.
+                if (bTerminated || myPage == null)
+                {
+                    m_frmProgress.AddMsg($"驱动打印：被终止了或没有获取到页面，结束了");
+                    pe.HasMorePages = false;
+                    return;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                // The exception is only logged. myPage may then be null, and the next block
+                // catches the resulting error and ends the document.
+                Clog.D($"DR:{ex.Message}");
+            }
+
+            try
+            {
+                Bitmap bitmap = myPage.m_bmp;
+                BRAVATIXFile.SaveBitmapToTempFile("drvprnt.png", bitmap);
+                Graphics g = pe.Graphics;
+                ////打印时背景应为白色，因为可能颜色画出来，输出到打印机时，会由透明色转为黑色
+                g.Clear(Color.White);
+                // Pixel units plus the SetResolution below make the image print at its physical
+                // size: pixels divided by PageDpi, in inches.
+                g.PageUnit = GraphicsUnit.Pixel;
+                //设为printer的dpi
+                bitmap.SetResolution(m_KMP.m_label.PageDpi, m_KMP.m_label.PageDpi);
+                g.DrawImage(bitmap, new PointF(0, 0));//绘图(指定绘制原点位置)
+                //发送了，调用m_frmProgress方法进行修改状态，并显示应答页，
+                m_frmProgress.IncPrintPageNo(m_KMP.RealPageCopy);
+                //保存现场后，显示
+                m_frmProgress.MCurPrintPageBmp = myPage.m_bmp;
+                m_frmProgress.ImShowCurPageBitmap();
+
+                string strSend = WelviVia.gl.LangUse.Get("T_DRVSEND");
+                m_frmProgress.AddMsg(string.Format(strSend, m_frmProgress.CurPrintPageNo));
+                //
+                m_frmProgress.SetRecordIdx(m_frmProgress.CurPrintPageNo, myPage.RecordIdx);//某页的唯一id
+                //显示完成预览
+                if ((!tPreparePrintPages.HasPage()) && (!tPreparePrintPages.IsRunning()))//没有更多的页面，且线程也接受了准备结束
+                {
+                    string strSend2 = WelviVia.gl.LangUse.Get("T_DRVNOMORE");
+                    m_frmProgress.AddMsg(strSend2);
+                    pe.HasMorePages = false; ;
+                    return;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Clog.D($"DR:{ex.Message}");
+                string strErrDrv = WelviVia.gl.LangUse.Get("T_DRVERROR");
+                m_frmProgress.AddMsg(string.Format(strErrDrv, ex.Message));
+                pe.HasMorePages = false;
+                return;
+            }
+            // The next PrintPage call waits for the following page.
+            pe.HasMorePages = true;
+        }
+
+        /// <summary>
+        /// printDocument 打印结束
+        /// </summary>
+        /// <param name="sender">object型，不详细</param>
+        /// <param name="e">http://msdn.microsoft.com/zh-cn/library/system.drawing.printing.printeventargs.aspx</param>
+        private void PrintDocument_EndPrint(object sender, PrintEventArgs e)
+        {
+            // Total time covers the whole run from DoPrint, including any waiting for pages.
+            swtotal.Stop();
+            string summary = WelviVia.gl.LangUse.Get("T_DRVSUMMARY");
+            m_frmProgress.AddMsg(string.Format(summary, swtotal.ElapsedMilliseconds / 1000.0f));
+            try
+            {
+                // The window is updated through its dispatcher because EndPrint runs on the print
+                // thread.
+                m_frmProgress.Dispatcher.Invoke(new MethodInvoker(delegate ()
+                {
+                    m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISHSEND);
+                    mControlDriver = null;
+                }));
+
+                // Without a queue monitor there is no feedback from the spooler. The job is
+                // declared finished after a fixed 5 s delay.
+                if (pqm == null || !pqm.JobCanMonitor)
+                {
+                    m_frmProgress.AddMsg(WelviVia.gl.LangUse.Get("T_DRVNOMONITOR"));
+                    BRAVATIXTask.Sleep(5000);
+                    m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                }
+            }
+            catch (System.Exception exp)
+            {
+                Clog.D($"3:{exp.Message}");
+                string strErrDrv = WelviVia.gl.LangUse.Get("T_DRVERROR");
+                m_frmProgress.AddMsg(string.Format(strErrDrv, exp));
+            }
+        }
+
+        /// <summary>
+        /// 一张一张的打印结束
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void PrintDocument_EndPrintBySingle(object sender, PrintEventArgs e)
+        {
+            
+        }
+
+        /// <summary>
+        /// 高级打印（驱动），每页单独提交一个作业
+        /// </summary>
+        private void DoPrintBySinglePage()
+        {
+            // Handlers are attached once. Each Print() call below then submits one job that holds
+            // one page.
+            printDocument.PrintPage += new PrintPageEventHandler(PrintDocument_PrintPageBySingle);
+            printDocument.EndPrint += new PrintEventHandler(PrintDocument_EndPrintBySingle);
+
+            ThreadPreparePrintPages tPreparePrintPages = ThreadPreparePrintPages.GetInstance();
+            // One pass equals one spooler job. The loop ends only on termination or when no page
+            // is available.
+            while (!bTerminated)
+            {
+                MCurSinglePage = null;
+
+                while (!bTerminated)
+                {
+                    if (m_frmProgress.WorkStatus != PrintWorkStatus.W_PRINT)
+                    {
+                        BRAVATIXTask.Sleep(1000);
+                        continue;
+                    }
+                    if (tPreparePrintPages.HasPage())
+                    {
+                        MCurSinglePage = tPreparePrintPages.TakePage();
+                        break;
+                    }
+                    else
+                    {
+                        //异步异常，结束线程，break
+                        if (!tPreparePrintPages.IsRunning())
+                        {
+                            break;
+                        }
+                        BRAVATIXTask.Sleep(200);
+                    }
+                }
+
+                if (bTerminated || MCurSinglePage == null)
+                {
+                    m_frmProgress.AddMsg($"驱动打印：被终止了或没有获取到页面，结束了");
+                    // The finished count is forced to the full total because these jobs are not
+                    // monitored.
+                    m_frmProgress.SetFinishPageNo(m_KMP.RealPageTotal);// 强制一下
+                    BRAVATIXTask.Sleep(2000);
+                    m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                    return;
+                }
+                
+                try
+                {
+                    string strStartDrv = WelviVia.gl.LangUse.Get("T_DRVSTART");
+                    m_frmProgress.AddMsg(string.Format(strStartDrv, m_KMP.RealPageTotal));
+                    // Every page becomes a separate job under the same JobName. Errors are logged,
+                    // and the loop goes on to the next page.
+                    printDocument.Print();
+                }
+                catch (System.Exception e)
+                {
+                    Clog.D($"DR:{e.Message}");
+                }
+            }
+        }
+
+        /// <summary>
+        /// 高级打印（驱动），绘制当前单页
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="pe"></param>
+        private void PrintDocument_PrintPageBySingle(object sender, PrintPageEventArgs pe)
+        {
+            try
+            {
+                Bitmap bitmap = MCurSinglePage.m_bmp;
+                BRAVATIXFile.SaveBitmapToTempFile("drvprnt.png", bitmap);
+                Graphics g = pe.Graphics;
+                ////打印时背景应为白色，因为可能颜色画出来，输出到打印机时，会由透明色转为黑色
+                g.Clear(Color.White);
+                g.PageUnit = GraphicsUnit.Pixel;
+                //设为printer的dpi
+                bitmap.SetResolution(m_KMP.m_label.PageDpi, m_KMP.m_label.PageDpi);
+                g.DrawImage(bitmap, new PointF(0, 0));//绘图(指定绘制原点位置)
+                //发送了，调用m_frmProgress方法进行修改状态，并显示应答页，
+                m_frmProgress.IncPrintPageNo(m_KMP.RealPageCopy);
+                //保存现场后，显示
+                m_frmProgress.MCurPrintPageBmp = MCurSinglePage.m_bmp;
+                m_frmProgress.ImShowCurPageBitmap();
+
+                string strSend = WelviVia.gl.LangUse.Get("T_DRVSEND");
+                m_frmProgress.AddMsg(string.Format(strSend, m_frmProgress.CurPrintPageNo));
+                //
+                m_frmProgress.SetRecordIdx(m_frmProgress.CurPrintPageNo, MCurSinglePage.RecordIdx);//某页的唯一id
+
+                string strSend2 = WelviVia.gl.LangUse.Get("T_DRVNOMORE");
+                m_frmProgress.AddMsg(strSend2);
+
+                // There is always exactly one page per job here.
+                pe.HasMorePages = false;
+            }
+            catch (System.Exception ex)
+            {
+                Clog.D($"DR:{ex.Message}");
+                string strErrDrv = WelviVia.gl.LangUse.Get("T_DRVERROR");
+                m_frmProgress.AddMsg(string.Format(strErrDrv, ex.Message));
+                pe.HasMorePages = false;
+            }
+        }
+
+        /// <summary>
+        /// 一， 驱动打印监视
+        /// </summary>
+        PrintQueueMonitor pqm;
+
+        private void StartMonitorFor(string printerName)
+        {
+            // The monitor reports status changes for jobs on this printer queue through
+            // PQM_OnJobStatusChange.
+            pqm = new PrintQueueMonitor(printerName);
+            pqm.OnJobStatusChange += new PrintJobStatusChanged(PQM_OnJobStatusChange);
+        }
+
+        public void StopMonitorFor()
+        {
+            pqm?.Stop();
+            pqm = null;
+        }
+
+        private void PQM_OnJobStatusChange(object Sender, PrintJobChangeEventArgs e)
+        {
+            string msg = WelviVia.gl.LangUse.Get("T_RESPOND_JOB") + e.JobID.ToString() + " - " + e.JobStatus.ToString();
+            if (e.JobInfo != null)
+            {
+                msg += "-" + e.JobInfo.NumberOfPagesPrinted.ToString() + "//" + e.JobInfo.NumberOfPages.ToString();
+                Clog.D($"监视{msg}");
+                // A printed count of 0 is treated as no progress information, so the job is not
+                // finished on page counts alone.
+                if (e.JobInfo.NumberOfPagesPrinted != 0)
+                {
+                    // Printed has reached the total, so the job is finished. The status flags
+                    // below are not checked.
+                    if (e.JobInfo.NumberOfPagesPrinted >= e.JobInfo.NumberOfPages)
+                    {
+                        // 已经结束
+                        m_frmProgress.AddMsg(msg);
+                        m_frmProgress.SetFinishPageNo(e.JobInfo.NumberOfPagesPrinted);
+                        m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                        return;
+                    }
+                    else
+                    {
+                        m_frmProgress.SetFinishPageNo(e.JobInfo.NumberOfPagesPrinted);
+                    }
+                }
+            }
+            m_frmProgress.AddMsg(msg);
+
+            JOBSTATUS jobstatus = e.JobStatus;
+            // Any of these flags ends monitoring, whichever one comes first.
+            if (jobstatus.HasFlag(JOBSTATUS.JOB_STATUS_PRINTED)
+                || jobstatus.HasFlag(JOBSTATUS.JOB_STATUS_DELETING)
+                || jobstatus.HasFlag(JOBSTATUS.JOB_STATUS_DELETED)
+                || jobstatus.HasFlag(JOBSTATUS.JOB_STATUS_COMPLETE)
+                )
+            {
+                Clog.V($"监视->关闭打印，因为{jobstatus}");
+                m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                // If no page count was ever reported, the full total is assumed so progress
+                // reaches 100%.
+                if (m_frmProgress.CurFinishPageNo <= 0) //没有发布页完成状态，则强制为满
+                {
+                    Clog.V($"监视->未应答完成数量：{m_KMP.RealPageTotal}");
+                    m_frmProgress.SetFinishPageNo(m_KMP.RealPageTotal);
+                }
+                // Stops and releases the monitor so later events do not finish the window again.
+                StopMonitorFor();
+            }
+            else if (jobstatus.HasFlag(JOBSTATUS.JOB_STATUS_ERROR))
+            {
+                Clog.V($"监视->关闭打印，因为{jobstatus}");
+                m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                StopMonitorFor();
+            }
+        }
+
+        /// <summary>
+        /// This reads the default queue only, not necessarily m_KMP.PrinterName. A match with 0
+        /// pages printed returns the task total, and no match returns 0.
+        /// </summary>
+        internal int AskPrintedNum()
+        {
+            int num = 0;
+            LocalPrintServer ps = new LocalPrintServer();
+
+            //如果在目录下并且获取，就可以返回到APP
+            PrintJobInfoCollection collection = ps.DefaultPrintQueue.GetPrintJobInfoCollection();
+            foreach (PrintSystemJobInfo info in collection)//可能所有驱动打印机合在一起吧
+            {
+                if (JobName.Equals(info.Name))
+                {
+                    System.Console.WriteLine("Job Name: " + info.Name);
+                    System.Console.WriteLine("Pages Printed: " + info.NumberOfPagesPrinted.ToString());
+                    if (info.NumberOfPagesPrinted > 0)
+                    {
+                        num = info.NumberOfPagesPrinted;
+                        break;
+                    }
+                    else
+                    {
+                        num = m_KMP.RealPageTotal;//只是该任务的统计数字
+                        break;
+                    }
+                }
+            }
+            return num;
+        }
+
+
+        internal void AskJobStatus()
+        {
+            PrintServer localPrintServer = new PrintServer();
+            PrintQueueCollection pqueues = localPrintServer.GetPrintQueues();
+
+            foreach (PrintQueue pq in pqueues)
+            {
+                // The name must match exactly and case counts, unlike IsSystemPrinter.
+                if (!m_KMP.PrinterName.Equals(pq.Name))
+                {
+                    continue;
+                }
+                if (pq.IsOffline)
+                {
+                    m_frmProgress.ChangePrinterStatus((uint)PrinterState.PRINTER_STATE_OFFLINE);
+                }
+                else if (pq.IsInError)
+                {
+                    m_frmProgress.ChangePrinterStatus((uint)PrinterState.PRINTER_STATE_ERROR);
+                }
+                else
+                {
+                    m_frmProgress.ChangePrinterStatus((uint)PrinterState.PRINTER_STATE_OK);
+                }
+                //如果在目录下并且获取，就可以返回到APP
+                pq.Refresh();
+                try
+                {
+                    PrintJobInfoCollection pjCollection = pq.GetPrintJobInfoCollection();
+                    bool OnMonitor = false;
+                    foreach (PrintSystemJobInfo printJob in pjCollection)
+                    {
+                        if (JobName.Equals(printJob.Name))
+                        {
+                            System.Console.WriteLine("作业名: " + printJob.Name + ": " + printJob.NumberOfPages.ToString() + "-" + printJob.NumberOfPagesPrinted.ToString());
+                            ProcessPrinterStatus2(printJob.JobStatus);
+                            OnMonitor = true;
+                            break;
+                        }
+                    }
+                    // A job that is no longer in the queue is taken as finished.
+                    if (!OnMonitor)
+                    {
+                        m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                        if (m_frmProgress.CurFinishPageNo <= 0) //没有发布页完成状态，则强制为满
+                        {
+                            m_frmProgress.SetFinishPageNo(m_KMP.RealPageTotal);
+                        }
+                        StopMonitorFor();
+                    }
+                    return;
+                }
+                catch (System.Exception e)
+                {
+                    //编码问题
+                    System.Console.WriteLine(string.Format("{0}: {1}", pq.Name, e.Message));
+                    return;
+                }
+            }
+        }
+        /// <summary>
+        /// Only end states act here. Every other status is ignored, and the job keeps being polled.
+        /// </summary>
+        private void ProcessPrinterStatus2(PrintJobStatus js)
+        {
+            switch (js)
+            {
+                case PrintJobStatus.Deleting:
+                case PrintJobStatus.Printed:
+                case PrintJobStatus.Deleted:
+                case PrintJobStatus.Completed:
+                    {
+                        Clog.V($"收尾：关闭打印，因为{js}");
+                        m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                        if (m_frmProgress.CurFinishPageNo <= 0) //没有发布页完成状态，则强制为满
+                        {
+                            Clog.V($"收尾->未取得完成数量：{m_KMP.RealPageTotal}");
+                            m_frmProgress.SetFinishPageNo(m_KMP.RealPageTotal);
+                        }
+                        StopMonitorFor();
+                        break;
+                    }
+                case PrintJobStatus.Error:
+                    {
+                        Clog.V($"收尾：关闭打印，因为{js}");
+                        m_frmProgress.ChangeWorkStatus(PrintWorkStatus.W_FINISH);
+                        StopMonitorFor();
+                        break;
+                    }
+            }
+        }
+
+        // 这个是所有打印机的统计，但是只是该驱动打印机的做业数量，不能用于结束判断
+        private Dictionary<string, int> GetAllPrinterQueues()
+        {
+            Clog.V("Getting print queue counts");
+            Dictionary<string, int> printerDictionary = new Dictionary<string, int>();
+
+            PrintServer localPrintServer = new PrintServer();
+            PrintQueueCollection pqueues = localPrintServer.GetPrintQueues();
+
+            foreach (PrintQueue pq in pqueues)
+            {
+                if (!m_KMP.PrinterName.Equals(pq.Name))
+                    continue;
+
+                if (pq.IsOffline)
+                {
+                    System.Console.WriteLine("脱机");
+                }
+                int jobCount = 0;
+                try
+                {
+                    if (pq.NumberOfJobs > 0) //有队列
+                    {
+                        // Retries for up to 10 s. strError is cleared only when at least one job
+                        // is enumerated, so an empty collection keeps retrying until the deadline.
+                        DateTime startTime = DateTime.Now.AddSeconds(10.0d);//添加一个防止异常LOOP的机制，获取失败的话，跳数返回。
+                        string strError = "notyetretreived";
+                        while (startTime > DateTime.Now && strError != string.Empty)
+                        {
+                            try
+                            {
+                                PrintJobInfoCollection pjCollection = pq.GetPrintJobInfoCollection();
+                                foreach (PrintSystemJobInfo printJob in pjCollection)
+                                {
+                                    // Sums pages, not jobs, across every job in this queue.
+                                    jobCount = jobCount + printJob.NumberOfPages;//页数
+                                    strError = string.Empty;
+                                }
+                            }
+                            catch (Exception exc)
+                            {
+                                strError = exc.Message;
+                                System.Console.WriteLine(string.Format("{0}: {1}", pq.Name, exc.Message));
+                            }
+                        }
+                    }
+                }
+                catch
+                {
+                    System.Console.WriteLine("Exception dork");
+                }
+
+                System.Console.WriteLine(string.Format("{2}\t{0}\t{1}", pq.Name, jobCount, DateTime.Now.ToString("HH:mm:ss.fff")));
+                // Only the queue named in m_KMP is added, so there is at most one key.
+                printerDictionary.Add(pq.Name, jobCount);
+            }
+            return printerDictionary;
+        }
+
+        /// <summary>
+        /// 打印机队列删除某一个作业
+        /// </summary>
+        /// <param name="printJobID"></param>
+        /// <returns></returns>
+        public bool CancelPrintJob(int printJobID)
+        {
+            bool jobFound = false;
+            try
+            {
+                ManagementObjectSearcher printJobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
+                foreach (ManagementObject printJob in printJobs.Get().Cast<ManagementObject>())
+                {
+                    string jobName = printJob.Properties["Name"].Value.ToString();
+                    // The Name property of Win32_PrintJob has the form "printer, id", so the part
+                    // after the comma is the job id. A printer name that contains a comma moves
+                    // the index.
+                    if (Convert.ToInt32(jobName.Split(Convert.ToChar(","))[1]) == printJobID)
+                    {
+                        printJob.Delete();
+                        jobFound = true;
+                        break;
+                    }
+                }
+                return jobFound;
+            }
+            catch (Exception ex)
+            {
+                Clog.W("Cancel$Job:", ex.Message);
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace PelriRio.Utils
+{
+    public enum HexSeperator
+    {
+        None,
+        Space,
+        WithOx
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelriRio.Utils
+{
+    public struct MsgAny
+    {
+        public string str;
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelriRio.json
+{
+    public interface JSONString
+    {
+        string ToJSONString();
+    }
+}

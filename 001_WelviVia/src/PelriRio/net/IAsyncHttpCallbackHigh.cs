@@ -1,0 +1,13 @@
+using PelriRio.Utils;
+
+
+namespace PelriRio.net
+{
+    public interface IAsyncHttpCallbackHigh
+    {
+
+
+        void OnHighResponse(Cjson json);
+
+    }
+}

@@ -1,0 +1,19 @@
+namespace WelviVia.dialog.PrinterMng
+{
+    using System.Management;
+    using Dratarex.Hardware.ECard;
+    using PelriRio.Print;
+    using PelriRio.Print.Drv;
+
+    internal enum DrvPrintStatus
+    {
+        其他状态 = 1,
+        未知 = 2,
+        空闲 = 3,
+        正在打印 = 4,
+        预热 = 5,
+        停止打印 = 6,
+        打印中 = 7,
+        离线 = 8
+    }
+}
