@@ -7,6 +7,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -136,6 +137,16 @@ namespace WelviVia.Model.Attr
         protected void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        // The panels raise their notifications under these names too.
+        protected void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
+
+        protected void EnqueueNotification(string propertyName) => OnPropertyChanged(propertyName);
+
+        protected void NotifyOfPropertyChange<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
         }
 
     }

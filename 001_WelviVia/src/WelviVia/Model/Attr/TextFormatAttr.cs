@@ -11,9 +11,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DrawingIndexX.Util;
 using PelriRio.core;
-using PelriRio.Geometry;
 using PelriRio.Utils;
 
 namespace WelviVia.Model.Attr

@@ -392,6 +392,13 @@ namespace WelviVia.Model.Attr
 
         public void OnEditImageClick(object sender, RoutedEventArgs e)
         {
+            var dlg = new WelviVia.dialog.ImageEdit.WpfDlgImageEdit { OriginImage = m_img.GetImage() };
+            if (dlg.ShowDialog() == true && dlg.ResultImage != null)
+            {
+                m_img.SetImageContent(BRAVATIXBitmap.BitmapToBase64String(dlg.ResultImage));
+                AttrBitmap = BRAVATIXBitmapImage.BitmapToBitmapImage(m_img.GetImage());
+                AttrToView("ImageAttrChanged", true);
+            }
         }
         #endregion
     }

@@ -484,6 +484,9 @@ namespace WelviVia.Model.Ctrl
                 case ELEMENTTYPE.TABLE:
                     vChild = new BRAVATIXTableControl(e, vm, parent);
                     break;
+                case ELEMENTTYPE.COMPOSITE:
+                    vChild = new BRAVATIXCompositeControl(e, vm, parent);
+                    break;
             }
             return vChild;
         }

@@ -14,11 +14,6 @@ namespace WelviVia.Model.Ctrl
 
         public BRAVATIXCompositeControl(ElementBase e, LabelEditViewModel owner, BRAVATIXBaseControl parent) : base(e, owner, parent)
         {
-            m_tableAttr = new AttrTable();
-            Attrs.Add(m_tableAttr);
-            m_tableAttr.AttrToViewEvent += AttrToViewChanged;
-            m_tableAttr.AttrToAttrEvent += AttrToAttrChanged;
-            m_tableAttr.SetAttrs((ElementTable) e, false);
             LastAction();
         }
 

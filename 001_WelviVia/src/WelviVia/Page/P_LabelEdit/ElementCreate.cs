@@ -19,7 +19,7 @@ namespace WelviVia.Page.P_LabelEdit
         /// <param name="ctool"></param>
         /// <param name="subtool"></param>
         /// <returns></returns>
-        internal static ElementBase CreateElement(ELEMENTTYPE ctool, int subtool, System.Windows.Point p, LabelModel MyLabel, string BmpContent) {
+        internal static ElementBase CreateElement(ELEMENTTYPE ctool, int subtool, System.Windows.Point p, LabelModel MyLabel, string BmpContent = null) {
             ElementBase newele = null;
             switch (ctool) {
                 case ELEMENTTYPE.BARCODE1D:

@@ -69,10 +69,10 @@ namespace WelviVia.Page.P_LabelEdit
                         }
                         break;
                     case Key.Y://恢复上一步动作
-                        vm.ActionRecover();
+                        vm.MnuEdit_Recover(null, null);
                         break;
                     case Key.Z://撤销上一步动作
-                        vm.ActionUndo();
+                        vm.MnuEdit_Undo(null, null);
                         break;
                     case Key.Left://左移一个单位
                         SetMoveElement(vm, -1, 0);

@@ -955,6 +955,17 @@ namespace WelviVia.Page.P_LabelEdit
             ChangeAttrForSerial(n1.Name);
         }
 
+        public void MnuEdit_SerialConfig(object sender, RoutedEventArgs e)
+        {
+            DialogSerialConfig dlg = new DialogSerialConfig(this, MyLabel);
+            dlg.ShowDialog();
+            if (dlg.HasChanged)
+            {
+                RefreshDataAndView();
+                InsertUndo();
+            }
+        }
+
         string MCurSerial = null;
 
         public void ChangeAttrForSerial(string name)
@@ -1058,6 +1069,17 @@ namespace WelviVia.Page.P_LabelEdit
         public void UseDrawTool_Table(object sender, RoutedEventArgs e)
         {
             CurDrawTool = ELEMENTTYPE.TABLE;
+        }
+
+        // Parameter elements have no canvas control: they show as a button in VPanelMisc.
+        public void UseDrawTool_Param(object sender, RoutedEventArgs e)
+        {
+            ElementBase ep = ElementCreate.CreateElement(ELEMENTTYPE.PARAMETER, 0, new Point(), MyLabel);
+            ep.MkElementId();
+            ElementCreate.MkElementNewName(ep);
+            MyLabel.AddElement(ep);
+            RefreshDataAndView();
+            InsertUndo();
         }
 
         public void UseDrawTool_Barcode1D(object sender, RoutedEventArgs e)
@@ -1558,7 +1580,7 @@ namespace WelviVia.Page.P_LabelEdit
                                 BRAVATIXCompositeControl kmcomposite = CurEditCtrl as BRAVATIXCompositeControl;
                                 if (kmcomposite != null)
                                 {
-                                    kmcomposite.m_tableAttr.SetAttrs(kmcomposite.m_ele, false);
+                                    kmcomposite.m_tableAttr?.SetAttrs(kmcomposite.m_ele, false);
                                 }
                             }
 
@@ -2163,6 +2185,24 @@ namespace WelviVia.Page.P_LabelEdit
             {
                 int newr = (CurEditCtrl.m_ele.Rotation + 1) % 4;
                 CurEditCtrl.PosSizeAttr.ViewToAttr("LocationAttrRotation", newr);
+            }
+        }
+
+        public void MnuEdit_Group(object sender, RoutedEventArgs e)
+        {
+            if (ElementCreate.MakeComposite(MyLabel))
+            {
+                RefreshShowView();
+                InsertUndo();
+            }
+        }
+
+        public void MnuEdit_Ungroup(object sender, RoutedEventArgs e)
+        {
+            if (ElementCreate.DisComposite(MyLabel))
+            {
+                RefreshShowView();
+                InsertUndo();
             }
         }
 
