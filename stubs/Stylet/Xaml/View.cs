@@ -1,0 +1,27 @@
+/*
+ * Stand-in for Stylet's s:View.Model attached property, written from the project's XAML: on a
+ * ContentControl it locates the view for the bound view model and shows it as the Content.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Stylet.Xaml
+{
+    public static class View
+    {
+        public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached(
+            "Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
+
+        public static object GetModel(DependencyObject obj) => obj.GetValue(ModelProperty);
+
+        public static void SetModel(DependencyObject obj, object value) => obj.SetValue(ModelProperty, value);
+
+        private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is ContentControl host)
+            {
+                host.Content = e.NewValue == null ? null : ViewLocator.CreateAndBindView(e.NewValue, true);
+            }
+        }
+    }
+}
