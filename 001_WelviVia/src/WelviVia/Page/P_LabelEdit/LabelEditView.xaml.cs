@@ -8,6 +8,7 @@
  * pushes each new position to the element's position attribute.
  */
 using System;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -204,6 +205,16 @@ namespace WelviVia.Page.P_LabelEdit
 
                 }
             }
+        }
+
+        // ImgButton, BRAVATIXAddSubControl and BRAVATIXNavigator are their own DataContext, and the
+        // layer list's items have their LayerItem, so s:Action can't find the view model from them:
+        // their events call the view model's method named in the control's Tag through here.
+        private void OnVmAction(object sender, RoutedEventArgs e)
+        {
+            object vm = DataContext;
+            MethodInfo mi = vm?.GetType().GetMethod((string)((FrameworkElement)sender).Tag);
+            mi?.Invoke(vm, mi.GetParameters().Length == 2 ? new[] { sender, e } : null);
         }
 
         private void CasDraw_LostFocus(object sender, RoutedEventArgs e)
