@@ -139,7 +139,7 @@ namespace PelriRio.Utils
             }
             else
             {
-                if (fName.Contains(":") || fName.Contains(Path.DirectorySeparatorChar))
+                if (fName.Contains(":") || fName.Contains(Path.DirectorySeparatorChar.ToString()))
                 {
                     if (File.Exists(fName))
                     {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Windows;
-using WelviVia.dialog;
+using PelriRio.dialog;
 using PelriRio.json;
 using PelriRio.Utils;
 
