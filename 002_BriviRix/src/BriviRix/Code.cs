@@ -27,11 +27,3 @@ namespace BriviRix
 		internal static readonly PropertyChangedEventArgs SystemLangName = new PropertyChangedEventArgs("SystemLangName");
 	}
 }
-
-namespace PelriRio.json
-{
-	public interface JSONString
-	{
-		string ToJSONString();
-	}
-}

@@ -8,15 +8,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Windows;
 
-internal class BRAVATIXTask
-{
-    public static void Sleep(int time)
-    {
-        Thread.Sleep(time);
-    }
-
-}//BRAVATIXTask
-
 public class LangUse
 {
     public static void SetList(BindableCollection<string> liststr, string key)

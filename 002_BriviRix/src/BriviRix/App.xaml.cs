@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BriviRix
+{
+    public partial class App : Application
+    {
+    }
+}
