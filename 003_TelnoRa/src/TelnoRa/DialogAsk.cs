@@ -3,7 +3,6 @@
  * tie the box to a given window.
  */
 using HandyControl.Data;
-using HandyControl.Themes;
 using System.Windows;
 
 namespace TelnoRa

@@ -51,7 +51,7 @@ namespace TelnoRa
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             var systemCultureName = Thread.CurrentThread.CurrentCulture.Name;
-            MainWindow.ChangeCulture(utils.IMJini.GetInstance().GetString("SYS", "LANG", systemCultureName));
+            MainWindow.ChangeCulture(PelriRio.Utils.IMJini.GetInstance().GetString("SYS", "LANG", systemCultureName));
             MainWindow.SetCurLanguage();
         }
 
@@ -62,7 +62,7 @@ namespace TelnoRa
             Thread.CurrentThread.CurrentUICulture = cInfo;
             if (bSave)
             {
-                utils.IMJini.GetInstance().PutString("SYS", "LANG", lang).Commit();
+                PelriRio.Utils.IMJini.GetInstance().PutString("SYS", "LANG", lang).Commit();
             }
             SetCurLanguage();
         }
