@@ -21,6 +21,10 @@ namespace WelviVia.Page.NewLabel {
         public IntPtr MHandle;
         public MainViewModel MainViewModel { get; set; }
 
+        // The window manager makes views without arguments.
+        public NewLabelView() : this(Global.G_mainView) {
+        }
+
         public NewLabelView(MainViewModel mainViewModel) {
             InitializeComponent();
             MainViewModel = mainViewModel;
