@@ -1,0 +1,306 @@
+// Cloud-server stand-in: icon categories and icons, and the print-package records (projects, documents,
+// schemas and fields, transforms and methods, entities and conditions, entity models), kept as records.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace CloudServer
+{
+    public partial class Server
+    {
+        // ---- icons ----
+
+        JObject Cat(JObject c) => new JObject(c) { ["parentId"] = c["parentid"], ["name"] = c["categoryName"] };
+
+        JObject Icon(JObject i, string baseUrl)
+        {
+            var o = new JObject(i);
+            o["ossurl"] = o["url"] = Db.GetBlob("icon", S(i, "id")) == null ? "" : baseUrl + "/blob/icon/" + S(i, "id");
+            return o;
+        }
+
+        Reply WithIcon(Req r, Action<JObject> f)
+        {
+            var icon = Db.Find("icons", "id", r["id"]);
+            if (icon == null) return Reply.Err("no icon " + r["id"]);
+            f(icon);
+            icon["updateTime"] = Now();
+            Db.Commit("icons");
+            return Reply.Ok(Icon(icon, r.Base));
+        }
+
+        void AddIconRoutes()
+        {
+            routes["/icon/getCategoryTreeTop"] = r => Reply.Ok(new JArray(Db.All("iconcats")
+                .Where(c => (S(c, "parentid") == "" || S(c, "parentid") == "0") && (S(c, "zone") == "" || S(c, "zone").Equals(r["zone"], StringComparison.OrdinalIgnoreCase))).Select(Cat))); // the client sends no zone when it makes a category
+            routes["/icon/getSonCategory"] = r => Reply.Ok(new JArray(Db.All("iconcats").Where(c => S(c, "parentid") == r["category"]).Select(Cat)));
+            routes["/iconmng/getCategory"] = r =>
+            {
+                var c = Db.Find("iconcats", "id", r["category"]);
+                return c == null ? Reply.Err("no category " + r["category"]) : Reply.Ok(Cat(c));
+            };
+            routes["/iconmng/saveCategory"] = r =>
+            {
+                var c = Db.Find("iconcats", "id", r["Id"]);
+                if (r["op"] == "1")
+                {
+                    if (c != null) return Reply.Err("category exists");
+                    var parent = Db.Find("iconcats", "id", r["parentId"]);
+                    Db.All("iconcats").Add(c = new JObject
+                    {
+                        ["id"] = r["Id"].Length > 0 ? r["Id"] : NewId(), ["zone"] = parent != null ? S(parent, "zone") : r["zone"], ["mark"] = "",
+                        ["prefixType"] = "", ["suffixType"] = "", ["owner"] = Uid(r), ["flag"] = 1, ["createTime"] = Now()
+                    });
+                }
+                else if (c == null) return Reply.Err("no category " + r["Id"]);
+                c["parentid"] = r["parentId"];
+                c["categoryName"] = r["name"];
+                c["updateTime"] = Now();
+                Db.Commit("iconcats");
+                return Reply.Ok(Cat(c), "saved");
+            };
+            routes["/iconmng/categoryRemove"] = r =>
+            {
+                string id = r.P.ContainsKey("id") ? r["id"] : r["category"];
+                if (Db.All("iconcats").RemoveAll(c => S(c, "id") == id) == 0) return Reply.Err("no category id given or found");
+                Db.Commit("iconcats");
+                return Reply.Ok(null, "removed");
+            };
+            routes["/icon/listIcon"] = r => Reply.Ok(new JArray(Db.All("icons").Where(i => S(i, "categoryId") == r["category"] && S(i, "flag") != "0")
+                .Select(i => Icon(i, r.Base)).Select(i => new JObject { ["id"] = i["id"], ["name"] = i["name"], ["url"] = i["url"] })));
+            routes["/iconmng/listIcon"] = r => Reply.Ok(new JArray(Db.All("icons").Where(i => S(i, "categoryId") == r["category"]).Select(i => Icon(i, r.Base))));
+            routes["/iconmng/refresh"] = r => Reply.Ok(null, Db.All("icons").Count + " icons", new JObject { ["status"] = "1" });
+            routes["/iconmng/iconAdd"] = r =>
+            {
+                string id = NewId(), uid = Uid(r);
+                var icon = new JObject
+                {
+                    ["id"] = id, ["uuid"] = id, ["categoryId"] = r["category"], ["name"] = r["name"], ["mark"] = "", ["srcpath"] = "", ["score"] = 0,
+                    ["visitaccount"] = 0, ["flag"] = 1, ["owner"] = uid, ["manager"] = uid, ["createTime"] = Now(), ["updateTime"] = Now()
+                };
+                Db.All("icons").Add(icon);
+                Db.Commit("icons");
+                return Reply.Ok(Icon(icon, r.Base));
+            };
+            routes["/iconmng/iconUpld"] = r => r.File == null ? Reply.Err("no file") : WithIcon(r, i =>
+            {
+                Db.PutBlob("icon", S(i, "id"), r.File);
+                i["srcpath"] = r["srcpath"];
+            });
+            routes["/iconmng/iconUpdateInfo"] = r => WithIcon(r, i => { i["name"] = r["name"]; i["mark"] = r["mark"]; i["srcpath"] = r["srcpath"]; });
+            routes["/iconmng/iconSetFlag"] = r => WithIcon(r, i => i["flag"] = r["flag"] == "0" ? 0 : 1);
+            routes["/iconmng/iconToCateory"] = r => WithIcon(r, i => i["categoryId"] = r["category"]);
+            routes["/iconmng/iconLoad"] = r => WithIcon(r, i => { });
+            routes["/iconmng/iconClearScore"] = r => WithIcon(r, i => i["score"] = 0);
+            routes["/iconmng/iconAddScore"] = r => WithIcon(r, i => i["score"] = (int)i["score"] + (int.TryParse(r["score"], out int s) ? s : 0));
+            routes["/iconmng/iconDelete"] = r =>
+            {
+                if (Db.All("icons").RemoveAll(i => S(i, "id") == r["id"]) == 0) return Reply.Err("no icon id given or found");
+                Db.Commit("icons");
+                return Reply.Ok(null, "deleted");
+            };
+        }
+
+        // ---- print packages: one table of generic record operations ----
+        // path, collection, operation, key field[=request parameter], filters (field[=parameter], ...)
+        static readonly string[][] PkgTable =
+        {
+            new[] { "/pkgproject/list", "projects", "list", "pid", "partnerid=partner" },
+            new[] { "/pkgproject/save", "projects", "save", "pid", "" },
+            new[] { "/pkguse/pkglist", "projects", "list", "pid", "" },
+            new[] { "/pkguse/pkginfo", "projects", "get", "pid=pkgId", "" },
+            new[] { "/pkgdoc/list", "docs", "list", "docid", "pkgid,version" },
+            new[] { "/pkgdoc/save", "docs", "save", "docid", "" },
+            new[] { "/pkgdoc/delete", "docs", "delete", "docid", "" },
+            new[] { "/pkgdoc/get", "docs", "get", "docid", "" },
+            new[] { "/pkgschema/list", "schemas", "list", "schemaid", "pkgid,version" },
+            new[] { "/pkgschema/save", "schemas", "save", "schemaid", "" },
+            new[] { "/pkgschema/delete", "schemas", "delete", "schemaid", "" },
+            new[] { "/pkgschema/get", "schemas", "get", "schemaid", "" },
+            new[] { "/pkgschema/fieldlist", "fields", "list", "fieldid", "schemaid" },
+            new[] { "/pkgschema/fieldsave", "fields", "save", "fieldid", "" },
+            new[] { "/pkgschema/fielddelete", "fields", "delete", "fieldid", "" },
+            new[] { "/pkgschema/schemaclear", "fields", "clear", "fieldid", "schemaid" },
+            new[] { "/pkgschema/listsample", "samples", "list", "sampleid", "schemaid" },
+            new[] { "/pkgtrans/list", "trans", "list", "transid", "pkgid,version" },
+            new[] { "/pkgtrans/get", "trans", "get", "transid", "" },
+            new[] { "/pkgtrans/save", "trans", "save", "transid", "" },
+            new[] { "/pkgtrans/methodlist", "methods", "list", "methodid", "transid" },
+            new[] { "/pkgtrans/methodsave", "methods", "save", "methodid", "" },
+            new[] { "/pkgentity/list", "entities", "list", "entityid", "pkgid,version" },
+            new[] { "/pkgentity/get", "entities", "get", "entityid", "" },
+            new[] { "/pkgentity/conditions", "conditions", "list", "id", "entityid" },
+            new[] { "/pkgentity/deleteCondition", "conditions", "delete", "id", "" },
+            new[] { "/pkgmodel/list", "pkgmodels", "list", "modelid", "entityid" },
+        };
+
+        /// <summary>Names the client reads for fields it sends under another name.</summary>
+        static void Alias(string coll, JObject o)
+        {
+            void Copy(string from, string to) { if (o[from] != null) o[to] = o[from]; }
+            if (coll == "projects") { Copy("pid", "pkgid"); Copy("projectname", "pkgname"); Copy("partnerid", "partner"); Copy("partnerid", "partnerId"); }
+            if (coll == "entities") Copy("pid", "pkgid");
+            if (coll == "fields")
+            {
+                foreach (var p in o.Properties().Where(p => p.Name.StartsWith("fld") && p.Name != "fldseq").ToList()) o["field" + p.Name.Substring(3)] = p.Value;
+                Copy("fldseq", "seq");
+            }
+        }
+
+        Reply Generic(Req r, string coll, string op, string keySpec, string filters)
+        {
+            string[] k = keySpec.Split('=');
+            string key = k[0], keyValue = r[k.Length > 1 ? k[1] : k[0]];
+            var all = Db.All(coll);
+            var rec = all.FirstOrDefault(o => keyValue.Length > 0 && S(o, key) == keyValue);
+            Func<JObject, bool> match = o => filters.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).All(f =>
+            {
+                string[] fp = f.Split('=');
+                string want = r[fp.Length > 1 ? fp[1] : fp[0]];
+                return want.Length == 0 || S(o, fp[0]) == want;
+            });
+            switch (op)
+            {
+                case "list":
+                    var items = all.Where(match).Select(o => Shown(coll, o, r.Base));
+                    if (coll == "fields") items = items.OrderBy(o => int.TryParse(S(o, "seq"), out int s) ? s : 0);
+                    return Reply.Ok(new JArray(items));
+                case "get":
+                    return rec == null ? Reply.Err("not found: " + keyValue) : Reply.Ok(Shown(coll, rec, r.Base));
+                case "delete":
+                    if (rec == null) return Reply.Err("not found: " + keyValue);
+                    all.Remove(rec);
+                    break;
+                case "clear":
+                    if (r["schemaId"].Length == 0) return Reply.Err("no schemaId");
+                    all.RemoveAll(o => match(o));
+                    break;
+                case "save":
+                    if (rec == null)
+                    {
+                        all.Add(rec = new JObject { [key] = keyValue.Length > 0 ? keyValue : NewId(), ["createTime"] = Now() });
+                        rec["seq"] = all.Count;
+                    }
+                    string id = S(rec, key);
+                    Fill(rec, r);
+                    rec[key] = id;
+                    rec["updateTime"] = Now();
+                    rec["updTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    Alias(coll, rec);
+                    Db.Commit(coll);
+                    return coll == "projects" ? Reply.Ok(rec["pkgname"] ?? rec["pid"], "saved") : Reply.Ok(Shown(coll, rec, r.Base), "saved");
+            }
+            Db.Commit(coll);
+            return Reply.Ok(null, "done");
+        }
+
+        /// <summary>A record as sent, with the links to what was uploaded for it.</summary>
+        JObject Shown(string coll, JObject rec, string baseUrl)
+        {
+            var o = new JObject(rec);
+            if (coll == "projects")
+            {
+                o["imageUrl"] = o["pkgimg"] = Db.GetBlob("pkgimg", S(rec, "pid")) == null ? "" : baseUrl + "/blob/pkgimg/" + S(rec, "pid");
+                o["partnerName"] = S(SeedJson("groups.json").FirstOrDefault(g => S(g, "groupid") == S(rec, "partnerid")), "groupname");
+            }
+            if (coll == "entities")
+            {
+                var img = Db.GetBlob("entityimg", S(rec, "entityid"));
+                var model = Db.All("pkgmodels").FirstOrDefault(m => S(m, "entityid") == S(rec, "entityid"));
+                o["preview"] = img == null ? "" : Convert.ToBase64String(img);
+                o["previewImg"] = o["bkgImg"] = img == null ? "" : baseUrl + "/blob/entityimg/" + S(rec, "entityid");
+                o["labelurl"] = model == null ? "" : baseUrl + "/blob/pkgmodel/" + S(model, "modelid");
+            }
+            if (coll == "pkgmodels")
+            {
+                o["path"] = baseUrl + "/blob/pkgmodel/" + S(rec, "modelid");
+                o["preview"] = baseUrl + "/img?url=" + o["path"];
+            }
+            return o;
+        }
+
+        void AddPkgRoutes()
+        {
+            foreach (var row in PkgTable)
+            {
+                var t = row;
+                routes[t[0]] = r => Generic(r, t[1], t[2], t[3], t[4]);
+            }
+            routes["/pkgschema/fieldsave"] = r => Generic(r, "fields", "save", "fieldid", "");
+            routes["/pkgentity/save"] = r => r["editType"] == "1"
+                ? Generic(r, "conditions", "save", "id", "")
+                : Generic(r, "entities", "save", "entityid", "");
+            routes["/pkgschema/fieldchgseq"] = r =>
+            {
+                foreach (string n in new[] { "1", "2" })
+                {
+                    var f = Db.Find("fields", "fieldid", r["fieldId" + n]);
+                    if (f == null) return Reply.Err("no field " + r["fieldId" + n]);
+                    f["seq"] = f["fldseq"] = r["seq" + n];
+                }
+                Db.Commit("fields");
+                return Reply.Ok(null, "swapped");
+            };
+            routes["/pkgproject/upldimg"] = r => Upload(r, "pkgimg", r["pkgId"]);
+            routes["/pkgdoc/up"] = r => Upload(r, "pkgdoc", r["docId"]);
+            routes["/pkgentity/upimage"] = r => Upload(r, "entityimg", r["entityId"]);
+            routes["/pkgentity/upxlsd"] = r =>
+            {
+                if (r.File == null || r["entityId"].Length == 0) return Reply.Err("no file or entity");
+                string id = Md5(System.Text.Encoding.UTF8.GetBytes(r["entityId"] + "|" + r.FileName));
+                var m = Db.Find("pkgmodels", "modelid", id);
+                if (m == null)
+                    Db.All("pkgmodels").Add(m = new JObject
+                    {
+                        ["modelid"] = id, ["entityid"] = r["entityId"], ["pkgid"] = r["pkgId"], ["version"] = r["version"],
+                        ["modelname"] = System.IO.Path.GetFileNameWithoutExtension(r.FileName), ["modelsize"] = "", ["seq"] = Db.All("pkgmodels").Count, ["printTimes"] = 0
+                    });
+                m["updateTime"] = Now();
+                Db.PutBlob("pkgmodel", id, r.File);
+                Db.Commit("pkgmodels");
+                return Reply.Ok(Shown("pkgmodels", m, r.Base), "uploaded");
+            };
+            routes["/pkgmodel/detail"] = r =>
+            {
+                var m = Db.Find("pkgmodels", "modelid", r["modelid"]);
+                return m == null ? Reply.Err("no model " + r["modelid"]) : Reply.Ok(null, "OK", new JObject { ["img"] = Shown("pkgmodels", m, r.Base)["preview"] });
+            };
+            routes["/pkguse/buildlabel"] = r => Reply.Ok(new JArray(Db.All("pkgmodels").Where(m => S(m, "entityid") == r["entityId"])
+                .Select(m => PreviewOf(Db.GetBlob("pkgmodel", S(m, "modelid")))).Where(b => b != null)
+                .Select(b => new JObject { ["type"] = "bmp", ["content"] = Convert.ToBase64String(b) })));
+            routes["/pkguse/pkgconfigsql"] = r => Reply.Ok(new JArray(ConfigSql(r["pkgId"], r["version"])));
+        }
+
+        Reply Upload(Req r, string kind, string id)
+        {
+            if (r.File == null || id.Length == 0) return Reply.Err("no file or id");
+            Db.PutBlob(kind, id, r.File);
+            return Reply.Ok(new JObject { ["url"] = r.Base + "/blob/" + kind + "/" + id }, "uploaded");
+        }
+
+        static string Q(string v) => "'" + (v ?? "").Replace("'", "''") + "'";
+
+        /// <summary>The package's stored records as the statements that fill the client's package tables (YinIDDBPkg).</summary>
+        IEnumerable<string> ConfigSql(string pkgId, string version)
+        {
+            Func<JObject, bool> ofPkg = o => S(o, "pkgid") == pkgId && (version.Length == 0 || S(o, "version") == version);
+            foreach (var s in Db.All("schemas").Where(ofPkg))
+            {
+                yield return $"INSERT OR REPLACE INTO tblTable(tablename,tabletitle,description) VALUES({Q(S(s, "schemaname"))},{Q(S(s, "title"))},{Q(S(s, "description"))});";
+                foreach (var f in Db.All("fields").Where(f => S(f, "schemaid") == S(s, "schemaid")))
+                    yield return "INSERT OR REPLACE INTO tblSchema(uuid,tablename,fldname,fldseq,fldtype,fldvalue,fldvalidate,fldinput,fldtitle,flag) VALUES(" +
+                        string.Join(",", new[] { S(f, "fieldid"), S(s, "schemaname"), S(f, "fldname") }.Select(Q)) + "," + (int.TryParse(S(f, "seq"), out int n) ? n : 0) + "," +
+                        string.Join(",", new[] { "fldtype", "fldvalue", "fldvalidate", "fldinput", "fldtitle" }.Select(c => Q(S(f, c)))) + ",1);";
+            }
+            foreach (var e in Db.All("entities").Where(ofPkg))
+                yield return $"INSERT OR REPLACE INTO tblEntity(entityid,entityname,description) VALUES({Q(S(e, "entityid"))},{Q(S(e, "entityname"))},{Q(S(e, "description"))});";
+            foreach (var t in Db.All("trans").Where(ofPkg))
+            {
+                yield return $"INSERT INTO tblDataTrans(transid,transname,srcfields,dstfields,description) VALUES({Q(S(t, "transid"))},{Q(S(t, "transname"))},{Q(S(t, "srcfields"))},{Q(S(t, "dstfields"))},{Q(S(t, "description"))});";
+                foreach (var m in Db.All("methods").Where(m => S(m, "transid") == S(t, "transid")))
+                    yield return $"INSERT INTO tblDataTransMethod(transid,methodid,fldname,srcfields,method) VALUES({Q(S(m, "transid"))},{Q(S(m, "methodid"))},{Q(S(m, "fldname"))},{Q(S(m, "srcfields"))},{Q(S(m, "method"))});";
+            }
+        }
+    }
+}
