@@ -139,7 +139,7 @@ namespace CloudServer
             routes["/update"] = r =>
             {
                 var rel = SeedJson("releases.json").Where(o => S(o, "apkid") == r["apkid"]).OrderByDescending(o => Ver(S(o, "version"))).FirstOrDefault();
-                if (rel == null) return Reply.Err("no release for " + r["apkid"]);
+                if (rel == null) return Reply.Ok(null, "no release published", new JObject { ["isLatest"] = 1 });
                 string path = Path.Combine(SeedDir, S(rel, "file"));
                 byte[] file = File.ReadAllBytes(path);
                 return Reply.Ok(null, S(rel, "msg"), new JObject

@@ -227,7 +227,6 @@ namespace CloudServer
                 var t = row;
                 routes[t[0]] = r => Generic(r, t[1], t[2], t[3], t[4]);
             }
-            routes["/pkgschema/fieldsave"] = r => Generic(r, "fields", "save", "fieldid", "");
             routes["/pkgentity/save"] = r => r["editType"] == "1"
                 ? Generic(r, "conditions", "save", "id", "")
                 : Generic(r, "entities", "save", "entityid", "");
