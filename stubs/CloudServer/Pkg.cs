@@ -129,6 +129,7 @@ namespace CloudServer
             new[] { "/pkgtrans/methodlist", "methods", "list", "methodid", "transid" },
             new[] { "/pkgtrans/methodsave", "methods", "save", "methodid", "" },
             new[] { "/pkgentity/list", "entities", "list", "entityid", "pkgid,version" },
+            new[] { "/pkguse/entitylist", "entities", "list", "entityid", "pkgid" },
             new[] { "/pkgentity/get", "entities", "get", "entityid", "" },
             new[] { "/pkgentity/conditions", "conditions", "list", "id", "entityid" },
             new[] { "/pkgentity/deleteCondition", "conditions", "delete", "id", "" },
