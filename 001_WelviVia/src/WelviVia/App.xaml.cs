@@ -10,14 +10,12 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using PelriRio.Utils;
 using WelviVia;
-using PelriRio.appCom;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Security.Principal;
 using System.Reflection;
 using System.IO;
 using System.Net.Http;
-using WelviVia.Components;
 using System.Windows.Interop;
 
 namespace WelviVia

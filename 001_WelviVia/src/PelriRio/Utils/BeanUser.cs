@@ -13,6 +13,8 @@ namespace PelriRio.Bean
         private string m_userid = "";
         private string m_token = "";
         private string m_username = "";
+        private string m_zone = "";
+        private int m_role;
 
         public bool IsLogin() { return m_login; }
         public void SetLogin(bool bLogin) { m_login = bLogin; }
@@ -22,6 +24,10 @@ namespace PelriRio.Bean
         public void SetToken(string token) { m_token = token; }
         public string GetUserName() { return m_username; }
         public void SetUserName(string name) { m_username = name; }
+        public string GetZone() { return m_zone; }
+        public void SetZone(string zone) { m_zone = zone; }
+        public int GetRole() { return m_role; }
+        public void SetRole(int role) { m_role = role; }
 
         public void SaveLocal()
         {

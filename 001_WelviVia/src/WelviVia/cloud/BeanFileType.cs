@@ -1,5 +1,4 @@
 using System.Windows;
-using PelriRio.header;
 
 namespace WelviVia.cloud
 {

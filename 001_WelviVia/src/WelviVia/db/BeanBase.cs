@@ -8,7 +8,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Drawing.Imaging;
-using PelriRio.core.mm;
 
 namespace WelviVia.db {
     /// <summary>

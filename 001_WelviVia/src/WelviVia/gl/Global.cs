@@ -4,12 +4,10 @@ using System.IO;
 using System.Reflection;
 using System.Diagnostics;
 using WelviVia.dialog;
-using PelriRio.Mdl;
 using WelviVia.Page.P_HomeView;
 using WelviVia.Page.Main;
 using System.Windows.Controls;
 using System.Printing;
-using WelviVia.print;
 
 namespace WelviVia.gl
 {

@@ -6,8 +6,6 @@ using System.Windows;
 using System.Net;
 using PelriRio.Utils;
 using PelriRio.core;
-using PelriRio.core.device;
-using PelriRio.core.device.Printer;
 using WelviVia.dialog;
 using System.Windows.Media;
 using PelriRio.core.xmlfilter;

@@ -9,7 +9,6 @@ using Stylet;
 using PelriRio.json;
 using WelviVia.Page.P_HomeView;
 using System.Windows.Automation;
-using WelviVia.Common;
 using WelviVia.pkg.PkgMng;
 
 namespace WelviVia.gl

@@ -11,13 +11,12 @@ using Stylet;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using WelviVia.Config.Boot;
+using static WelviVia.Config.Boot;
 using WelviVia.Config;
 using WelviVia.Page.Main;
 using WelviVia.gl;
 using PelriRio.Utils;
 using WelviVia.db;
-using PelriRio.Dao;
 using System.Web.Util;
 
 

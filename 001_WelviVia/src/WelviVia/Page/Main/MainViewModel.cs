@@ -18,7 +18,7 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using Stylet;
 using WelviVia.cloud;
-using WelviVia.Config.Boot;
+using static WelviVia.Config.Boot;
 using WelviVia.db;
 using WelviVia.dialog;
 using WelviVia.dialog.ModelMng;

@@ -10,17 +10,11 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows;
 using WelviVia.Model;
-using static PelriRio.Utils.BRAVATIXDialog;
 using PelriRio.Bean;
 using PelriRio.Utils;
-using PelriRio.Java;
 using Newtonsoft.Json;
-using WelviVia.endpoint.epsonT88VI;
 using Stylet;
-using WelviVia.Page.P_DialogView;
 using WelviVia.cloud;
-using static WelviVia.Model.ModelManyTrans;
-using static WelviVia.LocalServ.Servlet_UploadFile;
 
 namespace WelviVia.Page.P_HomeView
 {

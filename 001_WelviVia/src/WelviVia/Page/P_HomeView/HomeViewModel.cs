@@ -20,18 +20,10 @@ using WelviVia.dialog.MngUser;
 
 using WelviVia.gl;
 using WelviVia.Model;
-using WelviVia.native;
 using WelviVia.Page.Main;
 using WelviVia.Page.Print;
-using WelviVia.Page.S_LabelMaker;
-using WelviVia.Page.S_PkgMng;
-using WelviVia.Page.S_PkgUse;
-using WelviVia.Page.S_PrimitivePrint;
-using WelviVia.Page.S_PrintDataRevert;
 using WelviVia.WelviViaUtils;
 using PelriRio.core;
-using WelviVia.ex.UI;
-using PelriRio.UndoRedo;
 using PelriRio.Utils;
 using PelriRio.draws;
 

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using static WelviVia.XmlConstant;
 using WelviVia.gl;
-using WelviVia.MVVM;
 using WelviVia.cloud;
 using PelriRio.Utils;
 using PelriRio.net;

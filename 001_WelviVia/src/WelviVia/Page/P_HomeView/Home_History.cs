@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using static WelviVia.XmlConstant;
 using WelviVia.gl;
 using PelriRio.Utils;
-using WelviVia.MVVM;
 using WelviVia.cloud;
 using PelriRio.Bean;
 using WelviVia.db;

@@ -4,15 +4,11 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
-using static WelviVia.gl.LangKeys;
-using WelviVia.MVVM;
 using PelriRio.Utils;
 using PelriRio.net;
-using PelriRio.Services;
 using WelviVia.cloud;
 using WelviVia.gl;
 using System.Collections.Generic;
-using static WelviVia.XmlConstant;
 using HandyControl.Tools.Extension;
 
 namespace WelviVia.Page.P_HomeView

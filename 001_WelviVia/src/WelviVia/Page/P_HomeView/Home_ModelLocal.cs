@@ -1,14 +1,10 @@
 using System;
-using static WelviVia.XmlConstant;
-using WelviVia.MVVM;
 using PelriRio.Utils;
 using PelriRio.net;
-using PelriRio.Services;
 using WelviVia.cloud;
 using PelriRio.Bean;
 using WelviVia.gl;
 using System.Collections.Generic;
-using WelviVia.Javascript;
 using HandyControl.Tools.Extension;
 using System.IO;
 

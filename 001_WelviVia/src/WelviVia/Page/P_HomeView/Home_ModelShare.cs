@@ -1,7 +1,6 @@
 using HandyControl.Tools.Extension;
 using WelviVia.cloud;
 using WelviVia.gl;
-using WelviVia.MVVM;
 using PelriRio.Bean;
 using PelriRio.json;
 using PelriRio.net;
@@ -9,7 +8,6 @@ using PelriRio.Utils;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using static WelviVia.XmlConstant;
 
     namespace WelviVia.Page.P_HomeView
     {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using static WelviVia.XmlConstant;
 using WelviVia.gl;
-using WelviVia.MVVM;
 using WelviVia.cloud;
 using PelriRio.Utils;
 using PelriRio.net;

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using WelviVia.db;
-using WelviVia.MVVM;
 using PelriRio.Bean;
 using PelriRio.net;
 using PelriRio.json;
 using PelriRio.Utils;
 using WelviVia.cloud;
-using static WelviVia.XmlConstant;
 using WelviVia.gl;
 using System.Drawing;
 using System;

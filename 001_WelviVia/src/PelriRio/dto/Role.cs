@@ -1,0 +1,11 @@
+namespace PelriRio.dto
+{
+    /// <summary>
+    /// User roles as the server sends them (BeanUser.GetRole); above 90 may manage cloud models.
+    /// </summary>
+    public static class Role
+    {
+        public const int user = 0;
+        public const int admin = 99;
+    }
+}
