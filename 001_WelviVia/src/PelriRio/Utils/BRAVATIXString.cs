@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Xml;
 
 namespace PelriRio.Utils
 {
@@ -189,6 +190,56 @@ namespace PelriRio.Utils
 			}
 			ret.Add(cur.ToString());
 			return ret.Select(x => x.Trim().Trim('\'')).ToArray();
+		}
+
+		/// <summary>
+		/// 把文本切成排版用的词。textMode: 0=单行, 1=按字换行, 2=按词换行(字母数字连成一个词，竖排时不连)；
+		/// maxChars>0 时最多取这么多个字符；trim 时去掉末尾的空格和换行
+		/// </summary>
+		public static List<WordInfo> SplitStrToWord(string s, int textMode, bool vertical, int maxChars, bool trim)
+		{
+			List<WordInfo> ret = new List<WordInfo>();
+			if (s == null) return ret;
+			if (maxChars > 0 && s.Length > maxChars) s = s.Substring(0, maxChars);
+			s = s.Replace("\r\n", "\n").Replace('\r', '\n');
+			foreach (char c in s)
+			{
+				WordType type;
+				if (c == '\n') type = WordType.NEWLINE;
+				else if (c == ' ' || c == '\t') type = WordType.SPACE;
+				else if (c >= 0x2E80) type = WordType.HZ;
+				else if (char.IsLetterOrDigit(c)) type = WordType.ALPDIG;
+				else type = WordType.SYMBOL;
+
+				WordInfo last = ret.Count > 0 ? ret[ret.Count - 1] : null;
+				if (type == WordType.ALPDIG && textMode != 1 && !vertical && last != null && last.type == WordType.ALPDIG)
+				{
+					last.wstr += c;
+				}
+				else
+				{
+					ret.Add(new WordInfo { wstr = c.ToString(), type = type });
+				}
+			}
+			while (trim && ret.Count > 0 && (ret[ret.Count - 1].type == WordType.SPACE || ret[ret.Count - 1].type == WordType.NEWLINE))
+			{
+				ret.RemoveAt(ret.Count - 1);
+			}
+			return ret;
+		}
+
+		/// <summary>
+		/// XML 写成一行(文本中的换行写成字符引用)
+		/// </summary>
+		public static string Xmldoc2Str(this XmlDocument doc)
+		{
+			StringBuilder sb = new StringBuilder();
+			XmlWriterSettings settings = new XmlWriterSettings { Indent = false, OmitXmlDeclaration = true, NewLineHandling = NewLineHandling.Entitize };
+			using (XmlWriter w = XmlWriter.Create(sb, settings))
+			{
+				doc.Save(w);
+			}
+			return sb.ToString();
 		}
 
 		public static string ToBase64(string s)

@@ -151,7 +151,7 @@ namespace PelriRio.Utils
 		/// <param name="px"></param>
 		/// <param name="scale">截取部分打印头是需要插值</param>
 		/// <returns></returns>
-		public static double PrPX2PX(double px, double scale)
+		public static double PrPX2PX(double px, double scale = 1)
 		{
 			// Converts dots to inches, then to screen pixels, then applies the scale; for example
 			// 203 dots at 203 DPI with m_dpi 96 and scale 1 gives 96.5, since the 0.5 is added but

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Dratarex.Datasource;
-using PelriRio.para;
 
 namespace PelriRio.core
 {

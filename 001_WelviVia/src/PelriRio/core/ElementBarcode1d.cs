@@ -192,7 +192,7 @@ namespace PelriRio.core
                 if ((i & 1) == 0)
                 {
                     cb.Rectangle(xx, y, t * k, hh);
-                    cb.SetColorFill(iTextSharp.text.BaseColor.BLACK);
+                    cb.SetColorFill(new iTextSharp.text.BaseColor(0, 0, 0));
                 }
                 xx += t * k;
             }

@@ -9,7 +9,6 @@ using WelviVia.gl;
 using PelriRio.Bean;
 using PelriRio.Utils;
 using iTextSharp.text.pdf;
-using O2S.Components.PDFRender4NET;
 
 #pragma warning disable S2365 // 改变属性类型，使其不引用额外的类型。
 
@@ -552,7 +551,7 @@ namespace PelriRio.core
         }
 
 
-        public override void DrawInLabel(Graphics g, PelriRio.BuildMode style = PelriRio.BuildMode.PRINT, bool bScreen = true)
+        public override void DrawInLabel(Graphics g, BuildMode style = BuildMode.PRINT, bool bScreen = true)
         {
             if (UseSvg && SvgStr != null)
             {
@@ -596,9 +595,9 @@ namespace PelriRio.core
                 Draw2(g, style);
         }
 
-        public void Draw2(Graphics g, PelriRio.BuildMode style)
+        public void Draw2(Graphics g, BuildMode style)
         {
-            if (style == PelriRio.BuildMode.EFFECT)
+            if (style == BuildMode.EFFECT)
             {
                 var pen = new Pen(System.Drawing.Brushes.Chocolate, 1)
                 {
@@ -637,7 +636,7 @@ namespace PelriRio.core
         }
         #endregion
 
-        public void SetScalePos(float scale, float px, float py)
+        public void SetScalePos(float scale, float px = 0, float py = 0)
         {
             this.scale = scale;
             m_px = px;

@@ -381,7 +381,9 @@ namespace PelriRio.core
             float cw = (float)UnitConvert.MM2Pdf(this.ElementWidth);
             float ch = (float)UnitConvert.MM2Pdf(this.ElementHeight);
             float cy = pdfPageHeight - y - ch;
-            iTextSharp.text.Image bmp_image = iTextSharp.text.Image.GetInstance(normalBmp, iTextSharp.text.BaseColor.WHITE);
+            var png = new System.IO.MemoryStream();
+            normalBmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            iTextSharp.text.Image bmp_image = iTextSharp.text.Image.GetInstance(png.ToArray());
             cb.AddImage(bmp_image, cw, 0, 0, ch, x, cy);
         }
 

@@ -86,7 +86,7 @@ namespace PelriRio.core
             if (this.LineType == 0)
             {
                 float sw = ch;
-                cb.SetColorStroke(iTextSharp.text.BaseColor.BLACK);
+                cb.SetColorStroke(new iTextSharp.text.BaseColor(0, 0, 0));
                 cb.SetLineWidth((float)(sw));
                 float half = sw / 2;
                 cb.MoveTo(x, y - half);

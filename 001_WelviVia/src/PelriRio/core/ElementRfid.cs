@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Xml;
-using PelriRio.infomation;
-using PelriRio.blockrefs;
 
 namespace PelriRio.core
 {

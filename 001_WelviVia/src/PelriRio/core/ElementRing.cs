@@ -1,3 +1,4 @@
+using System;
 using PelriRio.draws;
 using System.Drawing;
 using PelriRio.Utils;

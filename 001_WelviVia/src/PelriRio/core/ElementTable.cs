@@ -598,7 +598,7 @@ namespace PelriRio.core
                             default:
                                 break;
                         }
-                        Brush brush = new SolidColorBrush(Color.FromArgb(128, 0, 131, 232));
+                        Brush brush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(128, 0, 131, 232));
                         dc.DrawRectangle(brush, null, new System.Windows.Rect(x, y, w, h));
                     }
                 }

@@ -93,7 +93,7 @@ namespace PelriRio.core
             
         }
 
-        public ElementText(LabelModel lb, string content, float x, float y, float w, float h, float xspace, float yspace, float scale)
+        public ElementText(LabelModel lb, string content, float x, float y, float w, float h, float xspace = 0, float yspace = 0, float scale = 1)
             : base(lb, ELEMENTTYPE.TEXT, content, x, y, w, h, true)
         {
             this.WordSpace = xspace;
@@ -326,7 +326,7 @@ namespace PelriRio.core
 
                 cb.BeginText();
                 cb.SetFontAndSize(charFont, fontSize);
-                cb.SetColorStroke(iTextSharp.text.BaseColor.BLACK);
+                cb.SetColorStroke(new iTextSharp.text.BaseColor(0, 0, 0));
                 if (FontBold != 0)
                 {
                     cb.SetTextRenderingMode(iTextSharp.text.pdf.PdfContentByte.TEXT_RENDER_MODE_FILL_STROKE);
@@ -347,7 +347,7 @@ namespace PelriRio.core
                         m.Translate(left + (wout - fontSize) / 2.0f + 0.9f * fontSize, ch - (float)(i + 0.6f) * scale_height - 20);
                         m.Scale(1.15f, vratio * 1.6f);
                         m.Rotate(90);
-                        cb.SetTextMatrix(m);
+                        cb.SetTextMatrix(m.Elements[0], m.Elements[1], m.Elements[2], m.Elements[3], m.Elements[4], m.Elements[5]);
                         cb.ShowText(dstr);
                         cb.RestoreState();
                     }
@@ -359,7 +359,7 @@ namespace PelriRio.core
                         m.Translate(left + (wout - fontSize) / 2.0f, ch - (i + 0.8f) * scale_height);
                         m.Scale(1, vratio);
                         m.Rotate(0);
-                        cb.SetTextMatrix(m);
+                        cb.SetTextMatrix(m.Elements[0], m.Elements[1], m.Elements[2], m.Elements[3], m.Elements[4], m.Elements[5]);
                         cb.ShowText(dstr);
                         cb.RestoreState();
                     }
@@ -401,7 +401,7 @@ namespace PelriRio.core
                 {
                     cb.BeginText();
                     cb.SetFontAndSize(charFont, fontSize);
-                    cb.SetColorStroke(iTextSharp.text.BaseColor.BLACK);
+                    cb.SetColorStroke(new iTextSharp.text.BaseColor(0, 0, 0));
                     float nposY = top - item.posY;
                     float nposX = left + item.posX;
                     float linew = 0;
@@ -424,7 +424,7 @@ namespace PelriRio.core
                         Matrix m = new Matrix();
                         m.Translate(nposX, nposY - fontSize);
                         m.Scale(item.horzScale, item.vertScale);
-                        cb.SetTextMatrix(m);
+                        cb.SetTextMatrix(m.Elements[0], m.Elements[1], m.Elements[2], m.Elements[3], m.Elements[4], m.Elements[5]);
                         cb.ShowText(ctxt);
                         cb.RestoreState();
                         float charlen = cb.GetEffectiveStringWidth(ctxt, false);

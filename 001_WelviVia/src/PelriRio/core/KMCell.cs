@@ -4,11 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using static System.Net.Mime.MediaTypeNames;
-using PelriRio.Elements;
 using PelriRio.Utils;
-using PelriRio.Windows;
-using PelriRio.Configs;
-using static PelriRio.Utils.BitBuffer;
 
 namespace PelriRio.core
 {

@@ -719,7 +719,7 @@ namespace PelriRio.core
             return page;
         }
 
-        public Bitmap BuildLabelPrintBitmap(BuildMode mode, float left, float top, float w, float h)
+        public Bitmap BuildLabelPrintBitmap(BuildMode mode, float left = 0, float top = 0, float w = 0, float h = 0)
         {
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -882,6 +882,11 @@ namespace PelriRio.core
                     ele.BuildBitmap(false);
                 }
             }
+        }
+
+        public void Eval_preview()
+        {
+            Eval_preview(GetCurDataRow(), false, 0);
         }
 
         public void Eval_preview(DataRow dr, bool bBuildBitmap, int instanceIDX)

@@ -3,7 +3,6 @@ using System.Xml;
 using PelriRio.Utils;
 using PelriRio.core;
 using PelriRio.json;
-using PelriRio.Print.Channel;
 using System.Drawing.Printing;
 using System.Drawing.Drawing2D;
 

@@ -28,6 +28,13 @@ namespace PelriRio.core
             _dispatch = Marshal.GetObjectForIUnknown (dispatch);
         }
 
+        // Script parsed by the Jint engine behind ScriptEngine: calls go to engine.Invoke.
+        internal ParsedScript (ScriptEngine engine, Jint.Engine jsEngine)
+        {
+            _engine = engine;
+            _dispatch = jsEngine;
+        }
+
         public object CallMethod (string methodName, params object[] arguments)
         {
             if (_dispatch == null)
@@ -37,6 +44,10 @@ namespace PelriRio.core
             if (methodName == null)
             {
                 throw new ArgumentNullException ("methodName");
+            }
+            if (_dispatch is Jint.Engine)
+            {
+                return _engine.Invoke (methodName, arguments);
             }
             try
             {
@@ -63,7 +74,8 @@ namespace PelriRio.core
         {
             if (_dispatch != null)
             {
-                Marshal.ReleaseComObject (_dispatch);
+                if (Marshal.IsComObject (_dispatch))
+                    Marshal.ReleaseComObject (_dispatch);
                 _dispatch = null;
             }
         }

@@ -1,5 +1,4 @@
 using PelriRio.draws;
-using PelriRio.print;
 using System;
 using System.Drawing;
 using System.IO;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using PelriRio.Utils;
 using System.Reflection;
 using PelriRio.draws;
-using PelriRio.Properties;
 using System.Net.WebSockets;
 
 namespace PelriRio.core

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
-using static PelriRio.BravatixApi;
 
 namespace PelriRio.draws
 {

@@ -1,4 +1,3 @@
-using TalbeVan.Utility.BarCode;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -75,7 +74,7 @@ namespace PelriRio.draws
 
             try
             {
-                var data = new GoogleBitMatrix(new MultiFormatWriter().encode(m_data, barcodeFormat, 1, 1)).data;
+                var data = TransBitMatrix(new MultiFormatWriter().encode(m_data, barcodeFormat, 1, 1));
 
                 int sum = 0;
                 foreach(var p in data)
