@@ -229,7 +229,7 @@ namespace PelriRio.Utils
 		}
 
 		/// <summary>
-		/// XML 写成一行(文本中的换行写成字符引用)
+		/// XML 写成一行(文本中的换行写成字符引用 &amp;#xA;)
 		/// </summary>
 		public static string Xmldoc2Str(this XmlDocument doc)
 		{
@@ -239,7 +239,7 @@ namespace PelriRio.Utils
 			{
 				doc.Save(w);
 			}
-			return sb.ToString();
+			return sb.ToString().Replace("\n", "&#xA;");
 		}
 
 		public static string ToBase64(string s)
