@@ -12,5 +12,14 @@ namespace PelriRio.Bean
         CHANNEL_NET,
         CHANNEL_SPPTEST,
         CHANNEL_USBTEST,
+        CHANNEL_USB_BULK_SPP,
+        USB,
+        CPCL_WIFI,
+        LINETSC_WIFI,
+        TSPL_WIFI,
+        TSPL32_WIFI,
+        ZPL_WIFI,
+        ZPL_300DPI_WIFI,
+        T20_WIFI,
     }
 }

@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using NPOI.HSSF.Record.PivotTable;
-using Dratarex.Datasource;
-using PelriRio.Element;
 
 namespace PelriRio.Primitive
 {

@@ -321,5 +321,17 @@ namespace PelriRio.Print
 			// The null-conditional invoke drops changes raised before anything subscribes.
 			PropertyChanged?.Invoke(this, eventArgs);
 		}
+
+		/// <summary>
+		/// Sets the field and raises PropertyChanged when the value differs; returns whether it
+		/// changed.
+		/// </summary>
+		protected bool SetAndNotify<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
+		{
+			if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value)) return false;
+			field = value;
+			OnPropertyChanged(propertyName);
+			return true;
+		}
 	}
 }

@@ -1,11 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Dratarex.Datasource;
-using WelviVia.cloud;
-using WelviVia.Common;
 using PelriRio.core;
-using PelriRio.depend;
-using PelriRio.Element;
 using PelriRio.Primitive;
 using PelriRio.Utils;
 

@@ -1,9 +1,6 @@
-using WelviVia.cloud;
-using Dratarex.Datasource;
 using PelriRio.core;
 using System.Net.NetworkInformation;
 using PelriRio.Bean;
-using PelriRio.Print.rawdata;
 using PelriRio.Utils;
 
 namespace PelriRio.Print
@@ -20,6 +17,7 @@ namespace PelriRio.Print
         W_PAUSE,//打印暂停
         W_FINISHSEND,//打印数据发送完成
         W_FINISH,//完成(是否关闭通道)
+        W_FREE,//空闲(未在打印的窗口, 如打印机管理)
     }
 
     /// <summary>

@@ -323,8 +323,8 @@ namespace PelriRio.Print
         /// </summary>
         /// <param name="printerName">打印机名称</param>
         /// <param name="paperName">纸张名</param>
-        /// <param name="width">纸张宽度</param>
-        /// <param name="height">纸张高度</param>
+        /// <param name="width">纸张宽度(百分之一英寸)</param>
+        /// <param name="height">纸张高度(百分之一英寸)</param>
         public static void AddCustomPaperSize(string printerName, string paperName, float width, float height)
         {
             //检查运行平台是否是Windows NT
@@ -347,8 +347,8 @@ namespace PelriRio.Print
                             Flags = 0,//制式纸张
                             pName = paperName,//自定义纸张名称
                         };
-                        form.Size.width = (int)(width * 100d);//自定义纸张大小
-                        form.Size.height = (int)(height * 100d);
+                        form.Size.width = (int)(width * 254d);//自定义纸张大小: 百分之一英寸转为千分之一毫米
+                        form.Size.height = (int)(height * 254d);
                         form.ImageableArea.left = 0;//纸张边距
                         form.ImageableArea.right = form.Size.width;
                         form.ImageableArea.top = 0;

@@ -11,7 +11,7 @@ using PelriRio.Utils;
 
 namespace PelriRio.core
 {
-    public class LabelModel
+    public partial class LabelModel
     {
         private const int LastModelVersion = 2;
         public DataTable dataSet;

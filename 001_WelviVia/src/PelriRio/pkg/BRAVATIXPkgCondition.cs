@@ -100,12 +100,20 @@ namespace PelriRio.pkg
             {
                 inf = jentity.Opt("EntityName");
             }
+            if (inf == null)
+            {
+                inf = jentity.Opt("ModelName");//包生成器写的名称
+            }
             pkgentity.entityName = inf.ToString();
 
             inf = jentity.Opt("LabelID");
             if (inf == null)
             {
                 inf = jentity.Opt("EntityID");
+            }
+            if (inf == null)
+            {
+                inf = jentity.Opt("ModelID");
             }
             pkgentity.entityId = inf.ToString();
 

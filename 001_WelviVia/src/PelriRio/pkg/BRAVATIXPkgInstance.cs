@@ -84,6 +84,11 @@ namespace PelriRio.pkg
         //在所有条件中寻找匹配的条件实体
         public static List<BRAVATIXPkgEntity> FindLabel(core.BRAVATIXArgs args)
         {
+            //尚未装入时，从当前的包(或内嵌资源)装入
+            if (listPkgConditions == null)
+            {
+                LoadDefault();
+            }
             for (int i=0;i<listPkgConditions.Count();i++)
             {
                 BRAVATIXPkgCondition condition = listPkgConditions[i];

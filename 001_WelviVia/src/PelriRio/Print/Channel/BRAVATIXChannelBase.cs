@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Threading;
@@ -123,7 +124,8 @@ namespace PelriRio.Print.Channel
         public static string GetStatusStr(uint status)
         {
             string s = "";
-            foreach (PrinterState e in Enum.GetValues(typeof(PrinterState)))
+            // Distinct: the flows' names for a state share its value and would repeat its text.
+            foreach (PrinterState e in Enum.GetValues(typeof(PrinterState)).Cast<PrinterState>().Distinct())
             {
                 uint v = (uint)e;
                 if (v == 0 && status == 0)

@@ -86,7 +86,7 @@ namespace PelriRio.Print.Channel
                         PrinterName = temp.pName,
                         PrinterID = temp.pName,
                         m_RFID = false,
-                        m_DPI = IMJini.GetInstance().GetInt("PRN", "DPI" + temp.ToString(), 203)
+                        m_DPI = IMJini.GetInstance().GetInt("PRN", "DPI" + temp.pName, 203)
                     };
                     GListPrinterDriver[temp.pName] = mt;
                     continue;
@@ -142,7 +142,7 @@ namespace PelriRio.Print.Channel
                     {
                         item.Value.m_DPI = 300;
                     }
-                    IMJini.GetInstance().PutInt("PRN", "DPI" + item.Value, item.Value.m_DPI).Commit();
+                    IMJini.GetInstance().PutInt("PRN", "DPI" + item.Key, item.Value.m_DPI).Commit();
                     query = true;
                 }
                 if (m_mainwnd != null && notifyCaller && query)

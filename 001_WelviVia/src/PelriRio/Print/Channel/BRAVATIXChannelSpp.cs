@@ -57,13 +57,14 @@ namespace PelriRio.Print.Channel
         }
         public void DoSetPin()
         {
-            m_blueClient.SetPin(MDeviceAddress, "0000");
+            BluetoothSecurity.PairRequest(MDeviceAddress, "0000");
         }
 
-        public override bool OpenPrinter(bool bOnlyCheck = false)
+        /// <summary>
+        /// 联接打印机的SPP服务，返回收发数据的流；无法分配蓝牙时为null
+        /// </summary>
+        protected virtual NetworkStream ConnectStream()
         {
-            Connected = false;
-            Clog.V(Tag + "联接蓝牙打印机");
             if (m_blueClient != null && m_blueClient.Connected)
             {
                 Clog.V("!!!!原处于连接，先关闭之");
@@ -76,13 +77,25 @@ namespace PelriRio.Print.Channel
             catch (Exception e)
             {
                 Clog.V(Tag + "分配蓝牙：" + e.Message);
-                return false;
+                return null;
             }
             Guid serviceClass;
             serviceClass = Guid.Parse("00001101-0000-1000-8000-00805F9B34FB");
+            m_blueClient.Connect(MDeviceAddress, serviceClass);
+            return m_blueClient.GetStream();
+        }
+
+        public override bool OpenPrinter(bool bOnlyCheck = false)
+        {
+            Connected = false;
+            Clog.V(Tag + "联接蓝牙打印机");
             try
             {
-                m_blueClient.Connect(MDeviceAddress, serviceClass);
+                myNetStream = ConnectStream();
+                if (myNetStream == null)
+                {
+                    return false;
+                }
                 SetConnectionStatus(ConnectionState.Connect);
                 Clog.V("联接成功");
                 switch (MUsePrinterType)
@@ -100,7 +113,6 @@ namespace PelriRio.Print.Channel
                         MPrinterDev = new DeviceT20(this);
                         break;
                 }
-                myNetStream = m_blueClient.GetStream();
                 threadReceiveData = new Thread(FuncReceiveData);
                 threadReceiveData.Start();
 
@@ -141,7 +153,7 @@ namespace PelriRio.Print.Channel
         public bool CheckRealConnection(string RadioCnName)
         {
             BluetoothClient cn = new BluetoothClient();
-            var device = cn.DiscoverDevicesInRange();
+            var device = cn.DiscoverDevices();
             var nameList = new List<string>();
             var addressList = new List<BluetoothAddress>();
             foreach (var item in device)
@@ -342,8 +354,8 @@ namespace PelriRio.Print.Channel
             try
             {
                 BluetoothClient cn = new BluetoothClient();
-                BluetoothRadio.PrimaryRadio.Mode = RadioMode.Discoverable;
-                BluetoothDeviceInfo[] devices = cn.DiscoverDevices();
+                BluetoothRadio.Default.Mode = RadioMode.Discoverable;
+                BluetoothDeviceInfo[] devices = cn.DiscoverDevices().ToArray();
                 BluePrinterList.Clear();
                 foreach (BluetoothDeviceInfo info in devices)
                 {

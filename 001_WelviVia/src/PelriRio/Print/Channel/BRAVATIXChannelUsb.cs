@@ -45,7 +45,7 @@ namespace PelriRio.Print.Channel
         /// Null whenever the channel is closed; SendData checks it and returns false while it is
         /// null.
         /// </summary>
-        private FileStream fDevStream;
+        private Stream fDevStream;
 
         private const string USBTest = "USBTest";
 
@@ -394,7 +394,7 @@ namespace PelriRio.Print.Channel
             }
 
             //通知界面USB有变动
-            WinUtils.SendMessageToAll(Utils.BRAVATIXString.StrToListStr(Clang.Get("ALLWINDOWS")), 2049);
+            WinUtils.SendMessageToAll(Utils.BRAVATIXString.StrToListStr(Clang.Get("ALLWINDOWS")), 2049, new MsgAny());
 
         }
 
@@ -422,6 +422,33 @@ namespace PelriRio.Print.Channel
         }
 
         /// <summary>
+        /// Opens DevPath for reading and writing; null when CreateFile fails. The stream is
+        /// what the channel writes the device bytes to and reads the printer's replies from.
+        /// </summary>
+        protected virtual Stream OpenDevStream()
+        {
+            //USB设备是有读有写的，所以这里要使用FileAccess.ReadWrite
+            this.hFile = CreateFile(
+                      DevPath,
+                      GENERIC_READ | GENERIC_WRITE,
+                      0,
+                      IntPtr.Zero,
+                      OPEN_EXISTING,
+                      FILE_ATTRIBUTE_NORMAL | FILE_FLAG_OVERLAPPED,
+                      IntPtr.Zero);
+
+            if ((int)this.hFile == INVALID_HANDLE_VALUE)
+            {
+                return null;
+            }
+
+            SafeFileHandle hSFile = new SafeFileHandle(this.hFile, true);
+            // Buffer size 1 leaves the stream with no useful buffering, and isAsync true
+            // matches the overlapped flag on the handle.
+            return new FileStream(hSFile, FileAccess.ReadWrite, 1, true);
+        }
+
+        /// <summary>
         /// Opens the device, binds it to a stream and reader thread, and sends the initial
         /// commands. Returns false if CreateFile fails or any step throws.
         /// </summary>
@@ -429,25 +456,11 @@ namespace PelriRio.Print.Channel
         {
             try
             {
-                //USB设备是有读有写的，所以这里要使用FileAccess.ReadWrite
-                this.hFile = CreateFile(
-                          DevPath,
-                          GENERIC_READ | GENERIC_WRITE,
-                          0,
-                          IntPtr.Zero,
-                          OPEN_EXISTING,
-                          FILE_ATTRIBUTE_NORMAL | FILE_FLAG_OVERLAPPED,
-                          IntPtr.Zero);
-
-                if ((int)this.hFile == INVALID_HANDLE_VALUE)
+                fDevStream = OpenDevStream();
+                if (fDevStream == null)
                 {
                     return false;
                 }
-
-                SafeFileHandle hSFile = new SafeFileHandle(this.hFile, true);
-                // Buffer size 1 leaves the stream with no useful buffering, and isAsync true
-                // matches the overlapped flag on the handle.
-                fDevStream = new FileStream(hSFile, FileAccess.ReadWrite, 1, true);
 
                 // The device object must exist before the reader thread starts, because
                 // ReceiveData passes every read to MPrinterDev.

@@ -124,7 +124,7 @@ namespace PelriRio.Print.Device
             }
             else
             {
-                byteCmd = new byte[4 + effectiveIndex + 1];
+                byteCmd = new byte[3 + effectiveIndex + 1];
                 byteCmd[incre++] = 31;
                 byteCmd[incre++] = 42;
                 byteCmd[incre++] = (byte)(effectiveIndex + 1);

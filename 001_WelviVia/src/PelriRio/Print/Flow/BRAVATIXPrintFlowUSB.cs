@@ -6,11 +6,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
 using PelriRio.Bean;
-using PelriRio.Config;
 using PelriRio.core;
 using PelriRio.Print.Channel;
 using PelriRio.Utils;
-using PelriRio.Views;
 
 namespace PelriRio.Print.Flow
 {
