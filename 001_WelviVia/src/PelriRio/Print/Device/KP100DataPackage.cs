@@ -178,10 +178,10 @@ namespace PelriRio.Print.Device
         {
             if ((offset != null) && (offset.value < this.Length()))
             {
-                defValue = (short)PelriRio.Utils.BRAVATIXInteger.ToInteger((int)this.mData[offset.value]);
+                defValue = (short)PelriRio.Utils.BRAVATIXInteger.ToInteger(this.mData[offset.value]);
                 if (((defValue & 0xc0) != 0) && ((offset.value + 1) < this.Length()))
                 {
-                    defValue = (short)((((byte)(defValue & 0x3f)) << 8) | PelriRio.Utils.BRAVATIXInteger.ToInteger((int)this.mData[offset.value + 1]));
+                    defValue = (short)((((byte)(defValue & 0x3f)) << 8) | PelriRio.Utils.BRAVATIXInteger.ToInteger(this.mData[offset.value + 1]));
                     offset.value += 2;
                     return defValue;
                 }
