@@ -259,7 +259,7 @@ namespace PelriRio.Primitive
 			lm.printerInfo.LeftMargin = xoff;
 			lm.printerInfo.TopMargin = yoff;
 			lm.RoundRadius = 1.0f;                                              //圆角半径设为1mm
-			lm.scale = ((float)dpi) / UnitConvert.m_dpi;
+			lm.scale = (float)(((float)dpi) / UnitConvert.m_dpi);
 			lm.BuildPage(BuildMode.PRINT);
 			return lm;
 		}
