@@ -18,6 +18,8 @@ namespace PelriRio.Utils
 
 		//界面上的日志显示窗口(CListBox 接口)
 		static ListBox mlogBox = null;
+		//WPF 日志窗口：Refresh 时逐条交给它
+		public static Action<string> gShowMsg = null;
 		//日志写在的根目录.
 		static string mlogDir = null;
 
@@ -228,6 +230,14 @@ namespace PelriRio.Utils
 						mlogBox.TopIndex = mlogBox.Items.Count - maxRow;
 					}
 
+					mlist.Clear();
+				}
+				else if (gShowMsg != null)
+				{
+					foreach (string m in mlist)
+					{
+						gShowMsg(m);
+					}
 					mlist.Clear();
 				}
 				else

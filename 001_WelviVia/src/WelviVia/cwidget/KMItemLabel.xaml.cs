@@ -464,9 +464,9 @@ namespace WelviVia.cwidget {
                     // nothing retries until ImagePath changes again.
                     new Thread(() => {
                         Clog.V("缓存图标=" + url);
-                        // This folder is named relative to the current working directory.
-                        if (!System.IO.Directory.Exists("cache")) {
-                            System.IO.Directory.CreateDirectory("cache");
+                        string cacheDir = BRAVATIXConfig.GetCachePath();
+                        if (!System.IO.Directory.Exists(cacheDir)) {
+                            System.IO.Directory.CreateDirectory(cacheDir);
                         }
                         bool b = HttpSyncUtils.DnldFileFromUrl(IsSvg ? cachesvg : cachebmp,
                             url);

@@ -8,7 +8,7 @@ using PelriRio.Utils;
 
 namespace WelviVia.db {
 	public class YinIDDBBase {
-		private static readonly string defaultDBpath = BRAVATIXApplication.GetInstance().GetHome() + "\\\\Data\\\\";
+		private static readonly string defaultDBpath = Path.Combine(BRAVATIXApplication.GetInstance().GetHome(), "Data") + Path.DirectorySeparatorChar;
 		private static readonly string defaultDB = "BRAVATIXEditor.db";
 
 		private readonly string ConnetionString;

@@ -190,6 +190,11 @@ namespace WelviVia.db
 			{
 				ExecSQL(sqltblJobs);
 			}
+			// The crash-recovery table came with CreateDatabase only.
+			if (!CheckExist("tblRecover"))
+			{
+				ExecSQL(sqltblRecover);
+			}
 		}
 		public string GetLabelModelName(string modelName)
 		{

@@ -28,6 +28,7 @@ namespace WelviVia.dialog
         public static void Init()
         {
             g_log = new WpfLogShow();
+            Clog.gShowMsg = g_log.AddMsg;
             Clog.V("主界面开始");
         }
         public static void Reset()

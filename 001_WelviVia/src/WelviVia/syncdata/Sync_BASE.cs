@@ -360,7 +360,7 @@ namespace WelviVia.syncdata
                                         string ss = suuid;
                                         if (!BRAVATIXString.IsNullOrEmpty(msyncfile))
                                         {
-                                            DataRowCollection rs = db.GetRowsByKey(mtblname, "uuid", suuid);
+                                            DataRowCollection rs = db.GetRowsByKey(mtblname, "uuid", suuid, "");
                                             if (rs != null && rs.Count > 0)
                                             {
                                                 ss = Cdb.getString(rs[0], msyncfile);

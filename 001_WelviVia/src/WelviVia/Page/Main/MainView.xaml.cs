@@ -10,7 +10,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using WelviVia.form;
 using WelviVia.gl;
 using PelriRio.Utils;
 
@@ -95,6 +94,7 @@ namespace WelviVia.Page.Main
         {
 
             MHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;   //获取当前窗口句柄
+            WinUtils.SetMainHandle(MHandle);
             // The hook sees each message before WPF handles it.
             System.Windows.Interop.HwndSource.FromHwnd(MHandle).AddHook(new System.Windows.Interop.HwndSourceHook(WndProc));
         }
@@ -132,7 +132,7 @@ namespace WelviVia.Page.Main
         }
         private void OnLogClick(object sender, EventArgs e)
         {
-            FormLogShow.ShowOrHide();
+            WelviVia.dialog.WpfLogShow.ShowOrHide();
         }
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -259,7 +259,7 @@ namespace WelviVia.Page.P_HomeView
 
                 // Each source's tree is built only once; RefreshTree is the path that rebuilds it.
                 if (!m_curHome.m_Loaded) {
-                    m_curHome.LoadTree();
+                    m_curHome.LoadTree(false);
                 }
 
                 TreeCategory.ItemsSource = m_curHome.GetTree();

@@ -250,7 +250,7 @@ namespace WelviVia.Page.P_HomeView
 						LabelModel labelModel = LabelFile.LoadFromFile(bean.Path, false);
 						if (labelModel != null)
 						{
-							PrintViewModel frm = new PrintViewModel(null, labelModel, labelModel.dataSet);
+							PrintViewModel frm = new PrintViewModel(null, labelModel, labelModel.dataSet, null);
 							WelviVia.Config.Boot.Manager.ShowDialog(frm);
 							bool need = frm.NeedSaveLabel;
 						}
@@ -429,7 +429,7 @@ namespace WelviVia.Page.P_HomeView
 
 		public void MnuHelp_Log(object sender, RoutedEventArgs e)
 		{
-			FormLogShow.ShowOrHide();
+			WelviVia.dialog.WpfLogShow.ShowOrHide();
 		}
 
 		public void MnuHelp_LogMng(object sender, RoutedEventArgs e)

@@ -99,7 +99,7 @@ namespace WelviVia.Page.P_HomeView
             string userId = BRAVATIXApplication.GetInstance().GetUserID();
             string token = BRAVATIXApplication.GetInstance().GetToken();
             NetEffect ne;
-            string jstr = HttpSyncUtils.RequestByGet(urlCloudUserFile + "&date=2000-1-1 0:0:0", System.Text.Encoding.UTF8, out ne);
+            string jstr = HttpSyncUtils.RequestByGet(urlCloudUserFile + token + "&date=2000-1-1 0:0:0", System.Text.Encoding.UTF8, out ne);
             JSONObject jsonObject = null;
             try
             {

@@ -2672,7 +2672,7 @@ namespace WelviVia.Page.P_LabelEdit
         /// <param name="e"></param>
         public void MnuHelp_Log(object sender, RoutedEventArgs e)
         {
-            FormLogShow.ShowOrHide();
+            WelviVia.dialog.WpfLogShow.ShowOrHide();
         }
 
         /// <summary>
