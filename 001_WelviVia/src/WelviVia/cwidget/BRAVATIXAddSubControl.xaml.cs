@@ -10,7 +10,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using WelviVia.cview;
 
 namespace WelviVia.cwidget {
 	/// <summary>

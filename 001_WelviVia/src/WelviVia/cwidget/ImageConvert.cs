@@ -5,7 +5,6 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using WelviVia.cview;
 
 namespace WelviVia.cwidget {
 	[ValueConversion (typeof (DateTime), typeof (String))]

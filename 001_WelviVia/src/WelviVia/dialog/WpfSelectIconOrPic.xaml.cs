@@ -4,23 +4,19 @@ using System;
 using System.Windows;
 using System.ComponentModel;
 using WelviVia.Page;
-using static WelviVia.Page.P_HomeView;
+using WelviVia.Page.P_HomeView;
 using System.Windows.Controls;
-using WPFwindow.YinTool;
 using PelriRio.Utils;
 using PelriRio.net;
 using WelviVia.gl;
 using WelviVia.cloud;
 using PelriRio.json;
 using WelviVia.cwidget;
-using WelviVia.Page.Sound;
-using static WelviVia.StaticMethodFirstSC;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using PelriRio.error.requestpermission;
 
 namespace WelviVia.dialog
 {

@@ -7,7 +7,6 @@
  * directly and keep the BkgBmp preview in step.
  */
 using System.Windows;
-using PelriRio.glob;
 
 namespace WelviVia.Model.Attr
 {

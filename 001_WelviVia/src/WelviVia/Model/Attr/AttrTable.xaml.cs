@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using WelviVia.dialog;
 using PelriRio.Utils;
 using PelriRio.core;
-using PelriRio.glob;
 using WelviVia.gl;
 namespace WelviVia.Model.Attr
 {

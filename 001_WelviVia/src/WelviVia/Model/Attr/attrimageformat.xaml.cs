@@ -13,13 +13,12 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using HandyControl.Tools.Interop;
 using Stylet;
 using WelviVia.dialog;
 using WelviVia.gl;
 using PelriRio.core;
 using PelriRio.Utils;
-using WelviVia.Config.Boot;
+using static WelviVia.Config.Boot;
 
 namespace WelviVia.Model.Attr
 {

@@ -12,7 +12,6 @@ using WelviVia.Page.P_LabelEdit;
 using PelriRio;
 using PelriRio.core;
 using WelviVia.gl;
-using PelriRio.Util;
 using Point = System.Windows.Point;
 
 namespace WelviVia.Model.Ctrl

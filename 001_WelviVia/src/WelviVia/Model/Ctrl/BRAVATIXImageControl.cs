@@ -5,7 +5,6 @@ using WelviVia.Model.Attr;
 using PelriRio;
 using PelriRio.core;
 using PelriRio.Utils;
-using Point = PelriRio.core.Point;
 
 namespace WelviVia.Model.Ctrl
 {

@@ -16,7 +16,6 @@ using WelviVia.db;
 using WelviVia.gl;
 using WelviVia.Page.P_HomeView;
 using PelriRio.core;
-using PelriRio.doc;
 using PelriRio.net;
 using PelriRio.Utils;
 

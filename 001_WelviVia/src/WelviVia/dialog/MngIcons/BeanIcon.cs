@@ -11,6 +11,8 @@ namespace WelviVia.dialog.MngIcons
 {
     public class BeanIcon : BeanBase
     {
+        void np(string propertyName) => OnPropertyChanged(propertyName);
+
         string categoryId;
 
         [BRAVATIXNetField(Name = "categoryId")]
