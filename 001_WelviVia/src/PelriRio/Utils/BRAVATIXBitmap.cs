@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
+using System.Windows.Forms;
 
 namespace PelriRio.Utils
 {
@@ -95,6 +97,96 @@ namespace PelriRio.Utils
 		public static string LoadBmpContentFromFile(string path)
 		{
 			return BitmapToBase64String(LoadBmpFromFile(path));
+		}
+
+		public static Bitmap LoadSvgFile(string path, float w, float h, bool bScale)
+		{
+			return File.Exists(path) ? GetImageFromContent(File.ReadAllText(path), w, h, bScale) : null;
+		}
+
+		/// <summary>
+		/// 读图片文件, 返回其内容(base64 PNG)
+		/// </summary>
+		public static string LoadBitmapContentFromFile(string path, out Bitmap bmp)
+		{
+			bmp = LoadBmpFromFile(path);
+			return bmp == null ? null : BitmapToBase64String(bmp);
+		}
+
+		public static Bitmap LoadBmpFromUrl(string url)
+		{
+			try
+			{
+				using (WebClient wc = new WebClient())
+				using (MemoryStream ms = new MemoryStream(wc.DownloadData(url)))
+				{
+					return new Bitmap(Image.FromStream(ms));
+				}
+			}
+			catch (Exception ex)
+			{
+				Clog.W("下载图片失败:{0}:{1}", url, ex.Message);
+				return null;
+			}
+		}
+
+		public static string LoadBitmapContentFromUrl(string url, out Bitmap bmp)
+		{
+			bmp = LoadBmpFromUrl(url);
+			return bmp == null ? null : BitmapToBase64String(bmp);
+		}
+
+		/// <summary>
+		/// 选择图片文件, 返回路径; 取消时为 null
+		/// </summary>
+		public static string SelectBitmapFile()
+		{
+			using (OpenFileDialog dlg = new OpenFileDialog { Filter = "Image|*.png;*.jpg;*.jpeg;*.bmp;*.gif;*.svg|*.*|*.*" })
+			{
+				return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : null;
+			}
+		}
+
+		/// <summary>
+		/// 选择图片文件, 返回其内容; 取消时为 null
+		/// </summary>
+		public static string SelectBitmapFile(out Bitmap bmp)
+		{
+			bmp = null;
+			string path = SelectBitmapFile();
+			return path == null ? null : LoadBitmapContentFromFile(path, out bmp);
+		}
+
+		/// <summary>
+		/// 验证码图片
+		/// </summary>
+		public static Bitmap BuildRandomPic(string code)
+		{
+			Random rnd = new Random();
+			Bitmap bmp = new Bitmap(code.Length * 20 + 10, 32);
+			using (Graphics g = Graphics.FromImage(bmp))
+			using (Font font = new Font(FontFamily.GenericSansSerif, 16, FontStyle.Bold))
+			{
+				g.Clear(Color.White);
+				for (int i = 0; i < 6; i++)
+				{
+					g.DrawLine(Pens.Silver, rnd.Next(bmp.Width), rnd.Next(bmp.Height), rnd.Next(bmp.Width), rnd.Next(bmp.Height));
+				}
+				for (int i = 0; i < code.Length; i++)
+				{
+					g.DrawString(code[i].ToString(), font, Brushes.DarkBlue, 5 + i * 20, rnd.Next(0, 6));
+				}
+			}
+			return bmp;
+		}
+
+		/// <summary>
+		/// 灰度不低于阈值的点变为透明
+		/// </summary>
+		public static Bitmap ToTransparent(Bitmap bmp, int threshold)
+		{
+			if (bmp == null) return null;
+			return MapPixels(bmp, c => ToGrayColor(c.R, c.G, c.B) >= threshold ? Color.Transparent : c);
 		}
 
 		public static Bitmap CreateBitmap(int w, int h, PixelFormat format)
