@@ -34,7 +34,8 @@ namespace Tests
         {
             string xml = Label(Element(6, "e1", 2, 2, 30, 6, "<Name>T1</Name><content>line 1\nline 2</content>")
                 + Element(1, "e2", 2, 10, 40, 12, "<content>123456789012</content><barcodeType>4</barcodeType>")
-                + Element(9, "e3", 5, 5, 20, 10, "<members>c1</members>"),
+                + Element(9, "e3", 5, 5, 20, 10, "<members>c1</members>")
+                + Element(2, "e4", 30, 2, 15, 15, "<content>QR</content><errorCorrectionLevel>0</errorCorrectionLevel>"),
                 "<SerialInfo><Name>S1</Name><Format>####</Format><Step>1</Step><Pos>7</Pos></SerialInfo>",
                 Element(6, "c1", 1, 1, 10, 5, "<content>inner</content>"));
 
@@ -44,7 +45,8 @@ namespace Tests
 
             Assert.DoesNotContain("\n", once);
             Assert.Equal(once, again.ToXml());
-            Assert.Equal(3, again.Elements.Count);
+            Assert.Equal(4, again.Elements.Count);
+            Assert.Equal(0, ((ElementBarcode2d)again.Elements[3]).ErrorCorrectionLevel);
             Assert.Equal("line 1\nline 2", again.Elements[0].Content);
             Assert.IsType<ElementBarcode1d>(again.Elements[1]);
             Assert.Equal("inner", again.InnerElementFindById("c1").Content);
@@ -106,7 +108,7 @@ namespace Tests
         [Fact]
         public void RfidElementGivesPackedDigitCommand()
         {
-            LabelModel lb = LabelModel.LoadFromXml(Label(Element(13, "r", 0, 0, 1, 1, "<rfidtype>2</rfidtype><content>1234</content>")));
+            LabelModel lb = LabelModel.LoadFromXml(Label(Element(13, "r", 0, 0, 1, 1, "<rfidtype>2</rfidtype><rfidlen>12</rfidlen><content>1234</content>")));
             lb.Eval_preview();
             byte[] cmd = lb.BuildRFIDCmds()[0];
             Assert.Equal(new byte[] { 0x19, 0, 13, 2, 0x12, 0x34, 0xFF }, cmd.Take(7).ToArray());

@@ -31,7 +31,7 @@ namespace PelriRio.core
         /// <summary>
         /// 编码
         /// </summary>
-        [BRAVATIXField(Name = "encoding", Type = "Integer", Default = "0")]
+        [BRAVATIXField(Name = "encoding", Type = "Integer", Default = "1")]
         public int Encoding { get; set; } = 1;
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace PelriRio.core
         /// <summary>
         /// 容错级别
         /// </summary>
-        [BRAVATIXField(Name = "errorCorrectionLevel", Type = "Integer", Default = "0")]
+        [BRAVATIXField(Name = "errorCorrectionLevel", Type = "Integer", Default = "1")]
         public int ErrorCorrectionLevel { get; set; } = 1;
 
         /// <summary>

@@ -43,8 +43,9 @@ namespace PelriRio.core
             List<byte[]> list= new List<byte[]>();
 
             if (RfidLen < 12) RfidLen = 12;
-            int[] bits = new int[RfidLen];
-            for (int i = 0; i < RfidLen; i++) bits[i] = 0xFF;
+            // 指令总是12字节(24位数字)，不足的位为0xFF
+            int[] bits = new int[Math.Max(RfidLen, 24)];
+            for (int i = 0; i < bits.Length; i++) bits[i] = 0xFF;
 
             int bitLen = 0;
             for (int i = 0; i < this.data.Length && bitLen < RfidLen; i++)
