@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using PropertyChanged;
-using WelviVia.Config.Boot;
+using static WelviVia.Config.Boot;
 
 namespace WelviVia.Model
 {

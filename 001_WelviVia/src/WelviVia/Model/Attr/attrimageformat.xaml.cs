@@ -19,7 +19,7 @@ using WelviVia.dialog;
 using WelviVia.gl;
 using PelriRio.core;
 using PelriRio.Utils;
-using WelviVia.Config.Boot;
+using static WelviVia.Config.Boot;
 
 namespace WelviVia.Model.Attr
 {

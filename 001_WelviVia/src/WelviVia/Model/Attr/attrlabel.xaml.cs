@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using WelviVia.gl;
 using PelriRio.core;
 using PelriRio.Utils;
-using WelviVia.Config.Boot;
+using static WelviVia.Config.Boot;
 
 namespace WelviVia.Model.Attr
 {

@@ -14,7 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WelviVia.cloud;
-using WelviVia.Config.Boot;
+using static WelviVia.Config.Boot;
 using WelviVia.data;
 using WelviVia.db;
 using WelviVia.Model;
