@@ -89,12 +89,12 @@ namespace WelviVia.Model.Attr
                 AttrToAttrEvent?.Invoke(attrName, attrValue);
             }
         }
-        public void ViewToAttr(string attrName, Object attrValue, bool isNotifyView = false)//视图到属性转换
+        public void ViewToAttr(string attrName, Object attrValue, bool Notified = false)//视图到属性转换
         {
-            // Raises ViewToAttrEvent with IsNotify set to isNotifyView, so by default the
+            // Raises ViewToAttrEvent with IsNotify set to Notified, so by default the
             // handlers' writes don't echo back through the notify-gated paths. Afterward IsNotify
             // is always true, even if it was false before the call.
-            this.IsNotify = isNotifyView;
+            this.IsNotify = Notified;
             ViewToAttrEvent?.Invoke(attrName, attrValue);
             this.IsNotify = true;
         }
@@ -123,7 +123,7 @@ namespace WelviVia.Model.Attr
 
         }
 
-        public virtual void SetAttrs(ElementBase e, bool Notify = false)
+        public virtual void SetAttrs(ElementBase e, bool Notified = false)
         {
 
         }
@@ -143,6 +143,10 @@ namespace WelviVia.Model.Attr
         protected void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
 
         protected void EnqueueNotification(string propertyName) => OnPropertyChanged(propertyName);
+
+        protected void AttrChanged(string propertyName) => OnPropertyChanged(propertyName);
+
+        protected void rn(string propertyName) => OnPropertyChanged(propertyName);
 
         protected void NotifyOfPropertyChange<T>(Expression<Func<T>> property)
         {

@@ -35,7 +35,7 @@ namespace WelviVia.Model.Ctrl
         {
             e.Handled = true;
             if (m_ele is ElementImage) { return; }
-            if (m_ele.NeedContent() && m_ele.DataType != DATATYPE.STATIC) { return; }
+            if (m_ele.NeedContent() && m_ele.DataType != DATATYPE.CONSTANT) { return; }
             m_editor.SView.VCanvasEdit.Visibility = Visibility.Visible;
             if (UInput == null)
             {

@@ -412,8 +412,8 @@ namespace WelviVia.Page.NewLabel
                 if (SView.CboxPaperName.SelectedIndex != -1)//如果选中了系统纸张
                 {//让它赋值给打印机相关系统变量
                     MPrintDocument.PrinterSettings.DefaultPageSettings.PaperSize = MPrintDocument.PrinterSettings.PaperSizes[SView.CboxPaperName.SelectedIndex];
-                    SView.PaperHeight.Value = PelriRio.Utils.UnitConvert.DrvUnit2CM(MPrintDocument.PrinterSettings.DefaultPageSettings.PaperSize.Height);
-                    SView.PaperWidth.Value = PelriRio.Utils.UnitConvert.DrvUnit2CM(MPrintDocument.PrinterSettings.DefaultPageSettings.PaperSize.Width);
+                    SView.PaperHeight.Value = (double)PelriRio.Utils.UnitConvert.DrvUnit2CM(MPrintDocument.PrinterSettings.DefaultPageSettings.PaperSize.Height);
+                    SView.PaperWidth.Value = (double)PelriRio.Utils.UnitConvert.DrvUnit2CM(MPrintDocument.PrinterSettings.DefaultPageSettings.PaperSize.Width);
                 }
                 //选中系统范围内还是自定义的，分配相应的处理
                 SView.PaperHeight.IsEnabled = false;//纸张大小不让修改

@@ -23,7 +23,7 @@ namespace WelviVia.Page.P_LabelEdit
 {
     class LabelSave
     {
-        internal bool SaveFile(LabelModel in_label, ref string in_path, ref LABELFROM labelfrom, string saveurl, bool bSaveAs)
+        internal bool SaveFile(LabelModel in_label, ref string in_path, ref LABELFROM labelfrom, string saveurl, bool bSaveAs = false)
         {
             // The clone is what gets written. Its dataSet is reassigned from the original so that
             // the saved copy refers to the same data set object.
@@ -84,7 +84,7 @@ namespace WelviVia.Page.P_LabelEdit
                     // The file is written locally first, and that same path is then uploaded to
                     // saveurl.
                     if(LabelFile.SaveLabelToFileAndDB(tLabel, ref tpath, false)){
-                        HttpSyncUtils.HttpUploadOneFile(saveurl, tpath);
+                        HttpSyncUtils.HttpUploadOneFile(saveurl, tpath, System.IO.Path.GetFileName(tpath), new BRAVATIXHttpArgs());
                         BRAVATIXToast.Show("云端模板保存成功！");
                     }
                     break;

@@ -1,0 +1,2 @@
+// The label editor (WelviVia) calls the label model's internal members.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("WelviVia")]
