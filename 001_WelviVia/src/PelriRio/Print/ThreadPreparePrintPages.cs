@@ -39,10 +39,13 @@ namespace PelriRio.Print
 
         public void StartPreparePage(BRAVATIXPrintWindow window, BRAVATIXPrintTask task)
         {
-            StartPreparePage(task, window == null ? null : (Action)window.IncBuildPageNo);
+            StartPrepare(task, window == null ? null : (Action)window.IncBuildPageNo);
         }
 
-        public void StartPreparePage(BRAVATIXPrintTask task, Action onPageBuilt)
+        /// <summary>
+        /// 开始生成页面，每生成一页调用一次onPageBuilt
+        /// </summary>
+        public void StartPrepare(BRAVATIXPrintTask task, Action onPageBuilt)
         {
             StopPreparePrint();
             Reset();

@@ -7,8 +7,10 @@ namespace PelriRio.Print.Flow
     /// </summary>
     public abstract class BRAVATIXPrintFlow
     {
-        // 打印进度界面
-        public BRAVATIXPrintWindow m_printWindow;
+        // 打印进度界面. Held as object: channels and devices refer to flows, and the flow's own
+        // layout then needs no WPF window type where WPF can't load (the device logic under Mono).
+        private object m_window;
+        public BRAVATIXPrintWindow m_printWindow { get => (BRAVATIXPrintWindow)m_window; set => m_window = value; }
         // 打印任务
         public BRAVATIXPrintTask m_bravatixTask;
         // 打印方向
