@@ -8,6 +8,11 @@ using System.Windows.Threading;
 
 namespace PelriRio.Utils
 {
+	public enum WindowToastEnum
+	{
+		info, success, warning, error
+	}
+
 	/// <summary>
 	/// 屏幕右下角的短暂提示，可在任何线程调用；没有 WPF 程序时只写日志
 	/// </summary>
@@ -17,6 +22,11 @@ namespace PelriRio.Utils
 		{
 			Clog.I("TOAST({0}):{1}", level, msg);
 			if (HasApplication()) ShowOnUi(msg, false);
+		}
+
+		public static void Show(string msg, WindowToastEnum level)
+		{
+			Show(msg, (int)level);
 		}
 
 		/// <summary>
