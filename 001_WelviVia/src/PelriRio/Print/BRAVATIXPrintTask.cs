@@ -389,6 +389,19 @@ namespace PelriRio.Print
             return m_label.GetDataRow((int)(nRecordIdx - 1));
         }
 
+        /// <summary>
+        /// 标签(按其方向)是否比纸张扣除页边距后的可用范围大，需要分多张纸打印
+        /// </summary>
+        public bool IsLargerLabel()
+        {
+            PaperInfo paper = m_label.paperInfo;
+            float w = m_label.Width, h = m_label.Height;
+            int dir = UnitConvert.NormalDirection(paper.LabelDirection);
+            if (dir == 1 || dir == 3) { (h, w) = (w, h); }
+            return w > paper.PaperWidth - (paper.MarginLeft + paper.MarginRight)
+                || h > paper.PaperHeight - (paper.MarginTop + paper.MarginBottom);
+        }
+
         internal bool IsWholeSingleInstance()
         {
             return RecordSelectNum <= 1;
