@@ -9,7 +9,7 @@ namespace PelriRio.Utils
 	/// <summary>
 	/// 位图工具。图片内容(content)是 base64 的 PNG("iV..."), 或 SVG 文本("&lt;svg...")
 	/// </summary>
-	public class BRAVATIXBitmap
+	public partial class BRAVATIXBitmap
 	{
 		public static bool IsSvgStr(string s)
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Net.Http;
+using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 
 namespace PelriRio.net
@@ -24,6 +25,13 @@ namespace PelriRio.net
         {
             int dwFlag = 0;
             netstatus = "";
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // winInet.dll 只在 Windows 上有: 其他系统看网卡状态
+                if (NetworkInterface.GetIsNetworkAvailable()) return true;
+                netstatus += "未联网！";
+                return false;
+            }
             if (!InternetGetConnectedState(ref dwFlag, 0))
             {
                 netstatus += "未联网！";
