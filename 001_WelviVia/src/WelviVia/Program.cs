@@ -154,7 +154,7 @@ public void WelviViaInstaller_BeforeInstall(object sender, InstallEventArgs e)
             if (getLang.ShowDialog() == true)
             {
                 // 用户确认选择，继续安装
-                string stLang = "CCC";
+                string stLang = getLang.CurLangName;
                 try
                 {
                     // CreateSubKey opens the key, or creates it if missing; a write failure is
@@ -212,6 +212,7 @@ public void WelviViaInstaller_BeforeInstall(object sender, InstallEventArgs e)
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
+            this.BeforeInstall += new InstallEventHandler(WelviViaInstaller_BeforeInstall);
         }
     }
     public static class AppMain

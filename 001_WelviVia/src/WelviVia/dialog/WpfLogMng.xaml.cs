@@ -70,6 +70,10 @@ namespace WelviVia.dialog
                 }
                 thisx++;
             }
+            if (MListLogs.Count == 0)
+            {
+                return;
+            }
             MLogPath = MLogDir+"\\"+MListLogs[0];
             VListLogFile.SelectedIndex = thisIdx;
         }

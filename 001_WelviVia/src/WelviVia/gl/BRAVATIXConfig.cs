@@ -241,7 +241,7 @@ namespace WelviVia.gl
         {
             return "";
         }
-        private static string MCurLangZone;
+        private static string MCurLangZone = COMMON;
         public static void SetLangZone(string culture)
         {
             string zone;

@@ -29,7 +29,7 @@ namespace WelviVia.gl
 
         public static string Get(string key)
         {
-             return Application.Current.TryFindResource(key) as string??key;
+             return Application.Current?.TryFindResource(key) as string??key;
         }
     }
 }

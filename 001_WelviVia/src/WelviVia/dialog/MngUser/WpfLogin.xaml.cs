@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using WelviVia.gl;
 using PelriRio.Bean;
+using PelriRio.dialog;
 using PelriRio.net;
 using PelriRio.Utils;
 using static WelviVia.gl.BRAVATIXConfig;

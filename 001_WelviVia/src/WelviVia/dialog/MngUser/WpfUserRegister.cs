@@ -2,6 +2,7 @@ using System.Windows;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using PelriRio.dialog;
 using PelriRio.net;
 using PelriRio.Utils;
 using WelviVia.gl;
