@@ -174,10 +174,10 @@ namespace WelviVia.net {
             }
             if (!Global.gl_needUpgrade || Global.gl_newversionDnld) {
                 if (!Global.gl_needUpgrade) {
-                    if (!DialogAsk.Yes(this, LangUse.Get("NoNeedUpgrade")))
+                    if (!Dispatcher.Invoke(() => DialogAsk.Yes(this, LangUse.Get("NoNeedUpgrade"))))
                         return;
                 }
-                else if (Global.gl_newversionDnld && !DialogAsk.Yes(this, LangUse.Get("AskStillDnld"))) {
+                else if (Global.gl_newversionDnld && !Dispatcher.Invoke(() => DialogAsk.Yes(this, LangUse.Get("AskStillDnld")))) {
                     return;
                 }
             }
@@ -243,7 +243,7 @@ namespace WelviVia.net {
                     return;
                 }
                 if (!Global.gl_needUpgrade) {
-                    if (!DialogAsk.Yes(this, LangUse.Get("NewVersionAlready")))
+                    if (!Dispatcher.Invoke(() => DialogAsk.Yes(this, LangUse.Get("NewVersionAlready"))))
                         return;
                 }
                 AddMsg(LangUse.Get("StartInstall"));

@@ -6,6 +6,7 @@ using WelviVia.gl;
 
 namespace WelviVia.dialog.MngUser
 {
+    [PropertyChanged.AddINotifyPropertyChangedInterface]
     public partial class WpfUserEdit
     {
         private string UID;
@@ -49,6 +50,8 @@ namespace WelviVia.dialog.MngUser
                 {
                     MAccount = strVal;
                     var smkApp = BRAVATIXApplication.GetInstance();
+                    smkApp.GetUserInfo().SetAccount(strVal);
+                    smkApp.GetUserInfo().SaveLocal();
                     smkApp.SetUserInfo(smkApp.GetUserInfo());
                 }
             }
