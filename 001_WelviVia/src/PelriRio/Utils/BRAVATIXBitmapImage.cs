@@ -1,31 +1,57 @@
-using System.Drawing;
+using System;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace PelriRio.Utils
 {
 	/// <summary>
-	/// GDI 位图转 WPF 图片
+	/// GDI 位图、图片内容、文件转为 WPF 图像；结果已冻结，可在其他线程使用
 	/// </summary>
-	public partial class BRAVATIXBitmapImage
+	public static class BRAVATIXBitmapImage
 	{
-		/// <summary>
-		/// 结果已冻结, 可在其他线程使用
-		/// </summary>
-		public static BitmapImage BitmapToBitmapImage(Bitmap bitmap)
+		public static BitmapImage BitmapToBitmapImage(this System.Drawing.Bitmap bmp)
 		{
-			if (bitmap == null) return null;
-			var ms = new MemoryStream();
-			bitmap.Save(ms, ImageFormat.Png);
+			if (bmp == null) return null;
+			MemoryStream ms = new MemoryStream();
+			bmp.Save(ms, ImageFormat.Png);
 			ms.Position = 0;
-			var image = new BitmapImage();
-			image.BeginInit();
-			image.CacheOption = BitmapCacheOption.OnLoad;
-			image.StreamSource = ms;
-			image.EndInit();
-			image.Freeze();
-			return image;
+			return FromStream(ms);
+		}
+
+		public static BitmapImage Base64StringToBitmapImage(string base64)
+		{
+			try
+			{
+				return FromStream(new MemoryStream(Convert.FromBase64String(base64)));
+			}
+			catch (Exception ex)
+			{
+				Clog.W("图片数据错误:{0}", ex.Message);
+				return null;
+			}
+		}
+
+		public static ImageSource GetImageSouceFromContent(string content)
+		{
+			return BitmapToBitmapImage(BRAVATIXBitmap.GetImageFromContent(content));
+		}
+
+		public static BitmapImage LoadBitmapImageByPath(string path)
+		{
+			return BitmapToBitmapImage(BRAVATIXBitmap.LoadBmpFromFile(path));
+		}
+
+		private static BitmapImage FromStream(Stream stream)
+		{
+			BitmapImage img = new BitmapImage();
+			img.BeginInit();
+			img.CacheOption = BitmapCacheOption.OnLoad;
+			img.StreamSource = stream;
+			img.EndInit();
+			img.Freeze();
+			return img;
 		}
 	}
 }
