@@ -126,6 +126,10 @@ namespace WelviVia.dialog
 
         private void DoUploadLog()
         {
+            if (!File.Exists(MLogPath))
+            {
+                return;
+            }
             new Thread(()=> 
             {
                 string mac = MachineInfo.GetInstance().ToString();
