@@ -171,6 +171,10 @@ namespace WelviVia.db {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        protected void OnPropertyChanged(string propertyName) {
+            OnChangeProperty(propertyName);
+        }
+
     
         public object Clone() {
             return this.MemberwiseClone();

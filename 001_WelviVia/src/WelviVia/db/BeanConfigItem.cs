@@ -25,7 +25,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_configId, value, System.StringComparison.Ordinal)) return;
                 _configId = value;
-                OnPropertyChanged(fm.ConfigID);
+                OnPropertyChanged(nameof(ConfigID));
             }
         }
 
@@ -35,7 +35,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_parent, value, System.StringComparison.Ordinal)) return;
                 _parent = value;
-                OnPropertyChanged(fm.Parent);
+                OnPropertyChanged(nameof(Parent));
             }
         }
 
@@ -45,7 +45,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_name, value, System.StringComparison.Ordinal)) return;
                 _name = value;
-                OnPropertyChanged(fm.Name);
+                OnPropertyChanged(nameof(Name));
             }
         }
 
@@ -55,7 +55,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_title, value, System.StringComparison.Ordinal)) return;
                 _title = value;
-                OnPropertyChanged(fm.Title);
+                OnPropertyChanged(nameof(Title));
             }
         }
 
@@ -65,7 +65,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_value, value, System.StringComparison.Ordinal)) return;
                 _value = value;
-                OnPropertyChanged(fm.Value);
+                OnPropertyChanged(nameof(Value));
             }
         }
 
@@ -75,7 +75,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_description, value, System.StringComparison.Ordinal)) return;
                 _description = value;
-                OnPropertyChanged(fm.Description);
+                OnPropertyChanged(nameof(Description));
             }
         }
 
@@ -84,7 +84,7 @@ namespace WelviVia.db {
             set {
                 if (_isLoaded == value) return;
                 _isLoaded = value;
-                OnPropertyChanged(fm.IsLoaded);
+                OnPropertyChanged(nameof(IsLoaded));
             }
         }
 
@@ -93,7 +93,7 @@ namespace WelviVia.db {
             set {
                 if (_isSelected == value) return;
                 _isSelected = value;
-                OnPropertyChanged(fm.IsSelected);
+                OnPropertyChanged(nameof(IsSelected));
             }
         }
 
@@ -102,7 +102,7 @@ namespace WelviVia.db {
             set {
                 if (_isExpand == value) return;
                 _isExpand = value;
-                OnPropertyChanged(fm.IsExpand);
+                OnPropertyChanged(nameof(IsExpand));
             }
         }
 
@@ -111,7 +111,7 @@ namespace WelviVia.db {
             set {
                 if (Equals(_children, value)) return;
                 _children = value;
-                OnPropertyChanged(fm.Children);
+                OnPropertyChanged(nameof(Children));
             }
         }
 
@@ -120,7 +120,7 @@ namespace WelviVia.db {
             set {
                 if (Equals(_parentNode, value)) return;
                 _parentNode = value;
-                OnPropertyChanged(fm.ParentNode);
+                OnPropertyChanged(nameof(ParentNode));
             }
         }
 

@@ -37,7 +37,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_description, value, System.StringComparison.Ordinal)) return;
                 _description = value;
-                OnPropertyChanged(fm.Description);
+                OnPropertyChanged(nameof(Description));
             }
         }
         private string _printers;
@@ -46,7 +46,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_printers, value, System.StringComparison.Ordinal)) return;
                 _printers = value;
-                OnPropertyChanged(fm.Printers);
+                OnPropertyChanged(nameof(Printers));
             }
         }
         public int ipapertype;
@@ -114,7 +114,7 @@ namespace WelviVia.db {
                 if (string.Equals(_imgbkg, value, System.StringComparison.Ordinal))
                     return;
                 _imgbkg = value;
-                OnPropertyChanged(fm.LabelBkg);
+                OnPropertyChanged(nameof(LabelBkg));
             }
         }
 
@@ -129,7 +129,7 @@ namespace WelviVia.db {
                 if (string.Equals(_url, value, System.StringComparison.Ordinal))
                     return;
                 _url = value;
-                OnPropertyChanged(fm.LabelUrl);
+                OnPropertyChanged(nameof(LabelUrl));
             }
         }
 
@@ -142,7 +142,7 @@ namespace WelviVia.db {
                 if (string.Equals(_preview, value, System.StringComparison.Ordinal))
                     return;
                 _preview = value;
-                OnPropertyChanged(fm.LabelPreview);
+                OnPropertyChanged(nameof(LabelPreview));
             }
         }
 
@@ -352,7 +352,7 @@ namespace WelviVia.db {
             set {
                 if (string.Equals(_mark, value, System.StringComparison.Ordinal)) return;
                 _mark = value;
-                OnPropertyChanged(fm.Mark);
+                OnPropertyChanged(nameof(Mark));
             }
         }
 
@@ -361,7 +361,7 @@ namespace WelviVia.db {
             set {
                 if (_purchased == value) return;
                 _purchased = value;
-                OnPropertyChanged(fm.Purchased);
+                OnPropertyChanged(nameof(Purchased));
             }
         }
 
@@ -373,7 +373,7 @@ namespace WelviVia.db {
             set {
                 if (Equals(_bmpBkg, value)) return;
                 _bmpBkg = value;
-                OnPropertyChanged(fm.BmpBkg);
+                OnPropertyChanged(nameof(BmpBkg));
             }
         }
 
@@ -385,7 +385,7 @@ namespace WelviVia.db {
             set {
                 if (Equals(_bmpLabel, value)) return;
                 _bmpLabel = value;
-                OnPropertyChanged(fm.BmpLabel);
+                OnPropertyChanged(nameof(BmpLabel));
             }
         }
 

@@ -201,7 +201,7 @@ namespace WelviVia.db
             return true;
         }
 
-        public static void DBSaveModelInfo(string userid, string modelID, string category, string labelName, string labelspec, int labelrotation, string printParams, string path, String MD5, string description, int flag)
+        public static void DBSaveModelInfo(string userid, string modelID, string category, string labelName, string labelspec, int labelrotation, string printParams, string path, String MD5, string description = null, int flag = 0)
         {
             if (!CheckDB())
                 return;

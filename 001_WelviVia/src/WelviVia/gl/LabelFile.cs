@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Net;
 using PelriRio.Utils;
+using PelriRio.dialog;
 using PelriRio.core;
 using WelviVia.dialog;
 using System.Windows.Media;
