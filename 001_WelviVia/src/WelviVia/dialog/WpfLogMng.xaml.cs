@@ -70,6 +70,10 @@ namespace WelviVia.dialog
                 }
                 thisx++;
             }
+            if (MListLogs.Count == 0)
+            {
+                return;
+            }
             MLogPath = MLogDir+"\\"+MListLogs[0];
             VListLogFile.SelectedIndex = thisIdx;
         }
@@ -122,6 +126,10 @@ namespace WelviVia.dialog
 
         private void DoUploadLog()
         {
+            if (!File.Exists(MLogPath))
+            {
+                return;
+            }
             new Thread(()=> 
             {
                 string mac = MachineInfo.GetInstance().ToString();
