@@ -159,8 +159,8 @@ namespace WelviVia.db
             YinIDDBPkg objDB = MListPKGDB.Get(pkgpath);
             if (objDB == null)
             {
-                String dbpath = pkgpath + "\\pkgdb.db";
-                String pkgcfg = pkgpath + "\\pkgdb.sql";
+                String dbpath = System.IO.Path.Combine(pkgpath, "pkgdb.db");
+                String pkgcfg = System.IO.Path.Combine(pkgpath, "pkgdb.sql");
                 objDB = new YinIDDBPkg(dbpath, pkgcfg);
                 MListPKGDB.Put(pkgpath, objDB);
             }
@@ -171,6 +171,7 @@ namespace WelviVia.db
         {
             YinIDDBPkg objDB = MListPKGDB.Get(pkgpath);
             if (objDB != null) objDB.Close();
+            SQLiteConnection.ClearAllPools();
         }
 
         public static void RebuildDB(String pkgpath)
@@ -181,8 +182,9 @@ namespace WelviVia.db
                 objDB.Close();
                 MListPKGDB.Remove(pkgpath);
             }
-            String dbpath = pkgpath + "\\pkgdb.db";
-            String pkgcfg = pkgpath + "\\pkgdb.sql";
+            SQLiteConnection.ClearAllPools();
+            String dbpath = System.IO.Path.Combine(pkgpath, "pkgdb.db");
+            String pkgcfg = System.IO.Path.Combine(pkgpath, "pkgdb.sql");
             objDB = new YinIDDBPkg(dbpath, pkgcfg, true);
             MListPKGDB.Put(pkgpath, objDB);
         }
@@ -309,9 +311,17 @@ namespace WelviVia.db
                     nBean.Description = nRow[7].ToString();
                 }
                 catch { }
-                DataTable nTable = JsonConvert.DeserializeObject<DataTable>(nRow[3].ToString());
-                nBean.DataTable = DataTableTrans.TransData(this, nTable, nBean.TransId, nBean.TargetFlds);
-                nBean.RecordNum = nBean.DataTable.Rows.Count;
+                try
+                {
+                    DataTable nTable = JsonConvert.DeserializeObject<DataTable>(nRow[3].ToString());
+                    nBean.DataTable = DataTableTrans.TransData(this, nTable, nBean.TransId, nBean.TargetFlds);
+                    nBean.RecordNum = nBean.DataTable.Rows.Count;
+                }
+                catch (Exception e)
+                {
+                    Clog.V(e.Message);
+                    continue;
+                }
                 nBean.RecordPos = BRAVATIXString.Str2Int(nRow[6].ToString(), 0);
                 nFileLists.Add(nBean);
             }

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using WelviVia.dialog;
 using WelviVia.gl;
 using WelviVia.pkg;
-using WelviVia.pkguse;
 using PelriRio.core;
 using PelriRio.json;
 using PelriRio.net;
@@ -134,6 +133,15 @@ namespace WelviVia.form
         private void btnLoadList_Click(object sender, EventArgs e)
         {
             BeanPkgEntity pkgEntity = new BeanPkgEntity();
+            listPkgEntity.Clear();
+            DataRowCollection rows = pkgEntity.GetList(_curPKGID, _curPKGVersion);
+            if (rows != null)
+            {
+                foreach (DataRow row in rows)
+                {
+                    listPkgEntity.Add(new BeanPkgEntity { EntityId = row["EntityID"].ToString(), EntityName = row["EntityName"].ToString(), PkgID = _curPKGID, Version = _curPKGVersion });
+                }
+            }
             listBoxEntity.Items.Clear();
             for (int i = 0; i < listPkgEntity.Count; i++)
             {
@@ -146,6 +154,9 @@ namespace WelviVia.form
         {
             BeanPkgEntity pkgEntity = new BeanPkgEntity();
             pkgEntity.EntityId = BRAVATIXString.GenUID();
+            pkgEntity.PkgID = _curPKGID;
+            pkgEntity.Version = _curPKGVersion;
+            pkgEntity.LocalSave();
             listPkgEntity.Add(pkgEntity);
 
             String itemStr = pkgEntity.EntityName + "(" + pkgEntity.EntityId + ")";
@@ -167,6 +178,7 @@ namespace WelviVia.form
             {
                 this.listBoxEntity.Items.RemoveAt(index);
                 listPkgEntity.RemoveAt(index);
+                pkgEntity.LocalDelete();
                 if (index < this.listBoxEntity.Items.Count)
                 {
                     this.listBoxEntity.SelectedIndex = index;
@@ -188,6 +200,7 @@ namespace WelviVia.form
             BeanPkgEntity pkgEntity = listPkgEntity[listBoxEntity.SelectedIndex];
             pkgEntity.EntityId = textEntityID.Text;
             pkgEntity.EntityName = textEntityName.Text;
+            pkgEntity.LocalSave();
             BRAVATIXToast.Show("实体已经保存", 2);
         }
 
@@ -354,7 +367,7 @@ namespace WelviVia.form
                 String desPath = this.m_localPkgPath;
                 String jsonfile = desPath + "\\kmlabeltype.json";
                 String jsonArray = json.GetStr("data");
-                BRAVATIXFile.SaveStringToFile(jsonArray, jsonfile);
+                BRAVATIXFile.SaveStringToFile(jsonfile, jsonArray);
                 dnldAllXmls();
             }
             catch (Exception)

@@ -285,10 +285,10 @@ namespace WelviVia.pkg
 
                     sb.Append("{");
 
-                    sb.Append("\"ModelName\":");
+                    sb.Append("\"LabelName\":");
                     sb.Append("\""+ dic.Value + "\",");
 
-                    sb.Append("\"ModelID\":");
+                    sb.Append("\"LabelID\":");
                     sb.Append("\"" + dic.Key + "\",");
 
                     sb.Append("\"LabelContent\":");

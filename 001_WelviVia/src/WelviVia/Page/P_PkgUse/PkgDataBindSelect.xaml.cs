@@ -6,11 +6,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using WelviVia.dialog.PkgMng;
-using WelviVia.dialog.PrintTPl;
-using WelviVia.dialog.PrintTPl.Shape;
-using WelviVia.dialog.Shape;
-using WelviVia.SimpleSvg;
-using WelviVia.utils;
 using PelriRio.core;
 using static WelviVia.dialog.PkgMng.BeanPkgDataTran;
 using static PelriRio.core.LabelModel;
@@ -26,50 +21,50 @@ namespace WelviVia.Page.P_PkgUse
 
         //可用转换器
         private BindableCollection<BeanPkgDataTran> m_Prop_ListTrans;
-        public BindableCollection<BeanPkgDataTran> MListTran { get => m_Prop_ListTrans; set { if (Object.Equals(m_Prop_ListTrans, value)) return; m_Prop_ListTrans = value; this.OnPropertyChanged(Cons.MListTran); } }
+        public BindableCollection<BeanPkgDataTran> MListTran { get => m_Prop_ListTrans; set { if (Object.Equals(m_Prop_ListTrans, value)) return; m_Prop_ListTrans = value; this.OnPropertyChanged(nameof(MListTran)); } }
 
         //备选数据源
         private BindableCollection<BeanPkgBindBase> m_Prop_ListBindSrc;
-        public BindableCollection<BeanPkgBindBase> MListBindSrc { get => m_Prop_ListBindSrc; set { if (Object.Equals(m_Prop_ListBindSrc, value)) return; m_Prop_ListBindSrc = value; this.OnPropertyChanged(Cons.MListBindSrc); } }
+        public BindableCollection<BeanPkgBindBase> MListBindSrc { get => m_Prop_ListBindSrc; set { if (Object.Equals(m_Prop_ListBindSrc, value)) return; m_Prop_ListBindSrc = value; this.OnPropertyChanged(nameof(MListBindSrc)); } }
 
         //当前转换器
         private BeanPkgDataTran m_Prop_CurDataTran;
-        public BeanPkgDataTran MCurDataTran { get => m_Prop_CurDataTran; set { if (Object.Equals(m_Prop_CurDataTran, value)) return; m_Prop_CurDataTran = value; this.OnPropertyChanged(Cons.MCurDataTran); } }
+        public BeanPkgDataTran MCurDataTran { get => m_Prop_CurDataTran; set { if (Object.Equals(m_Prop_CurDataTran, value)) return; m_Prop_CurDataTran = value; this.OnPropertyChanged(nameof(MCurDataTran)); } }
 
         //当前数据源
         private BeanPkgBindBase m_Prop_CurBindSrc;
-        public BeanPkgBindBase MCurBindSrc { get => m_Prop_CurBindSrc; set { if (Object.Equals(m_Prop_CurBindSrc, value)) return; m_Prop_CurBindSrc = value; this.OnPropertyChanged(Cons.MCurBindSrc); } }
+        public BeanPkgBindBase MCurBindSrc { get => m_Prop_CurBindSrc; set { if (Object.Equals(m_Prop_CurBindSrc, value)) return; m_Prop_CurBindSrc = value; this.OnPropertyChanged(nameof(MCurBindSrc)); } }
 
 
         private int m_Prop_SrcNum;
-        public int MSrcNum { get => m_Prop_SrcNum; set { if (m_Prop_SrcNum == value) return; m_Prop_SrcNum = value; this.OnPropertyChanged(Cons.MSrcNum); } }
+        public int MSrcNum { get => m_Prop_SrcNum; set { if (m_Prop_SrcNum == value) return; m_Prop_SrcNum = value; this.OnPropertyChanged(nameof(MSrcNum)); } }
 
         private int m_Prop_TranNum;
-        public int MTranNum { get => m_Prop_TranNum; set { if (m_Prop_TranNum == value) return; m_Prop_TranNum = value; this.OnPropertyChanged(Cons.MTranNum); } }
+        public int MTranNum { get => m_Prop_TranNum; set { if (m_Prop_TranNum == value) return; m_Prop_TranNum = value; this.OnPropertyChanged(nameof(MTranNum)); } }
         //所有匹配的转换器
-        private BindableCollection<BeanPkgDataTran> m_Prop_ListMatchedTran;
-        public BindableCollection<BeanPkgDataTran> MListMatchedTran { get => m_Prop_ListMatchedTran; set { if (Object.Equals(m_Prop_ListMatchedTran, value)) return; m_Prop_ListMatchedTran = value; this.OnPropertyChanged(Cons.MListMatchedTran); } }
+        private BindableCollection<BeanPkgDataTran> m_Prop_ListMatchedTran = new BindableCollection<BeanPkgDataTran>();
+        public BindableCollection<BeanPkgDataTran> MListMatchedTran { get => m_Prop_ListMatchedTran; set { if (Object.Equals(m_Prop_ListMatchedTran, value)) return; m_Prop_ListMatchedTran = value; this.OnPropertyChanged(nameof(MListMatchedTran)); } }
 
 
         private string m_Prop_CurDataSrcName;
-        public string MCurDataSrcName { get => m_Prop_CurDataSrcName; set { if (string.Equals(m_Prop_CurDataSrcName, value, StringComparison.Ordinal)) return; m_Prop_CurDataSrcName = value; this.OnPropertyChanged(Cons.MCurDataSrcName); } }
+        public string MCurDataSrcName { get => m_Prop_CurDataSrcName; set { if (string.Equals(m_Prop_CurDataSrcName, value, StringComparison.Ordinal)) return; m_Prop_CurDataSrcName = value; this.OnPropertyChanged(nameof(MCurDataSrcName)); } }
 
         private string m_Prop_CurDataTranName;
-        public string MCurDataTranName { get => m_Prop_CurDataTranName; set { if (string.Equals(m_Prop_CurDataTranName, value, StringComparison.Ordinal)) return; m_Prop_CurDataTranName = value; this.OnPropertyChanged(Cons.MCurDataTranName); } }
+        public string MCurDataTranName { get => m_Prop_CurDataTranName; set { if (string.Equals(m_Prop_CurDataTranName, value, StringComparison.Ordinal)) return; m_Prop_CurDataTranName = value; this.OnPropertyChanged(nameof(MCurDataTranName)); } }
 
         //之前的数据源和转换器
         private BeanPkgBindBase m_Prop_OldBindSrc;
-        public BeanPkgBindBase OldBindSrc { get => m_Prop_OldBindSrc; set { if (Object.Equals(m_Prop_OldBindSrc, value)) return; m_Prop_OldBindSrc = value; this.OnPropertyChanged(Cons.OldBindSrc); } }
+        public BeanPkgBindBase OldBindSrc { get => m_Prop_OldBindSrc; set { if (Object.Equals(m_Prop_OldBindSrc, value)) return; m_Prop_OldBindSrc = value; this.OnPropertyChanged(nameof(OldBindSrc)); } }
 
         private BeanPkgDataTran m_Prop_OldDataTran;
-        public BeanPkgDataTran OldDataTran { get => m_Prop_OldDataTran; set { if (Object.Equals(m_Prop_OldDataTran, value)) return; m_Prop_OldDataTran = value; this.OnPropertyChanged(Cons.OldDataTran); } }
+        public BeanPkgDataTran OldDataTran { get => m_Prop_OldDataTran; set { if (Object.Equals(m_Prop_OldDataTran, value)) return; m_Prop_OldDataTran = value; this.OnPropertyChanged(nameof(OldDataTran)); } }
 
         private string m_Prop_CurBindStatus;
-        public string MBindStatus { get => m_Prop_CurBindStatus; set { if (string.Equals(m_Prop_CurBindStatus, value, StringComparison.Ordinal)) return; m_Prop_CurBindStatus = value; this.OnPropertyChanged(Cons.MBindStatus); } }
+        public string MBindStatus { get => m_Prop_CurBindStatus; set { if (string.Equals(m_Prop_CurBindStatus, value, StringComparison.Ordinal)) return; m_Prop_CurBindStatus = value; this.OnPropertyChanged(nameof(MBindStatus)); } }
 
 
         private LabelModel m_Prop_label;
-        public LabelModel MCurLabel { get => m_Prop_label; set { if (Object.Equals(m_Prop_label, value)) return; m_Prop_label = value; this.OnPropertyChanged(Cons.MCurLabel); } }
+        public LabelModel MCurLabel { get => m_Prop_label; set { if (Object.Equals(m_Prop_label, value)) return; m_Prop_label = value; this.OnPropertyChanged(nameof(MCurLabel)); } }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -188,6 +183,8 @@ namespace WelviVia.Page.P_PkgUse
 
         public void OnTransCheckClick(object sender, RoutedEventArgs e)
         {
+            if (MCurBindSrc == null || MCurBindSrc.DataTable == null) return;
+            DoFindMatchTrans();
         }
 
 

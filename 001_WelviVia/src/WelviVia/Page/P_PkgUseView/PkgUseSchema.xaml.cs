@@ -1,4 +1,3 @@
-using WelviVia.Abc;
 using WelviVia.Page.P_PkgUse;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using WelviVia.db;
-using WelviVia.widget.M3;
 using PelriRio.net;
 using PelriRio.Utils;
 
@@ -79,6 +77,7 @@ namespace WelviVia.Page.P_PkgUseView
                 {
                     args = new BRAVATIXHttpArgs();
                     args.Put("op", 0);
+                    args.Put("schemaId", CurTableID);
                     args.Put("fieldId", BRAVATIXString.GenShortUuid());
                     args.Put("fldname", column.ColumnName);
                     args.Put("fldvalue", "");
@@ -100,7 +99,7 @@ namespace WelviVia.Page.P_PkgUseView
         // 加载Schema信息
         void LoadSchema()
         {
-            DataRowCollection rows = m_pkgdb.QueryDataRows("select * from tbltable where tablename=@tablename", "tablename", CurTableID);
+            DataRowCollection rows = m_pkgdb.QueryDataRows("select * from tbltable where tablename=@tablename", new System.Data.SQLite.SQLiteParameter("@tablename", CurTableID));
             if (rows.Count>0)
             {
                 DataRow row = rows[0];

@@ -150,6 +150,16 @@ namespace WelviVia.dialog.BaiduTrans
 
     
     /// <summary>
+    /// 翻译接口的返回
+    /// </summary>
+    public class PostResult
+    {
+        public string Error_code { get; set; }
+        public string Error_msg { get; set; }
+        public System.Collections.Generic.List<TranslateContent> Trans_result { get; set; }
+    }
+
+    /// <summary>
     /// 翻译后的结果
     /// </summary>
     public class TranslateContent
