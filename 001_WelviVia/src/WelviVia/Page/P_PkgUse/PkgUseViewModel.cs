@@ -1344,7 +1344,7 @@ namespace WelviVia.Page.P_PkgUse
             label.PrintSpeed = MPrintSpeed;
             label.ThreshHold = MThreshold;
 
-            float dpi = UnitConvert.FromIdxToDpi(MPrinterDpi);
+            float dpi = UnitConvert.FromIdxToDpi(MPrintDpi);
             if (dpi != label.PageDpi)
             {
                 label.PageDpi = dpi;
