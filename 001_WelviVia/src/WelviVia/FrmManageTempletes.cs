@@ -4,7 +4,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using WelviVia.cloud;
-using WelviVia.core;
 using WelviVia.db;
 using WelviVia.gl;
 using WelviVia.view;
@@ -13,7 +12,6 @@ using System.IO;
 using System.Windows.Forms;
 using PelriRio.core;
 using PelriRio.json;
-using PelriRio.log;
 using PelriRio.net;
 
 namespace WelviVia

@@ -11,7 +11,6 @@ using WelviVia.pkg;
 using Microsoft.Win32;
 using System.IO;
 using System.Runtime.CompilerServices;
-using PelriRio.type;
 using Stylet;
 
 namespace WelviVia.Page.P_PkgMngView

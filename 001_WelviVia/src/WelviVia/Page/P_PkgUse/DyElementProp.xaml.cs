@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
 using PelriRio.core;
-using Dratarex.Datasource;
 using WelviVia.dialog.InputValue;
 using Image = System.Windows.Controls.Image;
 
