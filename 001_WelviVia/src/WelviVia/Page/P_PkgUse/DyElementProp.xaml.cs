@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
 using PelriRio.core;
-using WelviVia.dialog.InputValue;
 using Image = System.Windows.Controls.Image;
 
 namespace WelviVia.Page.P_PkgUse
