@@ -57,7 +57,7 @@ namespace WelviVia.Page.P_PkgMngView
         #endregion
 
         #region App Functions
-        internal void SetPkg(BeanPkgProject pp, bool bNew)
+        internal void SetPkg(BeanPkgProject pp, bool bNew = false)
         {
             CurPkgProject = pp;
             CurPkgID = pp.PkgID;

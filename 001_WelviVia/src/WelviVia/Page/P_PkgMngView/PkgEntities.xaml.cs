@@ -60,7 +60,7 @@ namespace WelviVia.Page.P_PkgMngView
             ListBoxModels.ItemsSource = ListModels;
         }
 
-        internal void SetPkg(BeanPkgProject pp, bool bNew)
+        internal void SetPkg(BeanPkgProject pp, bool bNew = false)
         {
             CurPkgProject = pp;
             PkgID = pp.PkgID;

@@ -50,7 +50,7 @@ namespace WelviVia.Page.P_PkgMngView
             VGridVersion.DataContext = MPkgCurVersion;
         }
         //设置包的ID，
-        public void SetPkg(BeanPkgProject pkg, bool bNew)
+        public void SetPkg(BeanPkgProject pkg, bool bNew = false)
         {
             m_bNew = bNew;
             if (pkg != null && pkg.PkgID != null)
@@ -210,7 +210,7 @@ namespace WelviVia.Page.P_PkgMngView
                     args.Put("filename", filepath);
                     String filedir = fileName;
                     String resstr = HttpSyncUtils.HttpUploadOneFile(BRAVATIXConfig.HttpServerUrl + "/pkgproject/upldimg", filepath, filedir, args);
-                    JsonNodeContent node = Cjson.ChkNetRespond(resstr, true);
+                    Cjson node = Cjson.ChkNetRespond(resstr, true);
                     if (node != null)
                     {
                         BRAVATIXToast.Show("题图上传成功", 2);

@@ -169,7 +169,7 @@ namespace WelviVia.Page.P_PkgMngView
             this.DataContext = this;
         }
 
-        public void SetPkg(BeanPkgProject pkg, bool bNew)
+        public void SetPkg(BeanPkgProject pkg, bool bNew = false)
         {
             m_bNew = bNew;
             m_CurPkg = pkg;

@@ -170,7 +170,7 @@ namespace WelviVia.Page.P_PkgMngView
 
         private int MCurFieldIdx = -1;
 
-        internal void SetPkg(BeanPkgProject pkg, bool bNew)
+        internal void SetPkg(BeanPkgProject pkg, bool bNew = false)
         {
             CurPkgID = pkg.PkgID;
             CurVersion = pkg.CurVersion;

@@ -55,7 +55,7 @@ namespace WelviVia.Page.P_PkgMngView {
             this.DoLoadTransList();
         }
 
-        public void SetPkg(BeanPkgProject pkg, bool v) {
+        public void SetPkg(BeanPkgProject pkg, bool v = false) {
             this.m_pkgdb = null;
             this.CurPkgID = pkg.PkgID;
             this.CurVersion = pkg.CurVersion;

@@ -162,7 +162,7 @@ namespace WelviVia.Page.P_PkgUse
                 MCurTransId = MCurTrans.TransID;
                 if (m_pkgdb != null)
                 {
-                    BeanPkgDataTran.LoadDataTran(m_pkgdb, MCurTrans.TransID);
+                    MCurTrans = BeanPkgDataTran.LoadDataTran(m_pkgdb, MCurTrans.TransID) ?? MCurTrans;
                     MListMethod.Clear();
                     MListMethod.AddRange(BeanPkgDataTran.LoadDataTranMethods(m_pkgdb, MCurTrans.TransID));
                 }

@@ -785,7 +785,7 @@ namespace WelviVia.Page.P_PkgUse
             if (idx < 0 || idx == m_curFileIdx)
                 return;
             var data = PkgDataFiles[idx];
-            WpfDataConvertDlg wpfdataset = new WpfDataConvertDlg(m_pkgdb, data);
+            WpfPkgDataTrans wpfdataset = new WpfPkgDataTrans(m_pkgdb, MPkgID, BRAVATIXString.Str2Int(MPkgVersion), data.TransId);
             wpfdataset.ShowDialog();
         }
 

@@ -307,6 +307,11 @@ namespace WelviVia.dialog.PkgMng
                     {
                         tp.ListTransMethod.AddRange(tmp);
                     }
+                    // A package installed from the cloud carries its rules in tblDataTransMethod.
+                    if (tp.ListTransMethod.Count == 0)
+                    {
+                        tp.ListTransMethod.AddRange(LoadDataTranMethods(m_pkgdb, tp.TransID));
+                    }
                 }
                 catch
                 {
@@ -382,6 +387,11 @@ namespace WelviVia.dialog.PkgMng
                     if (tmp != null)
                     {
                         tp.ListTransMethod.AddRange(tmp);
+                    }
+                    // A package installed from the cloud carries its rules in tblDataTransMethod.
+                    if (tp.ListTransMethod.Count == 0)
+                    {
+                        tp.ListTransMethod.AddRange(LoadDataTranMethods(m_pkgdb, tp.TransID));
                     }
                 }
                 catch
