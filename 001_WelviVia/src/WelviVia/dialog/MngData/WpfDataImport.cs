@@ -16,6 +16,13 @@ namespace WelviVia.dialog.MngData
 
 		public DataTable MResultDataTable;
 
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+		protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+		{
+			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+		}
+
 		private string _srcPath = "";
 		public string SrcPath
 		{
