@@ -285,10 +285,10 @@ namespace WelviVia.pkg
 
                     sb.Append("{");
 
-                    sb.Append("\"LabelName\":");
+                    sb.Append("\"ModelName\":");
                     sb.Append("\""+ dic.Value + "\",");
 
-                    sb.Append("\"LabelID\":");
+                    sb.Append("\"ModelID\":");
                     sb.Append("\"" + dic.Key + "\",");
 
                     sb.Append("\"LabelContent\":");
