@@ -456,15 +456,15 @@ namespace WelviVia
                     }).Start();
                 });
                 viewTempl.onItemClicked = new ViewItemTemplete.OnTemplateCallbackWithOneArg((string id)=> {
-                    new System.Threading.Thread(() => {
-                        form.FrmTemplateDetail frm = new form.FrmTemplateDetail(id);
-                        if (frm.ShowDialog() == DialogResult.OK)
+                    this.Invoke(new MethodInvoker(() => {
+                        dialog.ModelMng.WpfShowModelDetail frm = new dialog.ModelMng.WpfShowModelDetail(id);
+                        if (frm.ShowDialog() == true)
                         {
-                            this.beanModel = frm.getModel();
+                            this.beanModel = frm.GetModel();
                             this.typid = BeanFileType.CLOUD_MODEL_XLSD;
                             this.DialogResult = DialogResult.OK;
                         }
-                    }).Start();
+                    }));
                 });
                 this.panelCloud.Invoke(new MethodInvoker( ()=>{
                     this.panelCloud.Controls.Add(viewTempl);

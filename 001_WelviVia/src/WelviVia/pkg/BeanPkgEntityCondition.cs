@@ -21,6 +21,11 @@ namespace WelviVia.pkg
         public string Value2 { get; set; }
         public bool valid = true;   //用于合并前置条件的清理标志
 
+        public override string ToString()
+        {
+            return Key1 + "=" + Value1 + "," + Key2 + "=" + Value2;
+        }
+
         public DataRowCollection GetList(string entityid)
         {
             string sql = "select * from pkgentitycondition where entityid=@entityid";

@@ -1,6 +1,5 @@
 /*
- * Code-behind for the package management view, which sets its own DataContext to itself after
- * loading the XAML.
+ * Code-behind for the package management view; its DataContext is the view model Stylet sets.
  */
 using System.Windows.Controls;
 
@@ -14,7 +13,6 @@ namespace WelviVia.Page.P_PkgMng
         public PkgMngView()
         {
             InitializeComponent();
-            DataContext = this;
         }
     }
 }

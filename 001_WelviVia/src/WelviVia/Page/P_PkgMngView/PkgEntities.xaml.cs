@@ -170,7 +170,7 @@ namespace WelviVia.Page.P_PkgMngView
             httpArgs.Put("version", version);
             httpArgs.Put("entityName", entityname);
             httpArgs.Put("platform", platform);
-            httpArgs.Put("conditions", "||");
+            httpArgs.Put("conditions", conditions);
             HttpAsyncUtils.RequestByPostWithToken(gl.BRAVATIXConfig.HttpServerUrl + "/pkgentity/save", httpArgs, OnRespondReceiveEntityNew);
         }
 
@@ -346,6 +346,7 @@ namespace WelviVia.Page.P_PkgMngView
                     string value2 = jo.GetString("value2");
 
                     condition.ID = id;
+                    condition.EntityID = MCurPkgEntity.EntityId;
                     condition.Key1 = key1;
                     condition.Value1 = value1;
                     condition.Key2 = key2;
@@ -474,7 +475,7 @@ namespace WelviVia.Page.P_PkgMngView
             ListModels.Add(model);
             CurModel = model;
 
-            FrmPkgModel dlgModel = new FrmPkgModel(model);
+            pkg.PkgMng.WpfPkgModel dlgModel = new pkg.PkgMng.WpfPkgModel { MCurModel = model };
             dlgModel.ShowDialog();
         }
 
@@ -495,7 +496,7 @@ namespace WelviVia.Page.P_PkgMngView
             {
                 return;
             }
-            FrmPkgModel dlgModel = new FrmPkgModel(ListModels[index]);
+            pkg.PkgMng.WpfPkgModel dlgModel = new pkg.PkgMng.WpfPkgModel { MCurModel = ListModels[index] };
             dlgModel.ShowDialog();
         }
 
