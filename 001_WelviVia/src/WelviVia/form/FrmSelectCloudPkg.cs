@@ -53,25 +53,23 @@ namespace WelviVia.form
 				// empty for every later dialog until the next refresh. A JSONException stops
 				// parsing silently, keeping the items added so far without redrawing the view.
 				FrmSelectCloudPkg.listPkg.Clear();
-				Cjson json = new Cjson(s);
-				string status = json.GetStr("status");
-				// Rows are rebuilt only when status is 1, and with any other status the view keeps
+				Cjson json = Cjson.ChkNetRespond(s);
+				// Rows are rebuilt only when the code is OK, and otherwise the view keeps
 				// showing its previous rows.
-				if (!status.Equals("0") && status.Equals("1"))
+				if (json != null)
 				{
-					// content carries the array as a string and is parsed a second time, and
-					// version is read as an integer.
-					JSONArray jsonarray = new JSONArray(json.GetStr("content"));
+					// data carries the project array, and version is read as an integer.
+					JSONArray jsonarray = json.GetArray("data");
 					for (int i = 0; i < jsonarray.Length(); i++)
 					{
-						JSONObject jsonobject = jsonarray.GetJSONObject(i);
+						Cjson jsonobject = new Cjson(jsonarray.GetJSONObject(i));
 						BeanPkgProject item = new BeanPkgProject
 						{
-							PkgID = jsonobject.GetString("id"),
-							Mark = jsonobject.GetString("mark"),
-							PkgName = jsonobject.GetString("name"),
-							Printers = jsonobject.GetString("printers"),
-							UpdateTime = jsonobject.GetString("updateTime"),
+							PkgID = jsonobject.GetStr("pkgid"),
+							Mark = jsonobject.GetStr("mark"),
+							PkgName = jsonobject.GetStr("pkgname"),
+							Printers = jsonobject.GetStr("printers"),
+							UpdateTime = jsonobject.GetStr("updateTime"),
 							CurVersion = jsonobject.GetInt("version")
 						};
 						FrmSelectCloudPkg.listPkg.Add(item);

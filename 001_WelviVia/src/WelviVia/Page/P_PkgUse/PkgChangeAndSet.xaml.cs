@@ -571,7 +571,7 @@ namespace WelviVia.Page.P_PkgUse
                 BRAVATIXHttpArgs arg = new BRAVATIXHttpArgs();
                 arg.Put("userId", BRAVATIXApplication.GetInstance().GetUserInfo().GetToken());
                 NetEffect neted = new NetEffect();
-                string strJson = HttpSyncUtils.RequestByGet(UrlPartnerList, Encoding.UTF8, out neted);
+                string strJson = HttpSyncUtils.RequestByGet(UrlPartnerList, arg, out neted);
                 if (neted.Error)
                 {
                     WpfMsgBox.Show(this, neted.Message, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.None);
