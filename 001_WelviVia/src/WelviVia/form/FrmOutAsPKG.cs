@@ -424,8 +424,9 @@ namespace WelviVia.form
 
         private void btnUsePkg_Click(object sender, EventArgs e)
         {
-            FrmPkgUse frm = new FrmPkgUse();
-            frm.ShowDialog();
+            // 使用包在主窗口的快捷打印页
+            Global.G_mainView.ChangeToPkgUseViewModel();
+            this.Close();
         }
     }
 }
