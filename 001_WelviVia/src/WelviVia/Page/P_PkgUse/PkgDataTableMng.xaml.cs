@@ -217,7 +217,9 @@ namespace WelviVia.Page.P_PkgUse
 
         private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
-            ((DataRowView)VpkgDataList.SelectedItem).Row.Delete();
+            DataRowView drv = (DataRowView)VpkgDataList.SelectedItem;
+            _ = m_pkgdb.ExecSQL("delete from " + QuoteIdent(M_pkgtable.TableName) + " where uuid=?", drv[0].ToString());
+            drv.Row.Delete();
             SendDataUpdated();
         }
 
@@ -317,10 +319,12 @@ namespace WelviVia.Page.P_PkgUse
 
         private void BtnSetCur_Click(object sender, RoutedEventArgs e)
         {
-            // The position is also stored on the table bean, so the next ChangeTable with that
-            // bean starts from here. It is -1 when nothing is selected.
+            // The position is also stored on the table bean and in tblTable.curpos, so the next
+            // ChangeTable with that bean, or the next load, starts from here. It is -1 when
+            // nothing is selected.
             M_Pos = VpkgDataList.SelectedIndex;
             M_pkgtable.RecordPos = M_Pos;
+            _ = m_pkgdb.ExecSQL("update tblTable set curpos=? where tablename=?", M_Pos, M_pkgtable.TableName);
         }
 
         private void SendDataUpdated()
