@@ -4,7 +4,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using WelviVia.cloud;
-using WelviVia.core;
 using WelviVia.db;
 using WelviVia.gl;
 using WelviVia.view;
@@ -13,7 +12,6 @@ using System.IO;
 using System.Windows.Forms;
 using PelriRio.core;
 using PelriRio.json;
-using PelriRio.log;
 using PelriRio.net;
 
 namespace WelviVia
@@ -458,15 +456,15 @@ namespace WelviVia
                     }).Start();
                 });
                 viewTempl.onItemClicked = new ViewItemTemplete.OnTemplateCallbackWithOneArg((string id)=> {
-                    new System.Threading.Thread(() => {
-                        form.FrmTemplateDetail frm = new form.FrmTemplateDetail(id);
-                        if (frm.ShowDialog() == DialogResult.OK)
+                    this.Invoke(new MethodInvoker(() => {
+                        dialog.ModelMng.WpfShowModelDetail frm = new dialog.ModelMng.WpfShowModelDetail(id);
+                        if (frm.ShowDialog() == true)
                         {
-                            this.beanModel = frm.getModel();
+                            this.beanModel = frm.GetModel();
                             this.typid = BeanFileType.CLOUD_MODEL_XLSD;
                             this.DialogResult = DialogResult.OK;
                         }
-                    }).Start();
+                    }));
                 });
                 this.panelCloud.Invoke(new MethodInvoker( ()=>{
                     this.panelCloud.Controls.Add(viewTempl);

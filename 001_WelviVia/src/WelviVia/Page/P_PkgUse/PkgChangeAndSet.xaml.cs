@@ -23,12 +23,10 @@ using WelviVia.pkg;
 using WelviVia.Page.P_PkgUse;
 using PelriRio.Utils;
 using PelriRio.net;
-using PelriRio.HttpTask;
 using PelriRio.json;
 using WelviVia.db;
 using System.IO;
 using System.Windows.Forms;
-using WelviVia.common;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Clipboard = System.Windows.Clipboard;
@@ -573,7 +571,7 @@ namespace WelviVia.Page.P_PkgUse
                 BRAVATIXHttpArgs arg = new BRAVATIXHttpArgs();
                 arg.Put("userId", BRAVATIXApplication.GetInstance().GetUserInfo().GetToken());
                 NetEffect neted = new NetEffect();
-                string strJson = HttpSyncUtils.RequestByGet(UrlPartnerList, Encoding.UTF8, out neted);
+                string strJson = HttpSyncUtils.RequestByGet(UrlPartnerList, arg, out neted);
                 if (neted.Error)
                 {
                     WpfMsgBox.Show(this, neted.Message, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.None);
