@@ -171,7 +171,7 @@ namespace WelviVia.db {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected void OnPropertyChanged(string propertyName) {
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null) {
             OnChangeProperty(propertyName);
         }
 

@@ -35,7 +35,7 @@ namespace WelviVia.Page.P_HomeView
 			return m_Models;
 		}
 
-		public abstract void LoadTree(bool bRefresh);
+		public abstract void LoadTree(bool bRefresh = false);
 
 		public abstract void LoadModels(string cid,string name);
 
