@@ -1,0 +1,67 @@
+using System.Globalization;
+using System.Threading;
+using PelriRio.core;
+using WelviVia.Page.P_LabelEdit;
+using Xunit;
+
+namespace Tests
+{
+    // The label model operations the label editor calls; its views and view model hold WPF types.
+    public class EditorTests
+    {
+        public EditorTests()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+        }
+
+        [Fact]
+        public void Barcode2DToolMakesCentredSquare()
+        {
+            var label = new LabelModel("T", 60, 40);
+            ElementBase e = ElementCreate.NewElementB2D(label);
+            Assert.Equal(ELEMENTTYPE.BARCODE2D, e.Type);
+            Assert.Equal(new[] { 20f, 10f, 20f, 20f }, new[] { e.ElementLeft, e.ElementTop, e.ElementWidth, e.ElementHeight });
+        }
+
+        [Fact]
+        public void ConversionToBarcode2DKeepsPositionAndContent()
+        {
+            var label = new LabelModel("T", 60, 40);
+            var t = new ElementText(label, "ABC123", 5, 7, 30, 6, 0, 0, 1);
+            ElementBase b = ElementCreate.NewElementB2D(label);
+            t.ElementBaseCopy(b);
+            Assert.Equal("ABC123", b.Content);
+            Assert.Equal(5f, b.ElementLeft, 3);
+            Assert.Equal(7f, b.ElementTop, 3);
+        }
+
+        [Fact]
+        public void UndoSnapshotRestoresMovedElement()
+        {
+            var label = new LabelModel("T", 60, 40);
+            label.AddElement(new ElementText(label, "Hello", 2, 3, 30, 6, 0, 0, 1));
+            string snapshot = label.ToXml();
+            label.Elements[0].ElementLeft = 20;
+            ElementBase back = Assert.Single(LabelModel.LoadFromXml(snapshot).Elements);
+            Assert.Equal(2f, back.ElementLeft, 3);
+            Assert.Equal("Hello", back.Content);
+        }
+
+        [Fact]
+        public void UngroupPutsMembersBackAtLabelPositions()
+        {
+            LabelModel label = LabelModel.LoadFromXml("<label><header><Width>60</Width><Height>40</Height></header>"
+                + "<elementsB><element type=\"6\"><ID>c1</ID><parentID>g1</parentID><ElementLeft>1</ElementLeft><ElementTop>2</ElementTop>"
+                + "<ElementWidth>10</ElementWidth><ElementHeight>5</ElementHeight><content>In</content></element></elementsB>"
+                + "<elements><element type=\"9\"><ID>g1</ID><ElementLeft>10</ElementLeft><ElementTop>20</ElementTop>"
+                + "<ElementWidth>20</ElementWidth><ElementHeight>10</ElementHeight><members>c1</members></element></elements></label>");
+            label.Elements[0].Select();
+            Assert.True(ElementCreate.DisComposite(label));
+            ElementBase m = Assert.Single(label.Elements);
+            Assert.Equal("c1", m.ID);
+            Assert.Equal(11f, m.ElementLeft, 3);
+            Assert.Equal(22f, m.ElementTop, 3);
+            Assert.Null(label.InnerElementFindById("c1"));
+        }
+    }
+}
