@@ -255,7 +255,7 @@ namespace WelviVia.Page.P_LabelEdit
             MkElementNewName(ece);
             ece.Index = clbl.Elements.Count;
 
-            ece.SetScalePos(clbl.scale, 0.0f, 0.0f);
+            ece.SetScalePos(clbl.scale, clbl.homex, clbl.homey);
             float rpl = float.MaxValue;
             float rpt = float.MaxValue;
             float rpr = float.MinValue;
