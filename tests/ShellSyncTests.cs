@@ -1,0 +1,81 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using PelriRio.Utils;
+using WelviVia.db;
+using WelviVia.gl;
+using WelviVia.syncdata;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Edit history and one background sync node (the asset check) on the main database.</summary>
+    [Collection("MainDb")]
+    public class ShellSyncTests
+    {
+        [Fact]
+        public void HistoryListsTheLastOpenedLabelFirst()
+        {
+            // what opening a label file records (MainViewModel.DoOpenLocalModelWithPath)
+            DBHistory.ClearHist();
+            var his = new DBHistory();
+            his.Save("/labels/a.xlsd");
+            Thread.Sleep(20);
+            his.Save("/labels/b.xlsd");
+            Thread.Sleep(20);
+            his.Save("/labels/a.xlsd");
+
+            DataRowCollection rows = his.GetList("0");
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("/labels/a.xlsd", rows[0]["HistPath"]);
+            Assert.Equal("/labels/b.xlsd", rows[1]["HistPath"]);
+        }
+
+        [Fact]
+        public void AssetNodeRecordsTheCloudTimesAndItsCheckTime()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "shellsync-" + Guid.NewGuid().ToString("N"));
+            string seed = Path.Combine(data, "seed");
+            Directory.CreateDirectory(seed);
+            File.WriteAllText(Path.Combine(seed, "fonts.json"), "[]");
+            long fontTime = new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(seed, "fonts.json"))).ToUnixTimeMilliseconds();
+
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var server = new CloudServer.Server();
+            server.Start(port, Path.Combine(data, "db"), seed);
+            try
+            {
+                BRAVATIXConfig.HttpServerUrl = "http://127.0.0.1:" + port;
+                IMJini.GetInstance().PutLong("SYNC", "font_update", 0).Commit();
+                var db = YinIDDBMain.GetInstance();
+                db.ExecSQL("delete from tblrecordsync where syncname='assetcheck'");
+
+                // as ThreadSyncData registers and runs a node
+                var node = new Sync_Node(new Sync_Asset(BRAVATIXApplication.GetInstance()), 12 * 3600, 100, "资源", true);
+                Assert.Equal("", node.msync.GetLastChecktime());
+                node.msync.SyncPrepare();
+                node.msync.DnldQuery();
+                node.msync.DnldQuerySelf();
+                node.msync.SyncFinish();
+
+                Assert.Equal(fontTime, IMJini.GetInstance().GetLong("SYNC", "font_update", 0));
+                string kept = db.ExecuteScalar("select lastcheck from tblrecordsync where syncname='assetcheck'");
+                Assert.False(string.IsNullOrEmpty(kept));
+                // the next start reads the time back, so the node waits its 12 hours
+                var again = new Sync_Node(new Sync_Asset(BRAVATIXApplication.GetInstance()), 12 * 3600, 100, "资源", true);
+                Assert.Equal(kept, again.msync.GetLastChecktime());
+            }
+            finally
+            {
+                server.Stop();
+                Directory.Delete(data, true);
+            }
+        }
+    }
+}
