@@ -57,6 +57,8 @@ namespace WelviVia.Config
             }
             BRAVATIXConfig.SetLangZone(lang);
             SetCurLanguage();
+            // The open tabs take the texts of the new language (what message 2050 does).
+            Global.G_mainView?.RefreshAllSubFormsLanguage();
         }
 
         private static void SetCurLanguage()
