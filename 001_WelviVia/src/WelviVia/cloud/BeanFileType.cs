@@ -45,6 +45,11 @@ namespace WelviVia.cloud
         /// 云打印机数据
         /// </summary>
         CLOUD_PRINT,
+        /// <summary>
+        /// 模板选择中的目录项与模板项
+        /// </summary>
+        T_FOLDER,
+        T_MODEL,
     }
    
 }
