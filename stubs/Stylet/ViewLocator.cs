@@ -37,6 +37,7 @@ namespace Stylet
             if (view is FrameworkElement fe)
             {
                 fe.DataContext = viewModel;
+                Xaml.View.SetActionTarget(fe, viewModel);
             }
             (viewModel as IViewAware)?.AttachView(view);
             return view;

@@ -1,7 +1,8 @@
 /*
  * Stand-in for Stylet's s:Action markup extension, written from the project's XAML: on an event,
- * {s:Action Name} calls the method Name of the element's DataContext, with no arguments or with
- * (sender, eventArgs) when the method takes two.
+ * {s:Action Name} calls the method Name of the view model that owns the view (View.ActionTarget),
+ * else of the element's DataContext, with no arguments or with (sender, eventArgs) when the method
+ * takes two.
  */
 using System;
 using System.Reflection;
@@ -57,7 +58,8 @@ namespace Stylet.Xaml
 
             public void Invoke(object sender, EventArgs e)
             {
-                object vm = (element ?? sender as FrameworkElement)?.DataContext;
+                var source = element ?? sender as FrameworkElement;
+                object vm = source == null ? null : View.GetActionTarget(source) ?? source.DataContext;
                 if (vm == null)
                 {
                     return;
