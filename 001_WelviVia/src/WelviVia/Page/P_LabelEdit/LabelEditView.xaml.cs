@@ -207,9 +207,8 @@ namespace WelviVia.Page.P_LabelEdit
             }
         }
 
-        // ImgButton, BRAVATIXAddSubControl and BRAVATIXNavigator are their own DataContext, and the
-        // layer list's items have their LayerItem, so s:Action can't find the view model from them:
-        // their events call the view model's method named in the control's Tag through here.
+        // The layer list's context menu sits outside the view's tree, so s:Action can't find the view
+        // model from it: its items call the view model's method named in their Tag through here.
         private void OnVmAction(object sender, RoutedEventArgs e)
         {
             object vm = DataContext;
