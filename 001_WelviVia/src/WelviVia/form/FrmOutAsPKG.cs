@@ -367,7 +367,7 @@ namespace WelviVia.form
                 String desPath = this.m_localPkgPath;
                 String jsonfile = desPath + "\\kmlabeltype.json";
                 String jsonArray = json.GetStr("data");
-                BRAVATIXFile.SaveStringToFile(jsonfile, jsonArray);
+                File.WriteAllText(jsonfile, jsonArray); // 不带BOM，BRAVATIXPkgInstance 直接解析
                 dnldAllXmls();
             }
             catch (Exception)

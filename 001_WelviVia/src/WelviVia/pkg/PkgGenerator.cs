@@ -358,7 +358,8 @@ namespace WelviVia.pkg
 
             try
             {
-                BRAVATIXFile.SaveStringToFile(strConsFilePath, strCons);
+                // 不带BOM，BRAVATIXPkgInstance 按UTF8读入后直接解析JSON
+                File.WriteAllText(strConsFilePath, strCons);
 
             }
             catch (Exception e)
