@@ -14,7 +14,7 @@ namespace PelriRio.Utils
     public class BRAVATIXExcel
     {
         /// <summary>
-        /// 读入Excel文件到数据集，每个工作表一个表。完成后才返回；cb: 1 开始, 2 完成, 3 失败
+        /// 读入Excel文件到数据集(替换原有的表)，每个工作表一个表。完成后才返回；cb: 1 开始, 2 完成, 3 失败
         /// </summary>
         /// <param name="useImage">单元格上的图片存入 tempDir，单元格值为图片路径</param>
         /// <param name="useBarcode">单元格上的图片按条码识别，单元格值为条码内容</param>
@@ -32,6 +32,7 @@ namespace PelriRio.Utils
                 {
                     wb = WorkbookFactory.Create(fs);
                 }
+                ds.Tables.Clear();
                 for (int s = 0; s < wb.NumberOfSheets; s++)
                 {
                     ISheet sheet = wb.GetSheetAt(s);
