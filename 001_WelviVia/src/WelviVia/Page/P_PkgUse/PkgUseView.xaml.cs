@@ -1,6 +1,6 @@
 /*
- * The code-behind loads the markup-defined print screen, exposes a public nint field, MHandle,
- * and hands clicks on the entity items (whose DataContext is the entity) to the view model.
+ * The code-behind only loads the markup-defined print screen and exposes a public nint field,
+ * MHandle.
  */
 using System.Windows.Controls;
 
@@ -15,12 +15,6 @@ namespace WelviVia.Page.P_PkgUse
         public PkgUseView()
         {
             InitializeComponent();
-        }
-
-        // 实体列表项在模板中，其 DataContext 是实体，转给视图模型处理
-        private void OnEntityItemClick(object sender, System.Windows.RoutedEventArgs e)
-        {
-            (DataContext as PkgUseViewModel)?.OnEntityClick(sender, e);
         }
 
     }
