@@ -282,6 +282,7 @@ namespace WelviVia.dialog.MngIcons
         public void Delete()
         {
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
+            args.Put("id", this.UUID);
             HttpAsyncUtils.RequestByPost(BRAVATIXConfig.HttpServerUrl + "/iconmng/iconDelete", args, OnRespondActionCommon);
         }
 

@@ -283,6 +283,7 @@ namespace WelviVia.dialog.MngIcons
         internal void Remove()
         {
             var args = new BRAVATIXHttpArgs();
+            args.Put("id", CategoryID);
             HttpAsyncUtils.RequestByPost(BRAVATIXConfig.HttpServerUrl +
                                          "/iconmng/categoryRemove", args, OnRespondCommon);
         }
