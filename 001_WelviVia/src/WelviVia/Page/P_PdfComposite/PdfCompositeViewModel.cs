@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using O2S.Components.PDFRender4NET;
 using Stylet;
 using WelviVia.Model;
 using WelviVia.pdf;
@@ -891,7 +890,7 @@ namespace WelviVia.Page.P_PdfComposite
                                     var dstLeft = marginLeft + c * (srcWidth + wDist);
                                     var dstBottom = (dstHeight - r * (srcHeight + hDist)) - marginTop;
                                     cb.AddTemplate(page, 1, 0, 0, 1, dstLeft, dstBottom - srcHeight);
-                                    cb.SetRGBColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
+                                    cb.SetRgbColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
                                     if (wDist > 0)
                                     {
                                         cb.SetLineWidth(wDist);
@@ -914,13 +913,13 @@ namespace WelviVia.Page.P_PdfComposite
                                         }
                                     }
 
-                                    cb.SetColorStroke(BaseColor.BLACK);
+                                    cb.SetColorStroke(BaseColor.Black);
                                 }
                             }
                         }
                     }
 
-                    cb.SetRGBColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
+                    cb.SetRgbColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
                     if (marginBottom > 0)
                     {
                         cb.SetLineWidth(marginBottom);
@@ -953,12 +952,11 @@ namespace WelviVia.Page.P_PdfComposite
                         cb.Stroke();
                     }
 
-                    cb.SetColorStroke(BaseColor.BLACK);
+                    cb.SetColorStroke(BaseColor.Black);
                 }
 
                 SView.Dispatcher.Invoke(() =>
                 {
-                    document.CloseDocument();
                     document.Close();
                 });
                 ShowMsg("拼接成功！");

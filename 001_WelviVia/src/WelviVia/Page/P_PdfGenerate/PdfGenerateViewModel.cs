@@ -421,14 +421,14 @@ namespace WelviVia.Page.P_PdfGenerate {
 					cb.AddTemplate(bkgpage, 0, 0);
 				}
 				else { // 加边距
-					cb.SetRGBColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
+					cb.SetRgbColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
 					cb.Rectangle(0, 0, margin_left, doc_height);
 					cb.Rectangle(doc_width - margin_right, 0, margin_right, doc_height);
 					cb.Rectangle(0, 0, doc_width, margin_bottom);
 					cb.Rectangle(0, doc_height - margin_top, doc_width, margin_top);
 					cb.Fill();
 
-					cb.SetColorFill(iTextSharp.text.BaseColor.BLACK);
+					cb.SetColorFill(iTextSharp.text.BaseColor.Black);
 				}
 
 				MCurLabel.BuildPdfPage(cb, doc_width, doc_height, margin_left, margin_top, true);
@@ -539,14 +539,14 @@ namespace WelviVia.Page.P_PdfGenerate {
 							cb.AddTemplate(bkgpage, 0, 0);
 						}
 						else { // 加边距
-							cb.SetRGBColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
+							cb.SetRgbColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
 							cb.Rectangle(0, 0, margin_left, doc_height);
 							cb.Rectangle(doc_width - margin_right, 0, margin_right, doc_height);
 							cb.Rectangle(0, 0, doc_width, margin_bottom);
 							cb.Rectangle(0, doc_height - margin_top, doc_width, margin_top);
 							cb.Fill();
 
-							cb.SetColorFill(iTextSharp.text.BaseColor.BLACK);
+							cb.SetColorFill(iTextSharp.text.BaseColor.Black);
 						}
 						//---------------
 						DataRow pdr = MCurLabel.dataSet.Rows[i];
@@ -568,7 +568,16 @@ namespace WelviVia.Page.P_PdfGenerate {
 						}
 
 						// 加标签页
-						iTextSharp.text.Image bkgimg2 = iTextSharp.text.Image.GetInstance(m_bmpLabel, iTextSharp.text.BaseColor.WHITE);
+						// 透明处以白色铺底, 再以PNG数据生成PDF图片
+						iTextSharp.text.Image bkgimg2;
+						using (Bitmap flat = new Bitmap(m_bmpLabel.Width, m_bmpLabel.Height))
+						using (Graphics g = Graphics.FromImage(flat))
+						using (MemoryStream ms = new MemoryStream()) {
+							g.Clear(System.Drawing.Color.White);
+							g.DrawImage(m_bmpLabel, 0, 0, m_bmpLabel.Width, m_bmpLabel.Height);
+							flat.Save(ms, ImageFormat.Png);
+							bkgimg2 = iTextSharp.text.Image.GetInstance(ms.ToArray());
+						}
 						bkgimg2.SetAbsolutePosition(0, 0);
 						cb.AddImage(bkgimg2);
 					}
