@@ -395,7 +395,7 @@ namespace WelviVia.Page.P_ModelPrint
                 int offset = 0;
                 for (int i = 0; i < job.PageNum; i++)
                 {
-                    var bmp = job.GetPage(0).m_bmp; 
+                    var bmp = job.GetPage(i).m_bmp;
                     var image = new Image()
                     {
                         Source = BRAVATIXBitmapImage.BitmapToBitmapImage(bmp)
@@ -447,7 +447,7 @@ namespace WelviVia.Page.P_ModelPrint
 
         public void OnJobFinish(object sender, RoutedEventArgs e)
         {
-            MJobStatementList.Add(new PrimitiveStatement("FinishPage"));
+            MJobStatementList.Add(new PrimitiveStatement("PageFinish"));
         }
         // 保存印刷作业
         public void OnJobSave(object sender, RoutedEventArgs e)

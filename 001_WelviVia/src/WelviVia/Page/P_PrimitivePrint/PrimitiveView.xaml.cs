@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows;
-using WelviVia.UserImageMng;
 using PelriRio.Utils;
 using PelriRio.Primitive;
 using System.Web.Hosting;

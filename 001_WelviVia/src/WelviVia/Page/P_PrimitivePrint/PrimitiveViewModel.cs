@@ -413,7 +413,7 @@ namespace WelviVia.Page.P_PrimitivePrint
                     {
                         string argref = MCurArgsList[i].ArgValue;
                         string argtype = MCurArgsList[i].ArgType;
-                        if ("System.String".Equals(argtype))
+                        if ("String".Equals(argtype))
                         {
                             argref = "'" + argref + "'";
                         }

@@ -44,7 +44,7 @@ namespace WelviVia.dialog.MngPrint
         public BeanPrinter M_Printer;
 
         /// <summary>
-        /// Starts true and is set true again on automatic finish and on close; TimerStart does
+        /// True until StartPrint, and again on automatic finish and on close; TimerStart does
         /// nothing while it is true.
         /// </summary>
         private bool MStopAnything = true;
@@ -145,6 +145,7 @@ namespace WelviVia.dialog.MngPrint
         private void StartPrint()
         {
             // 开始打印流程
+            MStopAnything = false;
             CurPrintPageNo = -1; // 开始打印页索引从0开始，0表示第一页
             // Both counters start at -1 before the Init calls below set their starting values.
             CurFinishPageNo = -1;
@@ -486,7 +487,7 @@ namespace WelviVia.dialog.MngPrint
             {
                 if (Equals(aus, value)) return;
                 aus = value;
-                OnPropertyChanged(fm.ListMsg);
+                OnPropertyChanged(nameof(ListMsg));
             }
         }
 

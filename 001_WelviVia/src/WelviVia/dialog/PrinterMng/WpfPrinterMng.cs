@@ -269,6 +269,16 @@ namespace WelviVia.dialog.PrinterMng
             SourceInitialized += PrinterMng_SourceInitialized;
         }
 
+        /// <summary>
+        /// Sets the field and raises PropertyChanged for the calling property when the value changes.
+        /// </summary>
+        private void SetAndNotify<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
+            OnPropertyChanged(propertyName);
+        }
+
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             ReloadPrinterList();
