@@ -17,5 +17,10 @@ namespace WelviVia.Page.P_PrimitivePrint
         {
             InitializeComponent();
         }
+
+        private void OnTestStatement(object sender, RoutedEventArgs e)
+        {
+            new WelviVia.dialog.WpfDialogPrintStatement().ShowDialog();
+        }
     }
 }

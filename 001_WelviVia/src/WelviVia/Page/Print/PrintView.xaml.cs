@@ -10,32 +10,18 @@ using System.Windows.Controls;
 using System.Drawing;
 using System.Windows.Media;
 using HandyControl.Controls;
-using HandyControl.Tools;
-using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json.Linq;
-using PelriRio;
-using PelriRio.DataBase;
-using PelriRio.External;
-using PelriRio.Printer;
 using PelriRio.Utils;
-using WelviVia.Utils;
 using Point = System.Windows.Point;
 using PointF = System.Drawing.PointF;
 using Size = System.Windows.Size;
-using Wpf_System_Controls_Tools;
 using System.Windows.Interop;
 using System.Printing;
-using WelviVia.Controls;
-using PelriRio.Service.GPrint;
 using NPOI.SS.Formula.Functions;
 using NPOI.HSSF.Extractor;
 using Svg;
-using WelviVia.Page.Printing.Models;
 using InTheHand.Net.Sockets;
-using Plugin;
 using WelviVia.Page.W_PrintView;
-using static PelriRio.DataBase.LabelValue;
-using WelviVia.Page.Printdesigner.object_.property;
 
 namespace WelviVia.Page.Print {
     /// <summary>
@@ -112,6 +98,28 @@ namespace WelviVia.Page.Print {
                     }
             }
             return IntPtr.Zero;
+        }
+        /// <summary>
+        /// Shows the built preview page at previewScale.
+        /// </summary>
+        public void DoShowPage() {
+            Bitmap bmp = PreviewPage.resultPage?.m_bmp;
+            if (bmp == null) return;
+            PreviewImage.Source = BRAVATIXBitmapImage.BitmapToBitmapImage(bmp);
+            PreviewImage.Width = PelriRio.Utils.UnitConvert.PxToWpfDpi(bmp.Width * previewScale);
+            PreviewImage.Height = PelriRio.Utils.UnitConvert.PxToWpfDpi(bmp.Height * previewScale);
+            MPageScale.Text = (int)Math.Round(previewScale * 100) + "%";
+        }
+        /// <summary>
+        /// Fits the preview page into the preview border.
+        /// </summary>
+        public void DoShowWhole() {
+            Bitmap bmp = PreviewPage.resultPage?.m_bmp;
+            if (bmp == null) return;
+            double sx = PelriRio.Utils.UnitConvert.WpfDpiToPx(BorderPreview.ActualWidth) / bmp.Width;
+            double sy = PelriRio.Utils.UnitConvert.WpfDpiToPx(BorderPreview.ActualHeight) / bmp.Height;
+            previewScale = (float)Math.Min(sx, sy);
+            DoShowPage();
         }
         /// <summary>
         /// True when the scaled bitmap is larger than the border in either dimension, with the

@@ -75,7 +75,7 @@ namespace WelviVia.Page.Print
         /// Reuses the caller's task unchanged when one is given. Otherwise it builds a task from
         /// the label and data table, set to one copy per page in by-page mode.
         /// </summary>
-        public PrintViewModel(LabelEditViewModel viewmodel, LabelModel label, DataTable dataSet, BRAVATIXPrintTask KMP)
+        public PrintViewModel(LabelEditViewModel viewmodel, LabelModel label, DataTable dataSet, BRAVATIXPrintTask KMP = null)
         {
             m_callFrm = viewmodel;
             m_OriginalLabel = label;
@@ -742,7 +742,8 @@ namespace WelviVia.Page.Print
             // everything in place.
             ReloadPrinterList();
             IsLoaded = true;
-            BuildPageListAndShowPageMsg();
+            // Counts the sheets of an oversized label, then builds the page list and draws.
+            ReshowPreview(true);
         }
 
         //页面预览构建
@@ -957,7 +958,7 @@ namespace WelviVia.Page.Print
                     m_numSubpageNum = 1;
                 }
             }
-            DrawCurPage();
+            BuildPageListAndShowPageMsg();
         }
         /// <summary>
         /// Set true in GoPrint when a confirmed DPI change is also kept on the original label.

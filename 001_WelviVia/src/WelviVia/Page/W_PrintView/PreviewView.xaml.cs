@@ -14,7 +14,6 @@ namespace WelviVia.Page.W_PrintView
         private readonly BRAVATIXPrintTask m_KPTask;
         private readonly LabelModel m_OriginalLabel;
         private readonly System.Data.DataTable m_OriginalData;
-        private WelviVia.Page.Print.PrintView SView { get; set; }
         private float previewScale = 1f;
         public bool toPrint = false;
         private bool beFirstShow = true;
@@ -86,7 +85,7 @@ namespace WelviVia.Page.W_PrintView
             if (m_numSubpageNum > 1)
             {
                 PreviewPage.BuildPreviewPage_Large(
-                SView.MHandle,
+                MHandle,
                     m_KPTask,
                     m_curPageNo, m_curSubpage,
                     m_chkGray
@@ -94,13 +93,13 @@ namespace WelviVia.Page.W_PrintView
             }else
             {
                 PreviewPage.BuildPreviewPage(
-                SView.MHandle,
+                MHandle,
                     m_KPTask,
                     m_curPageNo,
                     m_chkGray
                     );
             }
-            SView.MPagePos.Text = m_curPageNo.ToString() + "/" + m_KPTask.RealPageTotal.ToString();
+            MPageNo.Text = m_curPageNo.ToString() + "/" + m_KPTask.RealPageTotal.ToString();
         }
 
         private void PrintView_SourceInitialized(object sender, EventArgs e)
@@ -127,6 +126,16 @@ namespace WelviVia.Page.W_PrintView
         private void OnReceive_BuildPage()//接受完整图层消息后在主程序显示图片。
         {
             DoShowPage();
+        }
+
+        private void DoShowPage()
+        {
+            System.Drawing.Bitmap bmp = PreviewPage.resultPage?.m_bmp;
+            if (bmp == null) return;
+            MImagePreview.Source = BRAVATIXBitmapImage.BitmapToBitmapImage(bmp);
+            MImagePreview.Width = UnitConvert.PxToWpfDpi(bmp.Width * previewScale);
+            MImagePreview.Height = UnitConvert.PxToWpfDpi(bmp.Height * previewScale);
+            MViewScale.Text = (int)Math.Round(previewScale * 100) + "%";
         }
 
         private void checkGray_Click(object sender, EventArgs e)

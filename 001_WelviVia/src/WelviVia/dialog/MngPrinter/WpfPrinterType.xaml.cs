@@ -18,6 +18,7 @@ namespace WelviVia.dialog.MngPrinter
         public WpfPrinterType()
         {
             InitializeComponent();
+            VSmallTypes.ItemsSource = MPrinterTypeLis;
         }
 
         private void OnWindowClosed(object sender, System.EventArgs e)

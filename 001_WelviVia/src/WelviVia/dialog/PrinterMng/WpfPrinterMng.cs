@@ -678,6 +678,11 @@ namespace WelviVia.dialog.PrinterMng
             }
             this.curjob = MListTask[idx].JobName;
         }
+        private void OnPrinterTypes(object sender, RoutedEventArgs e)
+        {
+            new WelviVia.dialog.MngPrinter.WpfPrinterType { Owner = this }.ShowDialog();
+        }
+
         public void OnCheckValid(Object Sender, RoutedEventArgs e)
         {
             var devname = @"\\?\usb#vid_0483&pid_5720#11101800002#{28d78fad-5a12-11d1-ae5b-0000f803a8c2}";
