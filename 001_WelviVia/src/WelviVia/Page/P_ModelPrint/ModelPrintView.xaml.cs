@@ -1,4 +1,3 @@
-using GF;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using PelriRio.Bean;
 using PelriRio.Print;
 using PelriRio.Utils;
-using PelriRio.Widget;
 using Thread = System.Threading.Thread;
 
 namespace WelviVia.dialog.MngPrinter
@@ -54,7 +53,7 @@ namespace WelviVia.dialog.MngPrinter
             MMarginRight = (float)ini.GetFloat("PRINTMNG", "RIGHT", 0);
             MMarginBottom = (float)ini.GetFloat("PRINTMNG", "BOTTOM", 0);
             MPageNum = ini.GetInt("PRINTMNG", "PAGENUM", 10);
-            MSrcPath = ini.GetString("PRINTMNG", "PATH");
+            MSrcPath = ini.GetString("PRINTMNG", "PATH", "");
             MDpi = ini.GetInt("PRINTMNG", "DPI", 203);
             MZoom = (float)ini.GetFloat("PRINTMNG", "ZOOM", 1.0f);
             DoApplyParams();

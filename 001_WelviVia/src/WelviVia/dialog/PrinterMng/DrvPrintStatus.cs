@@ -1,7 +1,6 @@
 namespace WelviVia.dialog.PrinterMng
 {
     using System.Management;
-    using Dratarex.Hardware.ECard;
     using PelriRio.Print;
     using PelriRio.Print.Drv;
 

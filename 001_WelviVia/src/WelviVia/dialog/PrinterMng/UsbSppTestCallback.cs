@@ -1,16 +1,11 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-
-using PelriRio.Eneitys;
 using PelriRio.Print;
 using PelriRio.Print.Flow;
-using PelriRio.Service;
 using PelriRio.Utils;
 using PelriRio.net;
 using PelriRio.core;
-using PelriRio.jitems;
-using PelriRio.db;
 
 namespace WelviVia.dialog.PrinterMng
 {
@@ -82,7 +77,7 @@ namespace WelviVia.dialog.PrinterMng
             {
                 return true;
             }
-            if (pwnd.WorkStatus == PrintWorkStatus.W_FREE)
+            if (pwnd.WorkStatus == PrintWorkStatus.W_INIT)
             { //已经被强行停止了
                 return false;
             }
@@ -102,7 +97,7 @@ namespace WelviVia.dialog.PrinterMng
             {
                 return;
             }
-            if (pwnd.WorkStatus == PrintWorkStatus.W_FREE)
+            if (pwnd.WorkStatus == PrintWorkStatus.W_INIT)
             { //已经被强行停止了
                 return;
             }
