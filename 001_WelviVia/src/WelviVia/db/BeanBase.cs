@@ -8,7 +8,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Drawing.Imaging;
-using PelriRio.core.mm;
 
 namespace WelviVia.db {
     /// <summary>
@@ -170,6 +169,10 @@ namespace WelviVia.db {
                 return;
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void OnPropertyChanged(string propertyName) {
+            OnChangeProperty(propertyName);
         }
 
     

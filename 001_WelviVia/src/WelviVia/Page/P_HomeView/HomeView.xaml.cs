@@ -10,17 +10,11 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows;
 using WelviVia.Model;
-using static PelriRio.Utils.BRAVATIXDialog;
 using PelriRio.Bean;
 using PelriRio.Utils;
-using PelriRio.Java;
 using Newtonsoft.Json;
-using WelviVia.endpoint.epsonT88VI;
 using Stylet;
-using WelviVia.Page.P_DialogView;
 using WelviVia.cloud;
-using static WelviVia.Model.ModelManyTrans;
-using static WelviVia.LocalServ.Servlet_UploadFile;
 
 namespace WelviVia.Page.P_HomeView
 {
@@ -265,7 +259,7 @@ namespace WelviVia.Page.P_HomeView
 
                 // Each source's tree is built only once; RefreshTree is the path that rebuilds it.
                 if (!m_curHome.m_Loaded) {
-                    m_curHome.LoadTree();
+                    m_curHome.LoadTree(false);
                 }
 
                 TreeCategory.ItemsSource = m_curHome.GetTree();

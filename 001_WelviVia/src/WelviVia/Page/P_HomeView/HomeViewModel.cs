@@ -20,18 +20,10 @@ using WelviVia.dialog.MngUser;
 
 using WelviVia.gl;
 using WelviVia.Model;
-using WelviVia.native;
 using WelviVia.Page.Main;
 using WelviVia.Page.Print;
-using WelviVia.Page.S_LabelMaker;
-using WelviVia.Page.S_PkgMng;
-using WelviVia.Page.S_PkgUse;
-using WelviVia.Page.S_PrimitivePrint;
-using WelviVia.Page.S_PrintDataRevert;
 using WelviVia.WelviViaUtils;
 using PelriRio.core;
-using WelviVia.ex.UI;
-using PelriRio.UndoRedo;
 using PelriRio.Utils;
 using PelriRio.draws;
 
@@ -258,7 +250,7 @@ namespace WelviVia.Page.P_HomeView
 						LabelModel labelModel = LabelFile.LoadFromFile(bean.Path, false);
 						if (labelModel != null)
 						{
-							PrintViewModel frm = new PrintViewModel(null, labelModel, labelModel.dataSet);
+							PrintViewModel frm = new PrintViewModel(null, labelModel, labelModel.dataSet, null);
 							WelviVia.Config.Boot.Manager.ShowDialog(frm);
 							bool need = frm.NeedSaveLabel;
 						}
@@ -437,7 +429,7 @@ namespace WelviVia.Page.P_HomeView
 
 		public void MnuHelp_Log(object sender, RoutedEventArgs e)
 		{
-			FormLogShow.ShowOrHide();
+			WelviVia.dialog.WpfLogShow.ShowOrHide();
 		}
 
 		public void MnuHelp_LogMng(object sender, RoutedEventArgs e)
