@@ -15,7 +15,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_jobName, value)) return;
                 _jobName = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(JobName));
             }
         }
 
@@ -27,7 +27,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_description, value)) return;
                 _description = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Description));
             }
         }
 
@@ -39,7 +39,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_path, value)) return;
                 _path = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Path));
             }
         }
 
@@ -51,7 +51,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_user, value)) return;
                 _user = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(User));
             }
         }
 
