@@ -119,7 +119,8 @@ namespace WelviVia.dialog
             string tempRevertFile = Path.GetTempFileName();
             BRAVATIXFile.SrcFileToEBase64(imagePath, tempFile, "KEY_PLACEHOLDER_");
             BRAVATIXFile.EBase64ToSrcFile(tempFile, tempRevertFile, "KEY_PLACEHOLDER_");
-            string content = BRAVATIXFile.EBas64ToContent(tempFile, "KEY_PLACEHOLDER_");
+            // 还原后的文件内容即解密内容
+            string content = File.ReadAllText(tempRevertFile);
             string extension = Path.GetExtension(imagePath);
             try
             {

@@ -664,7 +664,7 @@ namespace WelviVia.Page.Print
             // to the system default if this is empty.
             m_KPTask.PrinterName = pinfoOri.PrinterName;
             //纸张打印方向
-            MPrintDirection = BRAVATIXUtils.NormalDirection(pinfoOri.PrintDirect);
+            MPrintDirection = UnitConvert.NormalDirection(pinfoOri.PrintDirect);
             MLeftMargin = pinfoOri.LeftMargin;
             MTopMargin = pinfoOri.TopMargin;
             MPrintDensity = m_KPTask.m_label.PrintDensity;
@@ -800,7 +800,7 @@ namespace WelviVia.Page.Print
                     + (MPrintRangeMode == 0 ? WelviVia.gl.LangUse.Get("P_PageAll") : MPrintRangeMode == 1 ? WelviVia.gl.LangUse.Get("P_PageCur") : WelviVia.gl.LangUse.Get("P_PageRange") + "=" + MPrintRange)
                 + Environment.NewLine;
             }
-            else if (m_KPTask.m_label.HasSerial())
+            else if (m_KPTask.HasSerial)
             {
                 msg += WelviVia.gl.LangUse.Get("P_NumPage") + m_KPTask.NumPageNum + Environment.NewLine;
             }

@@ -5,19 +5,15 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using WelviVia.gl;
-using WelviVia.Page.P_Label;
 using WelviVia.Page.P_LabelEdit;
 using PelriRio.core;
-using PelriRio.Drawing;
 using PelriRio.net;
-using PelriRio.zxing;
 using Stylet;
 using WelviVia.dialog.WinAnimation;
 using System.Drawing;
 using System.Windows.Media.Imaging;
 using PelriRio.Utils;
 using WelviVia.db;
-using PelriRio.Eneitys;
 
 namespace WelviVia.dialog.ModelMng
 {
