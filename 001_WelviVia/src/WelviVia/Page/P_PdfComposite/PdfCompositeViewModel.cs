@@ -743,10 +743,11 @@ namespace WelviVia.Page.P_PdfComposite
             recSrc = new Rectangle(0, 0, UnitConvert.CM2PDF(MSrcPdfWidth), UnitConvert.CM2PDF(MSrcPdfHeight));
 
             Document document = null;
+            FileStream output = null;
             try
             {
                 document = new Document(recSrc, 0, 0, 0, 0);
-                var writer = PdfWriter.GetInstance(document, new FileStream(tmpPreviewFile, FileMode.Create));
+                var writer = PdfWriter.GetInstance(document, output = new FileStream(tmpPreviewFile, FileMode.Create));
                 document.Open();
                 var over = writer.DirectContent;
                 document.NewPage();
@@ -772,6 +773,7 @@ namespace WelviVia.Page.P_PdfComposite
             try
             {
                 if (document != null) document.Close();
+                output?.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
             }
             catch
             {
@@ -867,8 +869,9 @@ namespace WelviVia.Page.P_PdfComposite
                 recSrc = new Rectangle(dstWidth, dstHeight);
                 var pageSize = recSrc;
                 var document = new Document(pageSize, 0, 0, 0, 0);
+                var output = new FileStream(MTargetPDFPath, FileMode.Create);
                 var writer =
-                    PdfWriter.GetInstance(document, new FileStream(MTargetPDFPath, FileMode.Create));
+                    PdfWriter.GetInstance(document, output);
                 document.Open();
 
                 PdfImportedPage page = null;
@@ -959,6 +962,7 @@ namespace WelviVia.Page.P_PdfComposite
                 {
                     document.Close();
                 });
+                output.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
                 ShowMsg("拼接成功！");
             }
             catch (Exception exception)

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace WelviVia.Page.P_PdfComposite
 {
-    class PdfUtils
+    public class PdfUtils
     {
 
         public static void CropDocument(string srcfile, string dstfile, Rectangle size)
@@ -19,7 +19,8 @@ namespace WelviVia.Page.P_PdfComposite
             Document document = new Document(size);
 
             // 把文档写入文件中      
-            PdfWriter writer = PdfWriter.GetInstance(document, new FileStream(dstfile, FileMode.Create, FileAccess.Write));
+            FileStream output = new FileStream(dstfile, FileMode.Create, FileAccess.Write);
+            PdfWriter writer = PdfWriter.GetInstance(document, output);
 
             //打开文档      
             document.Open();
@@ -33,6 +34,7 @@ namespace WelviVia.Page.P_PdfComposite
             content.AddTemplate(page, 0, 0);
 
             document.Close();
+            output.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
         }
 
 
@@ -47,7 +49,8 @@ namespace WelviVia.Page.P_PdfComposite
             Document document = new Document(size);
 
             // 把文档写入文件中      
-            PdfWriter writer = PdfWriter.GetInstance(document, new FileStream(dstfile, FileMode.Create, FileAccess.Write));
+            FileStream output = new FileStream(dstfile, FileMode.Create, FileAccess.Write);
+            PdfWriter writer = PdfWriter.GetInstance(document, output);
 
             //打开文档      
             document.Open();
@@ -64,6 +67,7 @@ namespace WelviVia.Page.P_PdfComposite
                 content.AddTemplate(page, 0, 0);
             }
             document.Close();
+            output.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
         }
     }
 }

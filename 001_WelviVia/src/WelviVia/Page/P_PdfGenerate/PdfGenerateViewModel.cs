@@ -390,9 +390,10 @@ namespace WelviVia.Page.P_PdfGenerate {
 			}
 
 			iTextSharp.text.Document doc = null;
+			FileStream output = null;
 			try {
 				doc = new iTextSharp.text.Document(psize, 0, 0, 0, 0);
-				PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(TmpPreviewFile, FileMode.Create));
+				PdfWriter writer = PdfWriter.GetInstance(doc, output = new FileStream(TmpPreviewFile, FileMode.Create));
 				doc.Open();
 
 				PdfContentByte cb = writer.DirectContent;
@@ -442,6 +443,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 				if (doc != null) {
 					doc.Close();
 				}
+				output?.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
 			}
 			catch {
 			}
@@ -511,9 +513,10 @@ namespace WelviVia.Page.P_PdfGenerate {
 
 			ShowMsg("开始生成PDF文件");
 			new Thread(delegate () {
+				FileStream output = null;
 				try {
 					doc = new iTextSharp.text.Document(psize, margin_left, margin_top, margin_right, margin_bottom);
-					PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(MPdfPath, FileMode.Create));
+					PdfWriter writer = PdfWriter.GetInstance(doc, output = new FileStream(MPdfPath, FileMode.Create));
 
 					doc.Open();
 
@@ -596,6 +599,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 				if (doc != null) {
 					doc.Close();
 				}
+				output?.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
 				if (bkgreader != null) {
 					bkgreader.Close();
 				}
