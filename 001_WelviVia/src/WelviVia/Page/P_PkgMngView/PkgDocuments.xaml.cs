@@ -11,7 +11,6 @@ using WelviVia.pkg;
 using Microsoft.Win32;
 using System.IO;
 using System.Runtime.CompilerServices;
-using PelriRio.type;
 using Stylet;
 
 namespace WelviVia.Page.P_PkgMngView
@@ -58,7 +57,7 @@ namespace WelviVia.Page.P_PkgMngView
         #endregion
 
         #region App Functions
-        internal void SetPkg(BeanPkgProject pp, bool bNew)
+        internal void SetPkg(BeanPkgProject pp, bool bNew = false)
         {
             CurPkgProject = pp;
             CurPkgID = pp.PkgID;

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
 using PelriRio.core;
-using Dratarex.Datasource;
-using WelviVia.dialog.InputValue;
 using Image = System.Windows.Controls.Image;
 
 namespace WelviVia.Page.P_PkgUse
@@ -25,6 +23,11 @@ namespace WelviVia.Page.P_PkgUse
         None,
         DataFile,
         DataTable,
+    }
+    // 字段输入方式(tblSchema.fldinput)
+    public enum EInputMethod
+    {
+        IM_Normal,
     }
     public enum NumberType
     {

@@ -25,10 +25,7 @@ using WelviVia.dialog.ModelMng;
 using WelviVia.dialog.PkgMng;
 using WelviVia.Page.Main;
 using WelviVia.Page.P_PkgUseView;
-using WelviVia.Page.P_PrintView;
-using WelviVia.pkg.db;
 using PelriRio.Bean;
-using PelriRio.Component.Rabbit.MessageInfo.FileInfo;
 using PelriRio.core;
 using PelriRio.net;
 using PelriRio.Print;
@@ -788,7 +785,7 @@ namespace WelviVia.Page.P_PkgUse
             if (idx < 0 || idx == m_curFileIdx)
                 return;
             var data = PkgDataFiles[idx];
-            WpfDataConvertDlg wpfdataset = new WpfDataConvertDlg(m_pkgdb, data);
+            WpfPkgDataTrans wpfdataset = new WpfPkgDataTrans(m_pkgdb, MPkgID, BRAVATIXString.Str2Int(MPkgVersion), data.TransId);
             wpfdataset.ShowDialog();
         }
 
@@ -1344,7 +1341,7 @@ namespace WelviVia.Page.P_PkgUse
             label.PrintSpeed = MPrintSpeed;
             label.ThreshHold = MThreshold;
 
-            float dpi = UnitConvert.FromIdxToDpi(MPrinterDpi);
+            float dpi = UnitConvert.FromIdxToDpi(MPrintDpi);
             if (dpi != label.PageDpi)
             {
                 label.PageDpi = dpi;
