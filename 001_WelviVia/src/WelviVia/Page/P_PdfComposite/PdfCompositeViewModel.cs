@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using O2S.Components.PDFRender4NET;
 using Stylet;
 using WelviVia.Model;
 using WelviVia.pdf;
@@ -744,10 +743,11 @@ namespace WelviVia.Page.P_PdfComposite
             recSrc = new Rectangle(0, 0, UnitConvert.CM2PDF(MSrcPdfWidth), UnitConvert.CM2PDF(MSrcPdfHeight));
 
             Document document = null;
+            FileStream output = null;
             try
             {
                 document = new Document(recSrc, 0, 0, 0, 0);
-                var writer = PdfWriter.GetInstance(document, new FileStream(tmpPreviewFile, FileMode.Create));
+                var writer = PdfWriter.GetInstance(document, output = new FileStream(tmpPreviewFile, FileMode.Create));
                 document.Open();
                 var over = writer.DirectContent;
                 document.NewPage();
@@ -773,6 +773,7 @@ namespace WelviVia.Page.P_PdfComposite
             try
             {
                 if (document != null) document.Close();
+                output?.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
             }
             catch
             {
@@ -868,8 +869,9 @@ namespace WelviVia.Page.P_PdfComposite
                 recSrc = new Rectangle(dstWidth, dstHeight);
                 var pageSize = recSrc;
                 var document = new Document(pageSize, 0, 0, 0, 0);
+                var output = new FileStream(MTargetPDFPath, FileMode.Create);
                 var writer =
-                    PdfWriter.GetInstance(document, new FileStream(MTargetPDFPath, FileMode.Create));
+                    PdfWriter.GetInstance(document, output);
                 document.Open();
 
                 PdfImportedPage page = null;
@@ -891,7 +893,7 @@ namespace WelviVia.Page.P_PdfComposite
                                     var dstLeft = marginLeft + c * (srcWidth + wDist);
                                     var dstBottom = (dstHeight - r * (srcHeight + hDist)) - marginTop;
                                     cb.AddTemplate(page, 1, 0, 0, 1, dstLeft, dstBottom - srcHeight);
-                                    cb.SetRGBColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
+                                    cb.SetRgbColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
                                     if (wDist > 0)
                                     {
                                         cb.SetLineWidth(wDist);
@@ -914,13 +916,13 @@ namespace WelviVia.Page.P_PdfComposite
                                         }
                                     }
 
-                                    cb.SetColorStroke(BaseColor.BLACK);
+                                    cb.SetColorStroke(BaseColor.Black);
                                 }
                             }
                         }
                     }
 
-                    cb.SetRGBColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
+                    cb.SetRgbColorStroke(MSeperatorColor.R, MSeperatorColor.G, MSeperatorColor.B);
                     if (marginBottom > 0)
                     {
                         cb.SetLineWidth(marginBottom);
@@ -953,14 +955,14 @@ namespace WelviVia.Page.P_PdfComposite
                         cb.Stroke();
                     }
 
-                    cb.SetColorStroke(BaseColor.BLACK);
+                    cb.SetColorStroke(BaseColor.Black);
                 }
 
                 SView.Dispatcher.Invoke(() =>
                 {
-                    document.CloseDocument();
                     document.Close();
                 });
+                output.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
                 ShowMsg("拼接成功！");
             }
             catch (Exception exception)

@@ -390,9 +390,10 @@ namespace WelviVia.Page.P_PdfGenerate {
 			}
 
 			iTextSharp.text.Document doc = null;
+			FileStream output = null;
 			try {
 				doc = new iTextSharp.text.Document(psize, 0, 0, 0, 0);
-				PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(TmpPreviewFile, FileMode.Create));
+				PdfWriter writer = PdfWriter.GetInstance(doc, output = new FileStream(TmpPreviewFile, FileMode.Create));
 				doc.Open();
 
 				PdfContentByte cb = writer.DirectContent;
@@ -421,14 +422,14 @@ namespace WelviVia.Page.P_PdfGenerate {
 					cb.AddTemplate(bkgpage, 0, 0);
 				}
 				else { // 加边距
-					cb.SetRGBColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
+					cb.SetRgbColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
 					cb.Rectangle(0, 0, margin_left, doc_height);
 					cb.Rectangle(doc_width - margin_right, 0, margin_right, doc_height);
 					cb.Rectangle(0, 0, doc_width, margin_bottom);
 					cb.Rectangle(0, doc_height - margin_top, doc_width, margin_top);
 					cb.Fill();
 
-					cb.SetColorFill(iTextSharp.text.BaseColor.BLACK);
+					cb.SetColorFill(iTextSharp.text.BaseColor.Black);
 				}
 
 				MCurLabel.BuildPdfPage(cb, doc_width, doc_height, margin_left, margin_top, true);
@@ -442,6 +443,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 				if (doc != null) {
 					doc.Close();
 				}
+				output?.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
 			}
 			catch {
 			}
@@ -511,9 +513,10 @@ namespace WelviVia.Page.P_PdfGenerate {
 
 			ShowMsg("开始生成PDF文件");
 			new Thread(delegate () {
+				FileStream output = null;
 				try {
 					doc = new iTextSharp.text.Document(psize, margin_left, margin_top, margin_right, margin_bottom);
-					PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(MPdfPath, FileMode.Create));
+					PdfWriter writer = PdfWriter.GetInstance(doc, output = new FileStream(MPdfPath, FileMode.Create));
 
 					doc.Open();
 
@@ -539,14 +542,14 @@ namespace WelviVia.Page.P_PdfGenerate {
 							cb.AddTemplate(bkgpage, 0, 0);
 						}
 						else { // 加边距
-							cb.SetRGBColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
+							cb.SetRgbColorFill(MMarginColor.R, MMarginColor.G, MMarginColor.B);
 							cb.Rectangle(0, 0, margin_left, doc_height);
 							cb.Rectangle(doc_width - margin_right, 0, margin_right, doc_height);
 							cb.Rectangle(0, 0, doc_width, margin_bottom);
 							cb.Rectangle(0, doc_height - margin_top, doc_width, margin_top);
 							cb.Fill();
 
-							cb.SetColorFill(iTextSharp.text.BaseColor.BLACK);
+							cb.SetColorFill(iTextSharp.text.BaseColor.Black);
 						}
 						//---------------
 						DataRow pdr = MCurLabel.dataSet.Rows[i];
@@ -568,7 +571,16 @@ namespace WelviVia.Page.P_PdfGenerate {
 						}
 
 						// 加标签页
-						iTextSharp.text.Image bkgimg2 = iTextSharp.text.Image.GetInstance(m_bmpLabel, iTextSharp.text.BaseColor.WHITE);
+						// 透明处以白色铺底, 再以PNG数据生成PDF图片
+						iTextSharp.text.Image bkgimg2;
+						using (Bitmap flat = new Bitmap(m_bmpLabel.Width, m_bmpLabel.Height))
+						using (Graphics g = Graphics.FromImage(flat))
+						using (MemoryStream ms = new MemoryStream()) {
+							g.Clear(System.Drawing.Color.White);
+							g.DrawImage(m_bmpLabel, 0, 0, m_bmpLabel.Width, m_bmpLabel.Height);
+							flat.Save(ms, ImageFormat.Png);
+							bkgimg2 = iTextSharp.text.Image.GetInstance(ms.ToArray());
+						}
 						bkgimg2.SetAbsolutePosition(0, 0);
 						cb.AddImage(bkgimg2);
 					}
@@ -587,6 +599,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 				if (doc != null) {
 					doc.Close();
 				}
+				output?.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
 				if (bkgreader != null) {
 					bkgreader.Close();
 				}

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows;
-using WelviVia.UserImageMng;
 using PelriRio.Utils;
 using PelriRio.Primitive;
 using System.Web.Hosting;
@@ -17,6 +16,11 @@ namespace WelviVia.Page.P_PrimitivePrint
         public PrimitiveView()
         {
             InitializeComponent();
+        }
+
+        private void OnTestStatement(object sender, RoutedEventArgs e)
+        {
+            new WelviVia.dialog.WpfDialogPrintStatement().ShowDialog();
         }
     }
 }

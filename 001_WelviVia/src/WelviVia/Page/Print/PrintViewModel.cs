@@ -75,7 +75,7 @@ namespace WelviVia.Page.Print
         /// Reuses the caller's task unchanged when one is given. Otherwise it builds a task from
         /// the label and data table, set to one copy per page in by-page mode.
         /// </summary>
-        public PrintViewModel(LabelEditViewModel viewmodel, LabelModel label, DataTable dataSet, BRAVATIXPrintTask KMP)
+        public PrintViewModel(LabelEditViewModel viewmodel, LabelModel label, DataTable dataSet, BRAVATIXPrintTask KMP = null)
         {
             m_callFrm = viewmodel;
             m_OriginalLabel = label;
@@ -664,7 +664,7 @@ namespace WelviVia.Page.Print
             // to the system default if this is empty.
             m_KPTask.PrinterName = pinfoOri.PrinterName;
             //纸张打印方向
-            MPrintDirection = BRAVATIXUtils.NormalDirection(pinfoOri.PrintDirect);
+            MPrintDirection = UnitConvert.NormalDirection(pinfoOri.PrintDirect);
             MLeftMargin = pinfoOri.LeftMargin;
             MTopMargin = pinfoOri.TopMargin;
             MPrintDensity = m_KPTask.m_label.PrintDensity;
@@ -742,7 +742,8 @@ namespace WelviVia.Page.Print
             // everything in place.
             ReloadPrinterList();
             IsLoaded = true;
-            BuildPageListAndShowPageMsg();
+            // Counts the sheets of an oversized label, then builds the page list and draws.
+            ReshowPreview(true);
         }
 
         //页面预览构建
@@ -799,7 +800,7 @@ namespace WelviVia.Page.Print
                     + (MPrintRangeMode == 0 ? WelviVia.gl.LangUse.Get("P_PageAll") : MPrintRangeMode == 1 ? WelviVia.gl.LangUse.Get("P_PageCur") : WelviVia.gl.LangUse.Get("P_PageRange") + "=" + MPrintRange)
                 + Environment.NewLine;
             }
-            else if (m_KPTask.m_label.HasSerial())
+            else if (m_KPTask.HasSerial)
             {
                 msg += WelviVia.gl.LangUse.Get("P_NumPage") + m_KPTask.NumPageNum + Environment.NewLine;
             }
@@ -957,7 +958,7 @@ namespace WelviVia.Page.Print
                     m_numSubpageNum = 1;
                 }
             }
-            DrawCurPage();
+            BuildPageListAndShowPageMsg();
         }
         /// <summary>
         /// Set true in GoPrint when a confirmed DPI change is also kept on the original label.
