@@ -334,7 +334,7 @@ namespace WelviVia.Page.P_LabelEdit
         /// <param name="labelModel"></param>
         /// <param name="srcpath"></param>
         /// <param name="url"></param>
-        public void Init(LabelModel labelModel, LABELFROM labelfrom, string srcpath, string url, bool bNewer)
+        public void Init(LabelModel labelModel, LABELFROM labelfrom, string srcpath, string url, bool bNewer = false)
         {
             this.MyLabel = labelModel;
             this.m_path = srcpath;

@@ -146,4 +146,12 @@ namespace WelviVia.dialog.InputValue
             PropertyChanged?.Invoke(this, eventArgs);
         }
     }
+
+    /// <summary>
+    /// 元素的输入方式(ElementBase.InputMethod), 顺序同 EB_InputMethod
+    /// </summary>
+    public enum InputMethod
+    {
+        keyboard,
+    }
 }

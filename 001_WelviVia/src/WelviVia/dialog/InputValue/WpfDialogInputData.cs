@@ -43,7 +43,7 @@ namespace WelviVia.dialog.InputValue
                 InputBase item = null;
                 if (ele.InputMethod == (int)InputMethod.keyboard)
                 {
-                    item = new InputByKeyboard(ele);
+                    item = new WpfInputByKeyboardSimple(ele);
                 }
                 if (item != null)
                 {
