@@ -21,5 +21,6 @@ namespace PelriRio.Bean
         ZPL_WIFI,
         ZPL_300DPI_WIFI,
         T20_WIFI,
+        NONE,
     }
 }

@@ -22,6 +22,7 @@ using WelviVia.Page.P_HomeView;
 using WelviVia.pkg;
 using WelviVia.Page.P_PkgUse;
 using PelriRio.Utils;
+using PelriRio.dialog;
 using PelriRio.net;
 using PelriRio.json;
 using WelviVia.db;

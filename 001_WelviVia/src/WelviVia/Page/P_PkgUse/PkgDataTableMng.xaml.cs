@@ -247,27 +247,27 @@ namespace WelviVia.Page.P_PkgUse
 
         private void BtnImport_Click(object sender, RoutedEventArgs e)
         {
-            _ = BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
+            BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
         }
 
         private void BtnExport_Click(object sender, RoutedEventArgs e)
         {
-            _ = BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
+            BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
         }
 
         private void BtnClear_Click(object sender, RoutedEventArgs e)
         {
-            _ = BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
+            BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
         }
 
         private void BtnSetFlag_Click(object sender, RoutedEventArgs e)
         {
-            _ = BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
+            BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
         }
 
         private void BtnClrFlag_Click(object sender, RoutedEventArgs e)
         {
-            _ = BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
+            BRAVATIXToast.Show(gl.LangUse.Get("T_UNIMPLEMENT"), 2);
         }
 
         private void RadioButton_Checked(object sender, RoutedEventArgs e)

@@ -1317,7 +1317,7 @@ namespace WelviVia.Page.P_PkgUse
             if (idxPrinter >= 0 && idxPrinter < PrinterList.Count)
             {
                 BeanPrinter target = PrinterList[idxPrinter];
-                this.SView.VPrintParam.IsEnabled = (target.ChannelType != PRINTER_CHANNEL_TYPE.NONE);
+                this.SView.VPrintParam.IsEnabled = (target.ChannelType != PrintChannelType.NONE);
             }
         }
         private void SaveSetting(LabelModel label)
