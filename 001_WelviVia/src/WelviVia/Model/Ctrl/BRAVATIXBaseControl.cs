@@ -12,7 +12,6 @@ using WelviVia.Page.P_LabelEdit;
 using PelriRio;
 using PelriRio.core;
 using WelviVia.gl;
-using PelriRio.Util;
 using Point = System.Windows.Point;
 
 namespace WelviVia.Model.Ctrl
@@ -483,6 +482,9 @@ namespace WelviVia.Model.Ctrl
                     break;
                 case ELEMENTTYPE.TABLE:
                     vChild = new BRAVATIXTableControl(e, vm, parent);
+                    break;
+                case ELEMENTTYPE.COMPOSITE:
+                    vChild = new BRAVATIXCompositeControl(e, vm, parent);
                     break;
             }
             return vChild;

@@ -9,6 +9,9 @@ using WelviVia.gl;
 using PelriRio.core;
 using PelriRio.Utils;
 
+// The tests call the tools' internal element builders.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace WelviVia.Page.P_LabelEdit
 {
     class ElementCreate
@@ -19,7 +22,7 @@ namespace WelviVia.Page.P_LabelEdit
         /// <param name="ctool"></param>
         /// <param name="subtool"></param>
         /// <returns></returns>
-        internal static ElementBase CreateElement(ELEMENTTYPE ctool, int subtool, System.Windows.Point p, LabelModel MyLabel, string BmpContent) {
+        internal static ElementBase CreateElement(ELEMENTTYPE ctool, int subtool, System.Windows.Point p, LabelModel MyLabel, string BmpContent = null) {
             ElementBase newele = null;
             switch (ctool) {
                 case ELEMENTTYPE.BARCODE1D:
@@ -252,7 +255,7 @@ namespace WelviVia.Page.P_LabelEdit
             MkElementNewName(ece);
             ece.Index = clbl.Elements.Count;
 
-            ece.SetScalePos(clbl.scale, 0.0f, 0.0f);
+            ece.SetScalePos(clbl.scale, clbl.homex, clbl.homey);
             float rpl = float.MaxValue;
             float rpt = float.MaxValue;
             float rpr = float.MinValue;

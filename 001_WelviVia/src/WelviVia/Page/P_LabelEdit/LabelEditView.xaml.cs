@@ -8,6 +8,7 @@
  * pushes each new position to the element's position attribute.
  */
 using System;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -69,10 +70,10 @@ namespace WelviVia.Page.P_LabelEdit
                         }
                         break;
                     case Key.Y://恢复上一步动作
-                        vm.ActionRecover();
+                        vm.MnuEdit_Recover(null, null);
                         break;
                     case Key.Z://撤销上一步动作
-                        vm.ActionUndo();
+                        vm.MnuEdit_Undo(null, null);
                         break;
                     case Key.Left://左移一个单位
                         SetMoveElement(vm, -1, 0);
@@ -204,6 +205,15 @@ namespace WelviVia.Page.P_LabelEdit
 
                 }
             }
+        }
+
+        // The layer list's context menu sits outside the view's tree, so s:Action can't find the view
+        // model from it: its items call the view model's method named in their Tag through here.
+        private void OnVmAction(object sender, RoutedEventArgs e)
+        {
+            object vm = DataContext;
+            MethodInfo mi = vm?.GetType().GetMethod((string)((FrameworkElement)sender).Tag);
+            mi?.Invoke(vm, mi.GetParameters().Length == 2 ? new[] { sender, e } : null);
         }
 
         private void CasDraw_LostFocus(object sender, RoutedEventArgs e)

@@ -11,6 +11,8 @@ namespace WelviVia.dialog.MngIcons
 {
     public class BeanIcon : BeanBase
     {
+        void np(string propertyName) => OnPropertyChanged(propertyName);
+
         string categoryId;
 
         [BRAVATIXNetField(Name = "categoryId")]
@@ -280,6 +282,7 @@ namespace WelviVia.dialog.MngIcons
         public void Delete()
         {
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
+            args.Put("id", this.UUID);
             HttpAsyncUtils.RequestByPost(BRAVATIXConfig.HttpServerUrl + "/iconmng/iconDelete", args, OnRespondActionCommon);
         }
 
