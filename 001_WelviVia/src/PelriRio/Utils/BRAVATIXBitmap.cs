@@ -344,6 +344,16 @@ namespace PelriRio.Utils
 		}
 
 		/// <summary>
+		/// 取左上角 width x height 的部分(不超出原图)
+		/// </summary>
+		public static Bitmap CropAsSize(Bitmap bmp, int width, int height)
+		{
+			if (bmp == null) return null;
+			var rect = new Rectangle(0, 0, Math.Max(1, Math.Min(width, bmp.Width)), Math.Max(1, Math.Min(height, bmp.Height)));
+			return bmp.Clone(rect, bmp.PixelFormat);
+		}
+
+		/// <summary>
 		/// 遮罩: 遮罩图深色处的点被去掉(透明)
 		/// </summary>
 		public static Bitmap SubBitmap(Bitmap bmp, Bitmap mask)
