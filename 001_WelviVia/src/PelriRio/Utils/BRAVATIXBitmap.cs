@@ -213,19 +213,6 @@ namespace PelriRio.Utils
 		}
 
 		/// <summary>
-		/// 取左上角 w x h 的部分
-		/// </summary>
-		public static Bitmap CropAsSize(Bitmap bmp, int w, int h)
-		{
-			Bitmap ret = new Bitmap(Math.Max(w, 1), Math.Max(h, 1), PixelFormat.Format32bppArgb);
-			using (Graphics g = Graphics.FromImage(ret))
-			{
-				g.DrawImage(bmp, new Rectangle(0, 0, ret.Width, ret.Height), new Rectangle(0, 0, ret.Width, ret.Height), GraphicsUnit.Pixel);
-			}
-			return ret;
-		}
-
-		/// <summary>
 		/// 旋转 rotation(0~3 表示 90 度的倍数, 其他按角度) 顺时针
 		/// </summary>
 		public static Bitmap BmpRotate(Bitmap bmp, int rotation)
