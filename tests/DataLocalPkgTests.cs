@@ -1,12 +1,15 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using PelriRio.core;
 using PelriRio.pkg;
+using WelviVia.db;
 using WelviVia.pkg;
 using Xunit;
 
 namespace Tests
 {
+    [Collection("MainDb")]
     public class DataLocalPkgTests
     {
         static void Entity(string pid, string name, string key, string value, string labelId)
@@ -21,10 +24,19 @@ namespace Tests
         public void GeneratedPackageMatchesRecordToItsEntity()
         {
             string pid = Guid.NewGuid().ToString("N");
-            Entity(pid, "Box", "type", "box", "L1");
-            Entity(pid, "Bag", "type", "bag", "L2");
             string dir = Path.Combine(Path.GetTempPath(), "pkgtest_" + pid);
-            PkgGenerator.generatePKG(pid, 1, dir);
+            try
+            {
+                Entity(pid, "Box", "type", "box", "L1");
+                Entity(pid, "Bag", "type", "bag", "L2");
+                PkgGenerator.generatePKG(pid, 1, dir);
+            }
+            finally
+            {
+                // the main database is shared with the shell tests, which empty its folder
+                YinIDDBMain.GetInstance().Close();
+                SQLiteConnection.ClearAllPools();
+            }
 
             BRAVATIXPkgInstance.LoadPath(dir);
             var args = new BRAVATIXArgs();
