@@ -124,8 +124,7 @@ namespace WelviVia.Page.P_PkgUse
         {
             DataRow row = M_data.Rows.Add();
             row[0] = BRAVATIXString.GenUID();
-            string sql = $"insert into {M_pkgtable.TableName} (uuid) values ('{row[0]}')";
-            m_pkgdb.ExecSQL(sql);
+            m_pkgdb.UpdateDataFile(M_pkgtable.UUID, M_data);
             VDBGrid.SelectedIndex = this.M_data.Rows.Count - 1;
             DataRowView view = (DataRowView)VDBGrid.SelectedItem;
             VDBGrid.ScrollIntoView(view);
@@ -137,24 +136,16 @@ namespace WelviVia.Page.P_PkgUse
         {
             DataRowView view = (DataRowView)VDBGrid.SelectedItem;
             view.Row.Delete();
+            M_data.AcceptChanges();
+            m_pkgdb.UpdateDataFile(M_pkgtable.UUID, M_data);
             SendDataUpdated();
         }
 
         private void BtnUpdate_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            DataRowView view = (DataRowView)VDBGrid.SelectedItem;
-            string sqlupdate = $"update {M_pkgtable.TableName} set ";
-            int i = 0;
-            foreach (var fld in MListFlds)
-            {
-                if (i != 0)
-                {
-                    sqlupdate += fld.FldName + $" = '{SqlText(view[i]?.ToString())}',";
-                }
-                i++;
-            }
-            sqlupdate += $" __submit='0' where uuid='{SqlText(view[0]?.ToString())}'";
-            m_pkgdb.ExecSQL( sqlupdate);
+            // 数据文件的记录以JSON存于 tblDataFile，表格中的修改已在 M_data 里
+            M_data.AcceptChanges();
+            m_pkgdb.UpdateDataFile(M_pkgtable.UUID, M_data);
 
             SendDataUpdated();
         }
@@ -233,6 +224,7 @@ namespace WelviVia.Page.P_PkgUse
         {
             M_Pos = VDBGrid.SelectedIndex;
             M_pkgtable.RecordPos = M_Pos;
+            m_pkgdb.ExecSQL("update tblDataFile set recordpos=? where uuid=?", M_Pos, M_pkgtable.UUID);
         }
         private void SendDataUpdated()
         {
