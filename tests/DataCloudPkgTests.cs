@@ -13,6 +13,7 @@ namespace Tests
     {
         readonly CloudServer.Server server = new CloudServer.Server();
         readonly string dataDir = Path.Combine(Path.GetTempPath(), "cloudserver-" + Guid.NewGuid().ToString("N"));
+        readonly string oldUrl = WelviVia.gl.BRAVATIXConfig.HttpServerUrl;
 
         public DataCloudPkgTests()
         {
@@ -28,6 +29,7 @@ namespace Tests
         {
             server.Stop();
             Directory.Delete(dataDir, true);
+            WelviVia.gl.BRAVATIXConfig.HttpServerUrl = oldUrl;
         }
 
         [Fact]
