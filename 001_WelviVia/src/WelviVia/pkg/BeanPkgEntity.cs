@@ -29,8 +29,8 @@ namespace WelviVia.pkg
                 Version = json.GetInt("version"),
                 Description = json.GetStr("description"),
                 Platform = json.GetInt("platform"),
-                PreviewUrl = json.GetStr("previewurl"),
-                ModelUrl = json.GetStr("modelurl"),
+                PreviewUrl = json.GetStr("previewImg"),
+                ModelUrl = json.GetStr("labelurl"),
             };
         }
 
