@@ -702,7 +702,7 @@ namespace WelviVia.Page.P_PkgUse
             }
             catch { }
             SView.VSerialPanel.Visibility = MCurLabel.SerialSet.HasSerial() ? Visibility.Visible : Visibility.Collapsed;
-            MCurSerialSet = new SerialSet();
+            MCurSerialSet = MCurLabel.SerialSet;
             MPrintDensity = MCurLabel.PrintDensity;
             MPrintSpeed = MCurLabel.PrintSpeed;
             MPrintDpi = UnitConvert.FromDpiToIdx((MCurLabel.PageDpi).ToString());
