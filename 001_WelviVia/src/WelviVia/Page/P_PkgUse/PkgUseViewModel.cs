@@ -598,7 +598,6 @@ namespace WelviVia.Page.P_PkgUse
                     {
                         MCurDataTrans = ValidateTrans[0];
                         CurBindData = MCurDataTrans.DoTransData(curSrcData);
-                        return;
                     }
                     else
                     {
