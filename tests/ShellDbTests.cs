@@ -37,6 +37,11 @@ namespace Tests
             // the unique name counter of new labels (tblnameid)
             Assert.Equal("1", db.GetLabelModelName("Box"));
             Assert.Equal("2", db.GetLabelModelName("Box"));
+            // the HTTP reply cache (tblCacheUrl) keeps the latest reply of a URL
+            YinIDDBMain.StartDB();
+            PelriRio.net.HttpCache.SaveCache("icons", "http://127.0.0.1/x", "first");
+            PelriRio.net.HttpCache.SaveCache("icons", "http://127.0.0.1/x", "second");
+            Assert.Equal("second", PelriRio.net.HttpCache.GetCache("icons", "http://127.0.0.1/x"));
         }
 
         [Fact]

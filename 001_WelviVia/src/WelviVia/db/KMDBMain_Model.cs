@@ -168,7 +168,7 @@ namespace WelviVia.db
         /// <returns></returns>
         public static bool IsExistByName(string labelName)
         {
-            var sql = "select * from LabelInfo where labelName=@labelName";
+            var sql = "select * from ModelInfo where LabelName=@labelName";
             var sp = new[]
             {
                  new SQLiteParameter("@labelName", DbType.String),
@@ -188,7 +188,7 @@ namespace WelviVia.db
         /// <returns></returns>
         public static bool IsExistByID(string labelId)
         {
-            var sql = "select * from LabelInfo where labelID=@labelID";
+            var sql = "select * from ModelInfo where modelID=@labelID";
             var sp = new[]
             {
                  new SQLiteParameter("@labelID", DbType.String),

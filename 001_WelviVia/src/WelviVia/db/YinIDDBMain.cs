@@ -24,7 +24,7 @@ namespace WelviVia.db
 			"__submit varchar(1),__sync varchar(1),__updtime varchar(255));";
 		private const string sqltblModelInfo = "CREATE TABLE if not exists [ModelInfo] (_id INTEGER PRIMARY KEY AUTOINCREMENT,userid  varchar(20),modelID [nvarchar(50)], category [nvarchar(100)],LabelName [nvarchar(100)],LabelSize nvarchar(80),LabelRotation int,printParams [ntext],localPath [ntext],localMD5 varchar(100),createdate long,description [ntext],syncflag int default 0,[deleted] int, [shared] int);";
 		private const string sqlindex_modelinfo1 = "CREATE INDEX IF NOT EXISTS ModelInfo_idx1 on ModelInfo(modelID)";
-		private const string sqlindex_modelinfo2 = "CREATE INDEX IF NOT EXISTS ModelInfo_idx1 on ModelInfo(userid,modelID)";
+		private const string sqlindex_modelinfo2 = "CREATE INDEX IF NOT EXISTS ModelInfo_idx2 on ModelInfo(userid,modelID)";
 		private const string sqltblLabelAttr = "CREATE TABLE if not exists tblLabelAttr (modelID nvarchar(50) NOT NULL, userid  varchar(12) NOT NULL,attrname varchar(20) NOT NULL,attrvalue varchar(100),createdate TIMESTAMP default (datetime('now', 'localtime')),CONSTRAINT key_ PRIMARY KEY (modelID,userid,attrname));";
 		private const string sqltblLabelInfo = "CREATE TABLE if not exists [tblLabelInfo] (_id INTEGER PRIMARY KEY AUTOINCREMENT,userid  varchar(12),modelID [nvarchar(50)], originID [nvarchar(50)], labelName varchar(40),labelPath [nvarchar(100)],dataPath [nvarchar(100)],params ntext,score int,description [ntext],createdate long,[deleted] int, [shared] int);";
 		private const string sqltblnameid = "CREATE TABLE IF NOT EXISTS tblnameid (name varchar(255),type varchar(255),cnt integer default 1)";
@@ -222,7 +222,7 @@ namespace WelviVia.db
 
 		public static void SaveNetCache(string type,string url,string respond)
 		{
-			string sql = "insert into tblCacheUrl (type,urlmd5,respond) values(@type,@urlmd5,@respond)";
+			string sql = "insert or replace into tblCacheUrl (type,urlmd5,respond) values(@type,@urlmd5,@respond)";
 			SQLiteParameter[] sqlParams = new SQLiteParameter[]{
 										new SQLiteParameter("@type", DbType.String),
 											new SQLiteParameter("@urlmd5", DbType.String),

@@ -18,7 +18,7 @@ namespace WelviVia.syncdata
         public Sync_Favorite(BRAVATIXApplication app) : base(app)
         {
             msyncname = "labels_favorite";
-            mtblname = "tblModelInfo";
+            mtblname = "ModelInfo";
             msynctype = SYNC_TYPE.SYNC_OTHER;
             msyncfilesfx = ".xlsd";
         }
@@ -265,7 +265,7 @@ namespace WelviVia.syncdata
         /**
        * 为什么不需要查询 标签
        * 因为如果本地数据库有 则会 列出；
-       * 没有的会自动 删除 tblModelInfo 表内的内容
+       * 没有的会自动 删除 ModelInfo 表内的内容
        */
         public override void DnldQuery()
         {

@@ -13,7 +13,7 @@ namespace WelviVia.syncdata {
 
         public Sync_Model(BRAVATIXApplication app) : base(app) {
             msyncname = "model_" + m_app?.GetUserID();
-            mtblname = "tblModelInfo";
+            mtblname = "ModelInfo";
             msynctype = SYNC_TYPE.SYNC_OTHER;
             msyncfilesfx = ".xlsd";
         }
