@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using PelriRio.net;
@@ -32,7 +33,7 @@ namespace Tests
             WelviVia.gl.BRAVATIXConfig.HttpServerUrl = oldUrl;
         }
 
-        [Fact(Skip = "waits for the cloud stand-in's /pkgproject/delete (BeanPkgProject.DeletePkg)")]
+        [Fact]
         public void ProjectSavedReadBackEditedAndDeleted()
         {
             var p = new BeanPkgProject { PkgID = "P" + Guid.NewGuid().ToString("N"), PkgName = "Demo", PartnerID = "g1", Mark = "m", LastVersion = 2 };
@@ -51,6 +52,46 @@ namespace Tests
             shown = null;
             back.LoadDetailFromCloud();
             Assert.Null(shown);
+        }
+
+        [Fact]
+        public void VersionsAddedListedNewestFirstEditedAndDeleted()
+        {
+            // as PkgProject's new / save / delete version buttons use them
+            var p = new BeanPkgProject { PkgID = "P1" };
+            foreach (int n in new[] { 1, 2 })
+                new BeanPkgVersion { PID = "P1", Version = n, Mark = "v" + n, bNew = true }.SaveToCloud();
+            new BeanPkgVersion { PID = "P2", Version = 1, bNew = true }.SaveToCloud();
+            var list = p.LoadListVersion();
+            Assert.Equal(new[] { 2, 1 }, list.Select(v => v.Version));
+            list[1].Mark = "first";
+            list[1].SaveToCloud();
+            var back = new BeanPkgVersion { PID = "P1", Version = 1 };
+            back.LoadFromCloud();
+            Assert.Equal("first", back.Mark);
+            list[0].DeleteCloud();
+            Assert.Equal(new[] { 1 }, p.LoadListVersion().Select(v => v.Version));
+        }
+
+        [Fact]
+        public void CloudPackageInstallsUnderItsOwnPkgID()
+        {
+            var p = new BeanPkgProject { PkgID = "P" + Guid.NewGuid().ToString("N"), PkgName = "Demo", PartnerID = "g1", Mark = "about", CurVersion = 1 };
+            p.SaveCurPkgInfoDetail();
+            // the script as PkgChangeAndSet.BtnDnldAndInit_Click fetches and writes it; DoBuildDB reads the header
+            var args = new BRAVATIXHttpArgs();
+            args.Put("userId", "");
+            args.Put("pkgId", p.PkgID);
+            args.Put("version", 1);
+            var lines = new PelriRio.json.JSONObject(HttpSyncUtils.RequestByGet(WelviVia.gl.BRAVATIXConfig.HttpServerUrl + "/pkguse/pkgconfigsql", args, out _)).GetJSONArray("data");
+            string dir = Path.Combine(dataDir, "pkg");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "pkgdb.sql"), string.Concat(Enumerable.Range(0, lines.Length()).Select(i => lines.GetString(i) + "\r\n")));
+            var info = new WelviVia.pkg.bean.BeanPkgProjectUse();
+            info.ReadFromSqlFile(Path.Combine(dir, "pkgdb.sql"));
+            Assert.Equal(p.PkgID, info.PkgID);
+            Assert.Equal("Demo", info.PkgName);
+            Assert.Equal("about", info.PkgDescription);
         }
 
         [Fact]

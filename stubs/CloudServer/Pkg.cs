@@ -1,5 +1,6 @@
-// Cloud-server stand-in: icon categories and icons, and the print-package records (projects, documents,
-// schemas and fields, transforms and methods, entities and conditions, entity models), kept as records.
+// Cloud-server stand-in: icon categories and icons, and the print-package records (projects, versions, documents,
+// schemas and fields, transforms and methods, entities and conditions, entity models), kept as records; a package
+// is handed out as its install script (/pkguse/pkgconfigsql) or as label-type file and model files (/pkg/*).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,6 +109,11 @@ namespace CloudServer
         {
             new[] { "/pkgproject/list", "projects", "list", "pid", "partnerid=partner" },
             new[] { "/pkgproject/save", "projects", "save", "pid", "" },
+            new[] { "/pkgproject/delete", "projects", "delete", "pid", "" },
+            new[] { "/pkgversion/list", "versions", "list", "version", "pkgid" },
+            new[] { "/pkgversion/get", "versions", "get", "version", "pkgid" },
+            new[] { "/pkgversion/save", "versions", "save", "version", "pkgid" },
+            new[] { "/pkgversion/delete", "versions", "delete", "version", "pkgid" },
             new[] { "/pkguse/pkglist", "projects", "list", "pid", "" },
             new[] { "/pkguse/pkginfo", "projects", "get", "pid=pkgId", "" },
             new[] { "/pkgdoc/list", "docs", "list", "docid", "pkgid,version" },
@@ -154,18 +160,19 @@ namespace CloudServer
             string[] k = keySpec.Split('=');
             string key = k[0], keyValue = r[k.Length > 1 ? k[1] : k[0]];
             var all = Db.All(coll);
-            var rec = all.FirstOrDefault(o => keyValue.Length > 0 && S(o, key) == keyValue);
             Func<JObject, bool> match = o => filters.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).All(f =>
             {
                 string[] fp = f.Split('=');
                 string want = r[fp.Length > 1 ? fp[1] : fp[0]];
                 return want.Length == 0 || S(o, fp[0]) == want;
             });
+            var rec = all.FirstOrDefault(o => keyValue.Length > 0 && S(o, key) == keyValue && match(o)); // a version is keyed by its number within its package
             switch (op)
             {
                 case "list":
                     var items = all.Where(match).Select(o => Shown(coll, o, r.Base));
                     if (coll == "fields") items = items.OrderBy(o => int.TryParse(S(o, "seq"), out int s) ? s : 0);
+                    if (coll == "versions") items = items.OrderByDescending(o => int.TryParse(S(o, "version"), out int v) ? v : 0); // newest first: PkgProject steps to older ones downwards
                     return Reply.Ok(new JArray(items));
                 case "get":
                     return rec == null ? Reply.Err("not found: " + keyValue) : Reply.Ok(Shown(coll, rec, r.Base));
@@ -269,7 +276,20 @@ namespace CloudServer
             routes["/pkguse/buildlabel"] = r => Reply.Ok(new JArray(Db.All("pkgmodels").Where(m => S(m, "entityid") == r["entityId"])
                 .Select(m => PreviewOf(Db.GetBlob("pkgmodel", S(m, "modelid")))).Where(b => b != null)
                 .Select(b => new JObject { ["type"] = "bmp", ["content"] = Convert.ToBase64String(b) })));
-            routes["/pkguse/pkgconfigsql"] = r => Reply.Ok(new JArray(ConfigSql(r["pkgId"], r["version"])));
+            routes["/pkguse/pkgconfigsql"] = r =>
+            {
+                var p = Db.Find("projects", "pid", r["pkgId"]);
+                return p == null ? Reply.Err("no package " + r["pkgId"]) : Reply.Ok(new JArray(ConfigHead(p, r["version"]).Concat(ConfigSql(r["pkgId"], r["version"]))));
+            };
+            // the package download of FrmOutAsPKG: description, label-type file, model ids, model files
+            routes["/pkg/getpkginfo"] = r =>
+            {
+                var p = Db.Find("projects", "pid", r["pid"]);
+                return p == null ? Reply.Err("no package " + r["pid"]) : Reply.Ok(Shown("projects", p, r.Base));
+            };
+            routes["/pkg/gettypejson"] = r => Reply.Ok(TypeJson(r["pid"], r["version"]));
+            routes["/pkg/getmodellist"] = r => Reply.Ok(new JArray(PkgModels(r["pid"], r["version"]).Select(m => S(m, "modelid"))));
+            routes["/pkg/dnldModelFile"] = r => Reply.Bytes(Db.GetBlob("pkgmodel", r["modelid"]));
         }
 
         Reply Upload(Req r, string kind, string id)
@@ -281,10 +301,47 @@ namespace CloudServer
 
         static string Q(string v) => "'" + (v ?? "").Replace("'", "''") + "'";
 
+        /// <summary>The 8 '#' lines the client reads before the statements (BeanPkgProjectUse.ReadFromSqlFile): id, name, version,
+        /// partner, description (base64), printers, image (base64), time.</summary>
+        IEnumerable<string> ConfigHead(JObject p, string version)
+        {
+            var img = Db.GetBlob("pkgimg", S(p, "pid"));
+            return new[] { S(p, "pid"), S(p, "pkgname"), version.Length > 0 ? version : S(p, "lastversion"), S(p, "partnerid"),
+                Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(S(p, "mark"))), S(p, "printers"), img == null ? "" : Convert.ToBase64String(img), S(p, "updTime") }
+                .Select(v => "#" + v.Replace("\r", "").Replace("\n", " "));
+        }
+
+        static Func<JObject, bool> OfPkg(string pkgId, string version) => o => S(o, "pkgid") == pkgId && (version.Length == 0 || S(o, "version") == version);
+
+        IEnumerable<JObject> PkgModels(string pkgId, string version) =>
+            Db.All("entities").Where(OfPkg(pkgId, version)).SelectMany(e => Db.All("pkgmodels").Where(m => S(m, "entityid") == S(e, "entityid")));
+
+        /// <summary>The label-type file (kmlabeltype.json, read by BRAVATIXPkgInstance): one object per set of condition keys and values,
+        /// its "entities" the package's entities those conditions select, each with its model files as FrmOutAsPKG saves them.</summary>
+        JArray TypeJson(string pkgId, string version)
+        {
+            var sets = new Dictionary<string, JObject>();
+            foreach (var e in Db.All("entities").Where(OfPkg(pkgId, version)))
+                foreach (var c in Db.All("conditions").Where(c => S(c, "entityid") == S(e, "entityid")))
+                {
+                    var cond = new JObject();
+                    foreach (string n in new[] { "1", "2" })
+                        if (S(c, "key" + n).Length > 0) cond[S(c, "key" + n)] = S(c, "value" + n);
+                    string k = string.Join("\n", cond.Properties().Select(p => p.Name + "=" + p.Value).OrderBy(x => x, StringComparer.Ordinal));
+                    if (!sets.TryGetValue(k, out var set)) sets[k] = set = new JObject(cond) { ["entities"] = new JArray() };
+                    ((JArray)set["entities"]).Add(new JObject
+                    {
+                        ["EntityID"] = S(e, "entityid"), ["EntityName"] = S(e, "entityname"),
+                        ["Models"] = new JArray(Db.All("pkgmodels").Where(m => S(m, "entityid") == S(e, "entityid")).Select(m => S(m, "modelid") + ".xml"))
+                    });
+                }
+            return new JArray(sets.Values);
+        }
+
         /// <summary>The package's stored records as the statements that fill the client's package tables (YinIDDBPkg).</summary>
         IEnumerable<string> ConfigSql(string pkgId, string version)
         {
-            Func<JObject, bool> ofPkg = o => S(o, "pkgid") == pkgId && (version.Length == 0 || S(o, "version") == version);
+            var ofPkg = OfPkg(pkgId, version);
             foreach (var s in Db.All("schemas").Where(ofPkg))
             {
                 yield return $"INSERT OR REPLACE INTO tblTable(tablename,tabletitle,description) VALUES({Q(S(s, "schemaname"))},{Q(S(s, "title"))},{Q(S(s, "description"))});";
