@@ -15,7 +15,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_jobName, value)) return;
                 _jobName = value;
-                OnPropertyChanged(nameof(JobName));
+                OnPropertyChanged();
             }
         }
 
@@ -27,7 +27,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_description, value)) return;
                 _description = value;
-                OnPropertyChanged(nameof(Description));
+                OnPropertyChanged();
             }
         }
 
@@ -39,7 +39,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_path, value)) return;
                 _path = value;
-                OnPropertyChanged(nameof(Path));
+                OnPropertyChanged();
             }
         }
 
@@ -51,7 +51,7 @@ namespace WelviVia.Page.P_ModelPrint
             {
                 if (string.Equals(_user, value)) return;
                 _user = value;
-                OnPropertyChanged(nameof(User));
+                OnPropertyChanged();
             }
         }
 
