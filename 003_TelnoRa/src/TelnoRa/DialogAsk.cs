@@ -4,6 +4,7 @@
  */
 using HandyControl.Data;
 using System.Windows;
+using WpfMessageBox = System.Windows.MessageBox;
 
 namespace TelnoRa
 {
