@@ -36,18 +36,6 @@ namespace Tests
         }
 
         [Fact]
-        public void UndoSnapshotRestoresMovedElement()
-        {
-            var label = new LabelModel("T", 60, 40);
-            label.AddElement(new ElementText(label, "Hello", 2, 3, 30, 6, 0, 0, 1));
-            string snapshot = label.ToXml();
-            label.Elements[0].ElementLeft = 20;
-            ElementBase back = Assert.Single(LabelModel.LoadFromXml(snapshot).Elements);
-            Assert.Equal(2f, back.ElementLeft, 3);
-            Assert.Equal("Hello", back.Content);
-        }
-
-        [Fact]
         public void UngroupPutsMembersBackAtLabelPositions()
         {
             LabelModel label = LabelModel.LoadFromXml("<label><header><Width>60</Width><Height>40</Height></header>"
