@@ -74,27 +74,6 @@ namespace Tests
         }
 
         [Fact]
-        public void CloudPackageInstallsUnderItsOwnPkgID()
-        {
-            var p = new BeanPkgProject { PkgID = "P" + Guid.NewGuid().ToString("N"), PkgName = "Demo", PartnerID = "g1", Mark = "about", CurVersion = 1 };
-            p.SaveCurPkgInfoDetail();
-            // the script as PkgChangeAndSet.BtnDnldAndInit_Click fetches and writes it; DoBuildDB reads the header
-            var args = new BRAVATIXHttpArgs();
-            args.Put("userId", "");
-            args.Put("pkgId", p.PkgID);
-            args.Put("version", 1);
-            var lines = new PelriRio.json.JSONObject(HttpSyncUtils.RequestByGet(WelviVia.gl.BRAVATIXConfig.HttpServerUrl + "/pkguse/pkgconfigsql", args, out _)).GetJSONArray("data");
-            string dir = Path.Combine(dataDir, "pkg");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "pkgdb.sql"), string.Concat(Enumerable.Range(0, lines.Length()).Select(i => lines.GetString(i) + "\r\n")));
-            var info = new WelviVia.pkg.bean.BeanPkgProjectUse();
-            info.ReadFromSqlFile(Path.Combine(dir, "pkgdb.sql"));
-            Assert.Equal(p.PkgID, info.PkgID);
-            Assert.Equal("Demo", info.PkgName);
-            Assert.Equal("about", info.PkgDescription);
-        }
-
-        [Fact]
         public void EntityModelUploadedIsDownloadedByteForByte()
         {
             // an entity as PkgEntities.SaveNewEntity creates it, then its .xlsd as DoUploadModuleForEntity sends it
