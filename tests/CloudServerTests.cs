@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using PelriRio.net;
 using PelriRio.Utils;
 using Xunit;
@@ -17,10 +15,7 @@ namespace Tests
 
         public CloudServerTests()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = CoreNetTests.FreePort();
             server.Start(port, dataDir);
             url = "http://127.0.0.1:" + port;
         }

@@ -34,7 +34,7 @@ namespace Tests
             Assert.Equal("", new Cjson("not json").GetStr("code"));
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using PelriRio.net;
 using PelriRio.Utils;
 using WelviVia.pkg;
@@ -18,10 +16,7 @@ namespace Tests
 
         public DataCloudPkgTests()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = CoreNetTests.FreePort();
             server.Start(port, dataDir);
             WelviVia.gl.BRAVATIXConfig.HttpServerUrl = "http://127.0.0.1:" + port;
         }

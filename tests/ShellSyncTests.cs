@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using PelriRio.Utils;
 using WelviVia.db;
@@ -43,10 +41,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(seed, "fonts.json"), "[]");
             long fontTime = new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(seed, "fonts.json"))).ToUnixTimeMilliseconds();
 
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = CoreNetTests.FreePort();
             var server = new CloudServer.Server();
             server.Start(port, Path.Combine(data, "db"), seed);
             try
