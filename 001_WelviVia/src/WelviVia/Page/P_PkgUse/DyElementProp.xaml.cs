@@ -24,11 +24,6 @@ namespace WelviVia.Page.P_PkgUse
         DataFile,
         DataTable,
     }
-    // 字段输入方式(tblSchema.fldinput)
-    public enum EInputMethod
-    {
-        IM_Normal,
-    }
     public enum NumberType
     {
         Integer,

@@ -80,7 +80,6 @@ namespace WelviVia.Page.P_PkgUse
             }
         }
 
-        private readonly List<BeanUseField> MListFlds = new List<BeanUseField>();
         #endregion
         private YinIDDBPkg m_pkgdb;
         public bool DataHasUpdated = false;
@@ -102,24 +101,8 @@ namespace WelviVia.Page.P_PkgUse
             M_data = pkgfile.DataTable;
             VDBGrid.ItemsSource = M_data.DefaultView;
             VDBGrid.SelectedIndex = 0;
-            GetColumnsFromFile();
         }
 
-        //从M_data获取列
-        private void GetColumnsFromFile()
-        {
-            MListFlds.Clear();
-            foreach (DataColumn col in M_data.Columns)
-            {
-                BeanUseField fld=new BeanUseField()
-                {
-                    FldName = col.ColumnName,
-                    FldTitle = col.ColumnName,
-                    einputmethod=(int)EInputMethod.IM_Normal
-                };
-                MListFlds.Add(fld);
-            }
-        }
         private void BtnInsert_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             DataRow row = M_data.Rows.Add();
