@@ -9,9 +9,6 @@ using WelviVia.gl;
 using PelriRio.core;
 using PelriRio.Utils;
 
-// The tests call the tools' internal element builders.
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
-
 namespace WelviVia.Page.P_LabelEdit
 {
     class ElementCreate
