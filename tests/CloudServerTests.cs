@@ -39,6 +39,35 @@ namespace Tests
         }
 
         [Fact]
+        public void LoginWithWrongPasswordIsRefused()
+        {
+            Assert.Null(Login("pw 1"));
+            Assert.False(string.IsNullOrEmpty(Login("pw 1+")));
+        }
+
+        [Fact]
+        public void SavedSchemaIsListedAndReadBack()
+        {
+            var save = new BRAVATIXHttpArgs();
+            foreach (var kv in new[] { ("op", "0"), ("pkgId", "p1"), ("version", "1"), ("schemaId", "s1"), ("schemaName", "Goods"), ("title", "Goods list") })
+                save.Put(kv.Item1, kv.Item2);
+            Cjson saved = null, listed = null, got = null;
+            HttpAsyncUtils.RequestByPost(url + "/pkgschema/save", save, js => saved = js);
+            var list = new BRAVATIXHttpArgs();
+            list.Put("pkgId", "p1");
+            list.Put("version", "1");
+            HttpAsyncUtils.RequestByPost(url + "/pkgschema/list", list, js => listed = js);
+            var get = new BRAVATIXHttpArgs();
+            get.Put("schemaId", "s1");
+            HttpAsyncUtils.RequestByPost(url + "/pkgschema/get", get, js => got = js);
+
+            Assert.NotNull(saved);
+            Assert.Equal(1, listed.GetArray("data").Length());
+            Assert.Equal("Goods", new Cjson(listed.GetArray("data").GetJSONObject(0)).GetStr("schemaname"));
+            Assert.Equal("Goods list", got.GetJsonObject("data").GetStr("title"));
+        }
+
+        [Fact]
         public void UploadedLabelIsListedAndDownloadedByteForByte()
         {
             string token = Login("pw 1+");
