@@ -293,12 +293,6 @@ namespace WelviVia.db
             this.ExecSQL(strsql, pparams);
         }
 
-        internal void UpdateDataFile(string uuid, DataTable dataSet)
-        {
-            ExecSQL("update tblDataFile set recordnum=?,fldnames=?,dataset=? where uuid=?",
-                dataSet.Rows.Count, JsonConvert.SerializeObject(dataSet.Columns), JsonConvert.SerializeObject(dataSet), uuid);
-        }
-
         internal IEnumerable<BeanPkgBindFile> LoadDataFiles()
         {
             List<BeanPkgBindFile> nFileLists = new List<BeanPkgBindFile>();

@@ -24,6 +24,11 @@ namespace WelviVia.Page.P_PkgUse
         DataFile,
         DataTable,
     }
+    // 字段输入方式(tblSchema.fldinput)
+    public enum EInputMethod
+    {
+        IM_Normal,
+    }
     public enum NumberType
     {
         Integer,

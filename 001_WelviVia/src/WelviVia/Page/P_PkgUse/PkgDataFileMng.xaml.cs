@@ -80,6 +80,7 @@ namespace WelviVia.Page.P_PkgUse
             }
         }
 
+        private readonly List<BeanUseField> MListFlds = new List<BeanUseField>();
         #endregion
         private YinIDDBPkg m_pkgdb;
         public bool DataHasUpdated = false;
@@ -101,13 +102,30 @@ namespace WelviVia.Page.P_PkgUse
             M_data = pkgfile.DataTable;
             VDBGrid.ItemsSource = M_data.DefaultView;
             VDBGrid.SelectedIndex = 0;
+            GetColumnsFromFile();
         }
 
+        //从M_data获取列
+        private void GetColumnsFromFile()
+        {
+            MListFlds.Clear();
+            foreach (DataColumn col in M_data.Columns)
+            {
+                BeanUseField fld=new BeanUseField()
+                {
+                    FldName = col.ColumnName,
+                    FldTitle = col.ColumnName,
+                    einputmethod=(int)EInputMethod.IM_Normal
+                };
+                MListFlds.Add(fld);
+            }
+        }
         private void BtnInsert_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             DataRow row = M_data.Rows.Add();
             row[0] = BRAVATIXString.GenUID();
-            m_pkgdb.UpdateDataFile(M_pkgtable.UUID, M_data);
+            string sql = $"insert into {M_pkgtable.TableName} (uuid) values ('{row[0]}')";
+            m_pkgdb.ExecSQL(sql);
             VDBGrid.SelectedIndex = this.M_data.Rows.Count - 1;
             DataRowView view = (DataRowView)VDBGrid.SelectedItem;
             VDBGrid.ScrollIntoView(view);
@@ -119,16 +137,24 @@ namespace WelviVia.Page.P_PkgUse
         {
             DataRowView view = (DataRowView)VDBGrid.SelectedItem;
             view.Row.Delete();
-            M_data.AcceptChanges();
-            m_pkgdb.UpdateDataFile(M_pkgtable.UUID, M_data);
             SendDataUpdated();
         }
 
         private void BtnUpdate_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // 数据文件的记录以JSON存于 tblDataFile，表格中的修改已在 M_data 里
-            M_data.AcceptChanges();
-            m_pkgdb.UpdateDataFile(M_pkgtable.UUID, M_data);
+            DataRowView view = (DataRowView)VDBGrid.SelectedItem;
+            string sqlupdate = $"update {M_pkgtable.TableName} set ";
+            int i = 0;
+            foreach (var fld in MListFlds)
+            {
+                if (i != 0)
+                {
+                    sqlupdate += fld.FldName + $" = '{SqlText(view[i]?.ToString())}',";
+                }
+                i++;
+            }
+            sqlupdate += $" __submit='0' where uuid='{SqlText(view[0]?.ToString())}'";
+            m_pkgdb.ExecSQL( sqlupdate);
 
             SendDataUpdated();
         }
@@ -207,7 +233,6 @@ namespace WelviVia.Page.P_PkgUse
         {
             M_Pos = VDBGrid.SelectedIndex;
             M_pkgtable.RecordPos = M_Pos;
-            m_pkgdb.ExecSQL("update tblDataFile set recordpos=? where uuid=?", M_Pos, M_pkgtable.UUID);
         }
         private void SendDataUpdated()
         {
