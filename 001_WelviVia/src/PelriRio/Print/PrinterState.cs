@@ -21,18 +21,5 @@ namespace PelriRio.Print
         Disconnect = 1024,
         [Description("STATE_ERROR")]
         Error = 2048,
-
-        // Names the flows use for the same states: the channels report ready as 0 and a lost
-        // connection as 1024; the driver flow maps the spooler's queue state onto them.
-        [Description("STATE_ISOK")]
-        PS_NORMAL = IsOK,
-        [Description("STATE_DISCONNECT")]
-        PS_UNCONNECT = Disconnect,
-        [Description("STATE_ISOK")]
-        PRINTER_STATE_OK = IsOK,
-        [Description("STATE_DISCONNECT")]
-        PRINTER_STATE_OFFLINE = Disconnect,
-        [Description("STATE_ERROR")]
-        PRINTER_STATE_ERROR = Error,
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Threading;
@@ -124,8 +123,7 @@ namespace PelriRio.Print.Channel
         public static string GetStatusStr(uint status)
         {
             string s = "";
-            // Distinct: the flows' names for a state share its value and would repeat its text.
-            foreach (PrinterState e in Enum.GetValues(typeof(PrinterState)).Cast<PrinterState>().Distinct())
+            foreach (PrinterState e in Enum.GetValues(typeof(PrinterState)))
             {
                 uint v = (uint)e;
                 if (v == 0 && status == 0)

@@ -531,15 +531,15 @@ namespace PelriRio.Print.Flow
                 }
                 if (pq.IsOffline)
                 {
-                    m_printWindow.ChangePrinterStatus((uint)PrinterState.PRINTER_STATE_OFFLINE);
+                    m_printWindow.ChangePrinterStatus((uint)PrinterState.Disconnect);
                 }
                 else if (pq.IsInError)
                 {
-                    m_printWindow.ChangePrinterStatus((uint)PrinterState.PRINTER_STATE_ERROR);
+                    m_printWindow.ChangePrinterStatus((uint)PrinterState.Error);
                 }
                 else
                 {
-                    m_printWindow.ChangePrinterStatus((uint)PrinterState.PRINTER_STATE_OK);
+                    m_printWindow.ChangePrinterStatus((uint)PrinterState.IsOK);
                 }
                 //如果在目录下并且获取，就可以返回到APP
                 pq.Refresh();

@@ -97,7 +97,7 @@ namespace PelriRio.Print.Flow
                     m_printWindow.Dispatcher.Invoke(new MethodInvoker(() =>
                     {
                         m_printWindow.ChangeWorkStatus(PrintWorkStatus.W_TROUBLE);
-                        m_printWindow.ChangePrinterStatus((uint)PrinterState.PS_UNCONNECT);
+                        m_printWindow.ChangePrinterStatus((uint)PrinterState.Disconnect);
                     }));
                 }
 
@@ -136,7 +136,7 @@ namespace PelriRio.Print.Flow
                             check = 0;
                             m_printWindow.Dispatcher.Invoke(new MethodInvoker(() => 
                             {
-                                m_printWindow.ChangePrinterStatus(m_Channel.Connected ? m_Channel.status : (uint)PrinterState.PS_UNCONNECT);
+                                m_printWindow.ChangePrinterStatus(m_Channel.Connected ? m_Channel.status : (uint)PrinterState.Disconnect);
                                 m_printWindow.AddMsg(string.Format(Clang.Get("SPP_TRYCONNECT"), ++nConnectTry) + m_Channel.PrinterName);
                             }));
                             if (m_Channel.OpenPrinter(false) && m_Channel.Connected)
@@ -155,7 +155,7 @@ namespace PelriRio.Print.Flow
                                 {
                                     m_printWindow.AddMsg(Clang.Get("SPP_CONNECTFAIL"));
                                     m_printWindow.ChangeWorkStatus(PrintWorkStatus.W_TROUBLE);
-                                    m_printWindow.ChangePrinterStatus((uint)PrinterState.PS_UNCONNECT);
+                                    m_printWindow.ChangePrinterStatus((uint)PrinterState.Disconnect);
                                 }));
                                 Thread.Sleep(1000);
                                 continue;

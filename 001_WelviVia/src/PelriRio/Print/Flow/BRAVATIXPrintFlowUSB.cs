@@ -180,7 +180,7 @@ namespace PelriRio.Print.Flow
                 (new Thread(() =>
                 {
                     Thread.Sleep(2000);
-                    m_printWindow.ChangePrinterStatus((uint)PrinterState.PS_NORMAL);
+                    m_printWindow.ChangePrinterStatus((uint)PrinterState.IsOK);
                 })).Start();
             }
             else
