@@ -17,7 +17,6 @@ namespace PelriRio.Print
         W_PAUSE,//打印暂停
         W_FINISHSEND,//打印数据发送完成
         W_FINISH,//完成(是否关闭通道)
-        W_FREE,//空闲(未在打印的窗口, 如打印机管理)
     }
 
     /// <summary>
