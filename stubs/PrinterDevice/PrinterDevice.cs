@@ -23,11 +23,8 @@ namespace PrinterDevice
         public string Version = "V1.0";
         public byte Battery = 90, Density = 6, Speed = 3, GapType = 2;
 
-        /// <summary>Every chunk as read from the channel.</summary>
-        public readonly List<byte[]> Received = new List<byte[]>();
         /// <summary>Printed pages, each as its dot rows (bytes, MSB = leftmost dot).</summary>
         public readonly List<List<byte[]>> Pages = new List<List<byte[]>>();
-        public int Cancels;
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -75,7 +72,6 @@ namespace PrinterDevice
                 int n;
                 while ((n = ns.Read(buf, 0, buf.Length)) > 0)
                 {
-                    lock (Received) Received.Add(buf.Take(n).ToArray());
                     pending.AddRange(buf.Take(n));
                     int used;
                     while (pending.Count > 0 && (used = Handle(ns, pending)) > 0)
@@ -114,7 +110,7 @@ namespace PrinterDevice
                 case 0x10:
                     if (p.Count < 3) return 0;
                     if (p[1] == 0x04) { Reply(ns, 0x1E, 0x02, status, 0x00); return 3; }
-                    if (p[1] == 0x05) { Cancels++; Reply(ns, 0x1E, 0x05, 0x00); return 3; }
+                    if (p[1] == 0x05) { Reply(ns, 0x1E, 0x05, 0x00); return 3; }
                     if (p[1] == 0x07)
                     {
                         if (p[2] == 0x01) Reply(ns, Text(0x06, Name, true, false));

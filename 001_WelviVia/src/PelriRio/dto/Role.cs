@@ -5,7 +5,6 @@ namespace PelriRio.dto
     /// </summary>
     public static class Role
     {
-        public const int user = 0;
         public const int admin = 99;
     }
 }
