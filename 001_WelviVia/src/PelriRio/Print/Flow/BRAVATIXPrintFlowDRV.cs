@@ -7,7 +7,6 @@ using System.Printing;
 using System.Windows.Forms;
 using PelriRio.Utils;
 using PelriRio.Print.Drv;
-using PelriRio.Print.Channel;
 using PelriRio.Bean;
 using System;
 
