@@ -139,11 +139,7 @@ namespace CloudServer
         {
             if (routes.TryGetValue(r.Path, out var handler)) return handler(r);
             if (r.Path.StartsWith("/seed/", StringComparison.OrdinalIgnoreCase)) return Reply.Bytes(SeedFile(r.Path.Substring(6)));
-            if (r.Path.StartsWith("/blob/", StringComparison.OrdinalIgnoreCase))
-            {
-                string[] s = r.Path.Split('/');
-                return Reply.Bytes(s.Length == 4 ? Db.GetBlob(s[2], Uri.UnescapeDataString(s[3])) : null);
-            }
+            if (r.Path.StartsWith("/blob/", StringComparison.OrdinalIgnoreCase)) return Reply.Bytes(BlobAt(r.Path));
             if (r.Path.StartsWith("/model/file/", StringComparison.OrdinalIgnoreCase)) return Reply.Bytes(ModelFile(r.Path.Substring(12)));
             return Reply.Err("unknown path " + r.Path);
         }
@@ -226,6 +222,13 @@ namespace CloudServer
         {
             string path = Path.GetFullPath(Path.Combine(SeedDir, rel));
             return path.StartsWith(Path.GetFullPath(SeedDir)) && System.IO.File.Exists(path) ? System.IO.File.ReadAllBytes(path) : null;
+        }
+
+        /// <summary>The bytes under a /blob/kind/id path, or null.</summary>
+        byte[] BlobAt(string path)
+        {
+            string[] s = path.Split('/');
+            return s.Length == 4 ? Db.GetBlob(s[2], Uri.UnescapeDataString(s[3])) : null;
         }
 
         JArray SeedJson(string name)

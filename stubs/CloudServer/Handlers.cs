@@ -235,8 +235,7 @@ namespace CloudServer
             {
                 string url = r["url"];
                 int p = url.IndexOf("/model/file/", StringComparison.Ordinal), b = url.IndexOf("/blob/", StringComparison.Ordinal);
-                byte[] file = p >= 0 ? ModelFile(url.Substring(p + 12)) : b >= 0 && url.Substring(b).Split('/').Length == 4
-                    ? Db.GetBlob(url.Substring(b).Split('/')[2], Uri.UnescapeDataString(url.Substring(b).Split('/')[3])) : null;
+                byte[] file = p >= 0 ? ModelFile(url.Substring(p + 12)) : b >= 0 ? BlobAt(url.Substring(b)) : null;
                 return Reply.Bytes(PreviewOf(file), "image/png");
             };
             routes["/fonts/list"] = r =>
