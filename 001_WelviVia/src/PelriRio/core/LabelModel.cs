@@ -884,11 +884,6 @@ namespace PelriRio.core
             }
         }
 
-        public void Eval_preview()
-        {
-            Eval_preview(GetCurDataRow(), false, 0);
-        }
-
         public void Eval_preview(DataRow dr, bool bBuildBitmap, int instanceIDX)
         {
             foreach (var ele in Elements)
