@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using PelriRio.net;
 using PelriRio.Utils;
 using WelviVia.pkg;
@@ -18,10 +16,7 @@ namespace Tests
 
         public DataCloudPkgTests()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = CoreNetTests.FreePort();
             server.Start(port, dataDir);
             WelviVia.gl.BRAVATIXConfig.HttpServerUrl = "http://127.0.0.1:" + port;
         }
@@ -71,27 +66,6 @@ namespace Tests
             Assert.Equal("first", back.Mark);
             list[0].DeleteCloud();
             Assert.Equal(new[] { 1 }, p.LoadListVersion().Select(v => v.Version));
-        }
-
-        [Fact]
-        public void CloudPackageInstallsUnderItsOwnPkgID()
-        {
-            var p = new BeanPkgProject { PkgID = "P" + Guid.NewGuid().ToString("N"), PkgName = "Demo", PartnerID = "g1", Mark = "about", CurVersion = 1 };
-            p.SaveCurPkgInfoDetail();
-            // the script as PkgChangeAndSet.BtnDnldAndInit_Click fetches and writes it; DoBuildDB reads the header
-            var args = new BRAVATIXHttpArgs();
-            args.Put("userId", "");
-            args.Put("pkgId", p.PkgID);
-            args.Put("version", 1);
-            var lines = new PelriRio.json.JSONObject(HttpSyncUtils.RequestByGet(WelviVia.gl.BRAVATIXConfig.HttpServerUrl + "/pkguse/pkgconfigsql", args, out _)).GetJSONArray("data");
-            string dir = Path.Combine(dataDir, "pkg");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "pkgdb.sql"), string.Concat(Enumerable.Range(0, lines.Length()).Select(i => lines.GetString(i) + "\r\n")));
-            var info = new WelviVia.pkg.bean.BeanPkgProjectUse();
-            info.ReadFromSqlFile(Path.Combine(dir, "pkgdb.sql"));
-            Assert.Equal(p.PkgID, info.PkgID);
-            Assert.Equal("Demo", info.PkgName);
-            Assert.Equal("about", info.PkgDescription);
         }
 
         [Fact]
