@@ -18,7 +18,7 @@ namespace Tests
     {
         /// <summary>A label with a text bound to NAME and five records, set up as the print dialog
         /// does for "print range" mode: task from label and data, SetRecordScope, BuildPageList.</summary>
-        private static BRAVATIXPrintTask RangeTask(string range)
+        private static BRAVATIXPrintTask RangeTask(string range, int copies = 1)
         {
             var table = new DataTable();
             table.Columns.Add("NAME");
@@ -28,7 +28,7 @@ namespace Tests
             text.Binding.Add("NAME");
             label.AddElement(text);
 
-            var task = new BRAVATIXPrintTask(label, table, null) { NumPageCopy = 1, printByPage = true };
+            var task = new BRAVATIXPrintTask(label, table, null) { NumPageCopy = copies, printByPage = true };
             task.SetRecordScope(range);
             task.BuildPageList();
             return task;
@@ -52,6 +52,15 @@ namespace Tests
             Assert.Equal(3, task.RecordSelectNum);
             Assert.Equal(new[] { 1, 2, 3 }, task.RealPageList);
             Assert.Equal(new[] { 2, 4, 5 }, PreparedRecords(task));
+        }
+
+        [Fact]
+        public void CopiesOfOneLabelPerPageKeepOnePagePerRecord()
+        {
+            BRAVATIXPrintTask task = RangeTask("1-2", 2);
+
+            Assert.Equal(2, task.RealPageCopy);
+            Assert.Equal(new[] { 1, 2 }, PreparedRecords(task));
         }
 
         [Fact]

@@ -353,7 +353,7 @@ namespace PelriRio.Print
             {
                 if (printByPage)//按页打印时
                 {
-                    int pageNumPerInstance = BRAVATIXInteger.Ceiling(NumPageCopy, NumLabelPerPage);//每个实例（份）需要的物理页数
+                    int pageNumPerInstance = NumLabelPerPage > 1 ? BRAVATIXInteger.Ceiling(NumPageCopy, NumLabelPerPage) : 1;//每个实例（份）需要的物理页数（每页一个标签时份数由打印流程重复）
                     recordStart = BRAVATIXInteger.Ceiling(m_curPageNo, pageNumPerInstance);//当前数据记录：虽然此页和前NumLabelPerPage-1也都打印这批中的某条记录，但记录号不增加
 
                     pageOffset = ((m_curPageNo - 1) % pageNumPerInstance) * NumLabelPerPage;

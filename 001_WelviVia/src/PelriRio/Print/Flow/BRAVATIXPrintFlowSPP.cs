@@ -40,6 +40,7 @@ namespace PelriRio.Print.Flow
                 }
             }
             m_Channel = BRAVATIXChannelSpp.BluePrinterList[m_printerName];
+            m_Channel.MDoPrint = this;
 
             m_Channel.MCallback = new SppPrintCallback();
             m_Channel.ClearStatus();
@@ -55,6 +56,7 @@ namespace PelriRio.Print.Flow
             {
                 m_Channel = new BRAVATIXChannelSpp()
                 {
+                    MDoPrint = this,
                     MCallback = new SppPrintCallback()
                 };
                 m_Channel.OpenPrinterTest();
