@@ -33,6 +33,9 @@ namespace CloudServer
 
         void AddIconRoutes()
         {
+            // a store without icon categories starts with the seed's: WpfMngIcons shows its tree only when the first top
+            // category has children, and no client button makes a top category
+            if (Db.All("iconcats").Count == 0) Db.All("iconcats").AddRange(SeedJson("iconcats.json").Cast<JObject>());
             routes["/icon/getCategoryTreeTop"] = r => Reply.Ok(new JArray(Db.All("iconcats")
                 .Where(c => (S(c, "parentid") == "" || S(c, "parentid") == "0") && (S(c, "zone") == "" || S(c, "zone").Equals(r["zone"], StringComparison.OrdinalIgnoreCase))).Select(Cat))); // the client sends no zone when it makes a category
             routes["/icon/getSonCategory"] = r => Reply.Ok(new JArray(Db.All("iconcats").Where(c => S(c, "parentid") == r["category"]).Select(Cat)));
@@ -164,7 +167,7 @@ namespace CloudServer
             {
                 string[] fp = f.Split('=');
                 string want = r[fp.Length > 1 ? fp[1] : fp[0]];
-                return want.Length == 0 || S(o, fp[0]) == want;
+                return want.Length == 0 || want == "全局" || S(o, fp[0]) == want; // PkgProjectSelect's 所有友商 sends partner=全局
             });
             var rec = all.FirstOrDefault(o => keyValue.Length > 0 && S(o, key) == keyValue && match(o)); // a version is keyed by its number within its package
             switch (op)
@@ -209,6 +212,7 @@ namespace CloudServer
             var o = new JObject(rec);
             if (coll == "projects")
             {
+                if (S(rec, "pkgtype").Length == 0) o["pkgtype"] = "1"; // the type PkgEntities loads conditions and models for
                 o["imageUrl"] = o["pkgimg"] = Db.GetBlob("pkgimg", S(rec, "pid")) == null ? "" : baseUrl + "/blob/pkgimg/" + S(rec, "pid");
                 o["partnerName"] = S(SeedJson("groups.json").FirstOrDefault(g => S(g, "groupid") == S(rec, "partnerid")), "groupname");
             }
@@ -235,9 +239,15 @@ namespace CloudServer
                 var t = row;
                 routes[t[0]] = r => Generic(r, t[1], t[2], t[3], t[4]);
             }
-            routes["/pkgentity/save"] = r => r["editType"] == "1"
-                ? Generic(r, "conditions", "save", "id", "")
-                : Generic(r, "entities", "save", "entityid", "");
+            routes["/pkgentity/save"] = r =>
+            {
+                if (r["editType"] == "1") return Generic(r, "conditions", "save", "id", "");
+                if (r["entityId"].Length == 0) r.Add("entityId", NewId());
+                bool isNew = Db.Find("entities", "entityid", r["entityId"]) == null;
+                var reply = Generic(r, "entities", "save", "entityid", "");
+                if (isNew) AddConditions(r["entityId"], r["conditions"]);
+                return reply;
+            };
             routes["/pkgschema/fieldchgseq"] = r =>
             {
                 foreach (string n in new[] { "1", "2" })
@@ -261,8 +271,9 @@ namespace CloudServer
                     Db.All("pkgmodels").Add(m = new JObject
                     {
                         ["modelid"] = id, ["entityid"] = r["entityId"], ["pkgid"] = r["pkgId"], ["version"] = r["version"],
-                        ["modelname"] = System.IO.Path.GetFileNameWithoutExtension(r.FileName), ["modelsize"] = "", ["seq"] = Db.All("pkgmodels").Count, ["printTimes"] = 0
+                        ["modelname"] = System.IO.Path.GetFileNameWithoutExtension(r.FileName), ["seq"] = Db.All("pkgmodels").Count, ["printTimes"] = 0
                     });
+                m["modelsize"] = LabelSize(LabelXml(r.File));
                 m["updateTime"] = Now();
                 Db.PutBlob("pkgmodel", id, r.File);
                 Db.Commit("pkgmodels");
@@ -299,7 +310,50 @@ namespace CloudServer
             return Reply.Ok(new JObject { ["url"] = r.Base + "/blob/" + kind + "/" + id }, "uploaded");
         }
 
+        /// <summary>One condition record per item of the text PkgEntities.OnBtnNewEntity sends: each BeanPkgEntityCondition.ToString()
+        /// ("key1=value1,key2=value2") followed by "||".</summary>
+        void AddConditions(string entityId, string text)
+        {
+            foreach (string item in text.Split(new[] { "||" }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pairs = item.Split(new[] { ',' }, 2);
+                var c = new JObject { ["id"] = NewId(), ["entityid"] = entityId };
+                for (int n = 0; n < 2; n++)
+                {
+                    string pair = n < pairs.Length ? pairs[n] : "";
+                    int e = pair.IndexOf('=');
+                    c["key" + (n + 1)] = e < 0 ? pair : pair.Substring(0, e);
+                    c["value" + (n + 1)] = e < 0 ? "" : pair.Substring(e + 1);
+                }
+                Db.All("conditions").Add(c);
+            }
+            Db.Commit("conditions");
+        }
+
+        /// <summary>The label XML of an uploaded label file: its first line when that is XML, else its third (LabelFile: name,
+        /// "width|height", XML, preview).</summary>
+        static string LabelXml(byte[] file)
+        {
+            if (file == null) return "";
+            string[] lines = System.Text.Encoding.UTF8.GetString(file).TrimStart('\uFEFF').Split('\n');
+            return (lines[0].Contains("<") ? lines[0] : lines.Length > 2 ? lines[2] : "").Trim();
+        }
+
+        /// <summary>A label's size as LabelModel.LabelSpec gives it ("width*height"), from its header.</summary>
+        static string LabelSize(string xml)
+        {
+            try
+            {
+                var doc = new System.Xml.XmlDocument();
+                doc.LoadXml(xml);
+                return doc.SelectSingleNode("//header/Width")?.InnerText + "*" + doc.SelectSingleNode("//header/Height")?.InnerText;
+            }
+            catch (System.Xml.XmlException) { return ""; }
+        }
+
         static string Q(string v) => "'" + (v ?? "").Replace("'", "''") + "'";
+
+        static string QuoteIdent(string v) => "\"" + (v ?? "").Replace("\"", "\"\"") + "\"";
 
         /// <summary>The 8 '#' lines the client reads before the statements (BeanPkgProjectUse.ReadFromSqlFile): id, name, version,
         /// partner, description (base64), printers, image (base64), time.</summary>
@@ -338,20 +392,31 @@ namespace CloudServer
             return new JArray(sets.Values);
         }
 
-        /// <summary>The package's stored records as the statements that fill the client's package tables (YinIDDBPkg).</summary>
+        /// <summary>The package's stored records as the statements that fill the client's package tables (YinIDDBPkg), with each
+        /// schema's table and each entity's label (the first label file uploaded for it).</summary>
         IEnumerable<string> ConfigSql(string pkgId, string version)
         {
             var ofPkg = OfPkg(pkgId, version);
             foreach (var s in Db.All("schemas").Where(ofPkg))
             {
                 yield return $"INSERT OR REPLACE INTO tblTable(tablename,tabletitle,description) VALUES({Q(S(s, "schemaname"))},{Q(S(s, "title"))},{Q(S(s, "description"))});";
-                foreach (var f in Db.All("fields").Where(f => S(f, "schemaid") == S(s, "schemaid")))
+                var fields = Db.All("fields").Where(f => S(f, "schemaid") == S(s, "schemaid")).OrderBy(f => int.TryParse(S(f, "seq"), out int q) ? q : 0).ToList();
+                // the table in the layout PkgDataTableMng.BuildCreateTable gives a schema table
+                yield return "create table " + QuoteIdent(S(s, "schemaname")) + "(uuid varchar(100)," +
+                    string.Concat(fields.Where(f => !S(f, "fldname").Equals("uuid", StringComparison.OrdinalIgnoreCase)).Select(f => QuoteIdent(S(f, "fldname")) + " varchar(255),")) +
+                    "_createtime varchar(255),_userid varchar(255),_action varchar(255),_print char(1), __submit char(1),__sync char(1),__updtime varchar(255));";
+                foreach (var f in fields)
                     yield return "INSERT OR REPLACE INTO tblSchema(uuid,tablename,fldname,fldseq,fldtype,fldvalue,fldvalidate,fldinput,fldtitle,flag) VALUES(" +
                         string.Join(",", new[] { S(f, "fieldid"), S(s, "schemaname"), S(f, "fldname") }.Select(Q)) + "," + (int.TryParse(S(f, "seq"), out int n) ? n : 0) + "," +
                         string.Join(",", new[] { "fldtype", "fldvalue", "fldvalidate", "fldinput", "fldtitle" }.Select(c => Q(S(f, c)))) + ",1);";
             }
             foreach (var e in Db.All("entities").Where(ofPkg))
-                yield return $"INSERT OR REPLACE INTO tblEntity(entityid,entityname,description) VALUES({Q(S(e, "entityid"))},{Q(S(e, "entityname"))},{Q(S(e, "description"))});";
+            {
+                var m = Db.All("pkgmodels").FirstOrDefault(x => S(x, "entityid") == S(e, "entityid"));
+                string xml = LabelXml(Db.GetBlob("pkgmodel", S(m, "modelid")));
+                yield return "INSERT OR REPLACE INTO tblEntity(entityid,entityname,modelid,modelname,modelsize,modelcontent,description) VALUES(" +
+                    string.Join(",", new[] { S(e, "entityid"), S(e, "entityname"), S(m, "modelid"), S(m, "modelname"), S(m, "modelsize"), xml, S(e, "description") }.Select(Q)) + ");";
+            }
             foreach (var t in Db.All("trans").Where(ofPkg))
             {
                 yield return $"INSERT INTO tblDataTrans(transid,transname,srcfields,dstfields,description) VALUES({Q(S(t, "transid"))},{Q(S(t, "transname"))},{Q(S(t, "srcfields"))},{Q(S(t, "dstfields"))},{Q(S(t, "description"))});";
