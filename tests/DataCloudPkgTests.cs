@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using PelriRio.core;
+using PelriRio.json;
 using PelriRio.net;
 using PelriRio.Utils;
+using WelviVia.db;
 using WelviVia.pkg;
 using Xunit;
 
@@ -95,6 +98,52 @@ namespace Tests
             string back = Path.Combine(dataDir, "back.xlsd");
             Assert.True(HttpSyncUtils.DnldFileFromUrl(back, listed.ModelUrl));
             Assert.Equal(content, File.ReadAllBytes(back));
+        }
+
+        static BRAVATIXHttpArgs Args(params (string, object)[] kvs)
+        {
+            var args = new BRAVATIXHttpArgs();
+            foreach (var kv in kvs) args.Put(kv.Item1, kv.Item2);
+            return args;
+        }
+
+        [Fact]
+        public void PackageBuiltInTheCloudInstallsWithItsTableAndLabel()
+        {
+            string url = WelviVia.gl.BRAVATIXConfig.HttpServerUrl;
+            // the project as PkgProjectSelect lists it under 所有友商: type "1", for which PkgEntities loads conditions and models
+            new BeanPkgProject { PkgID = "P7", PkgName = "Shop", PartnerID = "g1", CurVersion = 1 }.SaveCurPkgInfoDetail();
+            var prj = HttpSyncUtils.RequestJsonByGetWithToken(url + "/pkgproject/list", Args(("userId", ""), ("partner", "全局"))).GetArray("data");
+            Assert.Equal("1", new Cjson(prj.GetJSONObject(0)).GetStr("pkgtype"));
+            // a schema with two fields as PkgSchemas saves them, an entity with a condition as OnBtnNewEntity, its label as DoUploadModuleForEntity
+            HttpSyncUtils.RequestByPost(url + "/pkgschema/save", Args(("op", 0), ("pkgId", "P7"), ("version", 1), ("schemaId", "S1"), ("schemaName", "goods")));
+            foreach (var (fld, seq) in new[] { ("name", 1), ("code", 0) })
+                HttpSyncUtils.RequestByGetWithToken(url + "/pkgschema/fieldsave", Args(("op", 0), ("pkgId", "P7"), ("version", 1), ("schemaId", "S1"),
+                    ("fieldId", "F" + seq), ("fldname", fld), ("fldvalue", ""), ("fldtype", "String"), ("fldtitle", fld), ("fldvalidate", ""), ("fldinput", ""), ("fldseq", seq)));
+            var cond = new BeanPkgEntityCondition { Key1 = "size", Value1 = "L" };
+            var entity = BeanPkgEntity.FromJson(HttpSyncUtils.RequestJsonByGetWithToken(url + "/pkgentity/save",
+                Args(("op", "0"), ("pkgId", "P7"), ("version", 1), ("entityName", "Box"), ("platform", 1), ("conditions", cond + "||"))).GetJsonObject("data"));
+            var c = new Cjson(HttpSyncUtils.RequestJsonByGetWithToken(url + "/pkgentity/conditions", Args(("entityId", entity.EntityId))).GetArray("data").GetJSONObject(0));
+            Assert.Equal("size=L", c.GetStr("key1") + "=" + c.GetStr("value1"));
+            var label = new LabelModel("Box", 40, 30);
+            label.Elements.Add(new ElementText(label, "ABC", 2, 2, 30, 6));
+            string xlsd = Path.Combine(dataDir, "box.xlsd");
+            File.WriteAllLines(xlsd, new[] { "Box", "40|30", label.ToXml(), "" });
+            Assert.NotNull(Cjson.ChkNetRespond(HttpSyncUtils.HttpUploadOneFile(url + "/pkgentity/upxlsd", xlsd, "box",
+                Args(("filename", xlsd), ("pkgId", "P7"), ("version", 1), ("entityId", entity.EntityId), ("modelId", ""), ("itemId", "")))));
+
+            // installed as PkgChangeAndSet does (script to pkgdb.sql, database built from it), opened as PkgUseViewModel does
+            string dir = Path.Combine(dataDir, "pkg");
+            Directory.CreateDirectory(dir);
+            JSONArray script = new JSONObject(HttpSyncUtils.RequestByGet(url + "/pkguse/pkgconfigsql", Args(("userId", ""), ("pkgId", "P7"), ("version", 1)))).GetJSONArray("data");
+            BRAVATIXFile.SaveStringToFile(Path.Combine(dir, "pkgdb.sql"), string.Concat(Enumerable.Range(0, script.Length()).Select(i => script.GetString(i) + "\r\n")));
+            YinIDDBPkg.RebuildDB(dir);
+            YinIDDBPkg db = YinIDDBPkg.GetInstance(dir);
+            Assert.Equal(0, db.QueryRecordNum(db.QueryDataRows("select * from tbltable")[0][0].ToString()));
+            Assert.Equal(new[] { "uuid", "code", "name" }, db.QueryDataTable("select * from goods").Columns.Cast<System.Data.DataColumn>().Take(3).Select(col => col.ColumnName));
+            var row = db.QueryDataRows("select * from tblentity")[0];
+            Assert.Equal("40*30", row["modelsize"]);
+            Assert.Equal("ABC", new LabelModel("", 10, 10).LoadFromStr(row["modelcontent"].ToString()).Elements.Single().Content);
         }
     }
 }
