@@ -51,5 +51,22 @@ namespace Tests
             Assert.Equal(22f, m.ElementTop, 3);
             Assert.Null(label.InnerElementFindById("c1"));
         }
+
+        [Fact]
+        public void NewSerialIsKeptBesideOtherLabelsPositions()
+        {
+            string id = System.Guid.NewGuid().ToString("N");
+            PelriRio.Utils.IMJini.GetInstance().PutString("SERIAL", "SERIAL.other" + id + ".S1", "42").Commit();
+            var label = new LabelModel("T", 60, 40) { ModelId = id };
+            // as UseDrawTool_Serial adds a serial
+            var n1 = new SerialNode { Name = "S1", Step = 1, Format = "####", Type = 0, Pos = "1" };
+            n1.LoadPosValue(label);
+            label.SerialSet.Put(n1.Name, n1);
+
+            label.SerialSet.CommitSerialNext();
+
+            Assert.Equal("42", PelriRio.Utils.IMJini.GetInstance().GetString("SERIAL", "SERIAL.other" + id + ".S1", ""));
+            Assert.Equal("0002", LabelModel.LoadFromXml(label.ToXml()).SerialSet.Get("S1").Value);
+        }
     }
 }

@@ -72,5 +72,44 @@ namespace Tests
                 Directory.Delete(data, true);
             }
         }
+
+        [Fact]
+        public void LabelDeletedInTheCloudLeavesMyLabels()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "shellsync-" + Guid.NewGuid().ToString("N"));
+            string uid = Guid.NewGuid().ToString("N");
+            // the stand-in's store: a signed-in user, and a label of theirs the cloud marks deleted (flag 0); no client call deletes one
+            Directory.CreateDirectory(Path.Combine(data, "db", "db"));
+            File.WriteAllText(Path.Combine(data, "db", "db", "tokens.json"), "[{\"token\":\"t" + uid + "\",\"uid\":\"" + uid + "\"}]");
+            File.WriteAllText(Path.Combine(data, "db", "db", "files.json"), "[{\"owner\":\"" + uid + "\",\"fileId\":\"gone\",\"fileName\":\"a\",\"kind\":\"model\",\"updTime\":\"2026-01-01 00:00:00\",\"md5\":\"\",\"flag\":0}]");
+            int port = CoreNetTests.FreePort();
+            var server = new CloudServer.Server();
+            server.Start(port, Path.Combine(data, "db"), Path.Combine(data, "seed"));
+            var app = BRAVATIXApplication.GetInstance();
+            try
+            {
+                BRAVATIXConfig.HttpServerUrl = "http://127.0.0.1:" + port;
+                var user = new PelriRio.Bean.BeanUser();
+                user.SetUserID(uid);
+                user.SetToken("t" + uid);
+                user.SetLogin(true);
+                user.SaveLocal();
+                app.LoadLastUserInfo();
+                // both labels saved in My labels as LabelFile saves them
+                KMDBMain_Model.DBSaveModelInfo(uid, "gone", "", "a", "40*30", 0, "", "/labels/gone.xlsd", "");
+                KMDBMain_Model.DBSaveModelInfo(uid, "kept", "", "b", "40*30", 0, "", "/labels/kept.xlsd", "");
+
+                new Sync_Node(new Sync_Model(app), 21600, 100, "模板", false).msync.SyncPrepare();
+
+                Assert.Null(KMDBMain_Model.GetModelInfoById("gone"));
+                Assert.NotNull(KMDBMain_Model.GetModelInfoById("kept"));
+            }
+            finally
+            {
+                app.ClearUser();
+                server.Stop();
+                Directory.Delete(data, true);
+            }
+        }
     }
 }

@@ -44,6 +44,17 @@ namespace WelviVia.db
 
         internal static void DeleteLabelInfoPrivateByID(string modelId, string m_userid)
         {
+            if (!CheckDB())
+                return;
+
+            var sp = new[]
+            {
+                 new SQLiteParameter("@modelid", DbType.String),
+                 new SQLiteParameter("@userid", DbType.String),
+        };
+            sp[0].Value = modelId;
+            sp[1].Value = m_userid;
+            m_kmdb.ExecSQL("delete from ModelInfo where modelid=@modelid and userid=@userid", sp);
         }
 
         internal static BeanModel GetModelInfoById(String modelId)

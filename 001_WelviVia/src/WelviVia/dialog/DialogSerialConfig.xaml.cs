@@ -302,6 +302,7 @@ namespace WelviVia.dialog
                 Type = 0,//条码号
                 Pos = "1",  //位置
             };
+            newnode.LoadPosValue(mLabel);
             mLabel.SerialSet.Put(newnode.Name, newnode);
             LoadSerialList();
             HasChanged = true;

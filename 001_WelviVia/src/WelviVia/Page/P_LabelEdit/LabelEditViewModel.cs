@@ -947,6 +947,7 @@ namespace WelviVia.Page.P_LabelEdit
                 Type = 0,
                 Pos = "1"
             };
+            n1.LoadPosValue(MyLabel);
 
             MyLabel.SerialSet.Put(n1.Name, n1);
 

@@ -582,7 +582,7 @@ namespace WelviVia.dialog.MngIcons {
                 return;
             }
             MCurIcon = MListIcon[seleIndex];
-            MSelBmp = BRAVATIXBitmap.LoadBmpFromUrl(MCurIcon.Url);
+            MSelBmp = BRAVATIXBitmap.LoadBmpFromUrl(MCurIcon.OssUrl);
             MCurImage = MSelBmp.BitmapToBitmapImage();
             RefreshVIconInfo();
             e.Handled = true;
