@@ -52,6 +52,7 @@ namespace PelriRio.Bean
         public void SetAddress(string address) { m_address = address; }
         public int GetScore() { return m_score; }
         public void SetScore(int score) { m_score = score; }
+        public override string ToString() { return m_username; }
 
         public void SaveLocal()
         {

@@ -93,6 +93,7 @@ namespace WelviVia.Page.P_ModelPrint
 
         private void ReloadModelJobs()
         {
+            MJobList.Clear();
             foreach (DataRow dr in YinIDDBMain.GetInstance().QueryDataRows("select * from tbljobs ", null))
             {
                 CModelJob job = new CModelJob();
@@ -476,7 +477,19 @@ namespace WelviVia.Page.P_ModelPrint
 
         public void OnJobLoad(object sender, RoutedEventArgs e)
         {
-            
+            OpenFileDialog openFileDialog = new OpenFileDialog()
+            {
+                DefaultExt = ".xlsm",
+                Filter = "模板作业 (.xlsm)|*.xlsm"
+            };
+            if (openFileDialog.ShowDialog() == true)
+            {
+                MJobStatementList.Clear();
+                foreach (string line in File.ReadAllLines(openFileDialog.FileName))
+                {
+                    MJobStatementList.Add(new PrimitiveStatement(line));
+                }
+            }
         }
     }
 }

@@ -1067,6 +1067,7 @@ namespace WelviVia.Page.P_PkgUse
             WpfPrintProgress progress = new WpfPrintProgress();
             progress.M_CallFrm = null;
             progress.M_KMP = m_KPTask;
+            progress.M_Printer = PrinterList[selIdx];
             progress.M_paperDirection = MPrintDirection;
             progress.M_userControl = false;
             m_KPTask.OnAfterEvalLabel = (DataRow dr, SerialSet serial) =>

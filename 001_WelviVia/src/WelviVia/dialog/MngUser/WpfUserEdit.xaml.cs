@@ -73,6 +73,12 @@ namespace WelviVia.dialog.MngUser
 
         private void OnChangePhone(object sender, RoutedEventArgs e)
         {
+            string strVal = this.MPhone;
+            if (WpfDialogInputStr.ReinputText(Clang.Trans("请输入新的手机号"), ref strVal))
+            {
+                MPhone = strVal;
+                DoSaveUserInfo();
+            }
         }
 
         private void OnSaveUserInfo(object sender, RoutedEventArgs e)
