@@ -174,7 +174,7 @@ namespace CloudServer
             {
                 case "list":
                     var items = all.Where(match).Select(o => Shown(coll, o, r.Base));
-                    if (coll == "fields") items = items.OrderBy(o => int.TryParse(S(o, "seq"), out int s) ? s : 0);
+                    if (coll == "fields") items = items.OrderBy(Seq);
                     if (coll == "versions") items = items.OrderByDescending(o => int.TryParse(S(o, "version"), out int v) ? v : 0); // newest first: PkgProject steps to older ones downwards
                     return Reply.Ok(new JArray(items));
                 case "get":
@@ -353,6 +353,9 @@ namespace CloudServer
 
         static string Q(string v) => "'" + (v ?? "").Replace("'", "''") + "'";
 
+        /// <summary>A record's place in its list ("seq"), 0 when it has none.</summary>
+        static int Seq(JObject o) => int.TryParse(S(o, "seq"), out int s) ? s : 0;
+
         static string QuoteIdent(string v) => "\"" + (v ?? "").Replace("\"", "\"\"") + "\"";
 
         /// <summary>The 8 '#' lines the client reads before the statements (BeanPkgProjectUse.ReadFromSqlFile): id, name, version,
@@ -400,14 +403,14 @@ namespace CloudServer
             foreach (var s in Db.All("schemas").Where(ofPkg))
             {
                 yield return $"INSERT OR REPLACE INTO tblTable(tablename,tabletitle,description) VALUES({Q(S(s, "schemaname"))},{Q(S(s, "title"))},{Q(S(s, "description"))});";
-                var fields = Db.All("fields").Where(f => S(f, "schemaid") == S(s, "schemaid")).OrderBy(f => int.TryParse(S(f, "seq"), out int q) ? q : 0).ToList();
+                var fields = Db.All("fields").Where(f => S(f, "schemaid") == S(s, "schemaid")).OrderBy(Seq).ToList();
                 // the table in the layout PkgDataTableMng.BuildCreateTable gives a schema table
                 yield return "create table " + QuoteIdent(S(s, "schemaname")) + "(uuid varchar(100)," +
                     string.Concat(fields.Where(f => !S(f, "fldname").Equals("uuid", StringComparison.OrdinalIgnoreCase)).Select(f => QuoteIdent(S(f, "fldname")) + " varchar(255),")) +
                     "_createtime varchar(255),_userid varchar(255),_action varchar(255),_print char(1), __submit char(1),__sync char(1),__updtime varchar(255));";
                 foreach (var f in fields)
                     yield return "INSERT OR REPLACE INTO tblSchema(uuid,tablename,fldname,fldseq,fldtype,fldvalue,fldvalidate,fldinput,fldtitle,flag) VALUES(" +
-                        string.Join(",", new[] { S(f, "fieldid"), S(s, "schemaname"), S(f, "fldname") }.Select(Q)) + "," + (int.TryParse(S(f, "seq"), out int n) ? n : 0) + "," +
+                        string.Join(",", new[] { S(f, "fieldid"), S(s, "schemaname"), S(f, "fldname") }.Select(Q)) + "," + Seq(f) + "," +
                         string.Join(",", new[] { "fldtype", "fldvalue", "fldvalidate", "fldinput", "fldtitle" }.Select(c => Q(S(f, c)))) + ",1);";
             }
             foreach (var e in Db.All("entities").Where(ofPkg))
