@@ -89,6 +89,12 @@ namespace Tests
             foreach (var kv in new[] { ("filename", xlsd), ("pkgId", entity.PkgID), ("version", entity.Version.ToString()), ("entityId", entity.EntityId), ("modelId", ""), ("itemId", "") })
                 up.Put(kv.Item1, kv.Item2);
             Assert.NotNull(Cjson.ChkNetRespond(HttpSyncUtils.HttpUploadOneFile(url + "/pkgentity/upxlsd", xlsd, "box", up)));
+            // OnEditModel sends the edited label under a temporary name: the entity's label is then the edited one
+            string edited = Path.Combine(dataDir, "tmp1A2B.xlsd");
+            content[0] ^= 0xFF;
+            File.WriteAllBytes(edited, content);
+            up.Put("filename", edited);
+            Assert.NotNull(Cjson.ChkNetRespond(HttpSyncUtils.HttpUploadOneFile(url + "/pkgentity/upxlsd", edited, "tmp1A2B", up)));
 
             var list = new BRAVATIXHttpArgs();
             list.Put("pkgId", "P1");

@@ -219,7 +219,7 @@ namespace CloudServer
             if (coll == "entities")
             {
                 var img = Db.GetBlob("entityimg", S(rec, "entityid"));
-                var model = Db.All("pkgmodels").FirstOrDefault(m => S(m, "entityid") == S(rec, "entityid"));
+                var model = LabelOf(S(rec, "entityid"));
                 o["preview"] = img == null ? "" : Convert.ToBase64String(img);
                 o["previewImg"] = o["bkgImg"] = img == null ? "" : baseUrl + "/blob/entityimg/" + S(rec, "entityid");
                 o["labelurl"] = model == null ? "" : baseUrl + "/blob/pkgmodel/" + S(model, "modelid");
@@ -231,6 +231,10 @@ namespace CloudServer
             }
             return o;
         }
+
+        /// <summary>An entity's label: the model most recently uploaded for it.</summary>
+        JObject LabelOf(string entityId) =>
+            Db.All("pkgmodels").Where(m => S(m, "entityid") == entityId).OrderBy(m => (long?)m["updateTime"] ?? 0).LastOrDefault();
 
         void AddPkgRoutes()
         {
@@ -415,7 +419,7 @@ namespace CloudServer
             }
             foreach (var e in Db.All("entities").Where(ofPkg))
             {
-                var m = Db.All("pkgmodels").FirstOrDefault(x => S(x, "entityid") == S(e, "entityid"));
+                var m = LabelOf(S(e, "entityid"));
                 string xml = LabelXml(Db.GetBlob("pkgmodel", S(m, "modelid")));
                 yield return "INSERT OR REPLACE INTO tblEntity(entityid,entityname,modelid,modelname,modelsize,modelcontent,description) VALUES(" +
                     string.Join(",", new[] { S(e, "entityid"), S(e, "entityname"), S(m, "modelid"), S(m, "modelname"), S(m, "modelsize"), xml, S(e, "description") }.Select(Q)) + ");";

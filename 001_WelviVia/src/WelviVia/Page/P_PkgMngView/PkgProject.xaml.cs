@@ -46,8 +46,8 @@ namespace WelviVia.Page.P_PkgMngView
         //界面刷新
         private void MyOnRefreshVersion()
         {
-            VGridVersion.DataContext = null;
-            VGridVersion.DataContext = MPkgCurVersion;
+            VPanelVersion.DataContext = null;
+            VPanelVersion.DataContext = MPkgCurVersion;
         }
         //设置包的ID，
         public void SetPkg(BeanPkgProject pkg, bool bNew = false)
