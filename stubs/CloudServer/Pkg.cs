@@ -232,9 +232,11 @@ namespace CloudServer
             return o;
         }
 
+        /// <summary>The models uploaded for an entity, in upload order.</summary>
+        IEnumerable<JObject> ModelsOf(string entityId) => Db.All("pkgmodels").Where(m => S(m, "entityid") == entityId);
+
         /// <summary>An entity's label: the model most recently uploaded for it.</summary>
-        JObject LabelOf(string entityId) =>
-            Db.All("pkgmodels").Where(m => S(m, "entityid") == entityId).OrderBy(m => (long?)m["updateTime"] ?? 0).LastOrDefault();
+        JObject LabelOf(string entityId) => ModelsOf(entityId).OrderBy(m => (long?)m["updateTime"] ?? 0).LastOrDefault();
 
         void AddPkgRoutes()
         {
@@ -288,7 +290,7 @@ namespace CloudServer
                 var m = Db.Find("pkgmodels", "modelid", r["modelid"]);
                 return m == null ? Reply.Err("no model " + r["modelid"]) : Reply.Ok(null, "OK", new JObject { ["img"] = Shown("pkgmodels", m, r.Base)["preview"] });
             };
-            routes["/pkguse/buildlabel"] = r => Reply.Ok(new JArray(Db.All("pkgmodels").Where(m => S(m, "entityid") == r["entityId"])
+            routes["/pkguse/buildlabel"] = r => Reply.Ok(new JArray(ModelsOf(r["entityId"])
                 .Select(m => PreviewOf(Db.GetBlob("pkgmodel", S(m, "modelid")))).Where(b => b != null)
                 .Select(b => new JObject { ["type"] = "bmp", ["content"] = Convert.ToBase64String(b) })));
             routes["/pkguse/pkgconfigsql"] = r =>
@@ -375,7 +377,7 @@ namespace CloudServer
         static Func<JObject, bool> OfPkg(string pkgId, string version) => o => S(o, "pkgid") == pkgId && (version.Length == 0 || S(o, "version") == version);
 
         IEnumerable<JObject> PkgModels(string pkgId, string version) =>
-            Db.All("entities").Where(OfPkg(pkgId, version)).SelectMany(e => Db.All("pkgmodels").Where(m => S(m, "entityid") == S(e, "entityid")));
+            Db.All("entities").Where(OfPkg(pkgId, version)).SelectMany(e => ModelsOf(S(e, "entityid")));
 
         /// <summary>The label-type file (kmlabeltype.json, read by BRAVATIXPkgInstance): one object per set of condition keys and values,
         /// its "entities" the package's entities those conditions select, each with its model files as FrmOutAsPKG saves them.</summary>
@@ -393,7 +395,7 @@ namespace CloudServer
                     ((JArray)set["entities"]).Add(new JObject
                     {
                         ["EntityID"] = S(e, "entityid"), ["EntityName"] = S(e, "entityname"),
-                        ["Models"] = new JArray(Db.All("pkgmodels").Where(m => S(m, "entityid") == S(e, "entityid")).Select(m => S(m, "modelid") + ".xml"))
+                        ["Models"] = new JArray(ModelsOf(S(e, "entityid")).Select(m => S(m, "modelid") + ".xml"))
                     });
                 }
             return new JArray(sets.Values);
