@@ -88,6 +88,7 @@ namespace PelriRio.Primitive
 			if ("usb".Equals(printerType))
 			{
 				Bitmap bmp = GetViewBitmap(viewid, (int)JobDPI, 2);
+				if (bmp == null) return "FAIL;PRINT FAILURE";
 				PelriRio.Bean.BeanPage page = new PelriRio.Bean.BeanPage();
 				page.m_bmp = bmp;
 				BRAVATIXChannelUsb pusb = BRAVATIXChannelUsb.Get(printerName);
@@ -163,10 +164,13 @@ namespace PelriRio.Primitive
 			if (bmp != null)
 			{
 				BRAVATIXFile.SaveBitmapToTempFile("ZZZ.png", bmp);
+				Bitmap bmpSrc = bmp;
 				bmp = BRAVATIXBitmap.ToWhiteBlackBmp(bmp, 192);
 				bmp.SetResolution(g_gra.DpiX, g_gra.DpiY);
 				g_gra.DrawImage(bmp, 0, 0);
 				Clog.V(string.Format("生成打印图完成（{0}-{1}），DPI={2}-{3}...", bmp.Width, bmp.Height, g_gra.DpiX, g_gra.DpiY));
+				bmpSrc.Dispose();
+				bmp.Dispose();
 			}
 			pe.HasMorePages = false;
 
@@ -381,9 +385,10 @@ namespace PelriRio.Primitive
 					g.DrawImage(bmp_origin, xoff, yoff);
 					if (mode < 2)
 					{
-						g.DrawRectangle(new Pen(Color.Red), xoff, yoff, bmp_origin.Width - 1, bmp_origin.Height - 1);
+						g.DrawRectangle(Pens.Red, xoff, yoff, bmp_origin.Width - 1, bmp_origin.Height - 1);
 					}
 					g.Dispose();
+					if (bmp_origin != lm.m_page.m_bmp) bmp_origin.Dispose();
 					bmp_origin = bbb;
 				}
 			}
@@ -393,6 +398,7 @@ namespace PelriRio.Primitive
 			}
 			graph.DrawImage(bmp_origin, 0, 0);
 			graph.Dispose();
+			if (bmp_origin != lm.m_page.m_bmp) bmp_origin.Dispose();
 			specResult = bmp.Width.ToString() + "*" + bmp.Height.ToString() + ":" + dpi.ToString();
 			Clog.V(string.Format("RECT=({0},{1})", bortwidth, blheight));
 			if (mode == 3)
@@ -667,7 +673,7 @@ namespace PelriRio.Primitive
 			Clog.V("开始画文字");
 			et.Eval_preview(null, 0);
 			et.BuildBitmap(false);
-			et.DrawInLabel(GetGraphics(McurPage), BuildMode.PRINT, false);
+			using (Graphics gr = GetGraphics(McurPage)) et.DrawInLabel(gr, BuildMode.PRINT, false);
 		}
 		/// <summary>
 		/// 文本格式的设置
@@ -706,7 +712,7 @@ namespace PelriRio.Primitive
 			lm.AddElement(el);
 			el.scale = lm.scale;
 			el.BuildBitmap(false);
-			el.DrawInLabel(GetGraphics(McurPage), BuildMode.PRINT, false);
+			using (Graphics gr = GetGraphics(McurPage)) el.DrawInLabel(gr, BuildMode.PRINT, false);
 		}
 		/// <summary>
 		/// 画形状
@@ -727,7 +733,7 @@ namespace PelriRio.Primitive
 			es.scale = lm.scale;
 			lm.AddElement(es);
 			es.BuildBitmap(false);
-			es.DrawInLabel(GetGraphics(McurPage), BuildMode.PRINT, false);
+			using (Graphics gr = GetGraphics(McurPage)) es.DrawInLabel(gr, BuildMode.PRINT, false);
 		}
 		/// <summary>
 		/// 画位图
@@ -754,7 +760,7 @@ namespace PelriRio.Primitive
 			es.Rotation = rotation;
 			lm.AddElement(es);
 			es.BuildBitmap(false);
-			es.DrawInLabel(GetGraphics(McurPage), BuildMode.PRINT, false);
+			using (Graphics gr = GetGraphics(McurPage)) es.DrawInLabel(gr, BuildMode.PRINT, false);
 		}
 		/// <summary>
 		/// 
@@ -779,7 +785,7 @@ namespace PelriRio.Primitive
 			element.scale = lm.scale;
 			lm.AddElement(element);
 			element.BuildBitmap(false);
-			element.DrawInLabel(GetGraphics(McurPage), BuildMode.PRINT, false);
+			using (Graphics gr = GetGraphics(McurPage)) element.DrawInLabel(gr, BuildMode.PRINT, false);
 		}
 		/// <summary>
 		/// 
@@ -800,7 +806,7 @@ namespace PelriRio.Primitive
 			el.scale = lm.scale;
 			el.Rotation = rotation;
 			el.BuildBitmap(false);
-			el.DrawInLabel(GetGraphics(McurPage), BuildMode.PRINT, false);
+			using (Graphics gr = GetGraphics(McurPage)) el.DrawInLabel(gr, BuildMode.PRINT, false);
 		}
 
 		internal void SetBuildMode(BuildMode mode)
