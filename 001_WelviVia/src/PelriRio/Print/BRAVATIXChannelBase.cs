@@ -293,7 +293,7 @@ namespace PelriRio.Print
         /// 发送数据后停滞的时间，秒
         /// </summary>
 
-        internal int nIdleWrite => (int)(BRAVATIXTime.SysGetTickCount() - lastWriteClock) / 1000;
+        internal int nIdleWrite => (int)((BRAVATIXTime.SysGetTickCount() - lastWriteClock) / 1000);
 
         /// <summary>
         /// Call this after every send so nIdleWrite counts whole seconds since the last write. The
