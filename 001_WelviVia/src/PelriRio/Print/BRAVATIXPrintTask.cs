@@ -98,6 +98,7 @@ namespace PelriRio.Print
 
             RecordTotal = pages.Count;
             RealPageNum = pages.Count;
+            NumPageNum = pages.Count;
             NumLabelPerPage = 1;
             MSrcMode = PageSourceMode.SrcComplete;
             MSrcPages = new List<BeanPage>();
