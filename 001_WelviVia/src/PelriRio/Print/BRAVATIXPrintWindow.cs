@@ -146,13 +146,14 @@ namespace PelriRio.Print
 
 		/// <summary>
 		/// The total is stored before the counter is reset because the setter compares against it;
-		/// if the counter is already 0, the setter returns early and PreparePageNo keeps its old
-		/// text.
+		/// if the counter is already 0, the setter returns early, so PreparePageNo is also set
+		/// here.
 		/// </summary>
 		public void InitBuildPageNo(int npage)
 		{
 			_buildPageTotal = npage;
 			this.CurBuildPageNo = 0;
+			PreparePageNo = PelriRio.Utils.Clang.Get("P_NOTSTART");
 			PrepareTotal = npage.ToString();
 		}
 		public void IncBuildPageNo()
@@ -221,6 +222,7 @@ namespace PelriRio.Print
 
 			CompleteTotal = ntotal.ToString();
 			this.CurPrintPageNo = 0;
+			PrintPageNo = PelriRio.Utils.Clang.Get("P_NOTSTART");
 		}
 		public void IncPrintPageNo( int nCopy)
 		{
