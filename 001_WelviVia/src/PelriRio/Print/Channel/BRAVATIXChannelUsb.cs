@@ -25,7 +25,7 @@ namespace PelriRio.Print.Channel
     {
         /// <summary>
         /// Keyed by the device path returned by SetupAPI. Entries are added and removed only inside
-        /// SearchUsbDevice under lock_SearchUsbDevice; Get and CloseAll read it without that lock.
+        /// SearchUsbDevice under lock_SearchUsbDevice; Get and CloseAll read it under that lock.
         /// </summary>
         public static Dictionary<string, BRAVATIXChannelUsb> TUsbOnlinePrinter = new Dictionary<string, BRAVATIXChannelUsb>();
 
@@ -185,6 +185,7 @@ namespace PelriRio.Print.Channel
          */
         public static void SearchUsbDevice()
         {
+            List<BRAVATIXChannelUsb> gone = new List<BRAVATIXChannelUsb>();
             lock (lock_SearchUsbDevice)
             {
                 Guid classGuid = Guid.Parse(@"28D78FAD-5A12-11D1-AE5B-0000F803A8C2");
@@ -348,9 +349,9 @@ namespace PelriRio.Print.Channel
                 }
                 foreach (var serialnum in listStrDelSerial)
                 {
-                    // Each gone device is closed before removal so its stream is released and its
-                    // callback is told.
-                    TUsbOnlinePrinter[serialnum].ClosePrinter();
+                    // Each gone device is closed after the lock, so its stream is released and its
+                    // callback, which may wait on the UI thread, is told while Get can run there.
+                    gone.Add(TUsbOnlinePrinter[serialnum]);
                     TUsbOnlinePrinter.Remove(serialnum);
 
                 }
@@ -391,6 +392,10 @@ namespace PelriRio.Print.Channel
 
                 Clog.V("USB搜索完成：新增 " + listStrAddSerial.Count + ",减少 " + listStrDelSerial.Count + ",连线 "
                     + TUsbOnlinePrinter.Count);
+            }
+            foreach (var printer in gone)
+            {
+                printer.ClosePrinter();
             }
 
             //通知界面USB有变动
@@ -554,9 +559,14 @@ namespace PelriRio.Print.Channel
         /// </summary>
         internal static void CloseAll()
         {
-            foreach (var item in TUsbOnlinePrinter)
+            List<BRAVATIXChannelUsb> printers;
+            lock (lock_SearchUsbDevice)
             {
-                item.Value.ClosePrinter();
+                printers = new List<BRAVATIXChannelUsb>(TUsbOnlinePrinter.Values);
+            }
+            foreach (var item in printers)
+            {
+                item.ClosePrinter();
             }
         }
 
@@ -672,11 +682,14 @@ namespace PelriRio.Print.Channel
             {
                 return null;
             }
-            foreach (var item in TUsbOnlinePrinter)
+            lock (lock_SearchUsbDevice)
             {
-                if (printer.Equals(item.Value.PrinterName))
+                foreach (var item in TUsbOnlinePrinter)
                 {
-                    return item.Value;
+                    if (printer.Equals(item.Value.PrinterName))
+                    {
+                        return item.Value;
+                    }
                 }
             }
             return null;
