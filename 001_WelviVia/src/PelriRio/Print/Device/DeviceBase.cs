@@ -99,7 +99,10 @@ namespace PelriRio.Print.Device
             int height = labelHeight;
             Bitmap bm = new Bitmap(width, height, PixelFormat.Format32bppArgb);
             //计算 原图转 w h 需要缩放比例 需要注意的是，实际图层绘制其实缩小一半就可以取得较好效果，但是职业标签条码容易失真。
-            Graphics.FromImage(bm).DrawImage(bitmap, new Rectangle(0, 0, width, height), 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel);
+            using (Graphics g = Graphics.FromImage(bm))
+            {
+                g.DrawImage(bitmap, new Rectangle(0, 0, width, height), 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel);
+            }
             return bm;
         }
     }
