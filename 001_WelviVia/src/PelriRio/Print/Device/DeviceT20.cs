@@ -159,6 +159,7 @@ namespace PelriRio.Print.Device
             catch (Exception ex)
             {
                 Clog.V(ex.Message);
+                return false;
             }
 
             return true;
@@ -342,6 +343,7 @@ namespace PelriRio.Print.Device
                     if (len < 2)
                     {
                         Clog.V("????");
+                        return;
                     }
 
                 }
@@ -446,6 +448,7 @@ namespace PelriRio.Print.Device
                             return;
                         {
                             byte[] data = new byte[4];
+                            Array.Copy(buffer, 2, data, 0, 4);
                             nHeaderlen = 6;
                             uint ss = BitConverter.ToUInt32(data, 0);
                             MChannel?.MCallback?.OnPrintRespond(MChannel.MDoPrint, 7, ss.ToString());
