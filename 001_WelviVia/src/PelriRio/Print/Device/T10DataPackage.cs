@@ -203,10 +203,10 @@ namespace PelriRio.Print.Device
 
         public short PopEBV(BRAVATIXInteger offset, short defValue)
         {
-            if (offset != null && offset.value < Length())
+            if (offset != null && offset.value < mLen)
             {
                 defValue = (short)BRAVATIXInteger.ToInteger(mData[offset.value]);
-                if ((defValue & 0xC0) != 0 && offset.value + 1 < Length())
+                if ((defValue & 0xC0) == 0xC0 && offset.value + 1 < mLen)
                 {
                     defValue = (short)(((defValue & 0x3F) << 8)
                                     | BRAVATIXInteger.ToInteger(mData[offset.value + 1]));
