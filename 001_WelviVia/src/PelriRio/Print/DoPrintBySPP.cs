@@ -338,12 +338,14 @@ namespace PelriRio.Print
                     // Any exception ends the whole print loop; the channel is closed, so the next
                     // job has to reconnect.
                     m_Channel.ClosePrinter();
-                    m_frmProgress.AddMsg(bp.Get("SPP_MSG") + ee.Message);
+                    m_frmProgress?.AddMsg(bp.Get("SPP_MSG") + ee.Message);
                 }
 
                 // Set on every exit path, normal or after an exception, so the window knows
                 // sending has stopped.
-                m_frmProgress.bSendFinish = true;
+                var frmProgress = m_frmProgress;
+                if (frmProgress != null)
+                    frmProgress.bSendFinish = true;
             });
 
             m_Channel.ThreadPrinting.Start();
