@@ -265,6 +265,7 @@ namespace PelriRio.Print.Flow
 
                     List<string> xx2;
                     System.Drawing.Bitmap bitmap = BRAVATIXBitmap.T20DataToBmp(cmds, prtPage.m_bmp.Width, prtPage.m_bmp.Height, out xx2);
+                    bitmap?.Dispose();
 
                     m_Channel.SetPrintOK(totalPage, labelIdx);
                 });
