@@ -210,7 +210,7 @@ namespace PelriRio.Print.Flow
                     string xx = BRAVATIXString.ByteToHexStr(cmds.ToArray());
 
                     List<string> xx2;
-                    System.Drawing.Bitmap bitmap = BRAVATIXBitmap.T20DataToBmp(cmds, prtPage.m_bmp.Width, prtPage.m_bmp.Height, out xx2);
+                    using System.Drawing.Bitmap bitmap = BRAVATIXBitmap.T20DataToBmp(cmds, prtPage.m_bmp.Width, prtPage.m_bmp.Height, out xx2);
 
 
                     BRAVATIXFile.SaveBitmapToTempFile("t20img_z.png", bitmap);
