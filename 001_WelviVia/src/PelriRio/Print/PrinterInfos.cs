@@ -24,10 +24,12 @@ namespace PelriRio.Print
             {
                 // For a driver printer, the DPI is the X value of the highest resolution the
                 // driver lists, capped at 300. For example, 600 becomes 300. If the driver lists
-                // no resolutions, GetMaxResolution returns null and reading X throws.
+                // no resolutions, GetMaxResolution returns null and -1 is returned for unknown.
                 PrintDocument pd = new PrintDocument();
                 pd.PrinterSettings.DefaultPageSettings.PrinterSettings.PrinterName = printerName;
                 var pps = GetMaxResolution(pd);
+                if (pps == null)
+                    return -1;
                 var dpi = pps.X;
                 if (dpi >= 300)
                     dpi = 300;
