@@ -270,7 +270,7 @@ namespace PelriRio.Print
                         }
                         if (!isSetForm)
                         {
-                            Clog.V($"添加纸张“{paperName}”时发生错误，系统错误信息：{GetLastError()}");
+                            Clog.V($"添加纸张“{paperName}”时发生错误，系统错误信息：{Marshal.GetLastWin32Error()}");
                             return;
                         }
 
@@ -356,7 +356,7 @@ namespace PelriRio.Print
                         bool isAddForm = AddForm(pHPrinter, 1, ref form);
                         if (!isAddForm)
                         {
-                            Clog.V($"添加纸张“{paperName}”时发生错误，系统错误信息：{GetLastError()}");
+                            Clog.V($"添加纸张“{paperName}”时发生错误，系统错误信息：{Marshal.GetLastWin32Error()}");
                             return;
                         }
 
@@ -373,7 +373,7 @@ namespace PelriRio.Print
                 }
                 else
                 {
-                    Clog.V($"打开打印机“{printerName}”时发生错误，系统错误信息：{GetLastError()}");
+                    Clog.V($"打开打印机“{printerName}”时发生错误，系统错误信息：{Marshal.GetLastWin32Error()}");
                     return;
                 }
 
@@ -384,12 +384,12 @@ namespace PelriRio.Print
                 IntPtr hdcPrinter = CreateDC(null, printerName, null, ref devMode);
                 if (hdcPrinter != IntPtr.Zero)
                 {
-                    double dWidth = width * 2.54;//英寸转换成厘米
-                    double dHeight = height * 2.54;//英寸转换成厘米
+                    double dWidth = width * 2.54;//百分之一英寸转换成十分之一毫米
+                    double dHeight = height * 2.54;//百分之一英寸转换成十分之一毫米
                     devMode.dmFields = 14;//要设置的参数：14表示DM_PAPERSIZE | DM_PAPERLENGTH | DM_PAPERWIDTH 
                     devMode.dmPaperSize = 256;//DMPAPER_USER 自定义尺寸
-                    devMode.dmPaperWidth = (short)(dWidth * 10000d);
-                    devMode.dmPaperLength = (short)(dHeight * 10000d);
+                    devMode.dmPaperWidth = (short)dWidth;
+                    devMode.dmPaperLength = (short)dHeight;
                     ResetDC(hdcPrinter, ref devMode);
                     DeleteDC(hdcPrinter);
                 }
