@@ -47,7 +47,8 @@ namespace PelriRio.Utils
 				ms.Position = 0;
 
 				// 返回 System.Drawing.Bitmap
-				return new System.Drawing.Bitmap(ms);
+				using (var tmp = new System.Drawing.Bitmap(ms))
+					return new System.Drawing.Bitmap(tmp);
 			}
 		}
 		//converting drawingimage to bitmapImage
@@ -78,6 +79,7 @@ namespace PelriRio.Utils
 			using (var ms = new System.IO.MemoryStream())
 			{
 				encoder.Save(ms);
+				ms.Position = 0;
 				var bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
 				bitmapImage.BeginInit();
 				bitmapImage.StreamSource = ms;
