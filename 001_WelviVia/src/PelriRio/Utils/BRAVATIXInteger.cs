@@ -76,7 +76,7 @@ namespace PelriRio.Utils
             }
             else
             {
-                return result + string.Format("{0:X2} ", i); ;
+                return result + string.Format("{0:x2} ", i); ;
             }
         }
         public static int ToInteger(byte b)
