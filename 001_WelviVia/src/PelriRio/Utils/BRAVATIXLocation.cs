@@ -24,11 +24,22 @@ namespace PelriRio.Utils
                 var response = request.GetResponse();
 
                 //将返回的数据解码(JSON格式)
-                var s = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-                string ss = s.ReadToEnd();
-                // 关闭的顺序不要更改,不然会抛异常
-                s.Close();
-                response.Close();
+                StreamReader s = null;
+                string ss;
+                try
+                {
+                    s = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
+                    ss = s.ReadToEnd();
+                }
+                finally
+                {
+                    // 关闭的顺序不要更改,不然会抛异常
+                    if (s != null)
+                    {
+                        s.Close();
+                    }
+                    response.Close();
+                }
 
                 // 截取服务器返回结果有用部分
                 int start = ss.IndexOf('{');
