@@ -352,7 +352,7 @@ namespace PelriRio.Utils
 							}
 							for (int c = cx.Length; c < n + 1; c++)
 							{
-								cxx[c] = 'A';
+								cxx[c] = (char)('A' - 1);
 							}
 							cx = cxx;
 						}
@@ -585,11 +585,13 @@ namespace PelriRio.Utils
 			}
 			if (flen == 0)
 			{
-				if (format == null)
+				if (format == null || format.Length == 0)
 				{
 					format = "~";
 				}
 				flen = 1;
+				c = CodeC(format);
+				codelen = CodeLen(format);
 			}
 			else if (vlen == 0)
 			{
