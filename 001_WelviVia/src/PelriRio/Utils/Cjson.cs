@@ -93,6 +93,8 @@ namespace PelriRio.Utils
 				}
 				catch (JSONException)
 				{ }
+				catch (FormatException)
+				{ }
 			}
 			return "";
 		}
