@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Win32;
 
@@ -127,6 +128,7 @@ namespace PelriRio.Utils
                     var fontData = new byte[aa.Length];
                     aa.Read(fontData, 0, (int)aa.Length);
                     aa.Close();
+                    GCHandle.Alloc(fontData, GCHandleType.Pinned);
                     unsafe
                     {
                         fixed (byte* pFontData = fontData)
@@ -216,13 +218,20 @@ namespace PelriRio.Utils
                 string f = fsize == 16 ? "GB1803016x16.bin" : "GB1803024x24.bin";
                 int size = fsize == 16 ? 32 : 72;
                 var aa = BRAVATIXFile.GetAssetFontStream(f);
-                aa.Seek(dotPos * size, SeekOrigin.Begin);
-                dotBuf = new byte[size];
-                aa.Read(dotBuf, 0, size);
-                aa.Close();
+                try
+                {
+                    aa.Seek(dotPos * size, SeekOrigin.Begin);
+                    dotBuf = new byte[size];
+                    aa.Read(dotBuf, 0, size);
+                }
+                finally
+                {
+                    aa.Close();
+                }
             }
-            catch
+            catch (Exception e)
             {
+                Clog.W("GetPrintGB18030: " + e.Message);
             }
             return dotBuf;
         }
@@ -261,7 +270,11 @@ namespace PelriRio.Utils
                 {
                     buf = Read_a(c, fsize);
                     if (buf == null)
+                    {
+                        textBitMap.UnlockBits(bitMapData);
+                        textBitMap.Dispose();
                         return null;
+                    }
                     var ii = 0;
                     var actHigh = fsize == 16 ? 16 / 2 : 24 / 2;
 
@@ -311,6 +324,8 @@ namespace PelriRio.Utils
                     buf = GetPrintGB18030(text[index], fsize);
                     if (buf == null)
                     {
+                        textBitMap.UnlockBits(bitMapData);
+                        textBitMap.Dispose();
                         return null;
                     }
                     var l = 0;
@@ -364,9 +379,15 @@ namespace PelriRio.Utils
                 if (aa != null)
                 {
                     var readpos = num * size;
-                    aa.Seek(readpos, SeekOrigin.Begin);
-                    aa.Read(buf, 0, size);
-                    aa.Close();
+                    try
+                    {
+                        aa.Seek(readpos, SeekOrigin.Begin);
+                        aa.Read(buf, 0, size);
+                    }
+                    finally
+                    {
+                        aa.Close();
+                    }
                     return buf;
                 }
             }
@@ -429,7 +450,7 @@ namespace PelriRio.Utils
             }
             srcBmp.UnlockBits(bmpDataSrc);
 
-            var point = new Point(rightRed - leftRed, bottomRed - topRed);
+            var point = new Point(rightRed - leftRed + 1, bottomRed - topRed + 1);
             if (point.X > 10 || point.Y > 10)
             {
                 //end if 矩阵为0 矩阵太小
@@ -439,7 +460,9 @@ namespace PelriRio.Utils
                 Rectangle imgRect = new Rectangle(leftRed, topRed, point.X, point.Y);
                 Rectangle dstRect = new Rectangle(0, 0, point.X, point.Y);
                 dstGraph.DrawImage(srcBmp, dstRect, imgRect, GraphicsUnit.Pixel);
+                dstGraph.Dispose();
                 //绘制完毕
+                srcBmp.Dispose();
                 srcBmp = dstBmp;
             }
             return point;
