@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -27,7 +28,7 @@ namespace PelriRio.Utils
                string lpFileName // points to initialization file name
                );
 
-        [DllImport("kernel32.dll", EntryPoint = "WritePrivateProfileString")]
+        [DllImport("kernel32.dll", EntryPoint = "WritePrivateProfileString", SetLastError = true)]
         private static extern int WritePrivateProfileString(
                   string lpAppName, // pointer to section name
                   string lpKeyName, // pointer to key name
@@ -91,7 +92,12 @@ namespace PelriRio.Utils
             {
                 v = "true";
             }
-            return System.Boolean.Parse(ReadString(section, key, v));
+            bool ret;
+            if (!System.Boolean.TryParse(ReadString(section, key, v), out ret))
+            {
+                ret = defval;
+            }
+            return ret;
         }
 
         public System.Drawing.Color GetColor(string section, string key, uint defval)
@@ -238,7 +244,7 @@ namespace PelriRio.Utils
         {
             if (WritePrivateProfileString(section, name, strVal, m_FileName) == 0)
             {
-                Clog.V("写INI失败:" + m_FileName + "," + section + "," + name + "," + strVal + ":" + GetLastError());
+                Clog.V("写INI失败:" + m_FileName + "," + section + "," + name + "," + strVal + ":" + Marshal.GetLastWin32Error());
             }
         }
 
@@ -259,6 +265,10 @@ namespace PelriRio.Utils
         public void DeleteAllSection()
         {
             WritePrivateProfileString(null, null, null, m_FileName);
+            if (File.Exists(m_FileName))
+            {
+                File.WriteAllText(m_FileName, string.Empty);
+            }
         }
         public string IniReadValue(string section, string name)
         {
