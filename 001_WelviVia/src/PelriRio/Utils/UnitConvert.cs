@@ -65,8 +65,12 @@ namespace PelriRio.Utils
             // A new Forms panel supplies a window handle, so GDI can hand out a device context for
             // GetDeviceCaps.
             System.Windows.Forms.Panel panel = new System.Windows.Forms.Panel();
-			Graphics m_graphics = Graphics.FromHwnd(panel.Handle);
-			IntPtr m_imgHdc = m_graphics.GetHdc();
+			Graphics m_graphics = null;
+			IntPtr m_imgHdc = IntPtr.Zero;
+			try
+			{
+			m_graphics = Graphics.FromHwnd(panel.Handle);
+			m_imgHdc = m_graphics.GetHdc();
             // EDID gives centimetres, so multiplying by 10 yields millimetres to match the GDI
             // fallback; an empty size (no monitor, or a short or absent EDID) switches to
             // GetDeviceCaps.
@@ -96,8 +100,16 @@ namespace PelriRio.Utils
 			// Pixels per millimetre from the device pixel width, for example 1920 / 530 = 3.62.
 			m_dpm = ((double)m_horzPixels) / ((double)ScreenWidth);
 			ScreenWorkingHeight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
+			}
+			finally
+			{
 			// The HDC is released only after all GetDeviceCaps calls, which need it to be live.
-			m_graphics.ReleaseHdc(m_imgHdc);
+			if (m_imgHdc != IntPtr.Zero)
+				m_graphics.ReleaseHdc(m_imgHdc);
+			if (m_graphics != null)
+				m_graphics.Dispose();
+			panel.Dispose();
+			}
 		}
 
 		/// <summary>
