@@ -106,7 +106,7 @@ namespace PelriRio.core
         public bool UseSafeSubset
         {
             get { return msc.UseSafeSubset; }
-            set { msc.UseSafeSubset = true; }
+            set { msc.UseSafeSubset = value; }
         }
 
         // event support.
@@ -155,7 +155,7 @@ namespace PelriRio.core
                 if (!quotedByName.ContainsKey(vars[i]))
                 {
                     quotedByName[vars[i]] = quoted;
-                    alternatives.Add(Regex.Escape(vars[i]));
+                    alternatives.Add("(?<![\\w$])" + Regex.Escape(vars[i]) + "(?![\\w$])");
                 }
             }
 
