@@ -263,7 +263,7 @@ namespace PelriRio.core
                 case DATATYPE.DATETIME:
                     {
                         var fmt = DatetimeFormat;
-                        if ((fmt == null) || (!fmt.StartsWith("{")))
+                        if ((fmt == null) || (!fmt.StartsWith("{") && !"0".Equals(fmt)))
                             fmt = "{0:" + fmt + "}";
                         newContent = MkDateStr(fmt, DateOffset);
                         expArrays.Add("V1");
@@ -571,6 +571,7 @@ namespace PelriRio.core
                     Rectangle rcDst = new Rectangle((int)dl, (int)dt, width, height);
                     g.DrawImage(Img, rcDst, rcSrc, GraphicsUnit.Pixel);
                 }
+                Img.Dispose();
             }
             Bitmap rotBmp = this.GetRotatedBmp();
             if (rotBmp != null)
@@ -605,6 +606,7 @@ namespace PelriRio.core
                     DashPattern = new float[] { 2, 2 }
                 } as Pen;
                 g.DrawRectangle(pen, DispLeft, DispTop, DispRight - DispLeft + 1, DispBottom - DispTop + 1);
+                pen.Dispose();
             }
         }
 
