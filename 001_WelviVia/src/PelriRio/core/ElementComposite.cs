@@ -223,7 +223,7 @@ namespace PelriRio.core
                     RotateHelper.Point childPos 
                         = new RotateHelper.Point(
                         child.ElementLeft * child.scale + childHeight * child.scale / 2,
-                        child.ElementTop * scale + child.ElementWidth * child.scale / 2);
+                        child.ElementTop * child.scale + child.ElementWidth * child.scale / 2);
                     RotateHelper.Point rotatedPos 
                         = PointRotateHalfPI(center, childPos);
                     /* 子元素旋转后在组合中的逻辑绝对位置 */
