@@ -23,6 +23,7 @@ namespace PelriRio.core
         public ElementHotspot(LabelModel lb, float x, float y, float w, float h, int type)
             : base(lb, ELEMENTTYPE.HOTSPOT, "", x, y, w, h, true)
         {
+            _spottype = type;
         }
 
         public override bool BuildBitmap(bool buseDisplay = false)
