@@ -137,7 +137,7 @@ namespace PelriRio.core
             {
                 case 1: mag = Bean.BeanPage.TEXT270; break;
                 case 2: mag = Bean.BeanPage.TEXT180; break;
-                case 3: mag = Bean.BeanPage.TEXT90; y += UnitConvert.MM2PrintPX(ElementWidth); break;
+                case 3: mag = Bean.BeanPage.TEXT90; y += UnitConvert.MM2PrintPX(ElementWidth) / 8; break;
             }
 
             try
