@@ -59,6 +59,7 @@ namespace PelriRio.core
         {
             if (!base.BuildBitmap()) return false;
 
+            if (this.FillImage != null) this.FillImage.Dispose();
             this.FillImage = BRAVATIXBitmap.GetImageFromContent(FillImageContent, 0, 0, false);
 
             float dpi = this.m_owner == null ? 203 : this.m_owner.PageDpi;
