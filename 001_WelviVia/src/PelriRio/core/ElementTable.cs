@@ -457,8 +457,11 @@ namespace PelriRio.core
                 if (cell.E != null)
                 {
                     ElementBase el = m_owner.InnerElementFindById(cell.E);
-                    el.Content = ss;
-                    el.data = ss;
+                    if (el != null)
+                    {
+                        el.Content = ss;
+                        el.data = ss;
+                    }
                 }
             }
         }
