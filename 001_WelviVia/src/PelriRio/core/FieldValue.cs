@@ -46,7 +46,8 @@ namespace PelriRio.core
                 return "";
             }
 
-            return field.GetValue(obj).ToString(); //获取obj中的该字段的值
+            object fval = field.GetValue(obj); //获取obj中的该字段的值
+            return fval == null ? "" : fval.ToString();
         }
 
         //String转换为对象属性集合
