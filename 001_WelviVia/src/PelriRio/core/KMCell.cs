@@ -79,6 +79,10 @@ namespace PelriRio.core
                         newcell.F = targetcell.F;
                         newcell.H = targetcell.H;
                         newcell.B = null;
+                        if (iCol == targetcell.F)
+                        {
+                            this.Arr[targetcell.H][targetcell.F].B.R++;
+                        }
                         targetcell.Y++;
                     }
                     else
@@ -102,7 +106,14 @@ namespace PelriRio.core
 
                 for (int iCol = 0; iCol < this.Ncol; iCol++)
                 {
-                    rowArr[iCol].IncRowNo(1);
+                    if (rowArr[iCol].H < before)
+                    {
+                        rowArr[iCol].Y++;
+                    }
+                    else
+                    {
+                        rowArr[iCol].IncRowNo(1);
+                    }
                 }
             }
 
@@ -254,7 +265,7 @@ namespace PelriRio.core
                         }
                     }
                 }
-                else if (iRow == iRow2)
+                if (iRow == iRow2)
                 {
                     //底部
                     for (int iCol = iCol1; iCol <= iCol2; iCol++)
@@ -348,6 +359,10 @@ namespace PelriRio.core
         public ElementBase Split(ElementTable eletble, int iCol, int iRow)
         {
             var kmcell = Arr[iRow][iCol];
+            if (!kmcell.IsHeader())
+            {
+                kmcell = Arr[kmcell.H][kmcell.F];
+            }
             if (kmcell.B.R == 1 && kmcell.B.C == 1) return null;  //不能拆分
 
             var startX = kmcell.F;
