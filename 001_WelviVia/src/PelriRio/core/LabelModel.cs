@@ -473,11 +473,10 @@ namespace PelriRio.core
                     ElementComposite ec = item as ElementComposite;
                     foreach (string fid in ec.Members)
                     {
-                        ElementBase child = Elements.Find(ccel => ccel.ID.Equals(fid));
+                        ElementBase child = eles.Find(ccel => ccel.ID.Equals(fid)) ?? InnerElementFindById(fid);
                         if (child != null)
                         {
                             child.ParentID = ec.ID;
-                            ec.Members.Add(child.ID);
                         }
                     }
                 }
@@ -691,17 +690,22 @@ namespace PelriRio.core
             int hoff = 0;
             int voff = 0;
             draws.DrawsBitmap.DrawBkg(gg, Style, hoff, voff, w, h, tail, tpos, depth, radius, BkgBmp, IsOriginBMP, RfidUse);
+            gg.Dispose();
             return bitmap;
         }
 
         public void DrawBkg(Graphics g, int labelrotate, int tw, int th)
         {
             Bitmap bmp = BuildBackgroundBmp();
+            Bitmap srcBmp = bmp;
             if (labelrotate > 0)
             {
                 bmp = BRAVATIXBitmap.BmpRotate(bmp, labelrotate);
             }
             g.DrawImage(bmp, new RectangleF(0, 0, tw, th), new RectangleF(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
+            bmp.Dispose();
+            if (srcBmp != bmp)
+                srcBmp.Dispose();
         }
 
         public PelriRio.Bean.BeanPage BuildPage(Boolean useCPCL, BuildMode mode, float x, float y, float w, float h)
@@ -774,6 +778,7 @@ namespace PelriRio.core
                 e.BuildBitmap(false);
                 e.DrawInLabel(gg, mode, false);
             }
+            gg.Dispose();
             //遮罩
             if (this.MaskOn)
             {
@@ -781,7 +786,10 @@ namespace PelriRio.core
                 {
                     this.MaskBmp = BRAVATIXBitmap.GetImageFromContent(this.MaskContent, TW, H, true);
                 }
-                bitmap = BRAVATIXBitmap.SubBitmap(bitmap, MaskBmp);
+                Bitmap masked = BRAVATIXBitmap.SubBitmap(bitmap, MaskBmp);
+                if (masked != bitmap)
+                    bitmap.Dispose();
+                bitmap = masked;
             }
             if (mode == BuildMode.PREVIEW)
             {
@@ -800,6 +808,8 @@ namespace PelriRio.core
                 draws.DrawsBitmap.DrawBkg(gg2, Style, hoff, voff, W, H, tail, tpos, depth, radius, BkgBmp, IsOriginBMP, RfidUse);
 
                 gg2.DrawImage(bitmap, 0, 0);
+                gg2.Dispose();
+                bitmap.Dispose();
                 bitmap = bitmap2;
             }
             return bitmap;
@@ -845,7 +855,7 @@ namespace PelriRio.core
         {
             foreach (ElementBase ele in Elements)
             {
-                if (ele.Type == ELEMENTTYPE.PARAMETER)
+                if (ele.Type == ELEMENTTYPE.PARAMETER && string.Equals(ele.ID, iD))
                     return ele as ElementParam;
             }
             return null;
@@ -1193,7 +1203,7 @@ namespace PelriRio.core
                     }
                     break;
                 case 2://下一层
-                    idx = maxidx - selected.Count;
+                    idx = Math.Max(0, maxidx - selected.Count);
                     for (int i = 0; i < uns.Count && i < idx; i++)
                     {
                         es.Add(uns[i]);
@@ -1238,7 +1248,7 @@ namespace PelriRio.core
 
             this.Eval_print(dr, 0);
 
-            m_page = this.BuildPage(false, mode, 0, 0, TWidth, Height);
+            m_page = this.BuildPage(false, mode, 0, 0, Width, Height);
         }
 
         public string BuildPrintParams()
