@@ -211,7 +211,7 @@ namespace PelriRio.core
                 }
             }
             if (m_step == 0) { m_step = 1; }
-            m_value = BRAVATIXSerial.FormatID(m_format, serialPos);
+            m_value = BRAVATIXSerial.FormatID(m_format, m_pos);
         }
         public void LoadPosValue(LabelModel label)
         {
@@ -292,7 +292,7 @@ namespace PelriRio.core
         public string BuildFormatFromVal(string val)
         {
             if (val == null) { return ""; }
-            char[] codes = val.Reverse().ToArray();
+            char[] codes = val.ToCharArray();
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < codes.Length; i++)
             {
