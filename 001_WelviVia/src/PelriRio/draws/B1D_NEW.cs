@@ -49,7 +49,7 @@ namespace PelriRio.draws
                     if (bitMatrix[x, y])
                     {
                         // PDF y grows upward, so rows are placed downward from yy + w.
-                        cb.Rectangle(xx + (x - rw) * scale, yy + w - (y - rh) * scale, scale, scale);
+                        cb.Rectangle(xx + (x - rw) * scale, yy + w - (y - rh + 1) * scale, scale, scale);
                     }
                 }
             }
