@@ -189,6 +189,8 @@ namespace PelriRio.draws
             Bitmap srcBmp = new Bitmap(hpWidth, hpHeight);
 
             if (srcBmp == null) return null;
+            g.Dispose();
+            drawPreBmp.Dispose();
             g = Graphics.FromImage(srcBmp);
             if (bkgColor == 0)
             {
@@ -197,7 +199,9 @@ namespace PelriRio.draws
             m_paint.ChangeGraphics(g, drawmode);
 
 
-            return DoDrawsText(srcBmp, orginW, orginH, m_hpWidth, m_hpHeight, m_wzHeight, m_baseAscent);
+            var result = DoDrawsText(srcBmp, orginW, orginH, m_hpWidth, m_hpHeight, m_wzHeight, m_baseAscent);
+            g.Dispose();
+            return result;
         }
 
 
@@ -266,7 +270,7 @@ namespace PelriRio.draws
                                 continue;
                         }
                     }
-                    if (li.horzScale != 1 && li.vertScale != 1)
+                    if (li.horzScale != 1 || li.vertScale != 1)
                     {
                         m_paint.g.Restore(gState);
                     }
@@ -326,7 +330,7 @@ namespace PelriRio.draws
                             continue;
                     }
                 }
-                if (li.horzScale != 1 && li.vertScale != 1)
+                if (li.horzScale != 1 || li.vertScale != 1)
                 {
                     m_paint.g.Restore(gState);
                 }
@@ -368,6 +372,7 @@ namespace PelriRio.draws
                 {
                     Graphics g = Graphics.FromImage(newimg);
                     g.DrawImage(img, 0, 0);
+                    g.Dispose();
                     img.Dispose();
                     img = newimg;
                 }
@@ -457,7 +462,11 @@ namespace PelriRio.draws
                     GraphicsPath path = new GraphicsPath();
                     path.AddString(txt, paint.font.FontFamily, (int)paint.font.Style, paint.font.Size, new PointF(0, 0),
                         new StringFormat());
-                    g.DrawPath(new Pen(Color.Black), path);
+                    using (Pen pen = new Pen(Color.Black))
+                    {
+                        g.DrawPath(pen, path);
+                    }
+                    path.Dispose();
                 }
                 else
                 {
@@ -471,6 +480,7 @@ namespace PelriRio.draws
                         }
                     }
                 }
+                g.Dispose();
             }
 
             int cw;
@@ -517,6 +527,7 @@ namespace PelriRio.draws
             }
 
             paint.g.DrawImage(cbmp, left, top + baseAscent);
+            cbmp.Dispose();
 
             return cw;
         }
@@ -683,14 +694,14 @@ namespace PelriRio.draws
                 {
                     awidth *= cellScale;
                 }
-                if ((realnum > 0) && (actualwidth + spacing + awidth + italicAdd) > width)
+                if ((realnum > 0) && (indentx + actualwidth + spacing + awidth + italicAdd) > width)
                 {
                     newline = false;
                     break;
                 }
                 if (charnum == 0)
                 {
-                    tw = indentx + awidth;
+                    tw = awidth;
                 }
                 else
                 {
@@ -904,7 +915,6 @@ namespace PelriRio.draws
         {
             DoDrawText(true);
 
-            int left = 0;
             float fsize = Utils.UnitConvert.MM2PrintPX(fontSize);
 
 
@@ -971,7 +981,7 @@ namespace PelriRio.draws
                 }
                 text.FontStyle = (fontItalic != 0) ? SvgFontStyle.Italic : SvgFontStyle.Normal;
 
-                text.X.Add(left);
+                text.X.Add(posX);
                 text.Y.Add(posY + fsize);
 
                 svgDoc.Children.Add(text);
