@@ -67,8 +67,11 @@ namespace PelriRio.draws
                 Font fontType = LoadFont(1f);
                 EAN13 eAN = new EAN13();
                 eAN.SetData(m_data, "", fontType.Size, UnitConvert.MM2PrintPX(cellSpace));
-                Bitmap bitMap = eAN.GetBitmap(fontType, (int)m_width, (int)m_height, this.bkgColor);
-                Graphics.FromImage(originBmp).DrawImage(bitMap, 0, 0);
+                using (Bitmap bitMap = eAN.GetBitmap(fontType, (int)m_width, (int)m_height, this.bkgColor))
+                using (Graphics gEAN = Graphics.FromImage(originBmp))
+                {
+                    gEAN.DrawImage(bitMap, 0, 0);
+                }
                 return;
             }
 
@@ -93,30 +96,31 @@ namespace PelriRio.draws
                     if (beginpix < 0) beginpix = 0;
                 }
 
-                Graphics gBMP = Graphics.FromImage(originBmp);
-                if (bkgColor == 0)
+                using (Graphics gBMP = Graphics.FromImage(originBmp))
                 {
-                    gBMP.FillRectangle(Brushes.White, 0, 0, (int)m_width, (int)m_height);
-                }else
-                {
-                    gBMP.FillRectangle(Brushes.Transparent, 0, 0, (int)m_width, (int)m_height);
-                }
-                float curx = beginpix;
-                for(int i = 0; i< data.Length; i++)
-                {
-                    int t = int.Parse(data[i].ToString());
-                    if((i % 2) == 0)
+                    if (bkgColor == 0)
                     {
-                        gBMP.FillRectangle(Brushes.Black, new RectangleF((int)curx, 0, (int)(t * cellWidth), originBmp.Height));
+                        gBMP.FillRectangle(Brushes.White, 0, 0, (int)m_width, (int)m_height);
+                    }else
+                    {
+                        gBMP.FillRectangle(Brushes.Transparent, 0, 0, (int)m_width, (int)m_height);
                     }
-                    curx += t * cellWidth;
+                    float curx = beginpix;
+                    for(int i = 0; i< data.Length; i++)
+                    {
+                        int t = int.Parse(data[i].ToString());
+                        if((i % 2) == 0)
+                        {
+                            gBMP.FillRectangle(Brushes.Black, new RectangleF((int)curx, 0, (int)(t * cellWidth), originBmp.Height));
+                        }
+                        curx += t * cellWidth;
+                    }
                 }
 
 
                 if (CurDisplayDPI <= CurPrintDPI)
                 {
                     DrawText(m_width, m_height);
-                    gBMP.Dispose();
                 }
                 else
                 {
@@ -194,13 +198,13 @@ namespace PelriRio.draws
             switch (textAlign)
             {
                 case 0:
-                    x = (barcodeW - sizeF.Width - betweenWordSpace) / 2f;
+                    x = (barcodeW - textWidth - betweenWordSpace) / 2f;
                     break;
                 case 1:
                     x = 0f;
                     break;
                 case 2:
-                    x = barcodeW - sizeF.Width - betweenWordSpace;
+                    x = barcodeW - textWidth - betweenWordSpace;
                     break;
             }
 
@@ -219,6 +223,8 @@ namespace PelriRio.draws
                     DrawString(fontType, graphics, rectangleF.X, rectangleF.Y);
                     break;
             }
+            graphics.Dispose();
+            originBmp.Dispose();
             originBmp = bitmap;
         }
 
