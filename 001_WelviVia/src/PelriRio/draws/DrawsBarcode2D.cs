@@ -115,7 +115,7 @@ namespace PelriRio.draws
             Bitmap bitmap;
             try
             {
-                BitMatrix bitMatrix = multiFormatWriter.encode(m_data, format, (int)m_width - 2 * margin, (int)m_width - 2 * margin, dictionary);
+                BitMatrix bitMatrix = multiFormatWriter.encode(m_data, format, (int)m_width - 2 * margin, (int)m_height - 2 * margin, dictionary);
                 int width = bitMatrix.Width;
                 int height = bitMatrix.Height;
                 bitmap = BitmapFromBitMatrix(bitMatrix, width, height, margin);
@@ -151,6 +151,8 @@ namespace PelriRio.draws
                 Rectangle destRect = rectangle2;
                 graphics.DrawImage(logoBmp, destRect, rectangle, GraphicsUnit.Pixel);
             }
+            graphics.Dispose();
+            bitmap.Dispose();
         }
 
         private System.Drawing.Bitmap BitmapFromBitMatrix(ZXing.Common.BitMatrix bitMatrix, int width, int height, int margin)
@@ -189,6 +191,7 @@ namespace PelriRio.draws
                 Rectangle srcRect = new Rectangle(num3, num4, num - 2 * num3 + 2 * margin, num2 - 2 * num4 + 2 * margin);
                 Rectangle destRect = new Rectangle(margin, margin, width - 2 * margin, height - 2 * margin);
                 graphics.DrawImage(bitmap, destRect, srcRect, GraphicsUnit.Pixel);
+                graphics.Dispose();
                 bitmap.Dispose();
                 bitmap = bitmap2;
 
