@@ -18,17 +18,24 @@ namespace PelriRio.draws
             {
                 g.SmoothingMode = SmoothingMode.HighQuality;
 
-                Region region = new Region(CreateRoundRectPath(new Rectangle(0, 0, bmp.Width, bmp.Height),
-                    Radius, style, false));
-                g.Clip = region;
-                g.DrawImageUnscaled(bmp, 0, 0);
-                if (Stroke)
+                using (GraphicsPath clipPath = CreateRoundRectPath(new Rectangle(0, 0, bmp.Width, bmp.Height),
+                    Radius, style, false))
+                using (Region region = new Region(clipPath))
                 {
-                    g.ResetClip();
-                    Region region1 = new Region(CreateRoundRectPath
-                        (new Rectangle(StrokeWidth, StrokeWidth, bmp.Width - StrokeWidth * 2, bmp.Height - StrokeWidth * 2), Radius, style, false));
-                    region.Exclude(region1);
-                    g.FillRegion(new SolidBrush(StrokeColor), region);
+                    g.Clip = region;
+                    g.DrawImageUnscaled(bmp, 0, 0);
+                    if (Stroke)
+                    {
+                        g.ResetClip();
+                        using (GraphicsPath innerPath = CreateRoundRectPath
+                            (new Rectangle(StrokeWidth, StrokeWidth, bmp.Width - StrokeWidth * 2, bmp.Height - StrokeWidth * 2), Radius, style, false))
+                        using (Region region1 = new Region(innerPath))
+                        using (SolidBrush strokeBrush = new SolidBrush(StrokeColor))
+                        {
+                            region.Exclude(region1);
+                            g.FillRegion(strokeBrush, region);
+                        }
+                    }
                 }
             }
             return dest;
@@ -44,6 +51,10 @@ namespace PelriRio.draws
             if (curveSize > oRect.Width || curveSize > oRect.Height)
             {
                 return path;
+            }
+            if (curveSize * 2 > oRect.Width || curveSize * 2 > oRect.Height)
+            {
+                curveSize = Math.Min(oRect.Width, oRect.Height) / 2f;
             }
 
             path.StartFigure();
@@ -103,7 +114,10 @@ namespace PelriRio.draws
             }
             if (gp != null)
             {
-                g.Clip = new Region(gp);
+                using (Region clipRegion = new Region(gp))
+                {
+                    g.Clip = clipRegion;
+                }
             }
             if (backgroundimage != null)
             {
@@ -116,12 +130,18 @@ namespace PelriRio.draws
             }
             else
             {
-                g.FillRectangle(new SolidBrush(draws.DrawsConfig.kmcolorLabelBkg), rectangle1);
+                using (SolidBrush bkgBrush = new SolidBrush(draws.DrawsConfig.kmcolorLabelBkg))
+                {
+                    g.FillRectangle(bkgBrush, rectangle1);
+                }
             }
 
             if (gp != null)
             {
-                g.DrawPath(new Pen(Color.FromArgb(225, 226, 227), 2), gp);
+                using (Pen borderPen = new Pen(Color.FromArgb(225, 226, 227), 2))
+                {
+                    g.DrawPath(borderPen, gp);
+                }
             }
             if (RfidUse)
             {
@@ -134,11 +154,15 @@ namespace PelriRio.draws
                 for (int i = 1; i <= 3; i++)
                 {
                     rectangle1 = new Rectangle(px + 20 * i + 10, py + 20 * i + 10, pw - (40 * i) - 20, ph - (40 * i) - 20);
-                    GraphicsPath gp1 = CreateRoundRectPath(rectangle1, rdius, style1, false);                    
-                    g.DrawPath(p, gp1);
+                    using (GraphicsPath gp1 = CreateRoundRectPath(rectangle1, rdius, style1, false))
+                    {
+                        g.DrawPath(p, gp1);
+                    }
                 }
+                p.Dispose();
             }
             g.ResetClip();
+            gp?.Dispose();
         }
 
         internal static GraphicsPath CreateRingPath(Rectangle rect, int ringheight, RoundStyle style, bool v)
@@ -155,6 +179,7 @@ namespace PelriRio.draws
             Rectangle rect1 = new Rectangle(rect.Left + ringheight, rect.Top + ringheight, rect.Width - ringheight * 2, rect.Height - ringheight * 2);
             path1.AddEllipse(rect1);
             path.AddPath(path1, true);
+            path1.Dispose();
             return path;
         }
         public static GraphicsPath CreateTailPath(Rectangle rect, int tailpos, int taillen,int radius, int tailheight)
@@ -439,7 +464,8 @@ namespace PelriRio.draws
                 }
                 if (arg.DrawBorder)
                 {
-                    using (Pen p = new Pen(new SolidBrush(arg.BorderColor), arg.BorderWidth))
+                    using (SolidBrush borderBrush = new SolidBrush(arg.BorderColor))
+                    using (Pen p = new Pen(borderBrush, arg.BorderWidth))
                     {
                         g.DrawPath(p, path);
                     }
@@ -449,8 +475,9 @@ namespace PelriRio.draws
                 {
                     Rectangle innerRect = arg.Rectangle;
                     innerRect.Inflate(-2, -2);
-                    var innerPath = DrawsBitmap.CreateRoundPath(innerRect, arg.ArcRadius);
-                    using (Pen p = new Pen(new SolidBrush(arg.InnerBorderColor), arg.InnerBorderWidth))
+                    using (var innerPath = DrawsBitmap.CreateRoundPath(innerRect, arg.ArcRadius))
+                    using (SolidBrush innerBrush = new SolidBrush(arg.InnerBorderColor))
+                    using (Pen p = new Pen(innerBrush, arg.InnerBorderWidth))
                     {
                         g.DrawPath(p, innerPath);
                     }
