@@ -36,6 +36,7 @@ namespace PelriRio.draws
                     graphics.DrawImage(ib.GetRotatedBmp(), (int)DrawLeft, (int)DrawTop);
                 }
             }
+            graphics.Dispose();
         }
     }
 }
