@@ -36,8 +36,8 @@ namespace PelriRio.draws
             new FS(24,8.467f, "小一号"),
             new FS(22,7.762f, "二号"),
             new FS(18,6.35f, "小二号"),
-            new FS(16,5.623f, "三号"),
-            new FS(15,5.645f, "小三号"),
+            new FS(16,5.645f, "三号"),
+            new FS(15,5.292f, "小三号"),
             new FS(14,4.939f, "四号"),
             new FS(12,4.234f, "小四号"),
             new FS(10.5f,3.704f, "五号"),
@@ -140,7 +140,11 @@ namespace PelriRio.draws
                 fs |= FontStyle.Bold;
 
             if (fs != FontStyle.Regular)
-                DrawsFont = new Font(DrawsFont, fs);
+            {
+                Font baseFont = DrawsFont;
+                DrawsFont = new Font(baseFont, fs);
+                baseFont.Dispose();
+            }
 
             return DrawsFont;
         }
