@@ -43,6 +43,8 @@ namespace PelriRio.draws
 
             originBmp = new Bitmap((int)m_width, (int)m_height);
             var g = Graphics.FromImage(originBmp);
+            try
+            {
 
             if (bkgColor == 0)
             {
@@ -103,8 +105,12 @@ namespace PelriRio.draws
                     DrawScript(g, pen);
                     break;
             }
-
-            g.Dispose();
+            }
+            finally
+            {
+                g.Dispose();
+                pen.Dispose();
+            }
         }
 
         /// <summary>
@@ -165,8 +171,8 @@ namespace PelriRio.draws
                 var pf = new PointF(x, y);
                 ptList.Add(pf);
             }
-            var width_intval = m_width / (maxX - minX);
-            var height_intval = m_height / (maxY - minY);
+            var width_intval = maxX > minX ? m_width / (maxX - minX) : 0;
+            var height_intval = maxY > minY ? m_height / (maxY - minY) : 0;
 
             var p = new GraphicsPath();
 
@@ -182,6 +188,7 @@ namespace PelriRio.draws
             }
 
             g.DrawPath(pen, p);
+            p.Dispose();
         }
 
         /// <summary>
@@ -213,7 +220,7 @@ namespace PelriRio.draws
 
             //实际值 x 在 实际width 和 o_width 的比例下 成比例
             var width_intval = m_width / o_width;
-            var height_intval = m_height / (maxY - minY);
+            var height_intval = maxY > minY ? m_height / (maxY - minY) : 0;
 
             var p = new GraphicsPath();
             float ptPreX = -1, ptPreY = 0;
@@ -237,11 +244,12 @@ namespace PelriRio.draws
         /// <param name="pen"></param>
         private void DrawScript(Graphics canvas, Pen pen)
         {
-            var iscanEmp = BRAVATIXBitmap.IsSvgStr(BRAVATIXString.IsNullOrEmpty(m_data) ? testHz : m_data);
+            var hzData = BRAVATIXString.IsNullOrEmpty(m_data) ? testHz : m_data;
+            var iscanEmp = BRAVATIXBitmap.IsSvgStr(hzData);
             if (!iscanEmp)
             {
                 var hzGraph = new HzGraph();
-                hzGraph.DrawHz(canvas, testHz, (int)m_width, (int)m_height, pen);
+                hzGraph.DrawHz(canvas, hzData, (int)m_width, (int)m_height, pen);
             }
         }
 
