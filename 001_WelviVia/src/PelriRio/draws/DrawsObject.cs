@@ -26,6 +26,8 @@ namespace PelriRio.draws
                     FontStyle.Bold);
                 g.DrawString(m_data, font,
                     Brushes.Black, new PointF(0, 0));
+                font.Dispose();
+                g.Dispose();
             }
         }
     }
