@@ -83,6 +83,7 @@ namespace PelriRio.draws
                             var gp = new GraphicsPath();
                             gp.AddRectangle(rect);
                             g.SetClip(gp);
+                            gp.Dispose();
 
                             var rectSrc = new RectangleF(0, 0, bmpFill.Width, bmpFill.Height);
                             g.DrawImage(bmpFill, rect, rectSrc, GraphicsUnit.Pixel);
@@ -113,6 +114,7 @@ namespace PelriRio.draws
                         {
                             var gp = CreateRoundedRectanglePath(rectOffset, (int)radius);
                             g.SetClip(gp);
+                            gp.Dispose();
 
                             var rectSrc = new RectangleF(0, 0, bmpFill.Width, bmpFill.Height);
                             g.DrawImage(bmpFill, rectOffset, rectSrc, GraphicsUnit.Pixel);
@@ -141,6 +143,7 @@ namespace PelriRio.draws
                         var gp = new GraphicsPath();
                         gp.AddEllipse(rectOffset);
                         g.SetClip(gp);
+                        gp.Dispose();
                         var rectSrc = new RectangleF(0, 0, bmpFill.Width, bmpFill.Height);
                         g.DrawImage(bmpFill, rectOffset, rectSrc, GraphicsUnit.Pixel);
                     }
@@ -171,6 +174,7 @@ namespace PelriRio.draws
                         var gp = new GraphicsPath();
                         gp.AddEllipse(rectOffset);
                         g.SetClip(gp);
+                        gp.Dispose();
                         var rectSrc = new RectangleF(0, 0, bmpFill.Width, bmpFill.Height);
                         g.DrawImage(bmpFill, rectOffset, rectSrc, GraphicsUnit.Pixel);
                     }
@@ -181,6 +185,7 @@ namespace PelriRio.draws
                 }
             }
 
+            pen.Dispose();
             g.Dispose();
         }
 
