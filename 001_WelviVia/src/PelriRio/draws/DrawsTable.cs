@@ -55,8 +55,9 @@ namespace PelriRio.draws
             this.mmStrokeOuter = UnitConvert.MM2PrintPX(this.strokeOuter);
             this.mmStrokeInner = UnitConvert.MM2PrintPX(this.strokeInner);
 			this.originBmp = new Bitmap((int)base.m_width, (int)base.m_height);
-            Graphics graphics = Graphics.FromImage(this.originBmp);
-            Pen pen = new Pen(Brushes.Black, 1f);
+            using (Graphics graphics = Graphics.FromImage(this.originBmp))
+            using (Pen pen = new Pen(Brushes.Black, 1f))
+            {
             if (this.mmStrokeOuter > 0f)
             {
                 pen.Width = this.mmStrokeOuter;
@@ -89,7 +90,7 @@ namespace PelriRio.draws
             }
 
             Clog.V("画表完成：" + posX.ToString() + "," + posY.ToString() + ":" + clock.Step());
-            graphics.Dispose();
+            }
 		}
 		private float DrawCell(Graphics canvas, KMCellBody cell, int icol, int irow, Pen paint)
         {
