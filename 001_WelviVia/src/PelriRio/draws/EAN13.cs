@@ -226,6 +226,9 @@ namespace PelriRio.draws
                     }
                 }
             }
+            p.Dispose();
+            black.Dispose();
+            gr.Dispose();
             return bitmap;
         }
 
