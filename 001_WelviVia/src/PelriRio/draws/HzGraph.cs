@@ -3,6 +3,7 @@ using System.Drawing.Drawing2D;
 using PelriRio.Utils;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 namespace PelriRio.draws
 {
@@ -26,6 +27,7 @@ namespace PelriRio.draws
                     case 'M':
                     case 'm':
                         {
+                            path.StartFigure();
                             pt = cmd.pts[0];
                             offx = pt.X;
                             offy = pt.Y;
@@ -41,6 +43,7 @@ namespace PelriRio.draws
                         }
                         break;
                     case 'H':
+                    case 'h':
                         {
                             pt = cmd.pts[0];
                             path.AddLine(offx, offy, pt.X, offy);
@@ -48,6 +51,7 @@ namespace PelriRio.draws
                         }
                         break;
                     case 'V':
+                    case 'v':
                         {
                             pt = cmd.pts[0];
                             path.AddLine(offx, offy, offx, pt.Y);
@@ -66,15 +70,25 @@ namespace PelriRio.draws
                         }
                         break;
                     case 'S':
+                    case 's':
                         {
                             pt = cmd.pts[0];
                             pt2 = cmd.pts[1];
-                            path.AddBezier(offx, offy, offx, offy, pt.X, pt.Y, pt2.X, pt2.Y);
+                            float cx = offx, cy = offy;
+                            THzCmd prev = i > 0 ? cmds.cmds[i - 1] : null;
+                            if (prev != null && "CcSs".IndexOf(prev.cmd) >= 0)
+                            {
+                                PointF pc = prev.pts[prev.pts.Count - 2];
+                                cx = 2 * offx - pc.X;
+                                cy = 2 * offy - pc.Y;
+                            }
+                            path.AddBezier(offx, offy, cx, cy, pt.X, pt.Y, pt2.X, pt2.Y);
                             offx = pt2.X;
                             offy = pt2.Y;
                         }
                         break;
                     case 'z':
+                    case 'Z':
                         {
                             path.CloseFigure();
                             break;
@@ -85,6 +99,7 @@ namespace PelriRio.draws
             }
             path.CloseAllFigures();
             mg.DrawPath(pen, path);
+            path.Dispose();
         }
 
         public String GenFromCmds(THzCmds cmds)
@@ -136,7 +151,7 @@ namespace PelriRio.draws
                     i = 1;
                     do
                     {
-                        t = zimo[i++];
+                        t = i < zimo.Length ? zimo[i] : '\0'; i++;
 
                         if ((t >= 'a' && t <= 'z') || (t >= 'A' && t <= 'Z')) { break; }
 
@@ -278,7 +293,7 @@ namespace PelriRio.draws
                     while (args1.Length > 0)
                     {
                         argx = FirstArg(ref args1, '-');
-                        if (argx.Length > 0) { PV[i++] = sign * float.Parse(argx); }
+                        if (argx.Length > 0) { PV[i++] = sign * float.Parse(argx, CultureInfo.InvariantCulture); }
                         sign = -1;
                     }
                 }
