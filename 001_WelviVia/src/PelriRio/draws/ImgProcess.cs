@@ -74,7 +74,7 @@ namespace PelriRio.draws
                             // The three weights add up to 1, so a mix of values in 0..255 stays in
                             // 0..255 and fits a byte; the gray value is then written to all three
                             // color bytes.
-                            b = (byte)((float)scan[2] * 0.114f + (float)scan[1] * 0.587f + (float)(*scan) * 0.299f);
+                            b = (byte)((float)scan[2] * 0.299f + (float)scan[1] * 0.587f + (float)(*scan) * 0.114f);
                             *scan = b;
                             scan[1] = b;
                             scan[2] = b;
