@@ -59,17 +59,19 @@ namespace PelriRio.net
         //获取联网状态
         public static async Task<bool> IsInternetConnectedAsync()
         {
-            HttpClient httpClient = new HttpClient();
-            try
+            using (HttpClient httpClient = new HttpClient())
             {
-                await httpClient.GetAsync("http://www.baidu.com");
-                InternetConnected = true;
-                return true;
-            }
-            catch
-            {
-                InternetConnected = false;
-                return false;
+                try
+                {
+                    (await httpClient.GetAsync("http://www.baidu.com")).Dispose();
+                    InternetConnected = true;
+                    return true;
+                }
+                catch
+                {
+                    InternetConnected = false;
+                    return false;
+                }
             }
         }
     }
