@@ -166,7 +166,7 @@ namespace PelriRio.net
                     {
                         url += "&";
                     }
-                    url = url + name + "=" + pm.m_args[name]?.ToString();
+                    url = url + name + "=" + Uri.EscapeDataString(pm.m_args[name]?.ToString() ?? "");
                     tag = false;
                 }
             }
@@ -265,7 +265,7 @@ namespace PelriRio.net
             string text = "";
             foreach (string key in parm.m_args.Keys)
             {
-                text = text + "&" + key + "=" + parm.m_args.Get(key).ToString();
+                text = text + "&" + key + "=" + Uri.EscapeDataString(parm.m_args.Get(key).ToString());
             }
             byte[] bytes = enCode.GetBytes(text);
             return RequestByPostCache(type, url, bytes, enCode, out ef);
@@ -348,7 +348,7 @@ namespace PelriRio.net
             {
                 WebRequest webRequest = WebRequest.Create(Url);
                 webRequest.Timeout = 10000;
-                WebResponse response = webRequest.GetResponse();
+                using WebResponse response = webRequest.GetResponse();
                 response.GetResponseStream();
                 if (!response.ContentType.ToLower().StartsWith("text/"))
                 {
@@ -373,8 +373,8 @@ namespace PelriRio.net
                 {
                     File.Delete(FileName);
                 }
-                Stream stream = File.Create(FileName);
-                Stream responseStream = response.GetResponseStream();
+                using Stream stream = File.Create(FileName);
+                using Stream responseStream = response.GetResponseStream();
                 int count;
                 do
                 {
