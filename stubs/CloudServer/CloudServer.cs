@@ -144,32 +144,32 @@ namespace CloudServer
             return Reply.Err("unknown path " + r.Path);
         }
 
-        /// <summary>Parameters from the query (percent-decoded, '+' kept), a form body (split on '&', taken as sent) or multipart parts.</summary>
+        /// <summary>Parameters from the query (percent-decoded, '+' kept), a form body (percent-decoded, '+' a space, as that format has it) or multipart parts.</summary>
         static Req Read(HttpListenerRequest hr)
         {
             var r = new Req { Base = "http://" + hr.Url.Authority };
             string raw = hr.RawUrl;
             int q = raw.IndexOf('?');
             r.Path = Uri.UnescapeDataString(q < 0 ? raw : raw.Substring(0, q)).TrimEnd('/');
-            if (q >= 0) AddPairs(r, raw.Substring(q + 1), true);
+            if (q >= 0) AddPairs(r, raw.Substring(q + 1), false);
             if (!hr.HasEntityBody) return r;
             byte[] body;
             using (var ms = new MemoryStream()) { hr.InputStream.CopyTo(ms); body = ms.ToArray(); }
             string type = hr.ContentType ?? "";
             int b = type.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
             if (b >= 0) ReadMultipart(r, body, type.Substring(b + 9).Trim('"'));
-            else AddPairs(r, Encoding.UTF8.GetString(body), false);
+            else AddPairs(r, Encoding.UTF8.GetString(body), true);
             return r;
         }
 
-        static void AddPairs(Req r, string text, bool decode)
+        static void AddPairs(Req r, string text, bool form)
         {
             foreach (string piece in text.Split('&'))
             {
                 if (piece.Length == 0) continue;
                 int e = piece.IndexOf('=');
                 string k = e < 0 ? piece : piece.Substring(0, e), v = e < 0 ? "" : piece.Substring(e + 1);
-                r.Add(decode ? Uri.UnescapeDataString(k) : k, decode ? Uri.UnescapeDataString(v) : v);
+                r.Add(Uri.UnescapeDataString(form ? k.Replace('+', ' ') : k), Uri.UnescapeDataString(form ? v.Replace('+', ' ') : v));
             }
         }
 

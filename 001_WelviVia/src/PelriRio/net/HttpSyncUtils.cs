@@ -168,7 +168,7 @@ namespace PelriRio.net
                     {
                         url += "&";
                     }
-                    url = url + name + "=" + pm.m_args[name]?.ToString();
+                    url = url + name + "=" + Uri.EscapeDataString(pm.m_args[name]?.ToString() ?? "");
                     tag = false;
                 }
             }
@@ -253,9 +253,12 @@ namespace PelriRio.net
         public static string RequestByPost(string url, BRAVATIXHttpArgs parm, Encoding enCode, out NetEffect ef)
         {
             string text = "";
-            foreach (string key in parm.m_args.Keys)
+            if (parm != null)
             {
-                text = text + "&" + key + "=" + parm.m_args.Get(key).ToString();
+                foreach (string key in parm.m_args.Keys)
+                {
+                    text = text + "&" + key + "=" + Uri.EscapeDataString(parm.m_args.Get(key)?.ToString() ?? "");
+                }
             }
             byte[] bytes = enCode.GetBytes(text);
             return RequestByPost(url, bytes, enCode, out ef);
@@ -326,7 +329,7 @@ namespace PelriRio.net
             {
                 WebRequest webRequest = WebRequest.Create(Url);
                 webRequest.Timeout = 10000;
-                WebResponse response = webRequest.GetResponse();
+                using WebResponse response = webRequest.GetResponse();
                 response.GetResponseStream();
                 if (!response.ContentType.ToLower().StartsWith("text/"))
                 {
@@ -351,8 +354,8 @@ namespace PelriRio.net
                 {
                     File.Delete(FileName);
                 }
-                Stream stream = File.Create(FileName);
-                Stream responseStream = response.GetResponseStream();
+                using Stream stream = File.Create(FileName);
+                using Stream responseStream = response.GetResponseStream();
                 int count;
                 do
                 {
