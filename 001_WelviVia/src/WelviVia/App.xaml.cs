@@ -148,7 +148,7 @@ namespace WelviVia
                 UseShellExecute = true,
                 WorkingDirectory = BRAVATIXApplication.GetInstance().GetHome(),
                 FileName = Process.GetCurrentProcess().MainModule.FileName,
-                Arguments = string.Join(" ", args),
+                Arguments = string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")),
                 Verb = "runas"
             };
 
