@@ -44,13 +44,13 @@ namespace WelviVia.Config
 
         private void OnChangeJapenese (object sender, RoutedEventArgs e)
         {
-            Boot.ChangeCulture("zh-CN");
+            Boot.ChangeCulture("ja-JP");
             ShowCurLang();
         }
 
         private void OnChangeViet (object sender, RoutedEventArgs e)
         {
-            Boot.ChangeCulture("zh-CN");
+            Boot.ChangeCulture("vi-VN");
             ShowCurLang();
         }
     }
