@@ -57,13 +57,13 @@ namespace WelviVia.Config
 
         private void OnChangeJapenese (object sender, RoutedEventArgs e)
         {
-            Boot.ChangeCulture("zh-CN");
+            Boot.ChangeCulture("ja-JP");
             ShowCurLang();
         }
 
         private void OnChangeViet (object sender, RoutedEventArgs e)
         {
-            Boot.ChangeCulture("zh-CN");
+            Boot.ChangeCulture("vi-VN");
             ShowCurLang();
         }
         private void ShowCurLang ()
@@ -94,7 +94,7 @@ namespace WelviVia.Config
             }
         }
 
-        private void OnConfirmZone (object sender, RoutedEventArgs e)
+        private async void OnConfirmZone (object sender, RoutedEventArgs e)
         {
             if (VPanelPartner.IsVisible)
                 VPanelPartner.Visibility = Visibility.Hidden;
@@ -102,7 +102,7 @@ namespace WelviVia.Config
             string url = gl.BRAVATIXConfig.HttpMainServer+ "/partner/getzonebycode";
             BRAVATIXHttpArgs post_args = new BRAVATIXHttpArgs();
             post_args.Put("code", this.MRegCode);
-            var res = Cjson.ChkNetRespond(HttpSyncUtils.RequestByGet(url, post_args));
+            var res = Cjson.ChkNetRespond(await Task.Run(() => HttpSyncUtils.RequestByGet(url, post_args)));
             if (res != null) {
                 res = res.GetJsonObject("data");
             }
@@ -143,6 +143,7 @@ namespace WelviVia.Config
                 RegisterFileExtLink(_FilePathString, _IconPathString, ".xlsd");
                 DoCloseAt(1);
             } catch (Exception ex) {
+                DoShowMsg(ex.Message);
             }
         }
 
@@ -163,18 +164,19 @@ namespace WelviVia.Config
             BRAVATIXTask.Sleep(1000);
             Microsoft.Win32.RegistryKey _FileTypeNameKey = _RootKey.OpenSubKey(p_FileTypeName, true);
             if (_FileTypeNameKey != null) {
-                if (_FileTypeNameKey.OpenSubKey("DefaultIcon", true) != null)
-                    _FileTypeNameKey.DeleteSubKey("DefaultIcon", true);
-                _RootKey.DeleteSubKey(p_FileTypeName);
+                _FileTypeNameKey.DeleteSubKey("DefaultIcon", false);
+                _FileTypeNameKey.Close();
+                _RootKey.DeleteSubKeyTree(p_FileTypeName);
             }
             DoShowMsg(gl.LangUse.Get("T_BUILDNEWLNK"));
             #region "注册文件扩展名" 
             //第一步，注册文件扩展名
-            _RootKey.CreateSubKey(p_FileTypeName);
+            _RootKey.CreateSubKey(p_FileTypeName).Close();
             _FileTypeNameKey = _RootKey.OpenSubKey(p_FileTypeName, true);
             if (_IconPathString != null) {
                 Microsoft.Win32.RegistryKey _DefaultIconKey = _FileTypeNameKey.CreateSubKey("DefaultIcon");
                 _DefaultIconKey.SetValue("", _IconPathString);
+                _DefaultIconKey.Close();
             }
             _FileTypeNameKey.SetValue("", _NewFileType);
             _FileTypeNameKey.Close();
@@ -182,24 +184,34 @@ namespace WelviVia.Config
             BRAVATIXTask.Sleep(1000);
             _FileTypeNameKey = _RootKey.OpenSubKey(_NewFileType, true);
             if (_FileTypeNameKey != null) {
+                _FileTypeNameKey.Close();
                 _RootKey.DeleteSubKeyTree(_NewFileType);
             }
-            _RootKey.CreateSubKey(_NewFileType);
+            _RootKey.CreateSubKey(_NewFileType).Close();
             _FileTypeNameKey = _RootKey.OpenSubKey(_NewFileType, true);
             if (_FileTypeNameKey == null) {
                 DoShowMsg(gl.LangUse.Get("T_UNABLEOPEN") + _NewFileType);
+                _RootKey.Close();
                 return;
             }
             #region "注册对此文件类型的操作 - 改为仅注册打开操作，参考CHM格式或RTF格式"
             //第二步，注册对此文件类型的操作 - 改为仅注册打开操作，参考CHM格式或RTF格式
-            _FileTypeNameKey.CreateSubKey("shell");
+            _FileTypeNameKey.CreateSubKey("shell").Close();
+            Microsoft.Win32.RegistryKey _ParentKey = _FileTypeNameKey;
             _FileTypeNameKey = _FileTypeNameKey.OpenSubKey("shell", true);
-            _FileTypeNameKey.CreateSubKey("open");
+            _ParentKey.Close();
+            _FileTypeNameKey.CreateSubKey("open").Close();
+            _ParentKey = _FileTypeNameKey;
             _FileTypeNameKey = _FileTypeNameKey.OpenSubKey("open", true);
-            _FileTypeNameKey.CreateSubKey("command");
+            _ParentKey.Close();
+            _FileTypeNameKey.CreateSubKey("command").Close();
+            _ParentKey = _FileTypeNameKey;
             _FileTypeNameKey = _FileTypeNameKey.OpenSubKey("command", true);
+            _ParentKey.Close();
             string _OpenCommand = "\"" + _FilePathString + "\" " + "\"" + "%1" + "\"";
             _FileTypeNameKey.SetValue("", _OpenCommand);
+            _FileTypeNameKey.Close();
+            _RootKey.Close();
             //第三步，完成对于此类型文件扩展名的注册
             DoShowMsg(gl.LangUse.Get("T_SUCCESSEXIT"));
             #endregion
@@ -226,7 +238,7 @@ namespace WelviVia.Config
                 _RootKey.DeleteSubKeyTree(p_FileTypeName);
             }
             if (_FileTypeNameKey != null) {
-                _RootKey.DeleteSubKeyTree(_NewFileType);
+                _RootKey.DeleteSubKeyTree(_NewFileType, false);
             }
         }
         private void DoShowMsg (string v)
