@@ -26,8 +26,13 @@ namespace WelviVia.Job
                 OpName = str;
             }
 
-            // Case-insensitive match. An unknown or null name gives None.
-            OpType = JobHelper.FromName(OpName);
+            // Matches the operation name first, then the enum name case-insensitively. An unknown
+            // or null name gives None.
+            OpType = OpName == null ? JobStatementType.None : JobHelper.GetEnumFromDescription(OpName);
+            if (OpType == JobStatementType.None)
+            {
+                OpType = JobHelper.FromName(OpName);
+            }
             // Defaults apply only when no colon was present. Cases that only break leave Args
             // null.
             if (Args == null)
