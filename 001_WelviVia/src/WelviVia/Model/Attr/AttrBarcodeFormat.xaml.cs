@@ -245,6 +245,7 @@ namespace WelviVia.Model.Attr
             // Records whether handlers stay active after loading; Notify true enables them even if
             // IsNotify was false.
             var old = Notify || IsNotify;
+            IsNotify = false;
 
             if (e is ElementBarcode1d b1d)
             {
