@@ -141,6 +141,9 @@ namespace WelviVia.Model.Attr
                 case "BasicAttrID":
                     BasicAttrID = System.Convert.ToString(attrValue);
                     break;
+                case "BasicAttrTitle":
+                    BasicAttrTitle = System.Convert.ToString(attrValue);
+                    break;
                 case "BasicAttrType":
                     BasicAttrType = System.Convert.ToString(attrValue);
                     break;
@@ -179,7 +182,7 @@ namespace WelviVia.Model.Attr
 
             // Only the button for the current type is hidden: a BARCODE1D element keeps To text
             // and To 2D barcode, and any other type hides the whole button row.
-            switch (e.Type)
+            switch (e?.Type)
             {
                 case ELEMENTTYPE.TEXT:
                     VToBtns.Visibility = Visibility.Visible;
