@@ -87,9 +87,9 @@ namespace WelviVia.Model.Attr
                 {
                     return;
                 }
-                // The radius is stored only within (0, 200]. Zero or a negative value is ignored
+                // The radius is stored only within [0, 200]. A negative value is ignored
                 // and the old radius stays.
-                if (value > 0f && value<=200f)
+                if (value >= 0f && value<=200f)
                 {
                     _LabelAttrCornerRadius = value;
                     OnLabelAttrCornerRadiusChanged();
