@@ -382,8 +382,11 @@ namespace WelviVia.Model.Attr
         }
         public void OnLocationAttrHeightChanged()
         {
-            AttrToView("LocationAttrHeight", LocationAttrHeight);
-            AttrToAttr("ELEMENTSIZECHANGED", true);
+            if (IsNotify)
+            {
+                AttrToView("LocationAttrHeight", LocationAttrHeight);
+                AttrToAttr("ELEMENTSIZECHANGED", true);
+            }
         }
         public void OnBackgroundTransparentChanged()
         {
@@ -499,6 +502,8 @@ namespace WelviVia.Model.Attr
                 // The follow-element control is hidden for anything but text elements.
                 if (!(e is ElementText))
                     VFollowPos.Visibility = Visibility.Hidden;
+                else
+                    VFollowPos.Visibility = Visibility.Visible;
                 MFollowPos = m_ele.FollowPos;
                 // Only an ElementBarcode2d with a BarcodeType other than 2 hides the height. All
                 // other elements, including type-2 barcodes, show it.
