@@ -113,11 +113,13 @@ namespace WelviVia.Model.Attr
         }
         public void OnAttrShapeTypeChanged()
         {
-            // Unlike the other handlers, this one does not check IsNotify, so a load in SetAttrs
-            // whose type differs from the panel's last value also writes it back and sends
-            // ShapeAttrChange.
-            m_shape.ShapeType = this.AttrShapeType;
-            AttrToView("ShapeAttrChange", true);
+            // Like the other handlers, this one writes back and sends ShapeAttrChange only when
+            // IsNotify is on, so a load in SetAttrs leaves the shape untouched.
+            if (IsNotify)
+            {
+                m_shape.ShapeType = this.AttrShapeType;
+                AttrToView("ShapeAttrChange", true);
+            }
         }
         public void OnAttrLineFormatChanged()
         {
@@ -201,6 +203,8 @@ namespace WelviVia.Model.Attr
             // as they were.
             if (e is ElementShape s)
             {
+                if (!ReferenceEquals(m_shape, s))
+                    BkgBmpIsDirty = true;
                 m_shape = s;
                 // With IsNotify off, the assignments below only update the panel instead of
                 // writing each value back into the shape.
