@@ -523,6 +523,7 @@ namespace WelviVia.Model.Attr
             if (e is ElementText)
             {
                 MFollowFont = e.FollowFont;
+                VFollowFont.Visibility = Visibility.Visible;
             }
             else
             {
