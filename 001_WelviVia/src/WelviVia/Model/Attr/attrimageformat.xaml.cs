@@ -354,6 +354,7 @@ namespace WelviVia.Model.Attr
                 {
                     System.Drawing.Bitmap img = BRAVATIXBitmap.Svg2Bitmap(m_img.ImageContent, 0f, 0f, 96);
                     m_img.UseImageProp(img);
+                    img?.Dispose();
                 }
                 else
                 {
@@ -379,6 +380,7 @@ namespace WelviVia.Model.Attr
                 {
                     System.Drawing.Bitmap img = BRAVATIXBitmap.Svg2Bitmap(m_img.ImageContent, 0f, 0f, 96);
                     m_img.UseImageSize(img);
+                    img?.Dispose();
                 }else
                 {
                     m_img.UseImageSize(null);
