@@ -96,7 +96,7 @@ namespace WelviVia.Model.Attr
                 BkgBmpIsDirty = false;
             }
             // IsOriginBMP true selects the second item (index 1), false the first (index 0). A
-            // changed index fires OnChangeRadio_BkgMode_Selection, which has no IsNotify check.
+            // changed index fires OnChangeRadio_BkgMode_Selection, which sends nothing while IsNotify is false.
             Radio_BkgMode.SelectedIndex = (m_label.IsOriginBMP == true) ? 1 : 0;
             MMaskOn = m_label.MaskOn;
             IsNotify = true;
@@ -167,7 +167,10 @@ namespace WelviVia.Model.Attr
         private void OnChangeRadio_BkgMode_Selection(object sender, RoutedEventArgs e)
         {
             // Sends the raw index; per SetLabelAttrs, 1 corresponds to IsOriginBMP true.
-            AttrToView("LabelBkgMode", Radio_BkgMode.SelectedIndex);
+            if (IsNotify == true)
+            {
+                AttrToView("LabelBkgMode", Radio_BkgMode.SelectedIndex);
+            }
         }
 
         #endregion
