@@ -155,11 +155,15 @@ namespace WelviVia.Model.Attr
             {
                 // Style goes first so IsFlag and IsRing are set before the values they reveal.
                 this.LabelStyle = m.Style;
-                this.LabelAttrTailLen = m.TailLength;
+                _ll = m.TailLength;
+                OnLabelAttrTailLenChanged();
+                AttrChanged(AttrFlag.LabelAttrTailLen);
                 this.LabelAttrTailPos = m.TailPos;
-                // A RingDepth or TailLength outside (0, 1000] is dropped here, leaving the value
-                // from the previously loaded label.
-                this.LabelAttrDepth = m.RingDepth;
+                // RingDepth and TailLength are stored as loaded, even outside (0, 1000], so no
+                // value from the previously loaded label is kept.
+                _dd = m.RingDepth;
+                OnLabelAttrDepthChanged();
+                AttrChanged(AttrFlag.LabelAttrDepth);
                 // The combo box index is also set directly, in addition to its binding to
                 // LabelAttrTailPos.
                 LabelTailPos.SelectedIndex = m.TailPos;
