@@ -163,11 +163,12 @@ namespace WelviVia.Model.Ctrl
             try
             {
                 DrawControl(dc);
+                m_Dirty = false;
             }
-            catch
+            catch (Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine(ex);
             }
-            m_Dirty = false;
             //大小发生改变
             if (m_ele != null)
             {
@@ -517,6 +518,7 @@ namespace WelviVia.Model.Ctrl
             var bmp = m_ele.GetRotatedBmp();
             var imgS = m_ele.scale > 3f ? PelriRio.Utils.BRAVATIXBitmap.ToScaleNoAntialias(bmp, (int)Width, (int)Height) : PelriRio.Utils.BRAVATIXBitmap.ToScale(bmp, (int)Width, (int)Height);
             var ims = PelriRio.Utils.BRAVATIXBitmapImage.BitmapToBitmapImage(imgS);
+            if (!ReferenceEquals(imgS, bmp)) (imgS as IDisposable)?.Dispose();
             dc.DrawImage(ims, new Rect(0, 0, Width, Height));
         }
 
