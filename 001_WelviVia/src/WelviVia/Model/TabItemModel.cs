@@ -202,9 +202,9 @@ namespace WelviVia.Model
             P6 = new Point(50 + addx, 10);
             P7 = new Point(50 + addx, 30);
             P8 = new Point(60 + addx, 40);
-            S1 = new Size(addx + 60, S1.Height);
-            TxtMargin = new Thickness(30, 0, 0, 0);
-            TxtWidth = 90;
+            S1 = IsSelect ? new Size(addx + 60, S1.Height) : new Size(120, S1.Height);
+            TxtMargin = IsSelect ? new Thickness(30, 0, 0, 0) : new Thickness(0, 0, 0, 0);
+            TxtWidth = IsSelect ? 90 : 80;
         }
 
         #endregion
