@@ -59,12 +59,12 @@ namespace WelviVia.Page.Init
             if (IsFull)
                 return;
 
+            ResizeMode resize = ResizeMode;
             try
             {
                 // ResizeMode is switched to NoResize for the drag and restored afterward. DragMove
                 // blocks until the button is released and throws InvalidOperationException if the
                 // left button is no longer down, which the empty catch swallows.
-                ResizeMode resize = ResizeMode;
                 if (ResizeMode != ResizeMode.NoResize)
                 {
                     ResizeMode = ResizeMode.NoResize;
@@ -80,6 +80,13 @@ namespace WelviVia.Page.Init
             catch
             {
 
+            }
+            finally
+            {
+                if (ResizeMode != resize)
+                {
+                    ResizeMode = resize;
+                }
             }
         }
     }
