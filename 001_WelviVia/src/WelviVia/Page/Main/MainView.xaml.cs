@@ -142,12 +142,12 @@ namespace WelviVia.Page.Main
                 return;
             }
             // DragMove throws InvalidOperationException when the left button is not down, and the
-            // empty catch keeps that from reaching WPF.
+            // catch keeps that from reaching WPF.
+            // ResizeMode is switched to NoResize for the drag, then restored from this saved
+            // value.
+            ResizeMode resizeTemp = this.ResizeMode;
             try
             {
-                // ResizeMode is switched to NoResize for the drag, then restored from this saved
-                // value.
-                ResizeMode resizeTemp = this.ResizeMode;
                 if (this.ResizeMode != ResizeMode.NoResize)
                 {
                     this.ResizeMode = ResizeMode.NoResize;
@@ -165,6 +165,7 @@ namespace WelviVia.Page.Main
             catch (Exception)
             {
                 // 捕捉 DragMove 异常行为
+                this.ResizeMode = resizeTemp;
             }
         }
 
