@@ -172,6 +172,13 @@ namespace WelviVia.Page.Main
                     {
                         return;
                     }
+                }
+            }
+            foreach (var item in Items)
+            {
+                var v1 = item as LabelEditViewModel;
+                if (v1 != null)
+                {
                     //主动关闭的时候完成
                     ClearEditCache(v1.m_path);
                 }
