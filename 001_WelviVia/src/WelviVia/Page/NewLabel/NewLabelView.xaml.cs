@@ -132,7 +132,7 @@ namespace WelviVia.Page.NewLabel {
             PaperMarginTop.Value = 0;
             PaperMarginRight.Value = 0;
             PaperMarginBottom.Value = 0;
-            CboxPaperName.Text = "标签";
+            CboxPaperName.Text = LangUse.Get("T_LABEL");
             CalcPaperSize();
         }
 
@@ -268,6 +268,7 @@ namespace WelviVia.Page.NewLabel {
             if(s!=null) {
                 bkgimgContent = s;
                 BkgBmp.Source= BRAVATIXBitmapImage.BitmapToBitmapImage(bmp);
+                if (bmp != null) bmp.Dispose();
             }
             bkgimgChanged = true; //这个会影响背景图的选择！！
         }
