@@ -230,7 +230,7 @@ namespace WelviVia.Page.NewLabel
             }
             else
             {
-                string aName = SView.VLabelName.Text;
+                string aName = tmp_LBL_Name;
                 aLL = new LabelModel(aName, (float)(tmp_LBl_Width), (float)(tmp_LBl_Height))
                 {
                     CreateTime = PelriRio.Utils.BRAVATIXTime.GetLongTimeStr(),
@@ -435,7 +435,7 @@ namespace WelviVia.Page.NewLabel
                     SView.PaperWidth.IsEnabled = true;//纸张大小可以由用户自定义
                     if (!isNewer)//不是新建，而是修改
                     {
-                        if (MyLabel.paperInfo.PaperName.Equals(tmp_CBoxLabel_SelfDef))
+                        if (tmp_CBoxLabel_SelfDef.Equals(MyLabel.paperInfo.PaperName))
                         {
                             SView.PaperHeight.Value = MyLabel.paperInfo.PaperHeight;
                             SView.PaperWidth.Value = MyLabel.paperInfo.PaperWidth;
@@ -613,14 +613,16 @@ namespace WelviVia.Page.NewLabel
             //打印机驱动
             try
             {
-                System.Diagnostics.Process exep = new System.Diagnostics.Process();
-                exep.StartInfo.FileName = "RUNDLL32.EXE";
-                exep.StartInfo.Arguments = "PRINTUI.DLL,PrintUIEntry /e /n \"" + printName.Replace("\"", "") + "\"";
-                exep.StartInfo.UseShellExecute = false;
-                exep.StartInfo.RedirectStandardInput = true;
-                exep.StartInfo.RedirectStandardError = true;
-                exep.StartInfo.CreateNoWindow = true;
-                exep.Start();
+                using (System.Diagnostics.Process exep = new System.Diagnostics.Process())
+                {
+                    exep.StartInfo.FileName = "RUNDLL32.EXE";
+                    exep.StartInfo.Arguments = "PRINTUI.DLL,PrintUIEntry /e /n \"" + printName.Replace("\"", "") + "\"";
+                    exep.StartInfo.UseShellExecute = false;
+                    exep.StartInfo.RedirectStandardInput = true;
+                    exep.StartInfo.RedirectStandardError = true;
+                    exep.StartInfo.CreateNoWindow = true;
+                    exep.Start();
+                }
             }
             catch
             {
