@@ -3,9 +3,10 @@
  * hands its model list to HomeViewModel.InvokeMainThreadMethod. Selecting a tree category loads
  * that category's models on a worker thread, then hands the list back on the UI thread through the
  * dispatcher. The shared newItems field always holds the collection last taken from a source, and
- * m_curHome holds the source the tree belongs to. The isRunning flag drops tree selections made
- * while a load is still in progress.
+ * m_curHome holds the source the tree belongs to. The isRunning flag holds back tree selections
+ * made while a load is still in progress; the latest one is loaded when that load ends.
  */
+using System;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows;
@@ -86,14 +87,18 @@ namespace WelviVia.Page.P_HomeView
             var t = TreeCategory.SelectedItem;
 
             // Checked on the UI thread: a selection made while the previous load runs is logged
-            // and dropped, so the list keeps the earlier category.
+            // and dropped here; the running load picks it up when it ends.
             if (isRunning)
             {
                 Clog.D("点击太快了");
                 e.Handled = true;
                 return;
             }
+            isRunning = true;
+            var home = m_curHome;
 
+            try
+            {
             //整个过程放入子线程，主线程单次通知
             await Task.Run(()=> 
             {
@@ -110,6 +115,11 @@ namespace WelviVia.Page.P_HomeView
                     // UI thread, and the finally block then clears the flag even if loading threw.
                     Dispatcher.Invoke(() =>
                     {
+                        if (m_curHome != home)
+                        {
+                            newItems = m_curHome?.GetModels();
+                            return;
+                        }
                         if (this.DataContext is HomeViewModel mcontest)
                         {
                             mcontest.InvokeMainThreadMethod(newItems);
@@ -121,6 +131,15 @@ namespace WelviVia.Page.P_HomeView
                     isRunning = false;
                 }
             });
+            }
+            catch (Exception ex)
+            {
+                Clog.D(ex.ToString());
+            }
+            if (!Equals(TreeCategory.SelectedItem, t))
+            {
+                TreeCategory_SelectedItemChanged(sender, e);
+            }
 
 
             
