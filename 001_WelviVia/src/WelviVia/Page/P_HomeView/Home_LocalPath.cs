@@ -76,6 +76,7 @@ namespace WelviVia.Page.P_HomeView
             {
                 mc.IsSelected = true;
                 m_curitem = mc;
+                m_curDir = mc.Cid;
                 IMJini.GetInstance().PutString("CFG", "LABELDIRCUR", mc.Cid).Commit();
             }
             LoadModels(m_curDir, "");
@@ -174,14 +175,14 @@ namespace WelviVia.Page.P_HomeView
                     if (fext.EndsWith(".xml") || fext.EndsWith(".xlsd"))
                     {
                         string filename = fileInfo.Name;
-                        string file_path = cid + "\\" + filename;
+                        string file_path = path + "\\" + filename;
                         LabelItem label = LabelFile.CheckFile(file_path, true);
                         if (label != null)
                         {
                             BeanFile bf = new BeanFile
                             {
                                 TypId = BeanFileType.LOCAL_FILE,
-                                Category = cid,
+                                Category = path,
                                 Name = BRAVATIXString.GetShortStr(label.labelName, 25),
                                 FilePath = BRAVATIXString.GetShortStr(filename, 40),
                                 Path = file_path,
@@ -194,7 +195,10 @@ namespace WelviVia.Page.P_HomeView
                     }
                 }
             }
-            catch { }
+            catch (Exception tex)
+            {
+                Clog.W("路径:" + tex.Message);
+            }
         }
     }
 }
