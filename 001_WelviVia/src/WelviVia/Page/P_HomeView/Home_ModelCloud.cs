@@ -107,8 +107,11 @@ namespace WelviVia.Page.P_HomeView
 				}
 				LoadSecond(curCategory);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Clog.V("LoadTree:" + ex.Message);
+				BRAVATIXToast.Show(LangUse.Get("T_UNABLETOLOADCLOUD"), 2);
+				return;
 			}
 
 			m_Loaded = true;
