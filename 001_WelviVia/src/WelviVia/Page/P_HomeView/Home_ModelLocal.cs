@@ -81,6 +81,8 @@ namespace WelviVia.Page.P_HomeView
                     string filename = fileInfo.Name;
                     string file_path = cid + "\\" + filename;
                     LabelItem label = LabelFile.CheckFile(file_path, false);
+                    if (label == null)
+                        continue;
                     BeanFile bf = new BeanFile
                     {
                         Category = cid,
