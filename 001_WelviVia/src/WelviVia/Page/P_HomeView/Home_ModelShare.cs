@@ -84,8 +84,9 @@ using System.Text;
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Clog.E(ex, "加载目录树");
                     return;
                 }
             }
