@@ -133,8 +133,10 @@ namespace WelviVia.Page.P_HomeView
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Clog.E(ex, "加载目录树");
+                return;
             }
             m_Loaded = true;
         }
@@ -152,6 +154,8 @@ namespace WelviVia.Page.P_HomeView
                 JSONArray contents = resultJson.GetArray("data");
                 for (int j = 0; j < contents.Length(); j++)
                 {
+                    try
+                    {
                     JSONObject item1 = (JSONObject)contents.Get(j);
                     BeanFile beanFile = new BeanFile
                     {
@@ -170,6 +174,11 @@ namespace WelviVia.Page.P_HomeView
                     beanFile.PicImg = BRAVATIXBitmapImage.Base64StringToBitmapImage(item1.GetString("preview"));
                     beanFile.HasPic = true;
                     m_Models.Add(beanFile);
+                    }
+                    catch (Exception ex)
+                    {
+                        Clog.E(ex, "加载模型");
+                    }
                 }
             }
             catch
