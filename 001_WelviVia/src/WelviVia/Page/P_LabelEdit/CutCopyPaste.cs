@@ -274,7 +274,7 @@ namespace WelviVia.Page.P_LabelEdit
                         }
                     }
 
-                    editor.SetCurrentCtrl(v);
+                    editor.SetCurrentCtrl(nc ?? v);
                     hasSelect = true;
                     break;
                 }                
