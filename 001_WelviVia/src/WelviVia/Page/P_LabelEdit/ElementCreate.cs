@@ -168,6 +168,7 @@ namespace WelviVia.Page.P_LabelEdit
             float yl = (float)MyLabel.Height;
             float iw = bitmap.Width;               //图片尺寸
             float ih = bitmap.Height;
+            bitmap.Dispose();
             float aspectRatio = ih / iw;    //图片比例值
             //设置图片尺寸
             iw = (float)MyLabel.Width / 4;
@@ -192,6 +193,7 @@ namespace WelviVia.Page.P_LabelEdit
             float yl = (float)MyLabel.Height;
             float iw = bitmap.Width;               //图片尺寸
             float ih = bitmap.Height;
+            bitmap.Dispose();
             float aspectRatio = ih / iw;    //图片比例值
             //设置图片尺寸
             iw = (float)MyLabel.Width / 4;
