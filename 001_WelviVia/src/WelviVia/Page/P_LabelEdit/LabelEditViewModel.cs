@@ -1279,9 +1279,9 @@ namespace WelviVia.Page.P_LabelEdit
                                             InsertUndo();
                                         }
 
-                                        kmcell.m_parent = CurEditCtrl;
                                         if (kmcell != null)
                                         {
+                                            kmcell.m_parent = CurEditCtrl;
                                             ChangeCurrentCell(kmcell);
                                             PelriRio.Utils.Clog.V(@"已选单元");
                                             return;
@@ -1522,7 +1522,7 @@ namespace WelviVia.Page.P_LabelEdit
 
                     if (!m_InnSelectStartPosition.Equals(endPoint))
                     {
-                        Rect r = new Rect();
+                        Rect r = new Rect(m_InnSelectStartPosition, endPoint);
                         if (endPoint.X > m_InnSelectStartPosition.X && endPoint.Y > m_InnSelectStartPosition.Y)
                         {
                             r = new Rect(m_InnSelectStartPosition.X, m_InnSelectStartPosition.Y, endPoint.X - m_InnSelectStartPosition.X, endPoint.Y - m_InnSelectStartPosition.Y);
@@ -1981,6 +1981,7 @@ namespace WelviVia.Page.P_LabelEdit
 
                 Global.GFreeMemory();
                 SetUpdate("撤销");
+                MNeedSaveUndo = false;
             }
         }
         public void MnuEdit_Recover(object sender, RoutedEventArgs e)
@@ -1998,6 +1999,7 @@ namespace WelviVia.Page.P_LabelEdit
 
                 Global.GFreeMemory();
                 SetUpdate("恢复");
+                MNeedSaveUndo = false;
             }
         }
 
@@ -2071,6 +2073,8 @@ namespace WelviVia.Page.P_LabelEdit
                 UndoHisLabels.RemoveAt(0);
             }
             UndoHisLabels.Add(nowxml);
+            RecoverHisLabels.Clear();
+            ToolsRecoverEnabled = false;
 
             if (UndoHisLabels.Count > 1)
             {
@@ -3050,7 +3054,7 @@ namespace WelviVia.Page.P_LabelEdit
                 }
             }
 
-            if (CurEditCtrl.m_ele is ElementTable && CurEditCell != null)
+            if (CurEditCtrl?.m_ele is ElementTable && CurEditCell != null)
             {
                 ElementFont cd = CurEditCell.m_ele as ElementFont;
                 if (cd != null)
@@ -3082,7 +3086,7 @@ namespace WelviVia.Page.P_LabelEdit
                 }
             }
 
-            if (CurEditCtrl.m_ele is ElementTable && CurEditCell != null)
+            if (CurEditCtrl?.m_ele is ElementTable && CurEditCell != null)
             {
                 ElementFont cd = CurEditCell.m_ele as ElementFont;
                 if (cd != null)
@@ -3114,7 +3118,7 @@ namespace WelviVia.Page.P_LabelEdit
                 }
             }
 
-            if (CurEditCtrl.m_ele is ElementTable && CurEditCell != null)
+            if (CurEditCtrl?.m_ele is ElementTable && CurEditCell != null)
             {
                 ElementFont cd = CurEditCell.m_ele as ElementFont;
                 if (cd != null)
@@ -3146,7 +3150,7 @@ namespace WelviVia.Page.P_LabelEdit
                 }
             }
 
-            if (CurEditCtrl.m_ele is ElementTable && CurEditCell != null)
+            if (CurEditCtrl?.m_ele is ElementTable && CurEditCell != null)
             {
                 ElementFont cd = CurEditCell.m_ele as ElementFont;
                 if (cd != null)
@@ -3714,12 +3718,8 @@ namespace WelviVia.Page.P_LabelEdit
             SView.VHorzScroll.Value = (0);
             SView.VVertScroll.Value = (0);
 
-            foreach (UIElement control in SView.VCanvasDraw.Children)
-            {
-                Control board = control as Control;
-                board.SetValue(Canvas.LeftProperty, (double)(100 - MHomeX));
-                board.SetValue(Canvas.TopProperty, (double)(100 - MHomeY));
-            }
+            SetVertHome();
+            SetHorzHome();
         }
 
         #endregion
@@ -4095,7 +4095,7 @@ namespace WelviVia.Page.P_LabelEdit
                     if (BRAVATIXCtr.LayerItem == li)
                     {
                         KMCtrlList.RemoveAt(i);
-                        KMCtrlList.Insert(0, BRAVATIXCtr);
+                        KMCtrlList.Insert(1, BRAVATIXCtr);
                         break;
                     }
                 }
