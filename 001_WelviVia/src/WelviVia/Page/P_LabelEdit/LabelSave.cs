@@ -45,19 +45,22 @@ namespace WelviVia.Page.P_LabelEdit
                     return false;
                 }
                 tpath = sfd.FileName;
-                // The new id is set only on the clone. The local-file branch does not copy ModelId
-                // back to in_label, but the private-store branch does.
+                // The new id is set only on the clone. The local-file and private-store branches
+                // copy ModelId back to in_label.
                 tLabel.ModelId = BRAVATIXString.GenUID();
                 labelfrom = LABELFROM.LOCAL_FILE;
             }
 
             // labelfrom is passed by ref, so an origin forced to LOCAL_FILE by the dialog is also
             // reported back to the caller.
+            bool bSaved = true;
             switch (labelfrom)
             {
                 case LABELFROM.LOCAL_FILE:
-                    if (LabelFile.SaveLabelToFileAndDB(tLabel, ref tpath, false))
+                    bSaved = LabelFile.SaveLabelToFileAndDB(tLabel, ref tpath, false);
+                    if (bSaved)
                     {
+                        in_label.ModelId = tLabel.ModelId;
                         in_label.UpdatePos = tLabel.UpdatePos;
                         in_label.UpdateTime = tLabel.UpdateTime;
                         in_path = tpath;
@@ -70,7 +73,8 @@ namespace WelviVia.Page.P_LabelEdit
                 case LABELFROM.LOCAL_DB:
                     // Passing true selects the private store. This branch copies the id and name
                     // back to in_label as well as the update fields.
-                    if (LabelFile.SaveLabelToFileAndDB(tLabel, ref tpath, true))
+                    bSaved = LabelFile.SaveLabelToFileAndDB(tLabel, ref tpath, true);
+                    if (bSaved)
                     {
                         in_label.ModelId = tLabel.ModelId;
                         in_label.LabelName = tLabel.LabelName;
@@ -83,7 +87,8 @@ namespace WelviVia.Page.P_LabelEdit
                 case LABELFROM.REMOTE_FILE:
                     // The file is written locally first, and that same path is then uploaded to
                     // saveurl.
-                    if(LabelFile.SaveLabelToFileAndDB(tLabel, ref tpath, false)){
+                    bSaved = LabelFile.SaveLabelToFileAndDB(tLabel, ref tpath, false);
+                    if(bSaved){
                         HttpSyncUtils.HttpUploadOneFile(saveurl, tpath, System.IO.Path.GetFileName(tpath), new BRAVATIXHttpArgs());
                         BRAVATIXToast.Show("云端模板保存成功！");
                     }
@@ -91,8 +96,8 @@ namespace WelviVia.Page.P_LabelEdit
                 case LABELFROM.REMOTE_STRING:
                     break;
             }
-            // Returns false only when the dialog is cancelled. Every branch falls through to true.
-            return true;
+            // Returns false when the dialog is cancelled or the write in the chosen branch fails.
+            return bSaved;
         }
 
         private void OnSave_FileOk(object sender, CancelEventArgs e)
