@@ -95,7 +95,7 @@ namespace WelviVia.Page.P_ModelPrint
              MCurVIPCategory = ini.GetString(sec, "VIP", "");
              MCurSelfCategory = ini.GetString(sec, "SELF", "");
              MCurDir = ini.GetString(sec, "DIR", "");
-             Mode = PelriRio.Utils.IMJini.GetInstance().GetString("HOME", "MODE", "TypeFavorite");
+             Mode = PelriRio.Utils.IMJini.GetInstance().GetString(sec, "MODE", "TypeFavorite");
             DoChangeModelPage(Mode);
         }
 
@@ -140,6 +140,11 @@ namespace WelviVia.Page.P_ModelPrint
                     {
                         homeViewModel.InvokeMainThreadMethod(newreadyItems);
                     }
+                    else
+                    {
+                        MListModel = newreadyItems;
+                        VItemsControl.ItemsSource = MListModel;
+                    }
                     return;
                  case "TypeHistory":
                      m_curHome = Home_History.GetInstance();
@@ -181,6 +186,11 @@ namespace WelviVia.Page.P_ModelPrint
                 if (sm != null)
                 {
                     sm.InvokeMainThreadMethod(newreadyItems);
+                }
+                else
+                {
+                    MListModel = newreadyItems;
+                    VItemsControl.ItemsSource = MListModel;
                 }
             }
         }
