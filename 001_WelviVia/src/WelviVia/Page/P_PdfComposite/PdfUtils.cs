@@ -34,6 +34,7 @@ namespace WelviVia.Page.P_PdfComposite
             content.AddTemplate(page, 0, 0);
 
             document.Close();
+            reader.Close();
             output.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
         }
 
@@ -67,6 +68,7 @@ namespace WelviVia.Page.P_PdfComposite
                 content.AddTemplate(page, 0, 0);
             }
             document.Close();
+            reader.Close();
             output.Close(); // iTextSharp.LGPLv2.Core 关闭文档时不关闭输出流, 这里自己关闭
         }
     }
