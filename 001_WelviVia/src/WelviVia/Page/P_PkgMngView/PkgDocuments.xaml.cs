@@ -169,8 +169,10 @@ namespace WelviVia.Page.P_PkgMngView
                 BeanPkgDocument doc = BeanPkgDocument.FromJson(json);
                 MListDoc.Add(doc);
                 VListBoxDoc.SelectedIndex = VListBoxDoc.Items.Count - 1;
-            }catch(Exception)
+            }catch(Exception ex)
             {
+                Clog.V(ex.Message);
+                BRAVATIXToast.Show(ex.Message, 2);
             }
         }
 
@@ -187,7 +189,14 @@ namespace WelviVia.Page.P_PkgMngView
                 args.Put("docPath", MCurDoc.DocPath);
 
                 string xurl = BRAVATIXConfig.HttpServerUrl + "/pkgdoc/delete";
-                HttpAsyncUtils.RequestByPost(xurl, args, OnRespondCommon);
+                var delDoc = MCurDoc;
+                HttpAsyncUtils.RequestByPost(xurl, args, (Cjson json) => {
+                    MListDoc.Remove(delDoc);
+                    if ( MCurDoc == delDoc ) {
+                        MCurDoc = null;
+                        VDocInfo.DataContext = null;
+                    }
+                });
             }
         }
 
@@ -213,7 +222,20 @@ namespace WelviVia.Page.P_PkgMngView
             {
                 json = json.GetJsonObject("data");
                 if ( json!=null ) {
-                    MCurDoc = BeanPkgDocument.FromJson(json);
+                    BeanPkgDocument doc = BeanPkgDocument.FromJson(json);
+                    for (int i = 0; i < MListDoc.Count; i++)
+                    {
+                        if ( MListDoc[i].DocID == doc.DocID )
+                        {
+                            bool bSel = MListDoc[i] == MCurDoc;
+                            MListDoc[i] = doc;
+                            if ( bSel ) {
+                                MCurDoc = doc;
+                                VDocInfo.DataContext = doc;
+                                VListBoxDoc.SelectedIndex = i;
+                            }
+                        }
+                    }
                 }
             }
             catch (JSONException jsex)
