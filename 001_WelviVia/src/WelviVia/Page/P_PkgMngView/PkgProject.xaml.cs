@@ -158,7 +158,7 @@ namespace WelviVia.Page.P_PkgMngView
 
         private void BtnVersionNext_Click(object sender, RoutedEventArgs e)
         {
-            if (VListVersion.SelectedIndex == 0)
+            if (VListVersion.SelectedIndex <= 0)
             {
                 BRAVATIXToast.Show("已是最后版本", 2);
             }
@@ -172,11 +172,16 @@ namespace WelviVia.Page.P_PkgMngView
         private void BtnVersionNew_Click(object sender, RoutedEventArgs e)
         {
             //把当前版本给新版
+            MPkgCurVersion = new BeanPkgVersion()
+            {
+                MOnFreshVersion = MyOnRefreshVersion
+            };
             MPkgCurVersion.Version = MCurPkg.LastVersion;
             MPkgCurVersion.PID = MCurPkg.PkgID;
             MPkgCurVersion.Mark = "";
             MPkgCurVersion.bNew = true;
             MPkgCurVersion.SaveToCloud();
+            MyOnRefreshVersion();
             MCurPkg.LastVersion++;
             MCurPkg.SaveCurPkgInfoDetail();
             MCurPkg.LoadDetailFromCloud();
@@ -185,7 +190,7 @@ namespace WelviVia.Page.P_PkgMngView
         private void BtnVersionDel_Click(object sender, RoutedEventArgs e)
         {
             MPkgCurVersion.DeleteCloud();
-            MPkgCurVersion.LoadFromCloud();
+            ReloadVersionList();
         }
 
         private void OnPkgImg_MouseDown(object sender, MouseButtonEventArgs e)
