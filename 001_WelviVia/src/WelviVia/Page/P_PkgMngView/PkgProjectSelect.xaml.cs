@@ -259,7 +259,7 @@ namespace WelviVia.Page.P_PkgMngView
 
             BeanUserGroup g = (BeanUserGroup)this.ComboPartner.SelectedItem;
 
-            if (g.gid.Equals(MCurPartnerId))
+            if (!g.gid.Equals(MCurPartnerId))
             {
                 IMJini.GetInstance().PutString("PKGMNG", "PARTERID", g.gid).Commit();
             }
@@ -302,7 +302,7 @@ namespace WelviVia.Page.P_PkgMngView
                     bean.PkgType = obj.GetStr("pkgtype");
                     bean.PkgImage = obj.GetStr("pkgimg");
                     bean.PartnerID = obj.GetStr("partnerid");
-                    bean.PartnerName = MCurPartnerId;
+                    bean.PartnerName = MCurPartnerName;
                     bean.Mark = obj.GetStr("mark");
                     bean.CurVersion = obj.GetInt("version");
                     bean.LastVersion = obj.GetInt("lastversion");
