@@ -229,7 +229,7 @@ namespace WelviVia.Page.P_PkgMngView
             }
             catch (JSONException)
             {
-
+                BRAVATIXToast.Show("保存失败 请重试！！", 2);
             }
         }
 
