@@ -247,8 +247,10 @@ namespace WelviVia.Page.P_PkgMngView
                 MListSchemas.Add(schema);
                 ListBoxSchema.SelectedIndex = ListBoxSchema.Items.Count - 1;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Clog.V(ex.Message);
+                BRAVATIXToast.Show(ex.Message, 2);
             }
         }
 
@@ -309,6 +311,8 @@ namespace WelviVia.Page.P_PkgMngView
                         BRAVATIXConfig.HttpServerUrl + "/pkgschema/fieldsave", @params);
                     Clog.V("{0}", result);
                 }
+
+                LoadCloudFields(MCurSchema.SchemaID);
             }
         }
 
@@ -349,8 +353,9 @@ namespace WelviVia.Page.P_PkgMngView
                     MCurSchema.PkgID = json.GetStr("pkgid");
                     MCurSchema.SchemaID = json.GetStr("schemaid");
                     MCurSchema.SchemaName = json.GetStr("schemaname");
-                    MCurSchema.PkgID = json.GetStr("pkgid");
-                    MCurSchema.PkgID = json.GetStr("pkgid");
+                    MCurSchema.Title = json.GetStr("title");
+                    MCurSchema.Description = json.GetStr("description");
+                    MCurSchema.Version = json.GetInt("version");
                 }
             }
             catch (JSONException ex)
@@ -425,8 +430,10 @@ namespace WelviVia.Page.P_PkgMngView
                 MListFields.Add(field);
                 VListBoxField.SelectedIndex = VListBoxField.Items.Count - 1;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Clog.V(ex.Message);
+                BRAVATIXToast.Show(ex.Message, 2);
             }
         }
 
