@@ -114,6 +114,9 @@ namespace WelviVia.Page.P_PkgMngView {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void OnRefreshTrans(object sender, RoutedEventArgs e) {
+            if (this.MCurTrans == null) {
+                return;
+            }
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
@@ -128,6 +131,9 @@ namespace WelviVia.Page.P_PkgMngView {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void OnSaveTrans(object sender, RoutedEventArgs e) {
+            if (this.MCurTrans == null) {
+                return;
+            }
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
@@ -169,7 +175,9 @@ namespace WelviVia.Page.P_PkgMngView {
                 BeanPkgDataTran dt = BeanPkgDataTran.FromJson(json);
                 MListTrans.Add(dt);
                 this.VListBoxTrans.SelectedIndex = this.VListBoxTrans.Items.Count - 1;
-            } catch (Exception) {
+            } catch (Exception ex) {
+                Clog.V(ex.Message);
+                BRAVATIXToast.Show(ex.Message, 2);
 
             }
         }
@@ -215,7 +223,18 @@ namespace WelviVia.Page.P_PkgMngView {
             try {
                 json = json.GetJsonObject("data");
                 if (json != null) {
-                    this.MCurTrans = BeanPkgDataTran.FromJson(json);
+                    BeanPkgDataTran trans = BeanPkgDataTran.FromJson(json);
+                    for (int i = 0; i < this.MListTrans.Count; ++i) {
+                        if (this.MListTrans[i].TransID.Equals(trans.TransID)) {
+                            this.MListTrans[i] = trans;
+                            if (trans.TransID.Equals(this.MCurTransId)) {
+                                this.MCurTrans = trans;
+                                this.VTransInfo.DataContext = this.MCurTrans;
+                                this.VListBoxTrans.SelectedIndex = i;
+                            }
+                            break;
+                        }
+                    }
                 }
             } catch (JSONException ex) {
                 Clog.V(ex.Message);
@@ -278,6 +297,9 @@ namespace WelviVia.Page.P_PkgMngView {
         }
 
         private void OnMethodRefresh(object sender, RoutedEventArgs e) {
+            if (this.MCurTrans == null) {
+                return;
+            }
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
@@ -287,6 +309,12 @@ namespace WelviVia.Page.P_PkgMngView {
         }
 
         private void OnMethodSave(object sender, RoutedEventArgs e) {
+            if (this.MCurMethod == null) {
+                return;
+            }
+            if (!this.MListMethod.Contains(this.MCurMethod)) {
+                this.MListMethod.Add(this.MCurMethod);
+            }
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
