@@ -35,7 +35,7 @@ namespace WelviVia.Page.P_PkgUse {
         internal static Collection<BeanUseField> LoadFields(YinIDDBPkg m_pkgdb, string CurTableID) {
 
             Collection<BeanUseField> ret = new Collection<BeanUseField>();
-            string sql = "select fldname,fldtitle,fldinput,fldtype,fldvalue,tablename,uuid from tblschema where tablename=@tablename order by fldseq";
+            string sql = "select fldname,fldtitle,fldinput,fldtype,fldvalue,tablename,uuid,fldseq,fldvalidate,fldformat,fldpossize,flag from tblschema where tablename=@tablename order by fldseq";
             SQLiteParameter[] parameters = new SQLiteParameter[] {
                                     new SQLiteParameter("@tablename",DbType.String)
                     };
@@ -43,7 +43,7 @@ namespace WelviVia.Page.P_PkgUse {
             DataRowCollection drs = m_pkgdb.QueryDataRows(sql, parameters);
             if (drs != null) {
                 foreach (DataRow dr in drs) {
-                    BeanUseField curfield = new BeanUseField() { FldName = dr[0].ToString(), FldTitle = dr[1].ToString(), FldInput = dr[2].ToString(), FldType = dr[3].ToString(), FldValue = dr[4].ToString(), TableName = dr[5].ToString(), UUID = dr[6].ToString() };
+                    BeanUseField curfield = new BeanUseField() { FldName = dr[0].ToString(), FldTitle = dr[1].ToString(), FldInput = dr[2].ToString(), FldType = dr[3].ToString(), FldValue = dr[4].ToString(), TableName = dr[5].ToString(), UUID = dr[6].ToString(), FldSeq = ToInt(dr[7]), FldValidate = ToStr(dr[8]), FldFormat = ToStr(dr[9]), FldPosSize = ToStr(dr[10]), Flag = ToInt(dr[11]) };
                     ret.Add(curfield);
                 }
             }
@@ -100,7 +100,7 @@ namespace WelviVia.Page.P_PkgUse {
         }
 
         internal void LoadField(YinIDDBPkg pkgdb) {
-            string sql = "select fldname,fldtitle,fldinput,fldtype,fldvalue from tblschema where uuid=@uuid";
+            string sql = "select fldname,fldtitle,fldinput,fldtype,fldvalue,fldseq,fldvalidate,fldformat,fldpossize,flag from tblschema where uuid=@uuid";
             SQLiteParameter[] parameters = new SQLiteParameter[] {
                                     new SQLiteParameter("@uuid",DbType.String)
                     };
@@ -113,7 +113,22 @@ namespace WelviVia.Page.P_PkgUse {
                 this.FldInput = dr[2].ToString();
                 this.FldType = dr[3].ToString();
                 this.FldValue = dr[4].ToString();
+                this.FldSeq = ToInt(dr[5]);
+                this.FldValidate = ToStr(dr[6]);
+                this.FldFormat = ToStr(dr[7]);
+                this.FldPosSize = ToStr(dr[8]);
+                this.Flag = ToInt(dr[9]);
             }
+        }
+
+        private static int ToInt(object o) {
+            int v;
+            int.TryParse(Convert.ToString(o), out v);
+            return v;
+        }
+
+        private static string ToStr(object o) {
+            return (o == null || o == DBNull.Value) ? null : o.ToString();
         }
     }
 }
