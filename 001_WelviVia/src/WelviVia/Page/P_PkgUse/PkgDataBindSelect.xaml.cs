@@ -90,7 +90,7 @@ namespace WelviVia.Page.P_PkgUse
             MTranNum = MListTran.Count;
             OldBindSrc = MCurBindSrc = mCurBindSrc;
             OldDataTran = MCurDataTran = mCurDataTrans;
-            MCurDataSrcName = mCurBindSrc?.TableName;
+            MCurDataSrcName = mCurBindSrc?.TableTitle;
             MCurDataTranName = mCurDataTrans?.TransName;
             this.DataContext = this;
             if (MCurBindSrc != null)
