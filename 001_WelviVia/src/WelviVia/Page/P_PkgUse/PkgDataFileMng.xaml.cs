@@ -254,7 +254,7 @@ namespace WelviVia.Page.P_PkgUse
         {
             int pos = VDBGrid.SelectedIndex;
             if (pos < 0) return;
-            DataRow row = M_data.Rows[pos];
+            DataRow row = ((DataRowView)VDBGrid.SelectedItem).Row;
             int posCode = 0;
             for (int i = 0; i < M_data.Columns.Count; i++)
             {
