@@ -26,8 +26,10 @@ namespace WelviVia.Page.P_PkgUse
 
             if (PkgInfo != null && PkgInfo.PkgImage != null)
             {
-                Bitmap bitmap = new Bitmap(PkgInfo.PkgImage);
-                this.MPkgImage = BRAVATIXBitmapImage.BitmapToBitmapImage(bitmap);
+                using (Bitmap bitmap = new Bitmap(PkgInfo.PkgImage))
+                {
+                    this.MPkgImage = BRAVATIXBitmapImage.BitmapToBitmapImage(bitmap);
+                }
             }
             this.CurUserInfo = BRAVATIXApplication.GetInstance().GetUserInfo().ToString();
 
