@@ -83,8 +83,10 @@ namespace WelviVia.Page.P_PkgUse
             string path = $"cache/{mdpath}.prv";
             if (File.Exists(path))
             {
-                var snapBmp2 = BRAVATIXBitmap.LoadBmpFromFile(path);
-                EntityImageSrc = BRAVATIXBitmapImage.BitmapToBitmapImage(snapBmp2);
+                using (var snapBmp2 = BRAVATIXBitmap.LoadBmpFromFile(path))
+                {
+                    EntityImageSrc = BRAVATIXBitmapImage.BitmapToBitmapImage(snapBmp2);
+                }
                 return;
             }
 
@@ -100,8 +102,12 @@ namespace WelviVia.Page.P_PkgUse
                 {
                     Dispatcher.Invoke(() =>
                     {
-                        var snapBmp = BRAVATIXBitmap.LoadBmpFromFile(path);
-                        EntityImageSrc = BRAVATIXBitmapImage.BitmapToBitmapImage(snapBmp);
+                        if (EntityImagePath != url)
+                            return;
+                        using (var snapBmp = BRAVATIXBitmap.LoadBmpFromFile(path))
+                        {
+                            EntityImageSrc = BRAVATIXBitmapImage.BitmapToBitmapImage(snapBmp);
+                        }
                     });
                 }
             });
