@@ -126,6 +126,7 @@ namespace WelviVia.Page.P_PkgUse
         //刷新转换器
         private void OnRefreshTrans(object sender, RoutedEventArgs e)
         {
+            if (MCurTrans == null) return;
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
@@ -136,6 +137,7 @@ namespace WelviVia.Page.P_PkgUse
         //保存转换器
         private void OnSaveTrans(object sender, RoutedEventArgs e)
         {
+            if (MCurTrans == null) return;
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
@@ -261,12 +263,14 @@ namespace WelviVia.Page.P_PkgUse
                 SrcFields = MCurField,
                 Method = "{{}}"
             };
+            MListMethod.Add(MCurMethod);
             VMethodInfo.DataContext = MCurMethod;
 
         }
 
         private void OnMethodRefresh(object sender, RoutedEventArgs e)
         {
+            if (MCurTrans == null) return;
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
@@ -277,6 +281,7 @@ namespace WelviVia.Page.P_PkgUse
         // 保存转换器方法
         private void OnMethodSave(object sender, RoutedEventArgs e)
         {
+            if (MCurMethod == null) return;
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("op", 1);
             args.Put("pkgId", CurPkgID);
