@@ -146,14 +146,23 @@ namespace WelviVia.Page.P_PkgUseView
         }
         private void OnBtnSaveField(object sender, RoutedEventArgs e)
         {
+            if (MCurField == null)
+            {
+                return;
+            }
             MCurField.SaveUpdate(m_pkgdb);
         }
         private void OnBtnRemoveField(object sender, RoutedEventArgs e)
         {
+            if (MCurField == null)
+            {
+                return;
+            }
             if (dialog.DialogAsk.Yes("删除字段"+MCurField.FldName+"吗"))
             {
                 MCurField.DelFromDB(m_pkgdb);
                 MListFields.Remove(MCurField);
+                MCurField = null;
             }
         }
         private void OnFieldUp_Click(object sender, RoutedEventArgs e)
