@@ -309,7 +309,13 @@ namespace WelviVia.Page.P_PrimitivePrint
         public void OnAddStatement(object sender, RoutedEventArgs e)
         {
             PrimitiveStatement stmt = new PrimitiveStatement(MCurOp);
-            MJobStatementList.Add(stmt);
+            int n0 = FindPageFinish();
+            if (n0 < 0)
+            {
+                BRAVATIXToast.Show("未找到标签页", WindowToastEnum.warning);
+                return;
+            }
+            MJobStatementList.Insert(n0, stmt);
         }
         #endregion
 
@@ -430,7 +436,7 @@ namespace WelviVia.Page.P_PrimitivePrint
             if (n1 < 0)
                 return;
             int n0 = MCurStatementIdx;
-            if (n0 < n1 - 1)
+            if (n0 < n1 - 1 && MJobStatementList[n0].OpType > JobStatementType.PageFinish)
             {
                 (MJobStatementList[n0], MJobStatementList[n0 + 1]) = (MJobStatementList[n0 + 1], MJobStatementList[n0]);
                 MCurStatementIdx++;
@@ -444,7 +450,7 @@ namespace WelviVia.Page.P_PrimitivePrint
             if (n0 < 0)
                 return;
             int n1 = MCurStatementIdx;
-            if (n1 > n0 + 1)
+            if (n1 > n0 + 1 && MJobStatementList[n1].OpType > JobStatementType.PageFinish)
             {
                 (MJobStatementList[n1], MJobStatementList[n1 - 1]) = (MJobStatementList[n1 - 1], MJobStatementList[n1]);
                 MCurStatementIdx--;
@@ -459,7 +465,7 @@ namespace WelviVia.Page.P_PrimitivePrint
             if (n0 < 0)
                 return;
             int n1 = MCurStatementIdx;
-            if (n1 == n0 + 1)
+            if (n1 <= n0 + 1 || MJobStatementList[n1].OpType <= JobStatementType.PageFinish)
                 return;
             var item = MJobStatementList[n1];
             MJobStatementList.RemoveAt(n1);
@@ -474,7 +480,7 @@ namespace WelviVia.Page.P_PrimitivePrint
             if (n1 < 0)
                 return;
             int n0 = MCurStatementIdx;
-            if (n0 == n1 - 1)
+            if (n0 >= n1 - 1 || MJobStatementList[n0].OpType <= JobStatementType.PageFinish)
                 return;
             var item = MJobStatementList[n0];
             MJobStatementList.RemoveAt(n0);
@@ -578,7 +584,7 @@ namespace WelviVia.Page.P_PrimitivePrint
         //加载作业
         private void DoLoadFile(string fname)
         {
-            MJobStatementList.Clear();
+            List<PrimitiveStatement> loaded = new List<PrimitiveStatement>();
             try
             {
                 using (StreamReader sw = new StreamReader(fname, false))
@@ -586,14 +592,20 @@ namespace WelviVia.Page.P_PrimitivePrint
                     while (!sw.EndOfStream)
                     {
                         PrimitiveStatement stmt = new PrimitiveStatement(sw.ReadLine());
-                        MJobStatementList.Add(stmt);
+                        loaded.Add(stmt);
                     }
                     sw.Close();
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                BRAVATIXToast.Show("加载作业失败:" + ex.Message, WindowToastEnum.warning);
+                return;
+            }
+            MJobStatementList.Clear();
+            foreach (var stmt in loaded)
+            {
+                MJobStatementList.Add(stmt);
             }
         }
         #endregion
@@ -715,6 +727,8 @@ namespace WelviVia.Page.P_PrimitivePrint
                 return;
             }
             int n0 = FindPageStart();
+            if (n0 >= 0)
+                MCurStatementIdx = n0;
             int n1 = FindPageFinish();
             if (n0 < 0)
             {
@@ -734,7 +748,7 @@ namespace WelviVia.Page.P_PrimitivePrint
         //FindPageStart
         private int FindPageStart()
         {
-            for (int n0 = MCurStatementIdx; n0 >= 0; n0--)
+            for (int n0 = Math.Min(MCurStatementIdx, MJobStatementList.Count - 1); n0 >= 0; n0--)
             {
                 if (MJobStatementList[n0].OpType == JobStatementType.PageStart)
                 {
