@@ -602,7 +602,7 @@ namespace WelviVia.Page.Print
         }
         public void ZoomOut(object sender, RoutedEventArgs e)
         {
-            if (SView.previewScale > 0.2f || SView.CanZoomOut()) SView.previewScale -= 0.1f;
+            if (SView.previewScale > 0.2f && SView.CanZoomOut()) SView.previewScale -= 0.1f;
             SView.DoShowPage();
         }
 
@@ -790,8 +790,8 @@ namespace WelviVia.Page.Print
                     break;
             }
             m_KPTask.BuildPageList();
-            // Keeps the current page within 1..RealPageTotal after the list changes size.
-            if (m_curPageNo >= m_KPTask.RealPageTotal) m_curPageNo = m_KPTask.RealPageTotal;
+            // Keeps the current page within 1..RealPageNum after the list changes size.
+            if (m_curPageNo >= m_KPTask.RealPageNum) m_curPageNo = m_KPTask.RealPageNum;
             else if (m_curPageNo < 1) m_curPageNo = 1;
             if (m_KPTask.m_label.HasDataSet())
             {
@@ -1038,6 +1038,7 @@ namespace WelviVia.Page.Print
             if (string.IsNullOrEmpty(name))
             {
                 System.Windows.MessageBox.Show("未选择打印机！", "未选择打印机", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
             }
             foreach (KeyValuePair<string, BRAVATIXChannelUsb> pair in BRAVATIXChannelUsb.TUsbOnlinePrinter)
             {
