@@ -89,6 +89,7 @@ namespace WelviVia.Page.TabBar
                     // deleted, so a closed label is not recovered on the next start.
                     if (!v1.CanBeClose())
                     {
+                        e.Handled = true;
                         return;
                     }
 
