@@ -113,7 +113,7 @@ namespace WelviVia.Page.W_PrintView
                     else
                     {
                         pIdx = pIdx + from - 1;
-                        if (pIdx > kmp.RecordSelectNum)
+                        if (pIdx >= kmp.RecordSelectNum)
                         {
                             break;//记录预览完成。
                         }
@@ -130,7 +130,9 @@ namespace WelviVia.Page.W_PrintView
                     if (checkGray)
                     {
                         beanPage = kmp.m_label.BuildPage(false, BuildMode.PRINT);
-                        beanPage.m_bmp = BRAVATIXBitmap.ToWhiteBlackBmpCheck("预览",beanPage.m_bmp);//该方法把灰度图像变成黑白图像再预览，可以知道打印出来的样子。
+                        var srcBmp = beanPage.m_bmp;
+                        beanPage.m_bmp = BRAVATIXBitmap.ToWhiteBlackBmpCheck("预览",srcBmp);//该方法把灰度图像变成黑白图像再预览，可以知道打印出来的样子。
+                        if (!ReferenceEquals(srcBmp, beanPage.m_bmp)) srcBmp.Dispose();
                     }                   
                     else
                         beanPage = kmp.m_label.BuildPage(false, bShowBkg ? BuildMode.PREVIEW : BuildMode.PRINT,0, 0, 0, 0);
@@ -151,10 +153,14 @@ namespace WelviVia.Page.W_PrintView
                         beanPage.m_bmp.RotateFlip(RotateFlipType.Rotate270FlipNone);
                     }
                     g.DrawImage(beanPage.m_bmp, dRect);
+                    beanPage.m_bmp.Dispose();
                     resultPage.m_cmds.AddRange(beanPage.m_cmds);//各个CPCL指令拼接
                 }
             }
-            resultPage.m_bmp = BRAVATIXBitmap.BmpRotate(resultPage.m_bmp, kmp.m_label.printerInfo.PrintDirect);
+            g.Dispose();
+            var pageBmp = resultPage.m_bmp;
+            resultPage.m_bmp = BRAVATIXBitmap.BmpRotate(pageBmp, kmp.m_label.printerInfo.PrintDirect);
+            if (!ReferenceEquals(pageBmp, resultPage.m_bmp)) pageBmp.Dispose();
             MsgAny ms = new MsgAny();
             WinUtils.PostMessage(m_callingFormHandle, 2069, 0, ref ms);
         }
@@ -236,6 +242,8 @@ namespace WelviVia.Page.W_PrintView
                         }
 
                         g.DrawImage(beanPage.m_bmp, dRect);
+                        g.Dispose();
+                        beanPage.m_bmp.Dispose();
 
                         resultPage = beanPage;//CPCL指令图片自动生成。
                         resultPage.m_bmp = BRAVATIXBitmap.BmpRotate(unitBmp, dir);//只渲染一页。
@@ -244,8 +252,8 @@ namespace WelviVia.Page.W_PrintView
                         return;
                     }
                 }
-                WinUtils.PostMessage(m_callingFormHandle, 2070, 0, ref ms);
             }
+            WinUtils.PostMessage(m_callingFormHandle, 2070, 0, ref ms);
         }
 
         public static int calcLargePage(BRAVATIXPrintTask kmp)
