@@ -132,7 +132,7 @@ namespace WelviVia.WelviViaUtils
 
         private void ClickSaveDst(object sender, RoutedEventArgs e)
         {
-            BRAVATIXExcel.SaveExcelAsHSSF(new DataSet() { Tables = { MWorkTbl } }, MDstPath);
+            BRAVATIXExcel.SaveExcelAsHSSF(new DataSet() { Tables = { MWorkTbl.Copy() } }, MDstPath);
         }
 
         void LoadExcelData()
@@ -231,7 +231,7 @@ namespace WelviVia.WelviViaUtils
                     string strFrom = tbl.Rows[i][posFrom].ToString();
                     if (!BRAVATIXString.IsNullOrEmpty(strFrom))
                     {
-                        lastWorkFrom = Int32.Parse(strFrom.Split('-')[0]);
+                        if (!Int32.TryParse(strFrom.Split('-')[0], out lastWorkFrom)) lastWorkFrom = 1;
                     }
                     else
                     {
