@@ -183,7 +183,7 @@ namespace WelviVia.cwidget {
 			edit.OnChangeTextValue (args);
 		}
 		protected void OnChangeTextValue (DependencyPropertyChangedEventArgs e) {
-			this.tb.Text = e.NewValue.ToString ();
+			this.tb.Text = e.NewValue?.ToString ();
 		}
 		private void Add (object sender, MouseButtonEventArgs e) {
 			// Ten percent growth, truncated: 100 gives 110, 15 gives 16 (16.5 truncated).
