@@ -160,7 +160,7 @@ namespace WelviVia.cwidget {
 		}
 
 		protected void OnChangeTextValue (DependencyPropertyChangedEventArgs e) {
-			this.tb.Text = e.NewValue.ToString ();
+			this.tb.Text = e.NewValue?.ToString ();
 		}
 
 		private bool _isback = false;
