@@ -79,10 +79,10 @@ namespace WelviVia.cwidget {
         }
 
         /// <summary>
-        /// A null Text makes NewValue null, and ToString then throws.
+        /// A null Text makes NewValue null, which clears tb.
         /// </summary>
         protected void OnChangeTextValue(DependencyPropertyChangedEventArgs e) {
-            tb.Text = e.NewValue.ToString();
+            tb.Text = e.NewValue?.ToString();
         }
 
         public string Img {
