@@ -72,6 +72,9 @@ namespace WelviVia.cwidget {
                     case BeanFileType.LOCAL_FILE:
                         KMLabelAttr.Background = new SolidColorBrush(Color.FromArgb(0x50, 0xFA, 0xd2, 0xe6));
                         break;
+                    case BeanFileType.MEMORY_XML:
+                        KMLabelAttr.Background = new SolidColorBrush(Color.FromArgb(0x50, 0xFA, 0x00, 0x00));
+                        break;
                     default:
                         KMLabelAttr.Background = new SolidColorBrush(Color.FromArgb(0x50, 0xE6, 0xe6, 0xe6));
                         break;
@@ -179,10 +182,12 @@ namespace WelviVia.cwidget {
                     break;
                 }
                 // A menu is assigned only if it has entries, so types such as None get no empty
-                // popup. A menu assigned under an earlier TypId stays in place if the new type
-                // adds nothing.
+                // popup. A menu assigned under an earlier TypId is cleared if the new type adds
+                // nothing.
                 if (contextMenu.Items.Count > 0) {
                     this.ContextMenu = contextMenu;
+                } else {
+                    this.ContextMenu = null;
                 }
             }
         }
@@ -421,9 +426,9 @@ namespace WelviVia.cwidget {
 
         /// <summary>
         /// Three sources are handled. A value with a "pack" or "asset." prefix is an absolute URI.
-        /// A value without "http" is a relative URI. An http URL goes through the cache. In the
-        /// first two, any path containing ".svg" is read as text and turned into an image from its
-        /// content.
+        /// A value without "http" is a relative or absolute URI. An http URL goes through the cache.
+        /// In the first two, any path containing ".svg" is read as text and turned into an image
+        /// from its content.
         /// </summary>
         protected void OnImgPathChanged(DependencyPropertyChangedEventArgs e) {
             if (ImagePath == null) {
@@ -443,7 +448,7 @@ namespace WelviVia.cwidget {
                     string content = BRAVATIXFile.LoadStringFromFile(ImagePath);
                     this.ImageSrc = BRAVATIXBitmapImage.GetImageSouceFromContent(content);
                 } else {
-                    ImageSrc = new BitmapImage(new Uri(ImagePath, UriKind.Relative));
+                    ImageSrc = new BitmapImage(new Uri(ImagePath, UriKind.RelativeOrAbsolute));
                 }
             } else {
                 // The cache key is the cache path plus the MD5 of the URL. A downloaded SVG is
@@ -476,8 +481,10 @@ namespace WelviVia.cwidget {
                                     string content = BRAVATIXFile.LoadStringFromFile(cachesvg);
                                     var bt = BRAVATIXBitmap.Svg2Bitmap(content);
                                     bt.Save(cachebmp);
-                                    this.ImageSrc = BRAVATIXBitmapImage.BitmapToBitmapImage(bt);
-                                } else {
+                                    if (ImagePath == url) {
+                                        this.ImageSrc = BRAVATIXBitmapImage.BitmapToBitmapImage(bt);
+                                    }
+                                } else if (ImagePath == url) {
                                     var bt = BRAVATIXBitmap.LoadBmpFromFile(cachebmp);
                                     this.ImageSrc = BRAVATIXBitmapImage.BitmapToBitmapImage(bt);
                                 }
