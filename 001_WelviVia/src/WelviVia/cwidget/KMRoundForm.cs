@@ -37,6 +37,7 @@ namespace WelviVia.cwidget
             Rectangle rect = new Rectangle(0, 0, Width, Height);
             FormPath = GetRoundedRectPath(rect, 40);
             Region = new Region(FormPath);
+            FormPath.Dispose();
         }
 
         private GraphicsPath GetRoundedRectPath(Rectangle rect, int radius)
