@@ -23,7 +23,7 @@ namespace WelviVia.cwidget
         /// </summary>
         [Description("提示文本")]
         [Category("自定义")]
-        public string PureText { get { if (hasText) return Text; else return "";}set { Text = value; hasText = !value.Equals(""); } }
+        public string PureText { get { if (hasText) return Text; else return "";}set { Text = value; hasText = !string.IsNullOrEmpty(value); } }
 
         /// <summary>
         /// Updated only on Leave or through PureText, so text typed or set through Text counts only
