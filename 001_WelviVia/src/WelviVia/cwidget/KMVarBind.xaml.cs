@@ -21,9 +21,9 @@ namespace WelviVia.cwidget
         }
 
         /// <summary>
-        /// Value is private, so code outside this class can't read it.
+        /// Value can be read from outside this class but is set only here.
         /// </summary>
-        private object Value { get; set; }
+        public object Value { get; private set; }
     }
     /// <summary>
     /// KMVarBind.xaml 的交互逻辑
