@@ -45,7 +45,7 @@ namespace WelviVia.cwidget
             Cursor = new Cursor(Cursor.Current.Handle);
             // Success needs the floating piece within 3 pixels of the target, so a target at Left
             // 344 accepts any Left from 341 to 347.
-            Cursor.Clip = screens[0].Bounds;
+            Cursor.Clip = SystemInformation.VirtualScreen;
             //判断结果，给出提示
             if (pictureFloat.Left <= pictureTarget.Left + 3 & pictureFloat.Left >= pictureTarget.Left - 3)
             {
@@ -66,6 +66,7 @@ namespace WelviVia.cwidget
                     {  //用time来保存您提供的用时，重新开始
                         pictureSlider.Left = 13;
                         pictureFloat.Left = 11;
+                        time = 1;
                     }
                 }
             }
@@ -73,6 +74,7 @@ namespace WelviVia.cwidget
             {  //滑动不正确，重新开始
                 pictureSlider.Left = 13;
                 pictureFloat.Left = 11;
+                time = 1;
             }
         }
 
