@@ -161,7 +161,7 @@ namespace WelviVia.db {
             modelid = json.GetStr("fileId");
             labelName = json.GetStr("fileName");
             cloudTime = json.GetStr("updTime");
-            cloudMd5 = json.GetStr("md5");
+            setCloudMd5(json.GetStr("md5"));
             LabelBkg = json.GetStr("img");
             price = json.GetStr("price");
             shared = json.GetInt("shared");
