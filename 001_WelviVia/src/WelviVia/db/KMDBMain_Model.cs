@@ -231,8 +231,6 @@ namespace WelviVia.db
             String sqlStr = "insert into ModelInfo (modelid,category,labelname,labelsize,labelrotation,printparams,localpath,localMD5,createdate,userid,description,syncflag)"
             + "values(@modelID,@category,@modelName,@spec,@rotation,@printparams,@path,@md5,@time,@userid,@desctiption,@flag)";
 
-            path = BRAVATIXString.SqliteEscape(path); //处理路径中反双引号字符
-
             var sp = new[]
             {
                 new SQLiteParameter("@modelID", DbType.String),
@@ -250,7 +248,7 @@ namespace WelviVia.db
             };
             sp[0].Value = modelID;
             sp[1].Value = category;
-            sp[2].Value = BRAVATIXString.SqliteEscape(labelName);
+            sp[2].Value = labelName;
             sp[3].Value = labelspec;
             sp[4].Value = labelrotation;
             sp[5].Value = printParams;
