@@ -201,7 +201,8 @@ namespace WelviVia.db {
 				return int.Parse(SQLiteHelper.ExecuteScalar(m_conn, sql, ps).ToString()) != 0;
 
 			} catch (Exception e) {
-				return false;
+				Clog.V("检查表失败:" + tableName + " " + e.Message);
+				throw;
 			}
 		}
 
