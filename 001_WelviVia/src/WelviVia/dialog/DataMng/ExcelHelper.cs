@@ -38,13 +38,13 @@ namespace WelviVia.dialog.DataMng
 
             using (System.IO.FileStream stream = System.IO.File.OpenRead(xlsPath))
             {
-                // The extension comparison is case-sensitive: ".xls" opens the legacy binary
+                // The extension comparison ignores case: ".xls" opens the legacy binary
                 // format and ".xlsx" opens the zipped XML format.
-                if (extension.Equals(".xls"))
+                if (extension.Equals(".xls", StringComparison.OrdinalIgnoreCase))
                 {
                     workbook = new NPOI.HSSF.UserModel.HSSFWorkbook(stream);
                 }
-                if (extension.Equals(".xlsx"))
+                if (extension.Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
                 {
                     workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(stream);
                 }
@@ -105,7 +105,7 @@ namespace WelviVia.dialog.DataMng
 
         /// <summary>
         /// Returns null when the sheet has no drawing part, otherwise one PictureCell per two-cell
-        /// anchor.
+        /// anchor that holds a picture.
         /// </summary>
         public List<PictureCell> LoadPicCellList(int sheet)
         {
@@ -137,10 +137,10 @@ namespace WelviVia.dialog.DataMng
             foreach (var twoCellAnchor in twoCellAnchorList)
             {
                 var _from = (System.Xml.Linq.XElement)twoCellAnchor.FirstNode;
-                // Walks by position through the standard anchor layout: from, to, then pic; inside
-                // pic it goes to nvPicPr, then blipFill, whose first child is blip. Anchors laid
-                // out differently break this cast chain.
-                var blip = (System.Xml.Linq.XElement)((System.Xml.Linq.XElement)((System.Xml.Linq.XElement)((System.Xml.Linq.XElement)_from.NextNode).NextNode).FirstNode.NextNode).FirstNode;
+                // Finds the blip element inside the anchor; anchors without one, such as charts
+                // or drawn shapes, are skipped.
+                var blip = System.Linq.Enumerable.FirstOrDefault(twoCellAnchor.Descendants(), e => e.Name.LocalName == "blip");
+                if (blip == null) continue;
 
                 // Inside from the children are col, colOff, row, rowOff, so the third child is the
                 // row and the first is the column; both are zero-based indexes.
@@ -169,7 +169,7 @@ namespace WelviVia.dialog.DataMng
                     }
                 }
 
-                PictureList.Add(new PictureCell(1, int.Parse(strRow), int.Parse(strColumn), picPath));
+                PictureList.Add(new PictureCell(sheet, int.Parse(strRow), int.Parse(strColumn), picPath));
             }
 
 
