@@ -169,6 +169,7 @@ namespace WelviVia.dialog
             SerialNode node = mLabel.SerialSet.Get(MCurName);
             node.Pos = MCurPos;
             MSerialNodeList[MCurIdx] = node;
+            VListSerialNode.SelectedIndex = MCurIdx;
             MCurValue = node.Value;
             node.CommitSerialNow();
             HasChanged = true;
@@ -181,6 +182,7 @@ namespace WelviVia.dialog
             SerialNode node = mLabel.SerialSet.Get(MCurName);
             node.Format = MCurFormat;
             MSerialNodeList[MCurIdx] = node;
+            VListSerialNode.SelectedIndex = MCurIdx;
             MCurValue = node.Value;
             node.CommitSerialNow();
             HasChanged = true;
@@ -193,6 +195,7 @@ namespace WelviVia.dialog
             SerialNode node = mLabel.SerialSet.Get(MCurName);
             node.Step = MCurStep;
             MSerialNodeList[MCurIdx] = node;
+            VListSerialNode.SelectedIndex = MCurIdx;
             MCurValue = node.Value;
             node.CommitSerialNow();
             HasChanged = true;
@@ -218,12 +221,14 @@ namespace WelviVia.dialog
         public void OnSerialPrev(object sender, RoutedEventArgs e)
         {
             SerialNode node = mLabel.SerialSet.Get(MCurName);
+            if (node == null) return;
             node.CommitSerialPrev();
             MCurPos = node.Pos;
         }
         public void OnSerialNext(object sender, RoutedEventArgs e)
         {
             SerialNode node = mLabel.SerialSet.Get(MCurName);
+            if (node == null) return;
             node.CommitSerialNext();
             MCurPos = node.Pos;
         }
@@ -321,6 +326,7 @@ namespace WelviVia.dialog
             {
                 mLabel.SerialSet.Remove(MCurName);
                 LoadSerialList();
+                MCurIdx = -1;
                 HasChanged = true;
             }
         }
