@@ -175,6 +175,7 @@ namespace WelviVia.dialog
                 MSerialNodeList[ptr] = sn; // 刷新
                 MCurValue = sn.Value;
 
+                VListSerialNode.SelectedIndex = ptr; // 不变
                 return;
             }
         }
