@@ -22,9 +22,22 @@ namespace WelviVia.dialog
         {
             // GetHbitmap creates a GDI object that the caller must free, hence the DeleteObject
             // call below.
-            IntPtr hICON = icon.ToBitmap().GetHbitmap();
-            ImageSource imageSource = Imaging.CreateBitmapSourceFromHBitmap(
-                hICON, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hICON;
+            using (Bitmap bitmap = icon.ToBitmap())
+            {
+                hICON = bitmap.GetHbitmap();
+            }
+            ImageSource imageSource;
+            try
+            {
+                imageSource = Imaging.CreateBitmapSourceFromHBitmap(
+                    hICON, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            catch
+            {
+                DeleteObject(hICON);
+                throw;
+            }
 
             // SetLastError on the import lets Win32Exception pick up the failure code.
             if (!DeleteObject(hICON))
