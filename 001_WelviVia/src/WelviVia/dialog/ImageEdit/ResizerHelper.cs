@@ -289,6 +289,7 @@ namespace WelviVia.dialog.ImageEdit
             else
             {
                 StartPoint = new Point(FixedStartPoint.X, point.Y);
+                EndPoint = FixedEndPoint;
             }
         }
         
@@ -302,6 +303,7 @@ namespace WelviVia.dialog.ImageEdit
             }
             else
             {
+                StartPoint = FixedStartPoint;
                 EndPoint = new Point(FixedEndPoint.X, point.Y);
             }
         }
@@ -317,6 +319,7 @@ namespace WelviVia.dialog.ImageEdit
             else
             {
                 StartPoint = new Point(point.X, FixedStartPoint.Y);
+                EndPoint = FixedEndPoint;
             }
         }
         
@@ -328,6 +331,7 @@ namespace WelviVia.dialog.ImageEdit
                 StartPoint = new Point(point.X, FixedStartPoint.Y);
                 EndPoint = new Point(FixedStartPoint.X, FixedEndPoint.Y);
             }else{
+                StartPoint = FixedStartPoint;
                 EndPoint = new Point(point.X, FixedEndPoint.Y);
             }
         }
@@ -349,6 +353,7 @@ namespace WelviVia.dialog.ImageEdit
                 EndPoint = point;
             }else{
                 StartPoint = point;
+                EndPoint = FixedEndPoint;
             }
         }
         
@@ -389,6 +394,7 @@ namespace WelviVia.dialog.ImageEdit
                 StartPoint = point;
                 EndPoint = FixedStartPoint;
             }else{
+                StartPoint = FixedStartPoint;
                 EndPoint = point;
             }
         }
@@ -422,12 +428,12 @@ namespace WelviVia.dialog.ImageEdit
             int x = point.X - firstPoint;
             int y = point.Y - Distance[firstPoint];
             
-            if (x + GetRectangleWidth() > MaxWidth)
+            if (x < 0 || x + GetRectangleWidth() > MaxWidth)
             {
                 x = StartPoint.X;
             }
 
-            if (y + GetRectangleHeight() > MaxHeight)
+            if (y < 0 || y + GetRectangleHeight() > MaxHeight)
             {
                 y = StartPoint.Y;
             }
