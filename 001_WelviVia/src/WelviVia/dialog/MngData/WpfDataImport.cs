@@ -205,7 +205,7 @@ namespace WelviVia.dialog.MngData
 			}
 
 			LoadCurrentData();
-			MResultDataTable = MDataSet.Tables[0];
+			MResultDataTable = MDataSet.Tables.Count > 0 ? MDataSet.Tables[0] : null;
 		}
 
 		private void OnChangeChkFirstLine_Checked(object sender, EventArgs e)
@@ -227,7 +227,14 @@ namespace WelviVia.dialog.MngData
 					LoadTxtData();
 					break;
 				case 3:             // json
-					LoadJsonData();
+					try
+					{
+						LoadJsonData();
+					}
+					catch (Exception ex)
+					{
+						StatusMsg.Text = ex.Message;
+					}
 					break;
 				default:            // excel
 					LoadExcelData();
@@ -270,7 +277,9 @@ namespace WelviVia.dialog.MngData
                 string contentxml = content;
                 if (-1 == content.ToLower().IndexOf("<data>"))
 				{
-					contentxml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><Data>" + content + "</Data>";
+					string body = content.TrimStart();
+					if (body.StartsWith("<?xml")) { body = body.Substring(body.IndexOf("?>") + 2); }
+					contentxml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><Data>" + body + "</Data>";
 				}
 				System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
 				xmlDocument.LoadXml(contentxml);
@@ -282,6 +291,7 @@ namespace WelviVia.dialog.MngData
 				}
 				MDataSet.Tables.Add(dt);
 				StatusMsg.Text = LangUse.Get("T_DataLoadSuccess");
+				MListSheet.Clear();
 				MListSheet.Add(dt.TableName);
 				SheetComboBox.IsEnabled = true;
 				SheetComboBox.SelectedIndex = 0;
@@ -351,6 +361,8 @@ namespace WelviVia.dialog.MngData
 
 		private void LoadTxtData()
 		{
+			if (string.IsNullOrEmpty(SrcPath))
+				return;
             StreamReader streamReader = new StreamReader(SrcPath);
 			LoadTxt("", streamReader);
 			streamReader.Close();
@@ -393,6 +405,7 @@ namespace WelviVia.dialog.MngData
 					dt.Rows.Add(newRow);
 				}
 				MDataSet.Tables.Add(dt);
+				MListSheet.Clear();
 				MListSheet.Add(dt.TableName);
 				SheetComboBox.IsEnabled = true;
 				SheetComboBox.SelectedIndex = 0;
@@ -409,6 +422,8 @@ namespace WelviVia.dialog.MngData
 
         private void LoadJsonData()
         {
+			if (string.IsNullOrEmpty(SrcPath))
+				return;
 			System.IO.StreamReader streamReader = new StreamReader(SrcPath);
 			string sAllText = streamReader.ReadToEnd();
 			streamReader.Close();
@@ -447,6 +462,7 @@ namespace WelviVia.dialog.MngData
 				dt.Rows.Add(newRow);
 			}
 			MDataSet.Tables.Add(dt);
+			MListSheet.Clear();
 			MListSheet.Add(dt.TableName);
 			SheetComboBox.IsEnabled = true;
 			SheetComboBox.SelectedIndex = 0;
