@@ -268,6 +268,7 @@ namespace WelviVia.dialog.MngData
 			string sXml = new meltaToProtoType().ToXml(m_curLabel.dataSet);
 			frmXml.xmlData = sXml;
 			frmXml.ShowDialog();
+			frmXml.Dispose();
 			Updated = true;
 		}
 
@@ -293,8 +294,22 @@ namespace WelviVia.dialog.MngData
 		public bool LoadXml(string xmlname, string xmldata)     // allow out of this class
 		{
 			System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
-			xmlDocument.LoadXml(xmldata);
+			try
+			{
+				xmlDocument.LoadXml(xmldata);
+			}
+			catch (System.Xml.XmlException)
+			{
+				return false;
+			}
 			System.Data.DataTable dt = new meltaToProtoType().FrmXml(xmlDocument);	// content must be a whole table
+			if (dt == null)
+			{
+				return false;
+			}
+			m_curLabel.dataSet = dt;
+			MDataSet = dt;
+			DBVGrid.ItemsSource = dt.DefaultView;
 
 			return true;
 		}
