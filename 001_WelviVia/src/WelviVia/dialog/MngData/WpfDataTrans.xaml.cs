@@ -238,6 +238,7 @@ namespace WelviVia.dialog.MngData
             string _xml = new meltaToProtoType().ToXml(m_curLabel.dataSet);
             frmXml.xmlData = _xml;
             frmXml.ShowDialog();
+            frmXml.Dispose();
             Updated = true;
         }
 
@@ -265,8 +266,17 @@ namespace WelviVia.dialog.MngData
         {
             System.Xml.XmlDocument _serialXmlDoc = new System.Xml.XmlDocument();
             _serialXmlDoc.XmlResolver = null;
-            _serialXmlDoc.LoadXml(xmldata);
-            new meltaToProtoType().FrmXml(_serialXmlDoc);
+            try
+            {
+                _serialXmlDoc.LoadXml(xmldata);
+            }
+            catch (System.Xml.XmlException)
+            {
+                return false;
+            }
+            var _table = new meltaToProtoType().FrmXml(_serialXmlDoc);
+            if (_table == null) { return false; }
+            m_curLabel.dataSet = _table;
             return true;
         }
     }
