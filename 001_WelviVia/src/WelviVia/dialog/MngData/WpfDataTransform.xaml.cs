@@ -160,13 +160,16 @@ namespace WelviVia.dialog.MngData
         {
             MSrcDataSet.DataSetName = dataname;
             MSrcDataSet.Tables.Clear();
+            MSrcListSheet.Clear();
             // 解析
             try
             {
                 string xmldata = content;
                 if (-1 == content.ToLower().IndexOf("<data>"))
                 {
-                    xmldata = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><Data>" + content + "</Data>";//数据首行以<data>尖括号为开始而结尾
+                    string _body = content.TrimStart();
+                    if (_body.StartsWith("<?xml")) { _body = _body.Substring(_body.IndexOf("?>") + 2); }
+                    xmldata = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><Data>" + _body + "</Data>";//数据首行以<data>尖括号为开始而结尾
                 }
 
                 var serialXmlDoc = new System.Xml.XmlDocument();
