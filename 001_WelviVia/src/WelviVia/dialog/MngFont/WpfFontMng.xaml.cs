@@ -67,6 +67,7 @@ namespace WelviVia.dialog.MngFont
             Bitmap bmp = labelTest.BuildLabelPrintBitmap(BuildMode.PRINT, 0, 0, 64, 32);
             // The GDI bitmap is converted so the WPF Image control can show it.
             TextView.Source = BRAVATIXBitmapImage.BitmapToBitmapImage(bmp);
+            bmp.Dispose();
             DrawsBase.ForPrint = forPrint;
         }
 
