@@ -32,6 +32,8 @@ namespace WelviVia.dialog.MngPrinter
         private System.Drawing.Printing.PrintDocument printDocument1 = new System.Drawing.Printing.PrintDocument();
         bool bOnLoad = false;
         private BRAVATIXClock clock;
+        private int printing = 0;
+        private int mPagesLeft;
 
         public WpfPrintPreview()
         {
@@ -142,6 +144,10 @@ namespace WelviVia.dialog.MngPrinter
 
         void DoApplyParams()
         {
+            if (Volatile.Read(ref printing) != 0)
+            {
+                return;
+            }
             var paperSize = new PaperSize("Custom", PelriRio.Utils.UnitConvert.CMToDrvUnit((decimal)MWidth), PelriRio.Utils.UnitConvert.CMToDrvUnit((decimal)MHeight));
             printDocument1.DefaultPageSettings.PaperSize = paperSize;
             Margins margins = new Margins()
@@ -158,11 +164,23 @@ namespace WelviVia.dialog.MngPrinter
         private void BtnPrint_Click(object sender, EventArgs e)
         {
             DoApplyParams();
+            if (Interlocked.CompareExchange(ref printing, 1, 0) != 0)
+            {
+                return;
+            }
             string printerName = VPrinter.Text;
+            mPagesLeft = MPageNum;
             Thread printThread = new Thread(() =>
             {
-                printDocument1.DefaultPageSettings.PrinterSettings.PrinterName = printerName;
-                printDocument1.Print();
+                try
+                {
+                    printDocument1.DefaultPageSettings.PrinterSettings.PrinterName = printerName;
+                    printDocument1.Print();
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref printing, 0);
+                }
             });
             printThread.Start();
         }
@@ -171,31 +189,37 @@ namespace WelviVia.dialog.MngPrinter
         {
             long t0 = clock.Step();
             clock.Restart();
-            Clog.V("AAA:" + MPageNum.ToString());
+            Clog.V("AAA:" + mPagesLeft.ToString());
             e.Graphics.PageUnit = GraphicsUnit.Pixel;
             if (!BRAVATIXString.IsNullOrEmpty(MSrcPath) && File.Exists(MSrcPath))
             {
-                var image = (System.Drawing.Bitmap)System.Drawing.Image.FromFile(MSrcPath);
-                image.SetResolution(MDpi, MDpi);
-                e.Graphics.Clear(System.Drawing.Color.White);
-                e.Graphics.DrawImage(image, 0, 0);
-                SolidBrush brush = new SolidBrush(Color.FromArgb(255, 0, 0, 0));
-                Pen pen = new Pen(brush, 2);
-                System.Drawing.Font font = new System.Drawing.Font("黑体", 20);
-                e.Graphics.DrawString("第" + MPageNum.ToString() + "页", font, brush, new PointF(100, 100));
+                using (var image = (System.Drawing.Bitmap)System.Drawing.Image.FromFile(MSrcPath))
+                {
+                    image.SetResolution(MDpi, MDpi);
+                    e.Graphics.Clear(System.Drawing.Color.White);
+                    e.Graphics.DrawImage(image, 0, 0);
+                }
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, 0, 0, 0)))
+                using (Pen pen = new Pen(brush, 2))
+                using (System.Drawing.Font font = new System.Drawing.Font("黑体", 20))
+                {
+                    e.Graphics.DrawString("第" + mPagesLeft.ToString() + "页", font, brush, new PointF(100, 100));
+                }
             }
             else
             {
-                SolidBrush brush = new SolidBrush(Color.FromArgb(255, 0, 0, 0));
-                e.Graphics.FillRectangle(brush, new Rectangle(0, 0, 100, 100));
-                Pen pen = new Pen(brush, 2);
-                System.Drawing.Font font = new System.Drawing.Font("黑体", 20);
-                e.Graphics.DrawRectangle(pen, new Rectangle(1, 1, 800, 600));
-                e.Graphics.DrawString("第" + MPageNum.ToString() + "页", font, brush, new PointF(100, 100));
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, 0, 0, 0)))
+                using (Pen pen = new Pen(brush, 2))
+                using (System.Drawing.Font font = new System.Drawing.Font("黑体", 20))
+                {
+                    e.Graphics.FillRectangle(brush, new Rectangle(0, 0, 100, 100));
+                    e.Graphics.DrawRectangle(pen, new Rectangle(1, 1, 800, 600));
+                    e.Graphics.DrawString("第" + mPagesLeft.ToString() + "页", font, brush, new PointF(100, 100));
+                }
             }
             long t1 = clock.Step();
             Clog.V("打印: 启动：" + t0.ToString() + ",打印：" + t1.ToString());
-            e.HasMorePages = (--MPageNum) > 0;
+            e.HasMorePages = (--mPagesLeft) > 0;
         }
 
         private void printDocument1_EndPrint(object sender, PrintEventArgs e)
