@@ -33,6 +33,10 @@ namespace WelviVia.dialog.MngPrinter
             dev.BuildLabelPrintSendData(0, 300, tmp, mWidth, mHeight, 1, 1, output0, out int lineCnt0);
             mChannel.m_COMPRESS = true;
             dev.BuildLabelPrintSendData(0, 300, tmp, mWidth, mHeight, 1, 1, output1, out int lineCnt1);
+            if (!ReferenceEquals(tmp, MyLabel.m_page.m_bmp))
+            {
+                tmp.Dispose();
+            }
             float fr = output1.Count * 100.0f / output0.Count;
             string buf = "打印压缩率：\n压缩前：" + lineCnt0.ToString() + "行，总" + output0.Count.ToString() + "字节\n" +
                 "压缩后：" + lineCnt1.ToString() + "行，总" + output1.Count.ToString() + "字节" + "\n" + "压缩率为：" + fr.ToString();
