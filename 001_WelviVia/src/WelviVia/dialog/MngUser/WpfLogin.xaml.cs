@@ -152,7 +152,7 @@ namespace WelviVia.dialog.MngUser
             string mvCode = "";
             for (var i = 0; i < length; i++)
             {
-                mvCode += chars[rd.Next(0, chars.Length - 1)].ToString();
+                mvCode += chars[rd.Next(0, chars.Length)].ToString();
             }
             return mvCode;
         }
