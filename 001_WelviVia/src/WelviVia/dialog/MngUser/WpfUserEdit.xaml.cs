@@ -99,6 +99,7 @@ namespace WelviVia.dialog.MngUser
             args.Put("uname", testUser.GetUserName());
             args.Put("email", testUser.GetEmail());
             args.Put("phone", testUser.GetPhone());
+            args.Put("address", testUser.GetAddress());
             HttpAsyncUtils.RequestByPost(url, args,OnResponsGetTpeJson);
         }
 
