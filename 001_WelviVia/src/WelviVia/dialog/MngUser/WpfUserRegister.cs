@@ -140,14 +140,14 @@ namespace WelviVia.dialog.MngUser {
 
         private void OnWinLoaded(object sender, RoutedEventArgs e)
         {
-            MAccount = "kmtest2";
-            MPswd1 = "A123b__8";
-            MPswd2 = "A123b__8";
-            MName = "kmtest2NN";
-            MAddress = "杭州";
-            MEmail = "test@";
-            MPhone = "13800000000";
-            MCode = "950321";
+            MAccount = "";
+            MPswd1 = "";
+            MPswd2 = "";
+            MName = "";
+            MAddress = "";
+            MEmail = "";
+            MPhone = "";
+            MCode = "";
 
             IsNotify = true;
         }
