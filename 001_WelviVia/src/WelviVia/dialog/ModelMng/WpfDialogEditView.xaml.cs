@@ -137,9 +137,14 @@ namespace WelviVia.dialog.ModelMng
                 {
                     PngBitmapEncoder pbe = new PngBitmapEncoder();
                     pbe.Frames.Add(BitmapFrame.Create((BitmapSource)picBkg.Source));
-                    System.IO.MemoryStream memory = new System.IO.MemoryStream();
-                    pbe.Save(memory);
-                    this.curModel.BmpBkg = new System.Drawing.Bitmap(new System.Drawing.Bitmap(memory));
+                    using (System.IO.MemoryStream memory = new System.IO.MemoryStream())
+                    {
+                        pbe.Save(memory);
+                        using (System.Drawing.Bitmap tmp = new System.Drawing.Bitmap(memory))
+                        {
+                            this.curModel.BmpBkg = new System.Drawing.Bitmap(tmp);
+                        }
+                    }
                 }
                 catch (Exception)
                 {
