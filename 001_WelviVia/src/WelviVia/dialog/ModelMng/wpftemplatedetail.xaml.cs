@@ -55,9 +55,14 @@ namespace WelviVia.dialog.ModelMng
                     // The WPF image is encoded to PNG in memory and decoded again as a GDI+
                     // bitmap. Copying that into a second Bitmap gives a bitmap that no longer
                     // depends on the stream.
-                    MemoryStream mem = new MemoryStream();
-                    frame.Save(mem);
-                    curModel.BmpBkg = new System.Drawing.Bitmap(new System.Drawing.Bitmap(mem));
+                    using (MemoryStream mem = new MemoryStream())
+                    {
+                        frame.Save(mem);
+                        using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(mem))
+                        {
+                            curModel.BmpBkg = new System.Drawing.Bitmap(decoded);
+                        }
+                    }
                 }
                 catch (Exception)
                 {
@@ -117,10 +122,10 @@ namespace WelviVia.dialog.ModelMng
                 // Window_Loaded calls this directly, so the request runs synchronously on the UI
                 // thread.
                 var modelJson = HttpSyncUtils.RequestByGet(modelUrl, System.Text.Encoding.UTF8, out NetEffect neteffect);
-                // On a failed request the method returns before DoShow, which leaves the text
-                // blocks empty and curModel unfilled.
+                // On a failed request the window closes without confirming and DoShow is not run.
                 if (neteffect.Error)
                 {
+                    Close();
                     return;
                 }
 
