@@ -12,7 +12,7 @@ namespace WelviVia.dialog.PrinterMng
         正在打印 = 4,
         预热 = 5,
         停止打印 = 6,
-        打印中 = 7,
-        离线 = 8
+        打印中 = 8,
+        离线 = 7
     }
 }
