@@ -111,6 +111,10 @@ namespace WelviVia.dialog.PrinterMng
         {
             Clog.V("USB应答："+rtype+"->"+value);
             BRAVATIXPrintWindow pwnd = pBase.m_printWindow;
+            if (pwnd == null)
+            {
+                return;
+            }
             pwnd.Dispatcher.Invoke(() =>
             {
                 switch (rtype)
