@@ -530,6 +530,10 @@ namespace WelviVia.dialog.PrinterMng
         {
             // The channel is stored in MCurChannel so the next selection change can close it.
             this.MCurChannel = BRAVATIXChannelSpp.Get(MCurPrinterName);
+            if (this.MCurChannel == null)
+            {
+                return;
+            }
 
             if (!MCurChannel.Connected)
             {
@@ -545,6 +549,10 @@ namespace WelviVia.dialog.PrinterMng
         {
             // Only opens the USB channel when needed; no status is requested here.
             this.MCurChannel = BRAVATIXChannelUsb.Get(MCurPrinterName);
+            if (this.MCurChannel == null)
+            {
+                return;
+            }
 
             if (!MCurChannel.Connected)
             {
@@ -626,30 +634,32 @@ namespace WelviVia.dialog.PrinterMng
             // Backslashes are doubled and single quotes escaped so the name fits inside the quoted
             // WQL string; a name \\srv\lbl becomes \\\\srv\\lbl.
             var safeName = (MCurPrinterName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
-            var objScope = new System.Management.ManagementObjectSearcher("SELECT * from Win32_Printer where Name='" + safeName + "'");
-            var objSearchResult = objScope.Get();
+            using (var objScope = new System.Management.ManagementObjectSearcher("SELECT * from Win32_Printer where Name='" + safeName + "'"))
+            using (var objSearchResult = objScope.Get())
+            {
             
-            //判断是否找到了打印机
-            if (objSearchResult.Count == 0)
-            {
-                return;
-            }
+                //判断是否找到了打印机
+                if (objSearchResult.Count == 0)
+                {
+                    return;
+                }
 
-            // Only the first matching printer is read; the break leaves any further matches
-            // unread.
-            foreach (var queryObj in objSearchResult)
-            {
-                this.MPortName = queryObj.Properties["PortName"].Value.ToString();
-                // A Boolean property converts to the text True or False, so this compares against
-                // that text.
-                this.MIsDefault = "True".Equals(queryObj.Properties["Default"].Value.ToString());
-                this.MWorkStatus = queryObj.Properties["PrinterStatus"].Value.ToString();
-                this.MPrinterStatus = queryObj.Properties["PrinterState"].Value.ToString();
-                this.MWorkOffline = queryObj.Properties["WorkOffline"].Value.ToString();
-                this.MDriverName = queryObj.Properties["DriverName"].Value.ToString();
-                this.MHorzR = queryObj.Properties["HorizontalResolution"].Value.ToString();
-                this.MVertR = queryObj.Properties["VerticalResolution"].Value.ToString();
-                break;
+                // Only the first matching printer is read; the break leaves any further matches
+                // unread.
+                foreach (var queryObj in objSearchResult)
+                {
+                    this.MPortName = Convert.ToString(queryObj.Properties["PortName"].Value);
+                    // A Boolean property converts to the text True or False, so this compares against
+                    // that text.
+                    this.MIsDefault = "True".Equals(Convert.ToString(queryObj.Properties["Default"].Value));
+                    this.MWorkStatus = Convert.ToString(queryObj.Properties["PrinterStatus"].Value);
+                    this.MPrinterStatus = Convert.ToString(queryObj.Properties["PrinterState"].Value);
+                    this.MWorkOffline = Convert.ToString(queryObj.Properties["WorkOffline"].Value);
+                    this.MDriverName = Convert.ToString(queryObj.Properties["DriverName"].Value);
+                    this.MHorzR = Convert.ToString(queryObj.Properties["HorizontalResolution"].Value);
+                    this.MVertR = Convert.ToString(queryObj.Properties["VerticalResolution"].Value);
+                    break;
+                }
             }
             // Enum.TryParse also accepts a numeric string, so a raw value like 3 becomes the name
             // of the DrvPrintStatus member with that value, or stays the number if none is
