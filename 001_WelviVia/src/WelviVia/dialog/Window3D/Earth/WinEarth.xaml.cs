@@ -15,10 +15,15 @@ namespace WelviVia.dialog.Window3D.Earth
     public partial class WinEarth : Window
     {
         /// <summary>
-        /// Set only on left-button press, so every move measures its distance from the press point
-        /// rather than from the previous move.
+        /// Set on left-button press and after every move, so each move measures its distance from
+        /// the previous move.
         /// </summary>
         private Point _mouseLastPosition;
+
+        /// <summary>
+        /// Number of zoom animations started and not yet completed.
+        /// </summary>
+        private int _pendingZoomAnimations;
 
         public WinEarth()
         {
@@ -62,6 +67,7 @@ namespace WelviVia.dialog.Window3D.Earth
 
             };
             animation.Completed += new EventHandler(PositionAnimation_Completed);
+            _pendingZoomAnimations++;
             // Compose starts this step from the current animated value instead of cutting the
             // running one short.
             Camera.BeginAnimation(ProjectionCamera.PositionProperty, animation, System.Windows.Media.Animation.HandoffBehavior.Compose);
@@ -75,6 +81,10 @@ namespace WelviVia.dialog.Window3D.Earth
         /// </summary>
         void PositionAnimation_Completed(object sender, EventArgs e)
         {
+            if (--_pendingZoomAnimations > 0)
+            {
+                return;
+            }
             Point3D lastPosition = Camera.Position;
             Camera.BeginAnimation(ProjectionCamera.PositionProperty, null);
             Camera.Position = lastPosition;
@@ -105,6 +115,7 @@ namespace WelviVia.dialog.Window3D.Earth
                 VerticalTransform(_mouseLastPosition.Y >= position.Y, angleDelta);
             }
 
+            _mouseLastPosition = position;
             return;
         }
 
