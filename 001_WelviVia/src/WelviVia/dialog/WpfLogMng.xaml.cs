@@ -196,8 +196,10 @@ namespace WelviVia.dialog
             {
                 return;
             }
+            string localPath = MLogPath;
             MLogPath = MListCloud[idx].FileId;
             DoLoadLogFromCloud();
+            MLogPath = localPath;
         }
 
         private void DoLoadLogFromCloud()
