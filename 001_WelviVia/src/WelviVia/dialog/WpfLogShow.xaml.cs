@@ -34,6 +34,13 @@ namespace WelviVia.dialog
         public static void Reset()
         {
         }
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            // The close button only hides the shared window, so it can be shown again.
+            e.Cancel = true;
+            Hide();
+        }
         public static void ShowOrHide()
         {
             if (g_log == null)
