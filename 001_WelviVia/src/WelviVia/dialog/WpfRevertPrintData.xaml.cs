@@ -134,12 +134,25 @@ namespace WelviVia.dialog
                 else
                 {
                     VImage1.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(imagePath, UriKind.Absolute));
-                    VImage2.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(tempRevertFile, UriKind.Absolute));
+                    System.Windows.Media.Imaging.BitmapImage revertImage = new System.Windows.Media.Imaging.BitmapImage();
+                    revertImage.BeginInit();
+                    revertImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                    revertImage.UriSource = new Uri(tempRevertFile, UriKind.Absolute);
+                    revertImage.EndInit();
+                    VImage2.Source = revertImage;
                 }
                 Bitmap bitmap3 = BRAVATIXBitmap.Svg2Bitmap(content, 0, 0, 96);
                 VImage3.Source = BRAVATIXBitmapImage.BitmapToBitmapImage(bitmap3);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                File.Delete(tempFile);
+                File.Delete(tempRevertFile);
+            }
         }
 
         private void RevertData()
@@ -277,6 +290,23 @@ namespace WelviVia.dialog
             return rest;
         }
 
+        private static Bitmap GrowBitmap(Bitmap bitmap, int width, int height)
+        {
+            if (width <= bitmap.Width && height <= bitmap.Height)
+            {
+                return bitmap;
+            }
+            int newWidth = width > bitmap.Width ? Math.Max(width, bitmap.Width * 2) : bitmap.Width;
+            int newHeight = height > bitmap.Height ? Math.Max(height, bitmap.Height * 2) : bitmap.Height;
+            Bitmap grown = new Bitmap(newWidth, newHeight, PixelFormat.Format32bppArgb);
+            using (Graphics g = Graphics.FromImage(grown))
+            {
+                g.DrawImageUnscaled(bitmap, 0, 0);
+            }
+            bitmap.Dispose();
+            return grown;
+        }
+
         private void RevertKP100(string srcFile)
         {
             int height = 100;
@@ -315,6 +345,7 @@ namespace WelviVia.dialog
                             T10GetByte();
                             single_line_spacing = T10GetInt() + 1;
                             int bitwidth_8 = T10GetInt()*8;
+                            bitmap = GrowBitmap(bitmap, bitwidth_8 + Math.Max(len - MOffset, 0) * 8, row_offset + single_line_spacing);
                             for (int i = MOffset; i < len; i++)
                             {
                                 byte bit = T10GetByte();
