@@ -245,6 +245,10 @@ namespace WelviVia.dialog
                         bInProcess = false;
                     }
                 });
+                if (!Equals(TreeCategory.SelectedItem, sel))
+                {
+                    TreeCategory_SelectedItemChanged(sender, e);
+                }
             }
             e.Handled = true;
         }
@@ -318,7 +322,8 @@ namespace WelviVia.dialog
             }
             catch (Exception ex)
             {
-                
+                Clog.V(ex.Message);
+                BRAVATIXToast.Show(LangUse.Get("T_UNABLETOACCESSCLOUD"));
             }
         }
 
@@ -390,8 +395,8 @@ namespace WelviVia.dialog
                     {
                         Category = CategoryName,
                         FileId = item.GetString("id"),
-                        Name = BRAVATIXString.GetShortStr(item.GetString("name"), 25),
-                        FilePath = item.GetString("name"),
+                        Name = BRAVATIXString.GetShortStr(picname, 25),
+                        FilePath = picname,
                         UrlBkg = item.GetString("url"),
                         UrlPreview = item.GetString("url"),
                         HasPic = false
@@ -483,7 +488,7 @@ namespace WelviVia.dialog
                 int tfc = 0;
                 foreach (var file in dirs)
                 {
-                    var ext = file.Extension;
+                    var ext = file.Extension.ToLowerInvariant();
                     if (new[] { ".jpg", ".jpeg", ".png" }.Contains(ext))
                     {
                         if (++tfc > 20)
@@ -595,6 +600,7 @@ namespace WelviVia.dialog
         private void OnOpenFile(object sender, RoutedEventArgs e)
         {
             var mbi = BRAVATIXBitmap.SelectBitmapFile(out var BmpColor);
+            if (BmpColor != null) BmpColor.Dispose();
             if (mbi != null)
             {
                 MSelBmpContent = mbi;
