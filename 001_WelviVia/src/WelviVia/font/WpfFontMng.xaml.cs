@@ -29,7 +29,7 @@ namespace WelviVia.font {
                 LoadLocalFonts();
                 LoadCloudFonts();
             } catch (Exception ex) {
-
+                System.Windows.MessageBox.Show(this, ex.Message);
             }
         }
         private void LoadCloudFonts() {
@@ -79,7 +79,7 @@ namespace WelviVia.font {
                 string fileName = item.FullName;
                 if (fileName.EndsWith("TTF", StringComparison.OrdinalIgnoreCase)) {
                     BRAVATIXFontInfo finfo = new BRAVATIXFontInfo() {
-                        Name = fileName,
+                        Name = System.IO.Path.GetFileNameWithoutExtension(fileName),
                         ID = fileName,
                         Path = fileName
                     };
@@ -108,14 +108,15 @@ namespace WelviVia.font {
         }
 
         private void LoadSystemFonts() {
-            InstalledFontCollection ifc = new InstalledFontCollection();
-            foreach (var item in ifc.Families) {
-                BRAVATIXFontInfo finfo = new BRAVATIXFontInfo() {
-                    Name = item.Name,
-                    ID = item.Name,
-                    Path = item.Name
-                };
-                MlistSystem.Add(finfo);
+            using (InstalledFontCollection ifc = new InstalledFontCollection()) {
+                foreach (var item in ifc.Families) {
+                    BRAVATIXFontInfo finfo = new BRAVATIXFontInfo() {
+                        Name = item.Name,
+                        ID = item.Name,
+                        Path = item.Name
+                    };
+                    MlistSystem.Add(finfo);
+                }
             }
         }
 
