@@ -51,7 +51,7 @@ namespace WelviVia.gl {
                 System.Drawing.Bitmap imgPreview = info.label.BuildLabelPrintBitmap(BuildMode.PREVIEW, 0f, 0f, 0f, 0f);
                 return imgPreview;
             } else if (fileName.EndsWith(".xlsd")) {
-                StreamReader sr = new StreamReader(fileName);
+                using (StreamReader sr = new StreamReader(fileName))
                 try {
                  
                     sr.ReadLine();
@@ -72,8 +72,8 @@ namespace WelviVia.gl {
         private static LabelFileInfo LoadFileInner(string fileName,bool bLoadImg=false) {
             LabelFileInfo info = null;
             if (fileName.StartsWith("http")) {
-                WebClient wc = new WebClient();
-                StreamReader sr = new StreamReader(wc.OpenRead(fileName));
+                using (WebClient wc = new WebClient())
+                using (StreamReader sr = new StreamReader(wc.OpenRead(fileName)))
                 if (fileName.Contains(".xml")) {
                
                     info = OpenXmlStream(sr);
@@ -105,7 +105,7 @@ namespace WelviVia.gl {
                   
                 }
             }
-            if (info != null && info.imgpreview == null && bLoadImg) {
+            if (info != null && info.label != null && info.imgpreview == null && bLoadImg) {
                 info.label.Eval_preview();
                 info.imgpreview = info.label.BuildLabelPrintBitmap(BuildMode.PREVIEW, 0f, 0f, 0f, 0f);
             }
@@ -115,7 +115,9 @@ namespace WelviVia.gl {
 
         private static LabelFileInfo OpenXlsdFile(string FileName) {
 
-            return OpenXlsdStream(new StreamReader(FileName));
+            using (StreamReader sr = new StreamReader(FileName)) {
+                return OpenXlsdStream(sr);
+            }
         }
 
     
@@ -131,8 +133,15 @@ namespace WelviVia.gl {
                 }
                 //新格式
                 if (info.labelName.Contains("<")) {
+                    string txtRead = info.labelName + sr.ReadToEnd();
+                    txtRead = txtRead.Replace("\t", "");
+                    txtRead = txtRead.Replace("\r\n", "");
                     LabelModel lbx = new LabelModel("",100,100);
-                    lbx = lbx.LoadFromStr(info.labelName);
+                    lbx = lbx.LoadFromStr(txtRead);
+                    if (lbx == null) {
+                        isErr = true;
+                        return null;
+                    }
                     info.labelName = lbx.LabelName;
                     info.labelId = lbx.ModelId;
                     info.label = lbx;
@@ -259,7 +268,7 @@ namespace WelviVia.gl {
                     }
                     tail_len = BRAVATIXString.Str2Float(bkginfo[1]);
                 }
-                if (!BRAVATIXString.IsNullOrEmpty(bkginfo[0])) {
+                if (!BRAVATIXString.IsNullOrEmpty(bkginfo[0]) && bkginfo[0].Split('x', '*').Length > 1) {
                     string[] whinfo = bkginfo[0].Split('x', '*');
                     string whStr = whinfo[0], hhStr = whinfo[1];
                     if (whStr.Contains("mm")) {
@@ -357,8 +366,10 @@ namespace WelviVia.gl {
                     sw.WriteLine(label1Xml);
                     if (labelPath.EndsWith(".xlsd")) {
                         lb.UnSelectAll();
-                        string preoviewBase64 = BRAVATIXBitmap.BitmapToBase64String(lb.BuildLabelPrintBitmap(BuildMode.PREVIEW));
-                        sw.WriteLine(preoviewBase64);
+                        using (System.Drawing.Bitmap bmpPreview = lb.BuildLabelPrintBitmap(BuildMode.PREVIEW)) {
+                            string preoviewBase64 = BRAVATIXBitmap.BitmapToBase64String(bmpPreview);
+                            sw.WriteLine(preoviewBase64);
+                        }
                         meltaToProtoType mbProto = new meltaToProtoType();
                         string xmlDataBase64 = mbProto.ToXml(lb.dataSet);
                         if (!string.IsNullOrEmpty(xmlDataBase64)) {
