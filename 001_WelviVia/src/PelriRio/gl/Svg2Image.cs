@@ -24,7 +24,8 @@ namespace WelviVia.gl
         public static ImageSource ConvertSvgStrToDrawingImage(string svgContent, int Width, int Height)
         {
             ImageSource source;
-            source = ToImageSource(SVGContent2Bitmap(svgContent, Width, Height));
+            using (Bitmap bmp = SVGContent2Bitmap(svgContent, Width, Height))
+                source = ToImageSource(bmp);
             return source;
 
 
@@ -33,17 +34,16 @@ namespace WelviVia.gl
         {
             string svgContent = File.ReadAllText(svgpath);
             var svg = Svg.SvgDocument.FromSvg<Svg.SvgDocument>(svgContent);
-            Bitmap bmp = svg.Draw();
-            bmp.Save(imgPath);
+            using (Bitmap bmp = svg.Draw())
+                bmp.Save(imgPath);
         }
         public static ImageSource ConvertSvgFileToDrawingImage(string svgpath)
         {
             string svgContent = File.ReadAllText(svgpath);
             var svg = Svg.SvgDocument.FromSvg<Svg.SvgDocument>(svgContent);
-            Bitmap bmp = svg.Draw();
-
             ImageSource source;
-            source = ToImageSource(bmp);
+            using (Bitmap bmp = svg.Draw())
+                source = ToImageSource(bmp);
             return source;
         }
 
