@@ -80,6 +80,7 @@ namespace WelviVia.libCore.draws
                     break;
             }
             
+            g.Dispose();
             return bmp;
         }
 
