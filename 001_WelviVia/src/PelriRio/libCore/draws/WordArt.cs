@@ -57,6 +57,10 @@ namespace WelviVia.libCore.draws
             // the squashed gray copy, and leaves g with the identity transform on return.
             g.ResetTransform();//重置
             g.DrawString(drawStr, font, solidBrushBlue, new PointF(0, 30));
+            font.Dispose();
+            matrix.Dispose();
+            solidBrushTransparent.Dispose();
+            solidBrushBlue.Dispose();
         }
         /// <summary>
         /// 复叠图像文字
@@ -182,6 +186,9 @@ namespace WelviVia.libCore.draws
             var brush = new TextureBrush(img);
             var font = new Font("隶书", 60);
             g.DrawString(text, font, brush, new PointF(0, 0));
+            font.Dispose();
+            brush.Dispose();
+            img.Dispose();
         }
         /// <summary>
         /// 斜切文字
@@ -212,6 +219,8 @@ namespace WelviVia.libCore.draws
             saveMatrix.Shear(xp, yp);
             g.Transform = saveMatrix;
             g.DrawString(text, font, brush, 0, 0);
+            saveMatrix.Dispose();
+            font.Dispose();
         }
         /// <summary>
         /// 渐变文字
@@ -235,6 +244,8 @@ namespace WelviVia.libCore.draws
             int txtLeft = (Width - Convert.ToInt16(length.Width)) / 2;
             int txtTop = (Height - Convert.ToInt16(length.Height)) / 2;
             g.DrawString(text, font, brush, txtLeft, txtTop);
+            brush.Dispose();
+            font.Dispose();
         }
         private void 旋转显示文字(Graphics g, int Width, int Height, string text)
         {
