@@ -53,8 +53,8 @@ namespace WelviVia.pkg
                 Seq = int.Parse(seqStrVal) + 1;
             }
             ps[3].Value = Seq;
-            sql = @"insert into pkgentitymodel(entityid,modelid,modelname,seq,path,labelid,labelcontent,labelimage,labelsize,labeltestdata) ";
-            sql += " values(@entityid,@modelid,@modelname,@seq,@path,@labelid,@labelcontent,@labelimage,@labelsize,@labeltestdata)";
+            sql = @"insert into pkgentitymodel(entityid,modelid,modelname,seq,relyprinter,path,labelid,labelcontent,labelimage,labelsize,labeltestdata) ";
+            sql += " values(@entityid,@modelid,@modelname,@seq,@relyprinter,@path,@labelid,@labelcontent,@labelimage,@labelsize,@labeltestdata)";
             YinIDDBMain.GetInstance().ExecSQL(sql, ps);
         }
         public void LocalUpdate()
