@@ -67,6 +67,7 @@ namespace WelviVia.pkg.PkgMng
             catch (JSONException e)
             {
                 Clog.V(e.Message);
+                Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(e.Message)));
             }
         }
 
