@@ -226,7 +226,7 @@ namespace PelriRio.core
                     break;
                 case 3: //270
                     TextStyle = BeanPage.TEXT90;
-                    posTop += UnitConvert.MM2PrintPX(ElementWidth);
+                    posTop += UnitConvert.MM2PrintPX(ElementWidth) / 8;
                     break;
             }
 
