@@ -184,8 +184,10 @@ namespace WelviVia.Page.P_PkgMngView
 
                 ListBoxEntity.SelectedIndex = ListBoxEntity.Items.Count - 1;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Clog.V(ex.Message);
+                BRAVATIXToast.Show(ex.Message, 2);
             }
         }
 
