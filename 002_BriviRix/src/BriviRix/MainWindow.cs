@@ -249,14 +249,14 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
 	private void OnChangeJapenese(object sender, RoutedEventArgs e)
 	{
-		ChangeCulture("zh-CN", bSave: true);
+		ChangeCulture("ja-JP", bSave: true);
 		ShowCurLang();
 	}
 
 
 	private void OnChangeViet(object sender, RoutedEventArgs e)
 	{
-		ChangeCulture("zh-CN", bSave: true);
+		ChangeCulture("vi-VN", bSave: true);
 		ShowCurLang();
 	}
 	private void ShowCurLang()
@@ -286,7 +286,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 		}
 	}
 
-	private void OnConfirmZone(object sender, RoutedEventArgs e)
+	private async void OnConfirmZone(object sender, RoutedEventArgs e)
 	{
 		if (VPanelPartner.IsVisible) VPanelPartner.Visibility = Visibility.Collapsed;
 
@@ -294,7 +294,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 		string url = HttpMainServer + "/partner/getzonebycode";
 		BRAVATIXHttpArgs bravaTixHttpArgs = new BRAVATIXHttpArgs();
 		bravaTixHttpArgs.Put("code", MRegCode);
-		Cjson cjson = Cjson.ChkNetRespond(HttpSyncUtils.RequestByGet(url, bravaTixHttpArgs), true);
+		Cjson cjson = Cjson.ChkNetRespond(await Task.Run(() => HttpSyncUtils.RequestByGet(url, bravaTixHttpArgs)), true);
 
 		if (cjson != null)
 		{
@@ -342,8 +342,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 			string iconPath = AppDomain.CurrentDomain.BaseDirectory + @"mainicon128.ico";
 			RegisterFileExtLink(tmpipath, iconPath, ".xlsd");
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			DoShowMsg(ex.Message);
 		}
     }
 
@@ -367,7 +368,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 			{
 				registryKey2.DeleteSubKey("DefaultIcon", throwOnMissingSubKey: true);
 			}
-			registryKey.DeleteSubKey(p_FileTypeName, throwOnMissingSubKey: true);
+			registryKey.DeleteSubKeyTree(p_FileTypeName);
 		}
 		DoShowMsg($"{LangUse.Get("T_BUILDNEWLNK")}");
 		registryKey.CreateSubKey(p_FileTypeName);

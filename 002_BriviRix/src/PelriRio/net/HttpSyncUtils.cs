@@ -167,7 +167,7 @@ namespace PelriRio.net
                     {
                         url += "&";
                     }
-                    url += key + "=" + pm.m_args[key];
+                    url += key + "=" + Uri.EscapeDataString(pm.m_args[key]?.ToString() ?? "");
                     isEmptyUrl = false;
                 }
             }
@@ -214,7 +214,7 @@ namespace PelriRio.net
             var postParam = "";
             foreach (var key in parm.m_args.Keys)
             {
-                postParam = postParam + "&" + key + "=" + parm.m_args.Get(key).ToString();
+                postParam = postParam + "&" + key + "=" + Uri.EscapeDataString(parm.m_args.Get(key).ToString());
             }
             var sr = enCode.GetBytes(postParam);
 
