@@ -68,6 +68,22 @@ namespace Tests
         }
 
         [Fact]
+        public void NamesWithReservedCharactersArriveWholeInQueryAndForm()
+        {
+            foreach (var (id, name, post) in new[] { ("s1", "Salt & pepper", false), ("s2", "1+1=2 at 50%", true) })
+            {
+                var save = new BRAVATIXHttpArgs();
+                foreach (var kv in new[] { ("op", "0"), ("pkgId", "p1"), ("version", "1"), ("schemaId", id), ("schemaName", name) })
+                    save.Put(kv.Item1, kv.Item2);
+                if (post) HttpSyncUtils.RequestByPost(url + "/pkgschema/save", save);
+                else HttpSyncUtils.RequestByGet(url + "/pkgschema/save", save);
+                var get = new BRAVATIXHttpArgs();
+                get.Put("schemaId", id);
+                Assert.Equal(name, Cjson.ChkNetRespond(HttpSyncUtils.RequestByGet(url + "/pkgschema/get", get)).GetJsonObject("data").GetStr("schemaName"));
+            }
+        }
+
+        [Fact]
         public void UploadedLabelIsListedAndDownloadedByteForByte()
         {
             string token = Login("pw 1+");

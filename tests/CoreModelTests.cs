@@ -106,6 +106,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TailLabelPageIsAsWideAsTheLabelWithItsTail()
+        {
+            // 50 mm plus a 10 mm tail at 203 dpi (8 dots/mm) is 480 dots wide.
+            LabelModel lb = LabelModel.LoadFromXml(Label(Element(6, "e1", 5, 5, 30, 6, "<content>Tail</content>"), "<style>1</style><tailLength>10</tailLength>"));
+            lb.BuildPage(BuildMode.PRINT);
+            Assert.Equal(480, lb.m_page.m_bmp.Width);
+            Assert.Equal(lb.BuildLabelPrintBitmap(BuildMode.PRINT).Width, lb.m_page.m_bmp.Width);
+        }
+
+        [Fact]
         public void RfidElementGivesPackedDigitCommand()
         {
             LabelModel lb = LabelModel.LoadFromXml(Label(Element(13, "r", 0, 0, 1, 1, "<rfidtype>2</rfidtype><rfidlen>12</rfidlen><content>1234</content>")));
@@ -126,6 +136,7 @@ namespace Tests
         [Theory]
         [InlineData(0, "", "", "<content>Fixed</content>", "Fixed")]
         [InlineData(3, "", "", "<datetimeformat>yyyy-MM-dd</datetimeformat><dateOffset>+1D</dateOffset>", "TOMORROW")]
+        [InlineData(3, "", "", "<datetimeformat>0</datetimeformat>", "LONGDATE")]
         [InlineData(2, "name", "", "", "Bob")]
         [InlineData(2, "name", "Dear {{name}}", "", "Dear Bob")]
         [InlineData(2, "name|phone", "js:{{name}}.toUpperCase()+{{phone}}.length", "", "BOB11")]
@@ -138,6 +149,7 @@ namespace Tests
             LabelModel lb = LabelModel.LoadFromXml(Label(Element(6, "e1", 0, 0, 40, 6, xml)));
             lb.Eval_print(Row(), 1);
             if (expected == "TOMORROW") expected = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
+            if (expected == "LONGDATE") expected = DateTime.Now.ToLongDateString();
             Assert.Equal(expected, lb.Elements[0].data);
         }
 
@@ -170,6 +182,19 @@ namespace Tests
             lb = LabelModel.LoadFromXml(xml);
             lb.Eval_print(null, 0);
             Assert.Equal("A007", lb.Elements[0].data);
+        }
+
+        [Fact]
+        public void SerialShowsItsKeptPositionAndLettersCarryToAA()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            var label = new LabelModel("T", 60, 40) { ModelId = id };
+            PelriRio.Utils.IMJini.GetInstance().PutString("SERIAL", "SERIAL." + id + ".S1", "42;####;0;1").Commit();
+            Assert.Equal("0042", new SerialNode(label, "S1", "####", PelriRio.Utils.SerialType.Decimal, "1", 1, true).Value);
+
+            var letters = new SerialNode(label, "S2", "~~", PelriRio.Utils.SerialType.Alphabet, "Z", 1, false);
+            letters.SerialNext();
+            Assert.Equal("AA", letters.Value);
         }
     }
 }

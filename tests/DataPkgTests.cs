@@ -111,6 +111,22 @@ namespace Tests
         }
 
         [Fact]
+        public void SchemaFieldSavedAfterLoadKeepsItsOrderAndRules()
+        {
+            // as PkgUseSchema loads a table's fields, then saves the one edited
+            string dir = NewDir();
+            YinIDDBPkg.RebuildDB(dir);
+            YinIDDBPkg db = YinIDDBPkg.GetInstance(dir);
+            db.ExecSQL("insert into tblSchema (uuid,tablename,fldname,fldseq,fldtype,fldvalue,fldvalidate,fldinput,fldformat,fldtitle,fldpossize,flag) " +
+                "values('U1','goods','code',3,'String','','[0-9]+','','0000','Code','1,2,30,6',1)");
+            BeanUseField fld = BeanUseField.LoadFields(db, "goods").Single();
+            fld.FldTitle = "Code2";
+            fld.SaveUpdate(db);
+            DataRow row = db.QueryDataRows("select fldseq,fldvalidate,fldformat,fldpossize,flag,fldtitle from tblSchema where uuid='U1'")[0];
+            Assert.Equal(new[] { "3", "[0-9]+", "0000", "1,2,30,6", "1", "Code2" }, row.ItemArray.Select(o => o.ToString()));
+        }
+
+        [Fact]
         public void FindMatchTransChoosesTransformCoveringLabelFromSourceColumns()
         {
             var wrongSrc = new BeanPkgDataTran { TransID = "T1", SrcFields = new List<string> { "x" }, DstFields = new List<string> { "code", "name" } };

@@ -74,6 +74,18 @@ namespace Tests
         }
 
         [Fact]
+        public void MyLabelKeepsANameAndPathWithAnApostrophe()
+        {
+            // as LabelFile.SaveLabelToFileAndDB records a saved label in My labels
+            KMDBMain_Model.DBSaveModelInfo("", "apostrophe", "", "Bob's label", "40×30", 0, "", "/labels/Bob's label.xlsd", "");
+            BeanModel saved = KMDBMain_Model.GetModelInfoById("apostrophe");
+            KMDBMain_Model.DeleteLabel("apostrophe");
+
+            Assert.Equal("Bob's label", saved.GetLabelName());
+            Assert.Equal("/labels/Bob's label.xlsd", saved.getFilePath());
+        }
+
+        [Fact]
         public void LabelDeletedInTheCloudLeavesMyLabels()
         {
             string data = Path.Combine(Path.GetTempPath(), "shellsync-" + Guid.NewGuid().ToString("N"));
