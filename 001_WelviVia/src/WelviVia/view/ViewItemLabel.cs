@@ -289,7 +289,7 @@ namespace WelviVia.view
                             m_bean.Path = newFileLocal.Path;
                             m_bean.loctime = newFileLocal.loctime;
                             LabelItem li = LabelFile.CheckFile(localFile,false);
-                            m_bean.PicImg = BRAVATIXBitmapImage.BitmapToBitmapImage(li.imgpreview);
+                            if (li != null) m_bean.PicImg = BRAVATIXBitmapImage.BitmapToBitmapImage(li.imgpreview);
 
                             Invoke(new MethodInvoker(()=>redraw()));
                             
