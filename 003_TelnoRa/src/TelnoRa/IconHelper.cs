@@ -17,8 +17,21 @@ namespace TelnoRa
         private static extern bool DeleteObject(nint hObject);
         public static System.Windows.Media.ImageSource ToImageSource(this System.Drawing.Icon icon)
         {
-            nint hicon = icon.ToBitmap().GetHbitmap();
-            var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hicon, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            nint hicon;
+            using (var bitmap = icon.ToBitmap())
+            {
+                hicon = bitmap.GetHbitmap();
+            }
+            BitmapSource bitmapSource;
+            try
+            {
+                bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hicon, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            catch
+            {
+                DeleteObject(hicon);
+                throw;
+            }
             // The BitmapSource holds its own copy of the pixels, so the handle can be freed here.
             // A failed free throws with the last Win32 error.
             if (!DeleteObject(hicon))
