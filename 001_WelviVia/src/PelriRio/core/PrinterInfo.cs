@@ -111,6 +111,7 @@ namespace PelriRio.core
                 PrintDocument pd = new PrintDocument();
                 pd.PrinterSettings.DefaultPageSettings.PrinterSettings.PrinterName = printerName;
                 PrinterResolution reso = GetMaxResolution(pd);
+                if (reso == null) { return -1; }
                 float fDPI = reso.X;
                 if(fDPI >= 300) { fDPI = 300; }
                 return fDPI;

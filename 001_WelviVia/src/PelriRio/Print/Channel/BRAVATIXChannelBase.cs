@@ -159,7 +159,7 @@ namespace PelriRio.Print.Channel
             }
             return string.Empty;
         }
-        internal int nIdleWrite { get => (int)(BRAVATIXTime.SysGetTickCount() - lastWriteClock) / 1000; }
+        internal int nIdleWrite { get => (int)((BRAVATIXTime.SysGetTickCount() - lastWriteClock) / 1000); }
 
         public void UpdateWriteClock()
         {

@@ -268,6 +268,7 @@ namespace PelriRio.Print.Device
             catch (Exception ex)
             {
                 Clog.V(ex.Message);
+                return false;
             }
             return true;
         }

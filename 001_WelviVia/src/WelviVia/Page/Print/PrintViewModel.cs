@@ -1040,10 +1040,7 @@ namespace WelviVia.Page.Print
                 System.Windows.MessageBox.Show("未选择打印机！", "未选择打印机", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
-            foreach (KeyValuePair<string, BRAVATIXChannelUsb> pair in BRAVATIXChannelUsb.TUsbOnlinePrinter)
-            {
-                if (name.Equals(pair.Value.PrinterName)) return;
-            }
+            if (BRAVATIXChannelUsb.Get(name) != null) return;
             foreach (KeyValuePair<string, BRAVATIXChannelSpp> pair in BRAVATIXChannelSpp.BluePrinterList)
             {
                 if (name.Equals(pair.Value.PrinterName)) return;
