@@ -575,17 +575,15 @@ namespace WelviVia.Page.NewLabel
                 MessageBox.Show(str3 + "!", str3, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            foreach (KeyValuePair<string, PelriRio.Print.Channel.BRAVATIXChannelUsb> parUsb in PelriRio.Print.Channel.BRAVATIXChannelUsb.TUsbOnlinePrinter)
+            var usbPrinter = PelriRio.Print.Channel.BRAVATIXChannelUsb.Get(printName);
+            if (usbPrinter != null)
             {
-                if (printName.Equals(parUsb.Value.PrinterName))
+                PelriRio.Print.WpfT20Setting appUsbPrint = new PelriRio.Print.WpfT20Setting(usbPrinter)
                 {
-                    PelriRio.Print.WpfT20Setting appUsbPrint = new PelriRio.Print.WpfT20Setting(parUsb.Value)
-                    {
-                        Owner = this.SView,
-                    };
-                    appUsbPrint.ShowDialog();
-                    return;
-                }
+                    Owner = this.SView,
+                };
+                appUsbPrint.ShowDialog();
+                return;
             }
             foreach (KeyValuePair<string, PelriRio.Print.Channel.BRAVATIXChannelSpp> parSpp in PelriRio.Print.Channel.BRAVATIXChannelSpp.BluePrinterList)
             {
