@@ -274,13 +274,7 @@ namespace WelviVia.dialog.MngData
 
 			try
 			{
-                string contentxml = content;
-                if (-1 == content.ToLower().IndexOf("<data>"))
-				{
-					string body = content.TrimStart();
-					if (body.StartsWith("<?xml")) { body = body.Substring(body.IndexOf("?>") + 2); }
-					contentxml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><Data>" + body + "</Data>";
-				}
+                string contentxml = WpfDataTransform.WrapInData(content);
 				System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
 				xmlDocument.LoadXml(contentxml);
 

@@ -156,6 +156,20 @@ namespace WelviVia.dialog.MngData
             LoadXml("",  _content);
         }
 
+        /// <summary>
+        /// Rows without a &lt;Data&gt; root are wrapped in one, after the file's own XML declaration is dropped.
+        /// </summary>
+        internal static string WrapInData(string content)
+        {
+            if (-1 != content.ToLower().IndexOf("<data>"))
+            {
+                return content;
+            }
+            string _body = content.TrimStart();
+            if (_body.StartsWith("<?xml")) { _body = _body.Substring(_body.IndexOf("?>") + 2); }
+            return "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><Data>" + _body + "</Data>";//数据首行以<data>尖括号为开始而结尾
+        }
+
         public bool LoadXml(string dataname, string content)
         {
             MSrcDataSet.DataSetName = dataname;
@@ -164,13 +178,7 @@ namespace WelviVia.dialog.MngData
             // 解析
             try
             {
-                string xmldata = content;
-                if (-1 == content.ToLower().IndexOf("<data>"))
-                {
-                    string _body = content.TrimStart();
-                    if (_body.StartsWith("<?xml")) { _body = _body.Substring(_body.IndexOf("?>") + 2); }
-                    xmldata = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><Data>" + _body + "</Data>";//数据首行以<data>尖括号为开始而结尾
-                }
+                string xmldata = WrapInData(content);
 
                 var serialXmlDoc = new System.Xml.XmlDocument();
                 serialXmlDoc.XmlResolver = null;
