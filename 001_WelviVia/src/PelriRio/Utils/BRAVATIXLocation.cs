@@ -24,21 +24,12 @@ namespace PelriRio.Utils
                 var response = request.GetResponse();
 
                 //将返回的数据解码(JSON格式)
-                StreamReader s = null;
                 string ss;
-                try
+                // 关闭的顺序不要更改,不然会抛异常：读取器先关，响应后关
+                using (response)
+                using (var s = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 {
-                    s = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     ss = s.ReadToEnd();
-                }
-                finally
-                {
-                    // 关闭的顺序不要更改,不然会抛异常
-                    if (s != null)
-                    {
-                        s.Close();
-                    }
-                    response.Close();
                 }
 
                 // 截取服务器返回结果有用部分
