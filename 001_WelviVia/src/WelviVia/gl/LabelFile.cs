@@ -133,11 +133,7 @@ namespace WelviVia.gl {
                 }
                 //新格式
                 if (info.labelName.Contains("<")) {
-                    string txtRead = info.labelName + sr.ReadToEnd();
-                    txtRead = txtRead.Replace("\t", "");
-                    txtRead = txtRead.Replace("\r\n", "");
-                    LabelModel lbx = new LabelModel("",100,100);
-                    lbx = lbx.LoadFromStr(txtRead);
+                    LabelModel lbx = LoadWholeXml(info.labelName, sr);
                     if (lbx == null) {
                         isErr = true;
                         return null;
@@ -268,8 +264,8 @@ namespace WelviVia.gl {
                     }
                     tail_len = BRAVATIXString.Str2Float(bkginfo[1]);
                 }
-                if (!BRAVATIXString.IsNullOrEmpty(bkginfo[0]) && bkginfo[0].Split('x', '*').Length > 1) {
-                    string[] whinfo = bkginfo[0].Split('x', '*');
+                string[] whinfo = bkginfo[0].Split('x', '*');
+                if (whinfo.Length > 1) {
                     string whStr = whinfo[0], hhStr = whinfo[1];
                     if (whStr.Contains("mm")) {
                         whStr = whStr.Substring(0, whStr.IndexOf("mm"));
@@ -421,6 +417,18 @@ namespace WelviVia.gl {
             return null;
         }
 
+        /// <summary>
+        /// A label file in the new format is one XML text from its first line on; tabs and line
+        /// breaks are dropped before it is loaded.
+        /// </summary>
+        private static LabelModel LoadWholeXml(string firstLine, StreamReader sr) {
+            string txtRead = firstLine + sr.ReadToEnd();
+            txtRead = txtRead.Replace("\t", "");
+            txtRead = txtRead.Replace("\r\n", "");
+            LabelModel lbx = new LabelModel("",100,100);
+            return lbx.LoadFromStr(txtRead);
+        }
+
         private static LabelFileInfo LoadXlsdFromStream(StreamReader streamReader) {
             LabelFileInfo info = new LabelFileInfo();
             info.labelName = streamReader.ReadLine();
@@ -430,11 +438,7 @@ namespace WelviVia.gl {
             }
             //新格式
             if (info.labelName.Contains("<")) {
-                string txtRead = info.labelName + streamReader.ReadToEnd();
-                txtRead = txtRead.Replace("\t", "");
-                txtRead = txtRead.Replace("\r\n", "");
-                LabelModel lbx = new LabelModel("",100,100);
-                lbx = lbx.LoadFromStr(txtRead);
+                LabelModel lbx = LoadWholeXml(info.labelName, streamReader);
                 info.labelName = lbx.LabelName;
                 info.labelId = lbx.ModelId;
                 info.label = lbx;
