@@ -71,39 +71,60 @@ namespace WelviVia.pkg.bean
             try
             {
                 Encoding encode = BRAVATIXFile.GetEncodeType(sqlFile);
-                StreamReader sr = new StreamReader(sqlFile, encode);
-                this.PkgID = sr.ReadLine().Substring(1);
-                this.PkgName = sr.ReadLine().Substring(1);
-                this.PkgVersion = sr.ReadLine().Substring(1);
-                this.PkgPartner = sr.ReadLine().Substring(1);
-                this.PkgDescription = BRAVATIXString.FromBase64(sr.ReadLine().Substring(1));
-                this.PkgPrinters = sr.ReadLine().Substring(1);
-                this.PkgImage = BRAVATIXBitmap.Base64ToBitmap(sr.ReadLine().Substring(1));
-                this.PkgDateTime = sr.ReadLine().Substring(1);
+                using (StreamReader sr = new StreamReader(sqlFile, encode))
+                {
+                    var id = sr.ReadLine().Substring(1);
+                    var name = sr.ReadLine().Substring(1);
+                    var version = sr.ReadLine().Substring(1);
+                    var partner = sr.ReadLine().Substring(1);
+                    var description = BRAVATIXString.FromBase64(sr.ReadLine().Substring(1));
+                    var printers = sr.ReadLine().Substring(1);
+                    var image = BRAVATIXBitmap.Base64ToBitmap(sr.ReadLine().Substring(1));
+                    var datetime = sr.ReadLine().Substring(1);
+                    SetAll(id, name, version, partner, description, printers, datetime, image);
 
-                sr.Close();
+                    sr.Close();
+                }
             }
             catch
             {
             }
         }
 
+        /// <summary>
+        /// Takes the values only after the whole file was read, so a failed read leaves the old ones.
+        /// </summary>
+        private void SetAll(string id, string name, string version, string partner, string description, string printers, string datetime, Bitmap image)
+        {
+            this.PkgID = id;
+            this.PkgName = name;
+            this.PkgVersion = version;
+            this.PkgPartner = partner;
+            this.PkgDescription = description;
+            this.PkgPrinters = printers;
+            this.PkgDateTime = datetime;
+            this.PkgImage = image;
+        }
+
         public void ReadFromFile(string path)
         {
             try
             {
-                StreamReader sr = new StreamReader(path, Encoding.GetEncoding("utf-8"));
-                this.PkgID = sr.ReadLine();
-                this.PkgName = sr.ReadLine();
-                this.PkgVersion = sr.ReadLine();
-                this.PkgPartner = sr.ReadLine();
-                this.PkgDescription = BRAVATIXString.FromBase64(sr.ReadLine());
-                this.PkgPrinters = sr.ReadLine();
-                this.PkgDateTime = sr.ReadLine();
-                var imgdata = sr.ReadLine();
-                this.PkgImage = BRAVATIXBitmap.Base64ToBitmap(imgdata);
+                using (StreamReader sr = new StreamReader(path, Encoding.GetEncoding("utf-8")))
+                {
+                    var id = sr.ReadLine();
+                    var name = sr.ReadLine();
+                    var version = sr.ReadLine();
+                    var partner = sr.ReadLine();
+                    var description = BRAVATIXString.FromBase64(sr.ReadLine());
+                    var printers = sr.ReadLine();
+                    var datetime = sr.ReadLine();
+                    var imgdata = sr.ReadLine();
+                    var image = BRAVATIXBitmap.Base64ToBitmap(imgdata);
+                    SetAll(id, name, version, partner, description, printers, datetime, image);
 
-                sr.Close();
+                    sr.Close();
+                }
             }
             catch
             {
@@ -113,18 +134,20 @@ namespace WelviVia.pkg.bean
         {
             try
             {
-                StreamWriter sr = new StreamWriter(path, false, Encoding.GetEncoding("utf-8"));
-                sr.WriteLine(PkgID);
-                sr.WriteLine(PkgName);
-                sr.WriteLine(PkgVersion);
-                sr.WriteLine(PkgPartner);
-                sr.WriteLine(BRAVATIXString.ToBase64(PkgDescription));
-                sr.WriteLine(PkgPrinters);
-                sr.WriteLine(PkgDateTime);
-                var imgdata = BRAVATIXBitmap.BitmapToBase64String(PkgImage);
-                sr.WriteLine(imgdata);
+                using (StreamWriter sr = new StreamWriter(path, false, Encoding.GetEncoding("utf-8")))
+                {
+                    sr.WriteLine(PkgID);
+                    sr.WriteLine(PkgName);
+                    sr.WriteLine(PkgVersion);
+                    sr.WriteLine(PkgPartner);
+                    sr.WriteLine(BRAVATIXString.ToBase64(PkgDescription));
+                    sr.WriteLine(PkgPrinters);
+                    sr.WriteLine(PkgDateTime);
+                    var imgdata = BRAVATIXBitmap.BitmapToBase64String(PkgImage);
+                    sr.WriteLine(imgdata);
 
-                sr.Close();
+                    sr.Close();
+                }
             }
             catch
             {
