@@ -203,7 +203,7 @@ namespace WelviVia.syncdata
                 }
                 if (!"-2".Equals(status))
                 {
-                    if ("-6".Equals(status) || "-5".Equals(status) || "-1".Equals(status) || "-4".Equals(status))
+                    if ("-6".Equals(status) || "-5".Equals(status) || "-1".Equals(status) || "-4".Equals(status) || "-3".Equals(status))
                     {
                         Clog.V("上传文件：--> 失败" + status + "," + responsestr);
                         continue;
@@ -409,7 +409,10 @@ namespace WelviVia.syncdata
                         case 3:
                             if (json.GetInt("num") <= 0)
                             {
-                                Tlast = "0";
+                                if (state == 3)
+                                {
+                                    Tfirst = "0";
+                                }
                             }
                             else
                             {
@@ -461,7 +464,7 @@ namespace WelviVia.syncdata
                                             }
                                             bChg = true;
                                             mncc += 1;
-                                            if (BRAVATIXString.IsNullOrEmpty(msyncpath))
+                                            if (!BRAVATIXString.IsNullOrEmpty(msyncpath))
                                             {
                                                 DnldFile(msyncpath, ss);
                                             }
