@@ -14,6 +14,7 @@ namespace WelviVia.syncdata
     {
         public List<BeanModel> fileNameList;
         public int numCloud = 0;
+        private bool mDnldFailed = false;
 
         public Sync_Favorite(BRAVATIXApplication app) : base(app)
         {
@@ -63,6 +64,7 @@ namespace WelviVia.syncdata
             }
 
             int numOK = 0;
+            long failCloud = long.MaxValue;
             try
             {
                 Cjson jsonResult = new Cjson(response);
@@ -115,6 +117,10 @@ namespace WelviVia.syncdata
                                 {
                                     // 云端 文件  应该 下载 到本地
                                     DoDnldLabel(bean);
+                                    if (mDnldFailed)
+                                    {
+                                        failCloud = Math.Min(failCloud, ltc);
+                                    }
                                 }
                             }
                         }
@@ -123,6 +129,10 @@ namespace WelviVia.syncdata
                             // 云端有的数据，本地没有的；（因为本地是在这里开始查询；）
                             // 不管本地的标签是否存在，都保存到对应登录用户的目录下面（包括未登录的时候的userId）；
                             DoDnldLabel(bean);
+                            if (mDnldFailed)
+                            {
+                                failCloud = Math.Min(failCloud, ltc);
+                            }
                             numOK += 1;
                             continue;
                         }
@@ -132,6 +142,10 @@ namespace WelviVia.syncdata
             catch (JSONException e)
             {
                 Clog.W("SyncFavorite:" + e.Message);
+            }
+            if (failCloud != long.MaxValue)
+            {
+                DateCloud = Math.Min(DateCloud, failCloud);
             }
             Tlast = BRAVATIXTime.TimestampSecond2timestr(DateCloud);
 
@@ -146,6 +160,7 @@ namespace WelviVia.syncdata
         private void DoDnldLabel(BeanModel bean)
         {
             Clog.V("云端更新:" + bean.modelid + "-->执行下载");
+            mDnldFailed = false;
             string modelId = bean.modelid;
             string userId = BRAVATIXApplication.GetInstance().GetUserID();
             string encryptUserId = BRAVATIXApplication.GetInstance().GetEncryptUserId();
@@ -155,6 +170,7 @@ namespace WelviVia.syncdata
                 if (Directory.CreateDirectory(realPath) == null)
                 {
                     Clog.V("无法创建目录" + realPath);
+                    mDnldFailed = true;
                     return;
                 }
             }
@@ -180,6 +196,7 @@ namespace WelviVia.syncdata
             else
             {
                 Clog.V("下载失败!");
+                mDnldFailed = true;
             }
         }
 
@@ -231,6 +248,7 @@ namespace WelviVia.syncdata
                 case "-5":
                 case "-1":
                 case "-4":
+                case "-3":
                     Clog.V("上传文件：" + sFilePath + "--> 失败" + status + "," + responsestr);
                     return;
                 default:
