@@ -10,6 +10,7 @@ namespace WelviVia.syncdata {
     public class Sync_Model : Sync_BASE {
         public List<BeanModel> fileNameList;
         public int numCloud;
+        private bool mDnldFailed;
 
         public Sync_Model(BRAVATIXApplication app) : base(app) {
             msyncname = "model_" + m_app?.GetUserID();
@@ -44,6 +45,7 @@ namespace WelviVia.syncdata {
                 return;
             }
             int num_cntok = 0;
+            long Tfail_l = long.MaxValue;
             try {
                 Cjson filelist = new Cjson(tstr);
                 if (!filelist.GetStr("code").Equals("OK")) {
@@ -54,6 +56,7 @@ namespace WelviVia.syncdata {
                 Clog.V("云端总更新数：" + numCloud);
                 for (int i = 0; i < numCloud; i++) {
                     BeanModel bean = new BeanModel(new Cjson(data.GetJSONObject(i)));
+                    mDnldFailed = false;
                     string bid = bean.GetModelId();
                     string mtimecloud = bean.getCloudTime();
                     long mtime1 = mtimecloud.Timestr2Timestamp().ParseStringToLong();
@@ -82,10 +85,16 @@ namespace WelviVia.syncdata {
                             num_cntok++;
                         }
                     }
+                    if (mDnldFailed && mtime1 < Tfail_l) {
+                        Tfail_l = mtime1;
+                    }
                 }
             }
             catch (JSONException e) {
                 Clog.W("SyncPrepare:" + e.Message);
+            }
+            if (Tlast_l > Tfail_l) {
+                Tlast_l = Tfail_l;
             }
             Tlast = BRAVATIXTime.TimestampSecond2timestr(Tlast_l);
             Clog.V("本次同步数=" + num_cntok.ToString() + ",最后时间=" + Tlast);
@@ -104,6 +113,7 @@ namespace WelviVia.syncdata {
             //保存文件的目录
             string localdir = BRAVATIXConfig.GetUserLabelPath();
             if ((!System.IO.Directory.Exists(localdir)) && (System.IO.Directory.CreateDirectory(localdir) == null)) {
+                mDnldFailed = true;
                 Clog.V("无法创建目录" + localdir);
                 return;
             }
@@ -114,7 +124,10 @@ namespace WelviVia.syncdata {
             if (HttpSyncUtils.DnldFileFromUrl(path, url)) {
                 Clog.V("下载成功!" + path);
                 KMDBMain_Model.DBSaveModelFileInfo(userid, modelid, path, 5);
-            } else Clog.V("下载失败!");
+            } else {
+                mDnldFailed = true;
+                Clog.V("下载失败!");
+            }
         }
 
         private void DoUpldLabelModel(BeanModel bean) {
@@ -150,6 +163,7 @@ namespace WelviVia.syncdata {
                 case "-6":
                 case "-5":
                 case "-4":
+                case "-3":
                 case "-1":
                     Clog.V("上传文件：" + localpath + "--> 失败" + rr + "," + responseStr);
                     break;
