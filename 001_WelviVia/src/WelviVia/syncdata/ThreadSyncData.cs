@@ -55,7 +55,11 @@ namespace WelviVia.syncdata {
         public void ThreadSyncAction() {
             Clog.V("*** 同步服务开始!");
             try {
-                Thread.Sleep(FIRST_EVENT_TIMEOUT);
+                try {
+                    Thread.Sleep(FIRST_EVENT_TIMEOUT);
+                } catch (ThreadInterruptedException e) {
+                    Clog.V("中断=" + e.Message);
+                }
                 while (!bTerminatedByStop) {
                     try {
                         if (bOnPause) {
