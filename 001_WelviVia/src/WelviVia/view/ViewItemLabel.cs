@@ -215,7 +215,7 @@ namespace WelviVia.view
         {
             var Category = m_bean.Category;
             var FilePath = m_bean.FilePath;
-            var fileType = m_bean.TypId == BeanFileType.LOCAL_FILE ? "templetes" : "labels";
+            var fileType = "templetes";
             var dirFile = Application.StartupPath + "\\" + fileType + "\\" + Category;
 
             if (!Directory.Exists(dirFile))
@@ -223,7 +223,8 @@ namespace WelviVia.view
                 Directory.CreateDirectory(dirFile);
             }
 
-            var fileLocal = dirFile + "\\" + m_bean.FileId + ".xlsd";
+            var filename = string.IsNullOrEmpty(FilePath) ? m_bean.FileId : FilePath.Replace('+', '_').Replace('/', '_').Replace('\\', '_');
+            var fileLocal = dirFile + "\\" + filename + ".xlsd";
 
             if (!File.Exists(fileLocal))
             {
@@ -324,22 +325,29 @@ namespace WelviVia.view
                 arg.Put("labelname", m_bean.FilePath);
                 arg.Put("userid", BRAVATIXApplication.GetInstance().GetToken());
                 arg.Put("spotid", "AAAA");
+                try
+                {
                 string result = HttpSyncUtils.HttpUploadOneFile(url_up, path_file, url, arg);
                 JSONObject json = new JSONObject(result);
                 if ("0".Equals(json.GetString("status")))
                 {
                     m_bean.cloudmd5 = json.GetString("md5");
                     m_bean.sync = 17;
-                    if (onItemChanged != null)
-                    {
-                        Invoke( new MethodInvoker(()=> {
-                            redraw();
+                    Invoke( new MethodInvoker(()=> {
+                        redraw();
+                        if (onItemChanged != null)
+                        {
                             onItemChanged();
-                        }));
-                    }
+                        }
+                    }));
                 }else
                 {
                     MessageBox.Show("模板文件上传：" + result + "...");
+                }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("模板文件上传：" + ex.Message + "...");
                 }
 
             }).Start();
