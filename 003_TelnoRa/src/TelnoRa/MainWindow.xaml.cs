@@ -148,8 +148,7 @@ namespace TelnoRa
                     p.Start();
 
                     AddMsg("安装程序已启动，本程序将退出，请等待安装完成后，重新启动！");
-                    Thread.Sleep(2000);
-                    System.Environment.Exit(0);
+                    System.Threading.Tasks.Task.Delay(2000).ContinueWith(_ => System.Environment.Exit(0));
                 }
                 catch (Exception ee)
                 {
@@ -173,10 +172,17 @@ namespace TelnoRa
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             Process p = Process.Start(startInfo);
-            p.WaitForExit(Timeout);               // Waits here for the process to exit.
-            int rc = p.ExitCode;
-            p.Close();
-            return rc;
+            try
+            {
+                if (!p.WaitForExit(Timeout))               // Waits here for the process to exit.
+                    throw new TimeoutException("Command did not exit within the timeout.");
+                int rc = p.ExitCode;
+                return rc;
+            }
+            finally
+            {
+                p.Close();
+            }
         }
     }
 }
