@@ -141,7 +141,8 @@ namespace utils
 
         public float GetFloat(string section, string sName, float defval)
         {
-            float.TryParse(ReadString(section, sName, defval.ToString()), out float val);
+            if (!float.TryParse(ReadString(section, sName, defval.ToString()), out float val))
+                val = defval;
             return val;
         }
 
@@ -158,7 +159,7 @@ namespace utils
 
         public long ReadLong(string section, string name, long def)
         {
-            return GetPrivateProfileInt(section, name, (int)def, m_FileName);
+            return long.TryParse(ReadString(section, name, def.ToString()), out long val) ? val : def;
         }
 
         public string ReadString(string section, string name, string def)
@@ -194,6 +195,17 @@ namespace utils
 
         public void DeleteAllSection()
         {
+            // With a null section the read returns the section names; the first one is removed
+            // each pass until none are left.
+            StringBuilder names = new StringBuilder(2048);
+            string? last = null;
+            while (GetPrivateProfileString(null, null, "", names, 2048, m_FileName) > 0)
+            {
+                string name = names.ToString();
+                if (name == last || WritePrivateProfileString(name, null, null, m_FileName) == 0)
+                    break;
+                last = name;
+            }
             WritePrivateProfileString(null, null, null, m_FileName);
         }
 
