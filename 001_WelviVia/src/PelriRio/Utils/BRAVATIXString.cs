@@ -94,11 +94,11 @@ namespace PelriRio.Utils
 			return int.TryParse(s?.Trim(), out int v) ? v : def;
 		}
 
-		public static float Str2Float(string s)
+		public static float Str2Float(string s, float def = 0)
 		{
 			if (float.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out float v)) return v;
 			if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) return v;
-			return 0;
+			return def;
 		}
 
 		public static int ParseStringToInt(string s)
@@ -143,7 +143,7 @@ namespace PelriRio.Utils
 
 		public static List<float> StrToListFloat(string s)
 		{
-			return StrToListStr(s).Where(x => x.Trim() != "").Select(Str2Float).ToList();
+			return StrToListStr(s).Where(x => x.Trim() != "").Select(x => Str2Float(x)).ToList();
 		}
 
 		public static string ListStrToStr(this List<string> list, string sep)

@@ -138,7 +138,7 @@ namespace PelriRio.Utils
         public float GetFloat(string section, string sName, float defval)
         {
             string tmp = ReadString(section, sName, defval.ToString());
-            float ret = BRAVATIXString.Str2Float(tmp);
+            float ret = BRAVATIXString.Str2Float(tmp, defval);
             return ret;
         }
 
