@@ -208,6 +208,17 @@ namespace PelriRio.Utils
         /// </summary>
         public void DeleteAllSection()
         {
+            // With a null section the read returns the section names; the first one is removed
+            // each pass until none are left.
+            StringBuilder names = new StringBuilder(2048);
+            string last = null;
+            while (GetPrivateProfileString(null, null, "", names, 2048, m_FileName) > 0)
+            {
+                string name = names.ToString();
+                if (name == last || WritePrivateProfileString(name, null, null, m_FileName) == 0)
+                    break;
+                last = name;
+            }
             WritePrivateProfileString(null, null, null, m_FileName);
         }
 
