@@ -309,18 +309,20 @@ namespace PelriRio.net
             {
                 if (File.Exists(FileName))
                     File.Delete(FileName);
-                var outStream = File.Create(FileName);
-                var inStream = response.GetResponseStream();
-                int l;
-                do
+                using (var outStream = File.Create(FileName))
+                using (var inStream = response.GetResponseStream())
                 {
-                    l = inStream.Read(buffer, 0, buffer.Length);
-                    if (l > 0)
-                        outStream.Write(buffer, 0, l);
-                } while (l > 0);
+                    int l;
+                    do
+                    {
+                        l = inStream.Read(buffer, 0, buffer.Length);
+                        if (l > 0)
+                            outStream.Write(buffer, 0, l);
+                    } while (l > 0);
 
-                outStream.Close();
-                inStream.Close();
+                    outStream.Close();
+                    inStream.Close();
+                }
             }
             catch (Exception)
             {
