@@ -283,10 +283,15 @@ namespace WelviVia.net {
                 UseShellExecute = false
             };
             System.Diagnostics.Process p = System.Diagnostics.Process.Start(startInfo);
-            p.WaitForExit(Timeout);   
-            int result = p.ExitCode;
-            p.Close();  
-            return result;
+            try {
+                if (!p.WaitForExit(Timeout))
+                    throw new TimeoutException("Command did not exit within the timeout.");
+                int result = p.ExitCode;
+                return result;
+            }
+            finally {
+                p.Close();
+            }
         }
     }
 }
