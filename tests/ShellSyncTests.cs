@@ -90,10 +90,12 @@ namespace Tests
         {
             string data = Path.Combine(Path.GetTempPath(), "shellsync-" + Guid.NewGuid().ToString("N"));
             string uid = Guid.NewGuid().ToString("N");
-            // the stand-in's store: a signed-in user, and a label of theirs the cloud marks deleted (flag 0); no client call deletes one
+            // the stand-in's store: a signed-in user, and a label of theirs the cloud marks deleted (flag 0); no client call deletes one;
+            // also a label whose file cannot be fetched yet
             Directory.CreateDirectory(Path.Combine(data, "db", "db"));
             File.WriteAllText(Path.Combine(data, "db", "db", "tokens.json"), "[{\"token\":\"t" + uid + "\",\"uid\":\"" + uid + "\"}]");
-            File.WriteAllText(Path.Combine(data, "db", "db", "files.json"), "[{\"owner\":\"" + uid + "\",\"fileId\":\"gone\",\"fileName\":\"a\",\"kind\":\"model\",\"updTime\":\"2026-01-01 00:00:00\",\"md5\":\"\",\"flag\":0}]");
+            File.WriteAllText(Path.Combine(data, "db", "db", "files.json"), "[{\"owner\":\"" + uid + "\",\"fileId\":\"gone\",\"fileName\":\"a\",\"kind\":\"model\",\"updTime\":\"2026-01-01 00:00:00\",\"md5\":\"\",\"flag\":0},"
+                + "{\"owner\":\"" + uid + "\",\"fileId\":\"late\",\"fileName\":\"c\",\"kind\":\"model\",\"updTime\":\"2026-01-01 00:00:00\",\"md5\":\"\",\"flag\":1}]");
             int port = CoreNetTests.FreePort();
             var server = new CloudServer.Server();
             server.Start(port, Path.Combine(data, "db"), Path.Combine(data, "seed"));
@@ -115,6 +117,15 @@ namespace Tests
 
                 Assert.Null(KMDBMain_Model.GetModelInfoById("gone"));
                 Assert.NotNull(KMDBMain_Model.GetModelInfoById("kept"));
+
+                // the file is there by the next run, which starts from the kept sync time as at the next start
+                string late = Path.Combine(BRAVATIXConfig.GetUserLabelPath(), "late.xlsd");
+                Assert.False(File.Exists(late));
+                Directory.CreateDirectory(Path.Combine(data, "db", "blobs", "files"));
+                File.WriteAllText(Path.Combine(data, "db", "blobs", "files", uid + "%7Clate"), "c");
+                new Sync_Node(new Sync_Model(app), 21600, 100, "模板", false).msync.SyncPrepare();
+                Assert.Equal("c", File.ReadAllText(late));
+                File.Delete(late);
             }
             finally
             {

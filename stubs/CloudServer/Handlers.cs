@@ -279,7 +279,7 @@ namespace CloudServer
             {
                 string owner = Uid(r);
                 DateTime.TryParse(r["date"], CultureInfo.InvariantCulture, DateTimeStyles.None, out var since);
-                var items = new JArray(Db.All("files").Where(o => S(o, "kind") == "model" && S(o, "owner") == owner && DateTime.Parse(S(o, "updTime"), CultureInfo.InvariantCulture) > since)
+                var items = new JArray(Db.All("files").Where(o => S(o, "kind") == "model" && S(o, "owner") == owner && DateTime.Parse(S(o, "updTime"), CultureInfo.InvariantCulture) >= since)
                     .Select(o => new JObject { ["fileId"] = o["fileId"], ["fileName"] = o["fileName"], ["updTime"] = o["updTime"], ["md5"] = o["md5"], ["img"] = "", ["price"] = "0", ["shared"] = 0, ["flag"] = o["flag"] }));
                 return Reply.Ok(items, "OK", new JObject { ["status"] = "1", ["content"] = items });
             };
