@@ -43,7 +43,7 @@ namespace WelviVia.Page.P_PkgUse {
             DataRowCollection drs = m_pkgdb.QueryDataRows(sql, parameters);
             if (drs != null) {
                 foreach (DataRow dr in drs) {
-                    BeanUseField curfield = new BeanUseField() { FldName = dr[0].ToString(), FldTitle = dr[1].ToString(), FldInput = dr[2].ToString(), FldType = dr[3].ToString(), FldValue = dr[4].ToString(), TableName = dr[5].ToString(), UUID = dr[6].ToString(), FldSeq = ToInt(dr[7]), FldValidate = ToStr(dr[8]), FldFormat = ToStr(dr[9]), FldPosSize = ToStr(dr[10]), Flag = ToInt(dr[11]) };
+                    BeanUseField curfield = new BeanUseField() { FldName = dr[0].ToString(), FldTitle = dr[1].ToString(), FldInput = dr[2].ToString(), FldType = dr[3].ToString(), FldValue = dr[4].ToString(), TableName = dr[5].ToString(), UUID = dr[6].ToString(), FldSeq = BRAVATIXString.Str2Int(Convert.ToString(dr[7])), FldValidate = ToStr(dr[8]), FldFormat = ToStr(dr[9]), FldPosSize = ToStr(dr[10]), Flag = BRAVATIXString.Str2Int(Convert.ToString(dr[11])) };
                     ret.Add(curfield);
                 }
             }
@@ -113,18 +113,12 @@ namespace WelviVia.Page.P_PkgUse {
                 this.FldInput = dr[2].ToString();
                 this.FldType = dr[3].ToString();
                 this.FldValue = dr[4].ToString();
-                this.FldSeq = ToInt(dr[5]);
+                this.FldSeq = BRAVATIXString.Str2Int(Convert.ToString(dr[5]));
                 this.FldValidate = ToStr(dr[6]);
                 this.FldFormat = ToStr(dr[7]);
                 this.FldPosSize = ToStr(dr[8]);
-                this.Flag = ToInt(dr[9]);
+                this.Flag = BRAVATIXString.Str2Int(Convert.ToString(dr[9]));
             }
-        }
-
-        private static int ToInt(object o) {
-            int v;
-            int.TryParse(Convert.ToString(o), out v);
-            return v;
         }
 
         private static string ToStr(object o) {
