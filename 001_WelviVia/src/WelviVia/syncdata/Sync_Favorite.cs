@@ -14,7 +14,6 @@ namespace WelviVia.syncdata
     {
         public List<BeanModel> fileNameList;
         public int numCloud = 0;
-        private bool mDnldFailed = false;
 
         public Sync_Favorite(BRAVATIXApplication app) : base(app)
         {
@@ -116,8 +115,7 @@ namespace WelviVia.syncdata
                                 else
                                 {
                                     // 云端 文件  应该 下载 到本地
-                                    DoDnldLabel(bean);
-                                    if (mDnldFailed)
+                                    if (!DoDnldLabel(bean))
                                     {
                                         failCloud = Math.Min(failCloud, ltc);
                                     }
@@ -128,8 +126,7 @@ namespace WelviVia.syncdata
                         {
                             // 云端有的数据，本地没有的；（因为本地是在这里开始查询；）
                             // 不管本地的标签是否存在，都保存到对应登录用户的目录下面（包括未登录的时候的userId）；
-                            DoDnldLabel(bean);
-                            if (mDnldFailed)
+                            if (!DoDnldLabel(bean))
                             {
                                 failCloud = Math.Min(failCloud, ltc);
                             }
@@ -143,10 +140,7 @@ namespace WelviVia.syncdata
             {
                 Clog.W("SyncFavorite:" + e.Message);
             }
-            if (failCloud != long.MaxValue)
-            {
-                DateCloud = Math.Min(DateCloud, failCloud);
-            }
+            DateCloud = Math.Min(DateCloud, failCloud);
             Tlast = BRAVATIXTime.TimestampSecond2timestr(DateCloud);
 
             Clog.V("本次同步数=" + numOK + ",最后时间=" + Tlast);
@@ -155,12 +149,11 @@ namespace WelviVia.syncdata
         }
 
         /// <summary>
-        /// 从云端下载标签到本地
+        /// 从云端下载标签到本地; false when the file could not be fetched, so the next sync asks for it again
         /// </summary>
-        private void DoDnldLabel(BeanModel bean)
+        private bool DoDnldLabel(BeanModel bean)
         {
             Clog.V("云端更新:" + bean.modelid + "-->执行下载");
-            mDnldFailed = false;
             string modelId = bean.modelid;
             string userId = BRAVATIXApplication.GetInstance().GetUserID();
             string encryptUserId = BRAVATIXApplication.GetInstance().GetEncryptUserId();
@@ -170,8 +163,7 @@ namespace WelviVia.syncdata
                 if (Directory.CreateDirectory(realPath) == null)
                 {
                     Clog.V("无法创建目录" + realPath);
-                    mDnldFailed = true;
-                    return;
+                    return false;
                 }
             }
             string sLabelUrlPath = BRAVATIXConfig.Urlfiledown() + "?userId=" + encryptUserId + "&fileId=" + modelId;
@@ -182,7 +174,7 @@ namespace WelviVia.syncdata
             if (!IsPlainFileName(fileName))
             {
                 Clog.V("标签ID无效:" + modelId);
-                return;
+                return true;
             }
             Clog.V("开始下载:" + fileName);
             string filepath = realPath + fileName;
@@ -196,8 +188,9 @@ namespace WelviVia.syncdata
             else
             {
                 Clog.V("下载失败!");
-                mDnldFailed = true;
+                return false;
             }
+            return true;
         }
 
 

@@ -10,7 +10,6 @@ namespace WelviVia.syncdata {
     public class Sync_Model : Sync_BASE {
         public List<BeanModel> fileNameList;
         public int numCloud;
-        private bool mDnldFailed;
 
         public Sync_Model(BRAVATIXApplication app) : base(app) {
             msyncname = "model_" + m_app?.GetUserID();
@@ -56,7 +55,6 @@ namespace WelviVia.syncdata {
                 Clog.V("云端总更新数：" + numCloud);
                 for (int i = 0; i < numCloud; i++) {
                     BeanModel bean = new BeanModel(new Cjson(data.GetJSONObject(i)));
-                    mDnldFailed = false;
                     string bid = bean.GetModelId();
                     string mtimecloud = bean.getCloudTime();
                     long mtime1 = mtimecloud.Timestr2Timestamp().ParseStringToLong();
@@ -76,46 +74,45 @@ namespace WelviVia.syncdata {
                                 num_cntok++;
                                 if (localmodel.getFlag() == BeanModel.FILE_LOCAL_NEWER) {
                                     DoUpldLabelModel(localmodel);
-                                } else {
-                                    DoDnldLabelModel(bean);
+                                } else if (!DoDnldLabelModel(bean)) {
+                                    Tfail_l = Math.Min(Tfail_l, mtime1);
                                 }
                             }
                         } else {
-                            DoDnldLabelModel(bean);
+                            if (!DoDnldLabelModel(bean)) {
+                                Tfail_l = Math.Min(Tfail_l, mtime1);
+                            }
                             num_cntok++;
                         }
-                    }
-                    if (mDnldFailed && mtime1 < Tfail_l) {
-                        Tfail_l = mtime1;
                     }
                 }
             }
             catch (JSONException e) {
                 Clog.W("SyncPrepare:" + e.Message);
             }
-            if (Tlast_l > Tfail_l) {
-                Tlast_l = Tfail_l;
-            }
+            Tlast_l = Math.Min(Tlast_l, Tfail_l);
             Tlast = BRAVATIXTime.TimestampSecond2timestr(Tlast_l);
             Clog.V("本次同步数=" + num_cntok.ToString() + ",最后时间=" + Tlast);
             Commit_Last();
         }
 
-        private void DoDnldLabelModel(BeanModel bean) {
+        /// <summary>
+        /// false when the file could not be fetched, so the next sync asks for it again
+        /// </summary>
+        private bool DoDnldLabelModel(BeanModel bean) {
             Clog.V("云端更新:" + bean.modelid + "-->执行下载");
             string modelid = bean.modelid;
             if (modelid != null && modelid.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0) {
                 Clog.V("模板ID无效:" + modelid);
-                return;
+                return true;
             }
             string userid = BRAVATIXApplication.GetInstance().GetUserID();
             string userkey = BRAVATIXApplication.GetInstance().GetEncryptUserId();
             //保存文件的目录
             string localdir = BRAVATIXConfig.GetUserLabelPath();
             if ((!System.IO.Directory.Exists(localdir)) && (System.IO.Directory.CreateDirectory(localdir) == null)) {
-                mDnldFailed = true;
                 Clog.V("无法创建目录" + localdir);
-                return;
+                return false;
             }
             string url = BRAVATIXConfig.Urlfiledown() + "?userId=" + userkey + "&fileId=" + modelid;
             string filename = modelid + ".xlsd";
@@ -125,9 +122,10 @@ namespace WelviVia.syncdata {
                 Clog.V("下载成功!" + path);
                 KMDBMain_Model.DBSaveModelFileInfo(userid, modelid, path, 5);
             } else {
-                mDnldFailed = true;
                 Clog.V("下载失败!");
+                return false;
             }
+            return true;
         }
 
         private void DoUpldLabelModel(BeanModel bean) {
