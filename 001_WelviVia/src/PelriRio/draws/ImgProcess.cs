@@ -51,13 +51,13 @@ namespace PelriRio.draws
             // Height follows the aspect ratio, e.g. a 400x300 source scaled to width 200 becomes
             // 200x150.
             Bitmap src = ImgProcess.ToWidth(srcBmp, width);
-            int width2 = src.Width;
+            int srcWidth = src.Width;
             int height = src.Height;
             try
             {
                 // Format32bppArgb lays each pixel out as four bytes B, G, R, A, which the pointer
                 // arithmetic below depends on.
-                BitmapData srcImg = src.LockBits(new Rectangle(0, 0, width2, height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+                BitmapData srcImg = src.LockBits(new Rectangle(0, 0, srcWidth, height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
                 int i;
                 for (i = 0; i < 256; i++)
                 {
@@ -68,71 +68,69 @@ namespace PelriRio.draws
                     byte* scan = (byte*)(void*)srcImg.Scan0;
                     for (int j = 0; j < height; j++)
                     {
-                        for (int k = 0; k < width2; k++)
+                        for (int k = 0; k < srcWidth; k++)
                         {
                             byte b = 0;
                             // The three weights add up to 1, so a mix of values in 0..255 stays in
                             // 0..255 and fits a byte; the gray value is then written to all three
                             // color bytes.
-                            b = (byte)((float)scan[2] * 0.299f + (float)scan[1] * 0.587f + (float)(*scan) * 0.114f);
+                            b = (byte)(scan[2] * 0.299f + scan[1] * 0.587f + *scan * 0.114f);
                             *scan = b;
                             scan[1] = b;
                             scan[2] = b;
-                            ImgProcess.g_ColorSum[(int)b]++;
+                            ImgProcess.g_ColorSum[b]++;
                             scan += 4;
                         }
                         // Skips any bytes past the last pixel of a row so the pointer starts the
                         // next row correctly.
-                        scan += srcImg.Stride - (int)width2 * 4;
+                        scan += srcImg.Stride - srcWidth * 4;
                     }
                     scan = (byte*)(void*)srcImg.Scan0;
                     // m_type 3 makes ErrorDiffusionByInt skip its gray conversion and go straight
                     // to diffusion.
                     ImgProcess.TImage tImage = new ImgProcess.TImage
                     {
-                        m_pixels = new int[height * width2],
-                        m_width = width2,
+                        m_pixels = new int[height * srcWidth],
+                        m_width = srcWidth,
                         m_height = height,
                         m_type = 3,
                         m_0C = 1
                     };
                     // Reading by j*4 relies on each row being exactly width*4 bytes, which holds
                     // for this 32-bit format.
-                    for (int j = 0; j < height * width2; j++)
+                    for (int j = 0; j < height * srcWidth; j++)
                     {
-                        tImage.m_pixels[j] = (int)scan[j * 4];
+                        tImage.m_pixels[j] = scan[j * 4];
                     }
-                    int num = tImage.m_width * tImage.m_height;
+                    int pixelCount = tImage.m_width * tImage.m_height;
                     // Rebuilds the histogram from the TImage copy; it holds the same counts as
                     // g_ColorSum.
-                    int[] array = new int[256];
-                    for (int j = 0; j < num; j++)
+                    int[] histogram = new int[256];
+                    for (int j = 0; j < pixelCount; j++)
                     {
-                        int num2 = tImage.m_pixels[j];
-                        array[num2]++;
+                        histogram[tImage.m_pixels[j]]++;
                     }
-                    // num3 counts near-white pixels (253..255), num4 light pixels (239..255) and
-                    // num5 midtones (64..191).
-                    int num3 = 0;
-                    int num4 = 0;
-                    int num5 = 0;
+                    // Counts the near-white (253..255), light (239..255) and midtone (64..191) pixels.
+                    int nearWhite = 0;
+                    int light = 0;
+                    int midtones = 0;
                     for (int k = 253; k < 256; k++)
                     {
-                        num3 += array[k];
+                        nearWhite += histogram[k];
                     }
                     for (int k = 239; k < 256; k++)
                     {
-                        num4 += array[k];
+                        light += histogram[k];
                     }
                     for (int k = 64; k < 192; k++)
                     {
-                        num5 += array[k];
+                        midtones += histogram[k];
                     }
                     // Percentages are compared in integers by multiplying by 100. With 10000
                     // pixels and 3000 midtones, 3000*100 > 10000*20, so the image gets brightness
                     // +50 and contrast -50. With 6000 light pixels and 1000 midtones, neither side
                     // holds and it gets brightness -50 with contrast unchanged.
-                    if ((num4 * 100 < 50 * num && num3 * 100 < num * 40) || (num5 * 100 > num * 20))
+                    if ((light * 100 < 50 * pixelCount && nearWhite * 100 < pixelCount * 40) || (midtones * 100 > pixelCount * 20))
                     {
                         ImgProcess.ImgBrightnessContrast(tImage, 50, -50);
                     }
@@ -143,7 +141,7 @@ namespace PelriRio.draws
                     ImgProcess.ErrorDiffusionByInt(tImage);
                     // After diffusion each value is -1 or 0, which the byte cast turns into 255
                     // (white) or 0 (black); alpha is set to 255 so no pixel stays transparent.
-                    for (int j = 0; j < height * width2; j++)
+                    for (int j = 0; j < height * srcWidth; j++)
                     {
                         byte b2 = (byte)tImage.m_pixels[j];
                         scan[j * 4] = b2;
@@ -173,101 +171,100 @@ namespace PelriRio.draws
             {
                 return false;
             }
-            int[] m_pixels = img.m_pixels;
-            int m_type = img.m_type;
+            int[] pixels = img.m_pixels;
+            int type = img.m_type;
             // Types 0, 1, 5 and 6 go through _RGB2Gray first, and type 2 returns at once
             // unchanged. Any other type, such as the 3 set by ToDither, is treated as already
             // gray.
-            if (m_type <= 6)
+            if (type <= 6)
             {
-                switch (m_type)
+                switch (type)
                 {
                     case 0:
                     case 1:
                     case 5:
                     case 6:
                         {
-                            int num = ImgProcess._RGB2Gray(img);
-                            if (num != 1)
+                            if (ImgProcess._RGB2Gray(img) != 1)
                             {
                                 return false;
                             }
-                            m_pixels = img.m_pixels;
+                            pixels = img.m_pixels;
                             break;
                         }
                     case 2:
                         return true;
                 }
             }
-            int m_width = img.m_width;
-            int m_height = img.m_height;
+            int width = img.m_width;
+            int height = img.m_height;
             // The buffer has two extra columns on each side and two extra rows below, all set to
             // 255, so error pushed past the image edges lands in padding instead of outside the
             // array.
-            int num2 = (m_width + 4) * (m_height + 2);
-            int[] array = new int[num2];
-            if (array == null)
+            int bufferSize = (width + 4) * (height + 2);
+            int[] buffer = new int[bufferSize];
+            if (buffer == null)
             {
                 return false;
             }
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < bufferSize; i++)
             {
-                array[i] = 255;
+                buffer[i] = 255;
             }
-            int num3 = 0;
-            int num4 = 2;
-            int num5 = m_width + 4;
+            int srcPos = 0;
+            int dstPos = 2;
+            int bufferStride = width + 4;
             // Copies image row j into padded row j starting at column 2, keeping only the low byte
             // of each pixel.
-            for (int j = 0; j != m_height; j++)
+            for (int j = 0; j != height; j++)
             {
-                for (int k = 0; k < m_width; k++)
+                for (int k = 0; k < width; k++)
                 {
-                    array[num4 + k] = (m_pixels[num3 + k] & 255);
+                    buffer[dstPos + k] = (pixels[srcPos + k] & 255);
                 }
-                num4 += num5;
-                num3 += m_width;
+                dstPos += bufferStride;
+                srcPos += width;
             }
-            int num6 = 4;
-            for (int j = 0; j < m_height; j++)
+            int rowOffset = 4;
+            for (int j = 0; j < height; j++)
             {
-                // num7, num8 and num9 start the current row and the two rows below, offset by 4.
-                // So num7 + k - 2 is pixel (k, j), and num8 + k - 4 through num8 + k cover columns
+                // row0, row1 and row2 start the current row and the two rows below, offset by 4.
+                // So row0 + k - 2 is pixel (k, j), and row1 + k - 4 through row1 + k cover columns
                 // k-2 to k+2.
-                int num7 = num6 + num5 * j;
-                int num8 = num6 + num5 * (j + 1);
-                int num9 = num6 + num5 * (j + 2);
-                for (int k = 0; k < m_width; k++)
+                int row0 = rowOffset + bufferStride * j;
+                int row1 = rowOffset + bufferStride * (j + 1);
+                int row2 = rowOffset + bufferStride * (j + 2);
+                for (int k = 0; k < width; k++)
                 {
-                    int num10 = array[num7 + k - 2];
+                    int value = buffer[row0 + k - 2];
                     // Values above 127 become white, stored as -1 (all bits set), and the rest
                     // become black as 0; the buffer value may already lie outside 0..255 from
                     // earlier error.
-                    m_pixels[m_width * j + k] = ((num10 > 127) ? -1 : 0);
+                    pixels[width * j + k] = ((value > 127) ? -1 : 0);
                     // The error is the buffer value minus the level chosen: 200 becomes white with
                     // error -55, and 90 becomes black with error 90.
-                    int num11 = (num10 > 127) ? (num10 - 255) : num10;
+                    int error = (value > 127) ? (value - 255) : value;
                     // The twelve weights 8, 4 / 2, 4, 8, 4, 2 / 1, 2, 4, 2, 1 sum to 42 (the
                     // Stucki pattern), so the whole error is spread. Integer division truncates
                     // toward zero, so an error of -55 gives -10 to the right neighbour and a
                     // little is lost to rounding.
-                    int num12 = 42;
-                    int num13 = num11 * 8 / num12;
-                    int num14 = num11 * 4 / num12;
-                    int num15 = num11 * 2 / num12;
-                    int num16 = num11 * 1 / num12;
-                    array[num7 + k - 1] += num13;
-                    array[num7 + k] += num14;
-                    array[num8 + k - 4] += num15;
-                    array[num8 + k - 3] += num14;
-                    array[num8 + k - 2] += num13;
-                    array[num8 + k - 1] += num14;
-                    array[num8 + k] += num15;
-                    array[num9 + k - 4] += num16;
-                    array[num9 + k - 3] += num15;
-                    array[num9 + k - 2] += num14;
-                    array[num9 + k - 1] += num15;
-                    array[num9 + k] += num16;
+                    int weightSum = 42;
+                    int error8 = error * 8 / weightSum;
+                    int error4 = error * 4 / weightSum;
+                    int error2 = error * 2 / weightSum;
+                    int error1 = error * 1 / weightSum;
+                    buffer[row0 + k - 1] += error8;
+                    buffer[row0 + k] += error4;
+                    buffer[row1 + k - 4] += error2;
+                    buffer[row1 + k - 3] += error4;
+                    buffer[row1 + k - 2] += error8;
+                    buffer[row1 + k - 1] += error4;
+                    buffer[row1 + k] += error2;
+                    buffer[row2 + k - 4] += error1;
+                    buffer[row2 + k - 3] += error2;
+                    buffer[row2 + k - 2] += error4;
+                    buffer[row2 + k - 1] += error2;
+                    buffer[row2 + k] += error1;
                 }
             }
             // Type 4 marks the pixels as holding only 0 and -1.
@@ -285,14 +282,14 @@ namespace PelriRio.draws
             {
                 return;
             }
-            int[] array = new int[256];
-            int[] array2 = new int[256];
-            int num;
+            int[] contrastTable = new int[256];
+            int[] brightnessTable = new int[256];
+            int pixelCount;
             if (vfrm == 0)
             {
                 for (int i = 0; i < 256; i++)
                 {
-                    array2[i] = i;
+                    brightnessTable[i] = i;
                 }
             }
             else if (vfrm > 0)
@@ -300,78 +297,78 @@ namespace PelriRio.draws
                 // For positive vfrm the points at 85, 128 and 170 move up by quadratics in vfrm,
                 // truncated to int. vfrm 50 gives 85→117, 128→171 and 170→212, so midtones get
                 // lighter while 0 and 255 stay fixed.
-                float num2 = (float)vfrm;
-                double[] array3 = new double[5];
-                double[] array4 = new double[5];
-                array3[0] = 0.0;
-                array4[0] = 0.0;
-                array3[1] = 85.0;
-                array4[1] = (double)((int)(0.0013 * (double)num2 * (double)num2 + 0.6019 * (double)num2 + 83.94));
-                array3[2] = 128.0;
-                array4[2] = (double)((int)(-0.0013 * (double)num2 * (double)num2 + 0.9688 * (double)num2 + 126.49));
-                array3[3] = 170.0;
-                array4[3] = (double)((int)(-0.0027 * (double)num2 * (double)num2 + 0.9322 * (double)num2 + 172.17));
-                array3[4] = 255.0;
-                array4[4] = 255.0;
-                ImgProcess.ImgAdjustData2(array2, array3, array4, 5);
+                float brightness = vfrm;
+                double[] x = new double[5];
+                double[] y = new double[5];
+                x[0] = 0.0;
+                y[0] = 0.0;
+                x[1] = 85.0;
+                y[1] = (int)(0.0013 * brightness * brightness + 0.6019 * brightness + 83.94);
+                x[2] = 128.0;
+                y[2] = (int)(-0.0013 * brightness * brightness + 0.9688 * brightness + 126.49);
+                x[3] = 170.0;
+                y[3] = (int)(-0.0027 * brightness * brightness + 0.9322 * brightness + 172.17);
+                x[4] = 255.0;
+                y[4] = 255.0;
+                ImgProcess.ImgAdjustData2(brightnessTable, x, y, 5);
             }
             else
             {
                 // For negative vfrm, six control points move down. vfrm -50 gives 128→93, 192→147,
                 // 223→183 and 247→227, which darkens everything but the two ends.
-                float num3 = (float)vfrm;
-                double[] array5 = new double[6];
-                double[] array6 = new double[6];
-                array5[5] = 255.0;
-                array6[5] = 255.0;
-                array5[4] = 247.0;
-                array6[4] = (double)((int)(-0.0032 * (double)num3 * (double)num3 + 0.1726 * (double)num3 + 244.47));
-                array5[3] = 223.0;
-                array6[3] = (double)((int)(-0.0005 * (double)num3 * (double)num3 + 0.7207 * (double)num3 + 220.76));
-                array5[2] = 192.0;
-                array6[2] = (double)((int)(0.0011 * (double)num3 * (double)num3 + 0.9072 * (double)num3 + 190.12));
-                array5[1] = 128.0;
-                array6[1] = (double)((int)(0.0016 * (double)num3 * (double)num3 + 0.7613 * (double)num3 + 127.5));
-                array5[0] = 0.0;
-                array6[0] = 0.0;
-                ImgProcess.ImgAdjustData2(array2, array5, array6, 6);
+                float brightness = vfrm;
+                double[] x = new double[6];
+                double[] y = new double[6];
+                x[5] = 255.0;
+                y[5] = 255.0;
+                x[4] = 247.0;
+                y[4] = (int)(-0.0032 * brightness * brightness + 0.1726 * brightness + 244.47);
+                x[3] = 223.0;
+                y[3] = (int)(-0.0005 * brightness * brightness + 0.7207 * brightness + 220.76);
+                x[2] = 192.0;
+                y[2] = (int)(0.0011 * brightness * brightness + 0.9072 * brightness + 190.12);
+                x[1] = 128.0;
+                y[1] = (int)(0.0016 * brightness * brightness + 0.7613 * brightness + 127.5);
+                x[0] = 0.0;
+                y[0] = 0.0;
+                ImgProcess.ImgAdjustData2(brightnessTable, x, y, 6);
             }
             if (vto == 0)
             {
                 for (int i = 0; i < 256; i++)
                 {
-                    array[i] = i;
+                    contrastTable[i] = i;
                 }
             }
             else
             {
-                // num4 pushes 85 and 170 around a fixed 128. vto -50 gives num4 -9.5, so 85→94.5
+                // shift pushes 85 and 170 around a fixed 128. vto -50 gives shift -9.5, so 85→94.5
                 // and 170→160.5, which flattens the curve and lowers contrast; a positive vto
                 // spreads them and raises it.
-                float num4 = ((float)vto + 2.5f) / 5f;
-                double[] array7 = new double[5];
-                double[] array8 = new double[5];
-                array7[0] = 0.0;
-                array8[0] = 0.0;
-                array7[1] = 85.0;
-                array8[1] = (double)(85f - num4);
-                array7[2] = 128.0;
-                array8[2] = 128.0;
-                array7[3] = 170.0;
-                array8[3] = (double)(170f + num4);
-                array7[4] = 255.0;
-                array8[4] = 255.0;
-                ImgProcess.ImgAdjustData2(array, array7, array8, 5);
+                float shift = (vto + 2.5f) / 5f;
+                double[] x = new double[5];
+                double[] y = new double[5];
+                x[0] = 0.0;
+                y[0] = 0.0;
+                x[1] = 85.0;
+                y[1] = 85f - shift;
+                x[2] = 128.0;
+                y[2] = 128.0;
+                x[3] = 170.0;
+                y[3] = 170f + shift;
+                x[4] = 255.0;
+                y[4] = 255.0;
+                ImgProcess.ImgAdjustData2(contrastTable, x, y, 5);
             }
             // Exposes both tables through the static fields; a later call replaces them.
-            ImgProcess.g_vvfrm = array2;
-            ImgProcess.g_vvto = array;
-            num = img.m_height * img.m_width;
-            for (int i = 0; i < num; i++)
+            ImgProcess.g_vvfrm = brightnessTable;
+            ImgProcess.g_vvto = contrastTable;
+            pixelCount = img.m_height * img.m_width;
+            for (int i = 0; i < pixelCount; i++)
             {
                 // The & 255 keeps the index inside the brightness table, whose output then indexes
                 // the contrast table.
-                img.m_pixels[i] = array[array2[img.m_pixels[i] & 255]];
+                img.m_pixels[i] = contrastTable[brightnessTable[img.m_pixels[i] & 255]];
             }
         }
 
@@ -382,34 +379,34 @@ namespace PelriRio.draws
         /// </summary>
         public static int ImgAdjustData(int[] COLOR, double[] x, double[] y, int n)
         {
-            double num = x[0];
-            double num2 = y[0];
-            int i = (int)num;
+            double x0 = x[0];
+            double y0 = y[0];
+            int i = (int)x0;
             for (int j = 1; j < n; j++)
             {
-                double num3 = x[j];
-                double num4 = y[j];
-                double num5 = num3 - num;
-                double num6 = (num4 - num2) / num5;
-                while (i < (int)num3)
+                double x1 = x[j];
+                double y1 = y[j];
+                double dx = x1 - x0;
+                double slope = (y1 - y0) / dx;
+                while (i < (int)x1)
                 {
-                    double num7 = ((double)i - num) * num6 + num2;
-                    if (num7 < 0.0)
+                    double value = (i - x0) * slope + y0;
+                    if (value < 0.0)
                     {
                         COLOR[i] = 0;
                     }
-                    else if (num7 > 255.0)
+                    else if (value > 255.0)
                     {
                         COLOR[i] = 255;
                     }
                     else
                     {
-                        COLOR[i] = (int)num7;
+                        COLOR[i] = (int)value;
                     }
                     i++;
                 }
-                num = num3;
-                num2 = num4;
+                x0 = x1;
+                y0 = y1;
             }
             COLOR[255] = 255;
             return 1;
@@ -423,13 +420,11 @@ namespace PelriRio.draws
         private static int ImgAdjustData2(int[] COLOR, double[] x, double[] y, int n)
         {
             TOrderCSpline tOrderCSpline = new TOrderCSpline();
-            double[] array;
-            tOrderCSpline.Spline2(x, y, n, out array, 0.0, 0.0);
+            double[] y2;
+            tOrderCSpline.Spline2(x, y, n, out y2, 0.0, 0.0);
             for (int i = 0; i < 256; i++)
             {
-                double num = (double)i;
-                double num2 = tOrderCSpline.Splint(x, y, array, n, num);
-                COLOR[i] = (int)num2;
+                COLOR[i] = (int)tOrderCSpline.Splint(x, y, y2, n, i);
             }
             return 1;
         }
@@ -461,14 +456,14 @@ namespace PelriRio.draws
             curveFitter.doFit();
             curveFitter.print();
             double[] p = curveFitter.getParams();
-            int[] array = new int[256];
+            int[] table = new int[256];
             for (int i = 0; i < 256; i++)
             {
-                array[i] = (int)curveFitter.f(p, (double)i) & 255;
+                table[i] = (int)curveFitter.f(p, i) & 255;
             }
             for (int j = 0; j < IMG.Length; j++)
             {
-                IMG[j] = array[IMG[j]];
+                IMG[j] = table[IMG[j]];
             }
             return 1;
         }
@@ -489,16 +484,16 @@ namespace PelriRio.draws
         /// </summary>
         private static Bitmap ToWidth(Bitmap bmpSrc, int width)
         {
-            int num = bmpSrc.Width;
+            int srcWidth = bmpSrc.Width;
             int height = bmpSrc.Height;
-            int num3 = height;
-            if (num != width)
+            int newHeight = height;
+            if (srcWidth != width)
             {
-                num3 = (int)(((float)height / (float)num) * width);
+                newHeight = (int)((float)height / srcWidth * width);
             }
-            Bitmap bitmap = new Bitmap(width, num3);
+            Bitmap bitmap = new Bitmap(width, newHeight);
             Graphics graphics = Graphics.FromImage(bitmap);
-            graphics.DrawImage(bmpSrc, new Rectangle(0, 0, width, num3), new Rectangle(0, 0, num, height), GraphicsUnit.Pixel);
+            graphics.DrawImage(bmpSrc, new Rectangle(0, 0, width, newHeight), new Rectangle(0, 0, srcWidth, height), GraphicsUnit.Pixel);
             graphics.Dispose();
             return bitmap;
         }
