@@ -72,20 +72,19 @@ namespace PelriRio.draws
                     format = BarcodeFormat.PDF_417;
                     break;
             }
-            string text;
+            string characterSet;
             switch (encoding)
             {
                 case 2:
-                    text = "gbk";
+                    characterSet = "gbk";
                     break;
                 case 3:
-                    text = "iso-8859-1";
+                    characterSet = "iso-8859-1";
                     break;
                 default:
-                    text = "utf-8";
+                    characterSet = "utf-8";
                     break;
             }
-            string characterSet = (string)text;
             ZXing.QrCode.Internal.ErrorCorrectionLevel errorCorrectionLevel;
             switch (this.errorCorrectionLevel)
             {
@@ -102,20 +101,19 @@ namespace PelriRio.draws
                     errorCorrectionLevel = ZXing.QrCode.Internal.ErrorCorrectionLevel.Q;
                     break;
             }
-            ZXing.QrCode.Internal.ErrorCorrectionLevel errorCorrectionLevel2 = errorCorrectionLevel;
-            System.Collections.Generic.Dictionary<EncodeHintType, object> dictionary = new System.Collections.Generic.Dictionary<EncodeHintType, object>();
-            dictionary.Add(EncodeHintType.CHARACTER_SET, characterSet);
-            dictionary.Add(EncodeHintType.ERROR_CORRECTION, errorCorrectionLevel2);
-            dictionary.Add(EncodeHintType.MARGIN, margin);
+            System.Collections.Generic.Dictionary<EncodeHintType, object> hints = new System.Collections.Generic.Dictionary<EncodeHintType, object>();
+            hints.Add(EncodeHintType.CHARACTER_SET, characterSet);
+            hints.Add(EncodeHintType.ERROR_CORRECTION, errorCorrectionLevel);
+            hints.Add(EncodeHintType.MARGIN, margin);
             if (format == BarcodeFormat.QR_CODE && version > 0)
             {
-                dictionary.Add(EncodeHintType.QR_VERSION, version);
+                hints.Add(EncodeHintType.QR_VERSION, version);
             }
             MultiFormatWriter multiFormatWriter = new MultiFormatWriter();
             Bitmap bitmap;
             try
             {
-                BitMatrix bitMatrix = multiFormatWriter.encode(m_data, format, (int)m_width - 2 * margin, (int)m_height - 2 * margin, dictionary);
+                BitMatrix bitMatrix = multiFormatWriter.encode(m_data, format, (int)m_width - 2 * margin, (int)m_height - 2 * margin, hints);
                 int width = bitMatrix.Width;
                 int height = bitMatrix.Height;
                 bitmap = BitmapFromBitMatrix(bitMatrix, width, height, margin);
@@ -124,32 +122,31 @@ namespace PelriRio.draws
             {
                 return;
             }
-            int x = (int)(m_width - (float)bitmap.Width) / 2;
-            int y = (int)(m_height - (float)bitmap.Height) / 2;
+            int x = (int)(m_width - bitmap.Width) / 2;
+            int y = (int)(m_height - bitmap.Height) / 2;
             originBmp = new Bitmap((int)m_width, (int)m_height, PixelFormat.Format32bppArgb);
             Graphics graphics = Graphics.FromImage(originBmp);
             graphics.DrawImage(bitmap, x, y);
             if (format == BarcodeFormat.QR_CODE && logoBmp != null)
             {
-                Rectangle rectangle = new Rectangle(0, 0, logoBmp.Width, logoBmp.Height);
-                Rectangle rectangle2;
+                Rectangle logoRect = new Rectangle(0, 0, logoBmp.Width, logoBmp.Height);
+                Rectangle destRect;
                 switch (this.errorCorrectionLevel)
                 {
                     case 1:
-                        rectangle2 = new Rectangle((int)((float)m_width * 0.42), (int)((float)m_width * 0.42), (int)((float)m_width * 0.15), (int)((float)m_width * 0.15));
+                        destRect = new Rectangle((int)(m_width * 0.42), (int)(m_width * 0.42), (int)(m_width * 0.15), (int)(m_width * 0.15));
                         break;
                     case 2:
-                        rectangle2 = new Rectangle((int)((float)m_width * 0.37), (int)((float)m_width * 0.37), (int)((float)m_width * 0.25), (int)((float)m_width * 0.25));
+                        destRect = new Rectangle((int)(m_width * 0.37), (int)(m_width * 0.37), (int)(m_width * 0.25), (int)(m_width * 0.25));
                         break;
                     case 3:
-                        rectangle2 = new Rectangle((int)((float)m_width * 0.35), (int)((float)m_width * 0.35), (int)((float)m_width * 0.3), (int)((float)m_width * 0.3));
+                        destRect = new Rectangle((int)(m_width * 0.35), (int)(m_width * 0.35), (int)(m_width * 0.3), (int)(m_width * 0.3));
                         break;
                     default:
-                        rectangle2 = new Rectangle((int)((float)m_width * 0.46), (int)((float)m_width * 0.46), (int)((float)m_width * 0.07), (int)((float)m_width * 0.07));
+                        destRect = new Rectangle((int)(m_width * 0.46), (int)(m_width * 0.46), (int)(m_width * 0.07), (int)(m_width * 0.07));
                         break;
                 }
-                Rectangle destRect = rectangle2;
-                graphics.DrawImage(logoBmp, destRect, rectangle, GraphicsUnit.Pixel);
+                graphics.DrawImage(logoBmp, destRect, logoRect, GraphicsUnit.Pixel);
             }
             graphics.Dispose();
             bitmap.Dispose();
@@ -157,24 +154,24 @@ namespace PelriRio.draws
 
         private System.Drawing.Bitmap BitmapFromBitMatrix(ZXing.Common.BitMatrix bitMatrix, int width, int height, int margin)
         {
-            int num = bitMatrix.Width;
-            int num2 = bitMatrix.Height;
-            Bitmap bitmap = new Bitmap(num + 2 * margin, num2 + 2 * margin, PixelFormat.Format32bppArgb);
-            bool flag = false;
-            int num3 = 0;
-            int num4 = 0;
+            int matrixWidth = bitMatrix.Width;
+            int matrixHeight = bitMatrix.Height;
+            Bitmap bitmap = new Bitmap(matrixWidth + 2 * margin, matrixHeight + 2 * margin, PixelFormat.Format32bppArgb);
+            bool found = false;
+            int left = 0;
+            int top = 0;
             System.Drawing.Color color = (base.bkgColor == 0) ? System.Drawing.Color.White : ((base.bkgColor == 1) ? System.Drawing.Color.Transparent : System.Drawing.Color.FromArgb(base.bkgColor));
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < matrixHeight; i++)
             {
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < matrixWidth; j++)
                 {
                     if (bitMatrix[j, i])
                     {
-                        if (!flag)
+                        if (!found)
                         {
-                            flag = true;
-                            num3 = j + margin;
-                            num4 = i + margin;
+                            found = true;
+                            left = j + margin;
+                            top = i + margin;
                         }
                         bitmap.SetPixel(j + margin, i + margin, System.Drawing.Color.Black);
                     }
@@ -184,11 +181,11 @@ namespace PelriRio.draws
                     }
                 }
             }
-            if (autoexpand != 0&&(num < width || num2 < height || num3 > margin || num4 > margin))
+            if (autoexpand != 0&&(matrixWidth < width || matrixHeight < height || left > margin || top > margin))
             {
                 Bitmap bitmap2 = new Bitmap(width, height, PixelFormat.Format32bppArgb);
                 Graphics graphics = Graphics.FromImage(bitmap2);
-                Rectangle srcRect = new Rectangle(num3, num4, num - 2 * num3 + 2 * margin, num2 - 2 * num4 + 2 * margin);
+                Rectangle srcRect = new Rectangle(left, top, matrixWidth - 2 * left + 2 * margin, matrixHeight - 2 * top + 2 * margin);
                 Rectangle destRect = new Rectangle(margin, margin, width - 2 * margin, height - 2 * margin);
                 graphics.DrawImage(bitmap, destRect, srcRect, GraphicsUnit.Pixel);
                 graphics.Dispose();
