@@ -240,20 +240,18 @@ namespace WelviVia.cwidget
             TextBox tBox = sender as TextBox;
             if (tBox != null)
             {
-                String text1 = tBox.Text;
-                if (!String.IsNullOrWhiteSpace(text1))
+                String text = tBox.Text;
+                if (!String.IsNullOrWhiteSpace(text))
                 {
                     int val;
-                    int.TryParse(text1, out val);
+                    int.TryParse(text, out val);
                     val--;
                     if (val >= ValueMin && val < (ValueMin + ValueNum))
                         ValuePos = val;
                     else
                     {
                         //恢复文本的值
-                        String text2 = (this._ValuePos + 1).ToString(); ;
-                        ValueDisp = text2;
-                        ValueDisp = text2;
+                        ValueDisp = (this._ValuePos + 1).ToString();
                     }
                 }
             }

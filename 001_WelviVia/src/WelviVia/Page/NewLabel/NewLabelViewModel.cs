@@ -571,8 +571,8 @@ namespace WelviVia.Page.NewLabel
             string printName = SView.PrinterName.SelectedItem.ToString();
             if (string.IsNullOrEmpty(printName))
             {
-                string str3 = WelviVia.gl.LangUse.Get("T_UnselectPrinter");
-                MessageBox.Show(str3 + "!", str3, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                string message = WelviVia.gl.LangUse.Get("T_UnselectPrinter");
+                MessageBox.Show(message + "!", message, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
             var usbPrinter = PelriRio.Print.Channel.BRAVATIXChannelUsb.Get(printName);
