@@ -93,9 +93,9 @@ namespace PelriRio.Utils
             m_dpi = (int)Math.Round(SystemParameters.PrimaryScreenWidth / ScreenWidth * 25.4f);
 
 			//横向像素
-			m_horzPixels = GetDeviceCaps(m_imgHdc, (int)8);
+			m_horzPixels = GetDeviceCaps(m_imgHdc, 8);
 			//竖向像素
-			m_vertPixels = GetDeviceCaps(m_imgHdc, (int)10);
+			m_vertPixels = GetDeviceCaps(m_imgHdc, 10);
 
 			// Pixels per millimetre from the device pixel width, for example 1920 / 530 = 3.62.
 			m_dpm = ((double)m_horzPixels) / ((double)ScreenWidth);
@@ -118,7 +118,7 @@ namespace PelriRio.Utils
 		public static double DpiScale()
 		{
 			// Scale relative to the 96 DPI baseline, for example an m_dpi of 120 gives 1.25.
-			return (double)(m_dpi / 96);
+			return m_dpi / 96;
 		}
 
 		public static void SetCurPrintDPI(double dpi)
@@ -139,7 +139,7 @@ namespace PelriRio.Utils
 		/// <returns></returns>
 		public static double PrintPX2mm(double px)
 		{
-			return (double)(px * 25.4 / m_curPrintDPI);
+			return px * 25.4 / m_curPrintDPI;
 		}
 		/// <summary>
 		/// 实际物理尺寸转打印像素
@@ -168,7 +168,7 @@ namespace PelriRio.Utils
 			// Converts dots to inches, then to screen pixels, then applies the scale; for example
 			// 203 dots at 203 DPI with m_dpi 96 and scale 1 gives 96.5, since the 0.5 is added but
 			// not truncated here.
-			return (double)(px / m_curPrintDPI * m_dpi * scale + 0.5);
+			return px / m_curPrintDPI * m_dpi * scale + 0.5;
 		}
 
 		/// <summary>
@@ -181,23 +181,23 @@ namespace PelriRio.Utils
 		{
 			// Inverse of PrPX2PX: it undoes the scale, then goes from screen pixels to inches to
 			// dots, again adding 0.5.
-			return (double)(px / scale / m_dpi * m_curPrintDPI + 0.5);
+			return px / scale / m_dpi * m_curPrintDPI + 0.5;
 		}
 
 		public static double Px2MM(double px)
 		{
 			// Uses the measured m_dpi, so the results change once Init has run.
-			return (double)(px / m_dpi * 25.4);
+			return px / m_dpi * 25.4;
 		}
 
 		public static double MM2Px(double mm)
 		{
-			return (double)(mm / 25.4 * m_dpi);
+			return mm / 25.4 * m_dpi;
 		}
 
 		public static double Px2MMByDpi(double px, double dpi)
 		{
-			return (double)(px / dpi * 25.4);
+			return px / dpi * 25.4;
 		}
 		public static int MM2PxByDpi(double mm, double dpi)
 		{
@@ -315,7 +315,7 @@ namespace PelriRio.Utils
         {
             // Diagonal in inches, rounded to one decimal; for example 53 × 30 cm gives √3709 =
             // 60.90 cm, and / 2.54 = 24.0.
-            return (double)Math.Round(Math.Sqrt(Math.Pow(moniPhySize.Width, 2) + Math.Pow(moniPhySize.Height, 2))
+            return Math.Round(Math.Sqrt(Math.Pow(moniPhySize.Width, 2) + Math.Pow(moniPhySize.Height, 2))
                 / 2.54,1);
         }
 
@@ -397,15 +397,13 @@ namespace PelriRio.Utils
 		{
 			// The input is divided by 25.4 per inch, so it is taken in millimetres; the result is
 			// rounded to a whole point, for example 10 → 28.35 → 28.
-			float v = (float)Math.Round(vcm / m_Inch * 72);
-			return v;
+			return (float)Math.Round(vcm / m_Inch * 72);
 		}
 
 		public static float PDF2CM(float vpdf)
 		{
 			// Reverse of CM2PDF, kept to two decimals; for example 28 points gives 9.88.
-			float v = (float)Math.Round((float)(vpdf / 72 * m_Inch), 2);
-			return v;
+			return (float)Math.Round((float)(vpdf / 72 * m_Inch), 2);
 		}
 
 		/// <summary>
@@ -433,7 +431,7 @@ namespace PelriRio.Utils
 		{
 			// Goes to hundredths of an inch through the two-decimal inch value, for example 50 →
 			// 1.97 → 197; DrvUnit2CM turns 197 back into 50.
-			return ((int)(CMToInch(mm) * (decimal)100));
+			return ((int)(CMToInch(mm) * 100));
 		}
 
 		public static decimal DrvUnit2CM(int unit)
