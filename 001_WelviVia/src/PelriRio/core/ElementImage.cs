@@ -142,8 +142,8 @@ namespace PelriRio.core
             {
                 this.ElementWidth = 1f;
             }
-            double dh = UnitConvert.MM2PrintPX((double)this.ElementWidth);
-            double dv = UnitConvert.MM2PrintPX((double)this.ElementHeight);
+            double dh = UnitConvert.MM2PrintPX(this.ElementWidth);
+            double dv = UnitConvert.MM2PrintPX(this.ElementHeight);
             int h = (int)Math.Ceiling(dh);
             int v = (int)Math.Ceiling(dv);
             if (this.WorkImg != null)
@@ -259,8 +259,8 @@ namespace PelriRio.core
                     {
                         ditherBmp = outBmp;
                     }
-                    int w = (int)System.Math.Ceiling((double)this.RWidth);
-                    int v = (int)System.Math.Ceiling((double)this.RHeight);
+                    int w = (int)System.Math.Ceiling(this.RWidth);
+                    int v = (int)System.Math.Ceiling(this.RHeight);
                     if (this.KeepSize)
                     {
                         g.DrawImage(ditherBmp, x, y);
@@ -307,12 +307,12 @@ namespace PelriRio.core
             {
                 return;
             }
-            float aspect = (float)bmp.Height / (float)bmp.Width;
-            float newHeight = (float)this.ElementWidth * aspect;
+            float aspect = (float)bmp.Height / bmp.Width;
+            float newHeight = this.ElementWidth * aspect;
             if (newHeight < 1)
             {
                 this.ElementHeight = 1;
-                float newW = (float)this.ElementHeight / aspect;
+                float newW = this.ElementHeight / aspect;
                 this.ElementWidth = newW;
             }
             else
@@ -331,8 +331,8 @@ namespace PelriRio.core
             {
                 return;
             }
-            this.ElementWidth = (float)UnitConvert.PrintPX2mm((double)bmp.Width);
-            this.ElementHeight = (float)UnitConvert.PrintPX2mm((double)bmp.Height);
+            this.ElementWidth = (float)UnitConvert.PrintPX2mm(bmp.Width);
+            this.ElementHeight = (float)UnitConvert.PrintPX2mm(bmp.Height);
         }
 
         public void UseResultImage()
@@ -376,10 +376,10 @@ namespace PelriRio.core
         public override void DrawPdf(iTextSharp.text.pdf.PdfContentByte cb, 
             float pdfPageWidth, float pdfPageHeight, float XOff, float YOff)
         {
-            float x = (float)UnitConvert.MM2Pdf(this.ElementLeft) + XOff;
-            float y = (float)UnitConvert.MM2Pdf(this.ElementTop) + YOff;
-            float cw = (float)UnitConvert.MM2Pdf(this.ElementWidth);
-            float ch = (float)UnitConvert.MM2Pdf(this.ElementHeight);
+            float x = UnitConvert.MM2Pdf(this.ElementLeft) + XOff;
+            float y = UnitConvert.MM2Pdf(this.ElementTop) + YOff;
+            float cw = UnitConvert.MM2Pdf(this.ElementWidth);
+            float ch = UnitConvert.MM2Pdf(this.ElementHeight);
             float cy = pdfPageHeight - y - ch;
             var png = new System.IO.MemoryStream();
             normalBmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);

@@ -78,10 +78,10 @@ namespace PelriRio.core
 
         public override void DrawPdf(iTextSharp.text.pdf.PdfContentByte cb, float pdfPageWidth, float pdfPageHeight, float XOff, float YOff)
         {
-            float x = (float)UnitConvert.MM2Pdf(this.ElementLeft) + XOff;
-            float y = (float)UnitConvert.MM2Pdf(this.ElementTop) + YOff;
-            float cw = (float)UnitConvert.MM2Pdf(this.ElementWidth);
-            float ch = (float)UnitConvert.MM2Pdf(this.ElementHeight);
+            float x = UnitConvert.MM2Pdf(this.ElementLeft) + XOff;
+            float y = UnitConvert.MM2Pdf(this.ElementTop) + YOff;
+            float cw = UnitConvert.MM2Pdf(this.ElementWidth);
+            float ch = UnitConvert.MM2Pdf(this.ElementHeight);
             y = pdfPageHeight - y;
             if (this.LineType == 0)
             {

@@ -259,10 +259,10 @@ namespace PelriRio.core
 
         public override void DrawPdf(iTextSharp.text.pdf.PdfContentByte cb, float pdfPageWidth, float pdfPageHeight, float XOff, float YOff)
         {
-            float wout = (float)UnitConvert.MM2Pdf(ElementWidth);
-            float hout = (float)UnitConvert.MM2Pdf(ElementHeight);
-            float left = (float)UnitConvert.MM2Pdf(ElementLeft) + XOff;
-            float top = (float)UnitConvert.MM2Pdf(ElementTop) + YOff;
+            float wout = UnitConvert.MM2Pdf(ElementWidth);
+            float hout = UnitConvert.MM2Pdf(ElementHeight);
+            float left = UnitConvert.MM2Pdf(ElementLeft) + XOff;
+            float top = UnitConvert.MM2Pdf(ElementTop) + YOff;
             if (IsVertical())
             {
                 float temp = hout;
@@ -280,7 +280,7 @@ namespace PelriRio.core
             }
 
             iTextSharp.text.pdf.BaseFont charFont = iTextSharp.text.pdf.BaseFont.CreateFont(fontFile, "Identity-H", true);
-            float fontSize = (float)UnitConvert.MM2Pdf(DrawsFont.FindSize(FontSizeStyle, FontSize, FontIndex));
+            float fontSize = UnitConvert.MM2Pdf(DrawsFont.FindSize(FontSizeStyle, FontSize, FontIndex));
 
             float ww = charFont.GetWidth(data) / 1000f; // 文字宽度正比例
 

@@ -379,8 +379,8 @@ namespace WelviVia.Page.P_PdfGenerate {
 
 			// 读取模板失败，或色设置为空。
 			if (psize == null) {
-				doc_width = (float)UnitConvert.MM2Pdf(MCurLabel.Width + MMarginLeft + MMarginRight);
-				doc_height = (float)UnitConvert.MM2Pdf(MCurLabel.Height + MMarginTop + MMarginBottom);
+				doc_width = UnitConvert.MM2Pdf(MCurLabel.Width + MMarginLeft + MMarginRight);
+				doc_height = UnitConvert.MM2Pdf(MCurLabel.Height + MMarginTop + MMarginBottom);
 				psize = new iTextSharp.text.Rectangle(0, 0, doc_width, doc_height);
 
 				margin_left = (float)UnitConvert.CM2PDF(MMarginLeft);
