@@ -106,7 +106,7 @@ namespace Tests
                     var page = new PelriRio.Bean.BeanPage { m_bmp = bmp };
                     var sent = new List<byte>();
                     ch.BuildLabelPrintSendData(0, 203, bmp, 32, 6, 1, 1, sent);
-                    Assert.Equal("1B 40 1F 27 01 30 88 1B 4A 02 1F 2A 03 00 FF FF 1F 2E 02 1B 4E 01 0C",
+                    Assert.Equal("1B 40 1F 27 01 30 88 1B 4A 02 1F 2A 03 00 FF FF 1F 2E 02 1B 4A 01 0C",
                         string.Join(" ", sent.Select(b => b.ToString("X2"))));
 
                     Assert.True(ch.PrintLabel(page, 32, 6, 1, 1));

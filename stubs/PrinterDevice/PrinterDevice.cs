@@ -194,7 +194,7 @@ namespace PrinterDevice
             return end + 1;
         }
 
-        // 1B 40 1F 27 01 30 88, rows (1B 4A n, 1F 2E n, 1F 2B s l .., 1F 2A l .., 1B 4E n), 0C
+        // 1B 40 1F 27 01 30 88, rows (1B 4A n, 1F 2E n, 1F 2B s l .., 1F 2A l ..), 0C
         private int DPrinterPage(NetworkStream ns, List<byte> p)
         {
             var rows = new List<byte[]>();

@@ -78,7 +78,8 @@ namespace PelriRio.Utils
 
         /// <summary>
         /// DPrinter: 1B 40 1F 27 01 30 88, then rows 1B 4A n blank / 1F 2E n repeat /
-        /// 1F 2B start len bytes / 1F 2A len bytes / 1B 4E n trailing blank, then 0C.
+        /// 1F 2B start len bytes / 1F 2A len bytes, then 0C; 1B 4E n, the trailing blank of
+        /// older data, reads as 1B 4A n.
         /// </summary>
         public static Bitmap DPrinterDataToBmp(List<byte> data, out List<string> cmds)
         {

@@ -229,7 +229,7 @@ namespace PelriRio.Print.Device
                     while (lastspaceline > 0)
                     {
                         int lastspace = lastspaceline > 255 ? 255 : lastspaceline;
-                        PrintCmds.AddRange(new byte[3] { 27, 78, (byte)lastspace });
+                        PrintCmds.AddRange(new byte[3] { 27, 74, (byte)lastspace });
                         lineCount++;
                         lastspaceline -= lastspace;
                     }
