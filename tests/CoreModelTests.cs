@@ -185,7 +185,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SerialShowsItsKeptPositionAndLettersCarryToAA()
+        public void SerialShowsItsKeptPositionAndLettersRomanAndChineseDigitsCount()
         {
             string id = Guid.NewGuid().ToString("N");
             var label = new LabelModel("T", 60, 40) { ModelId = id };
@@ -195,6 +195,13 @@ namespace Tests
             var letters = new SerialNode(label, "S2", "~~", PelriRio.Utils.SerialType.Alphabet, "Z", 1, false);
             letters.SerialNext();
             Assert.Equal("AA", letters.Value);
+
+            var roman = new SerialNode(label, "S3", "~~~~", PelriRio.Utils.SerialType.RomanNumerals, "VIII", 1, false);
+            roman.SerialNext();
+            Assert.Equal("IX", roman.Value);
+            var chinese = new SerialNode(label, "S4", "~~", PelriRio.Utils.SerialType.ChineseDigit, "一九", 1, false);
+            chinese.SerialNext();
+            Assert.Equal("二〇", chinese.Value);
         }
     }
 }

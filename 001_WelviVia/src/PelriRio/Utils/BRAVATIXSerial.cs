@@ -453,11 +453,11 @@ namespace PelriRio.Utils
 					case SerialType.Hexadecimal:
 						v = (int)code[i]; break;
 					case SerialType.RomanNumerals:
-						v = (int)code[i]; break;
+						return TransType(Roman2Decimal(code), SerialType.Decimal, ttype);
 					case SerialType.Alphabet:
 						v = (int)code[i]; break;
 					case SerialType.ChineseDigit:
-						v = (int)code[i]; break;
+						v = "0123456789〇一二三四五六七八九".IndexOf(code[i]) % 10 + '0'; break;
 
 				}
 				switch (ttype)
@@ -475,18 +475,17 @@ namespace PelriRio.Utils
 						ret += ((char)v).ToString();
 						break;
 					case SerialType.RomanNumerals:
-						ret += ((char)v).ToString();
-						break;
+						return new BRAVATIXSerial().Decimal2Roman(code);
 					case SerialType.Alphabet:
 						ret += ((char)v).ToString();
 						break;
 					case SerialType.ChineseDigit:
-						ret += ((char)v).ToString();
+						ret += new BRAVATIXSerial().toChinese(((char)v).ToString());
 						break;
 				}
 			}
 
-			return code;
+			return ret;
 		}
 
 
@@ -699,6 +698,27 @@ namespace PelriRio.Utils
 			}
 
 			return byWh;
+		}
+
+		/// <summary>
+		///  罗马数字转十进制
+		/// </summary>
+		private static string Roman2Decimal(string val)
+		{
+			// 不是罗马数字的字符按 0 计
+			string romans = "IVXLCDM";
+			int[] values = { 0, 1, 5, 10, 50, 100, 500, 1000 };
+			int num = 0;
+			for (int i = 0; i < val.Length; i++)
+			{
+				int v = values[romans.IndexOf(val[i]) + 1];
+				// 小数在大数左边时减去，如 IV = 5 - 1
+				if (i + 1 < val.Length && v < values[romans.IndexOf(val[i + 1]) + 1])
+					num -= v;
+				else
+					num += v;
+			}
+			return num.ToString();
 		}
 		/// <summary>
 		/// 十转小写中文
