@@ -107,7 +107,7 @@ namespace Tests
             Assert.Equal("1*", row["fn"]);
             Assert.Equal("12X", row["js"]);
             Assert.Equal("", row["bad"]);
-            Assert.Equal("12", row["none"]);
+            Assert.Equal("", row["none"]);
         }
 
         [Fact]

@@ -180,7 +180,7 @@ namespace WelviVia.dialog.PkgMng
                 {
                     try
                     {
-                        strValue = (String)dr[0];
+                        strValue = (String)dr[colName];
                     }
                     catch { }
                 }
