@@ -241,6 +241,8 @@ namespace PelriRio.core
                         int width = Math.Min(outBmp.Width, this.DitherWidth);
                         Bitmap ditherBmp = ImgProcess.ToDither(sacleBmp, width);
                         g.DrawImage(ditherBmp, rectf);
+                        sacleBmp.Dispose();
+                        ditherBmp.Dispose();
                     }
                     else
                     {
@@ -271,6 +273,7 @@ namespace PelriRio.core
                         Rectangle dstRect = new Rectangle(x, y, w, v);
                         g.DrawImage(ditherBmp, dstRect, srcRect, GraphicsUnit.Pixel);
                     }
+                    if (this.UseDither) ditherBmp.Dispose();
                 }
             }
             if (bScreen)
