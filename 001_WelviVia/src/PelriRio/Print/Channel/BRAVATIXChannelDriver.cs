@@ -106,7 +106,7 @@ namespace PelriRio.Print.Channel
                     //获取打印机信息
                     PrinterHelper.EnumPrinters(PrinterEnumFlags.PRINTER_ENUM_NAME, printername, 1, pAddr, cbBuf, ref cbNeeded, ref NoPrinters);
                     PRINTER_INFO_1[] Info = new PRINTER_INFO_1[NoPrinters];
-                    int offset = pAddr.ToInt32();
+                    long offset = pAddr.ToInt64();
                     Type type = typeof(PRINTER_INFO_1);
                     int increment = Marshal.SizeOf(type);
                     //逐一获取各个返回的打印机信息并付给PRINTER_INFO结构实例

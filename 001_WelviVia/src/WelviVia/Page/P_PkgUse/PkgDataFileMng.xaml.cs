@@ -149,7 +149,7 @@ namespace WelviVia.Page.P_PkgUse
             {
                 if (i != 0)
                 {
-                    sqlupdate += fld.FldName + $" = '{SqlText(view[i]?.ToString())}',";
+                    sqlupdate += $"\"{fld.FldName.Replace("\"", "\"\"")}\" = '{SqlText(view[i]?.ToString())}',";
                 }
                 i++;
             }

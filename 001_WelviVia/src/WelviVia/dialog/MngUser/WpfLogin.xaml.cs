@@ -101,9 +101,13 @@ namespace WelviVia.dialog.MngUser
             url += "&version=";
             url += gl_appVersion;
             BRAVATIXApplication.GetInstance().SetLogin(false);
-            var jobj = HttpSyncUtils.RequestJsonByGet("登陆失败", url);
+            // 参数（含密码）放在 POST 正文里，不进 URL
+            var query = url.IndexOf('?');
+            var respond = HttpSyncUtils.RequestByPost(url.Substring(0, query), Encoding.UTF8.GetBytes(url.Substring(query + 1)), Encoding.UTF8, out var ef);
+            var jobj = ef.Error ? null : Cjson.ChkNetRespond(respond, false)?.GetJsonObject("data");
             if (jobj == null)
             {
+                if (ef.Error) WpfMsgBox.Show(ef.Message, "登陆失败");
                 return;
             }
             var uid = jobj.GetStr("uid");

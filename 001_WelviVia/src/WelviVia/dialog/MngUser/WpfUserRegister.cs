@@ -209,7 +209,7 @@ namespace WelviVia.dialog.MngUser {
             args.Put("u_code", MCode);
 
             String url = BRAVATIXConfig.HttpServerUrl + "/user/register";
-            var ret = HttpSyncUtils.RequestJsonByGet("用户注册", url, args);
+            var ret = HttpSyncUtils.RequestJsonByPost(url, args);
             if (ret == null)
             {
                 return;
