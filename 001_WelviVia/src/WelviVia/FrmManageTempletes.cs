@@ -421,7 +421,13 @@ namespace WelviVia
             
             string urlModel = BRAVATIXConfig.HttpServerUrl + "/model/listModel?categoryName=" + CategoryId + "&zone=common&userId=" + BRAVATIXApplication.GetInstance().GetUserID();
             NetEffect ef = new NetEffect();
-            JSONObject json = new JSONObject(HttpSyncUtils.RequestByGet(urlModel, System.Text.Encoding.UTF8, out ef));
+            string jsModel = HttpSyncUtils.RequestByGet(urlModel, System.Text.Encoding.UTF8, out ef);
+            if (ef.Error)
+            {
+                MessageBox.Show(ef.Message, "系统提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            JSONObject json = new JSONObject(jsModel);
             if (!json.GetString("code").Equals("OK"))
             {
                 return;

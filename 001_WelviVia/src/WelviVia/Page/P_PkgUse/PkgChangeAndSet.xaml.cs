@@ -284,10 +284,11 @@ namespace WelviVia.Page.P_PkgUse
             NetEffect neted;
             string strJson = HttpSyncUtils.RequestByGet(url, arg, out neted);
             // On a network error it shows a message and returns before loading versions, so
-            // MVersionList keeps the previous project's list.
+            // MVersionList keeps the previous project's list. It runs on a worker thread, so the box
+            // is shown through the window's dispatcher.
             if (neted.Error)
             {
-                WpfMsgBox.Show(this, neted.Message, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.None);
+                Dispatcher.Invoke(() => WpfMsgBox.Show(this, neted.Message, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.None));
                 return;
             }
             JSONObject jsonObject = new JSONObject(strJson);
