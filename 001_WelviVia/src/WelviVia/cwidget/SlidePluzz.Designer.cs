@@ -32,6 +32,10 @@ namespace WelviVia.cwidget
             ((System.ComponentModel.ISupportInitialize)(this.pictureTarget)).BeginInit();
             this.SuspendLayout();
             // 
+            // timer1
+            // 
+            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+            // 
             // pictureBkg
             // 
             this.pictureBkg.Dock = System.Windows.Forms.DockStyle.Fill;

@@ -25,10 +25,10 @@ namespace WelviVia.Model.Attr
         {
             if (value == null || parameter == null)
                 return null;
-            // An unchecked state yields null, and a value that is not a bool makes the cast throw.
+            // An unchecked state leaves the source as it is, and a value that is not a bool makes the cast throw.
             if ((bool)value == true)
                 return parameter.ToString();
-            return null;
+            return Binding.DoNothing;
         }
     }
 }

@@ -660,7 +660,7 @@ namespace WelviVia.Page.P_PdfComposite
 
         public void OnUseSrcInfo(object sender, RoutedEventArgs e)
         {
-            if (MUseClip)
+            if (!MUseClip)
             {
                 MClipWidth = MSrcPdfWidth;
                 MClipHeight = MSrcPdfHeight;

@@ -277,7 +277,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 			ini.PutString(secName, "CODESTART", MCodeFrom);
 			ini.PutString(secName, "CODENUM", MCodeNum);
 
-			ini.PutString(secName, "BKGFILE", MBkgPath);
+			ini.PutString(secName, "BKGPATH", MBkgPath);
 			ini.PutBoolean(secName, "USEBKG", (bool)SView.VCheckBkg.IsChecked);
 
 			ini.PutFloat(secName, "MarginLeft", MMarginLeft);

@@ -781,7 +781,7 @@ namespace WelviVia.Page.P_PkgUse
         public void OnBtnFileJoin(object sender, RoutedEventArgs e)
         {
             var idx = SView.listFile.SelectedIndex;
-            if (idx < 0 || idx == m_curFileIdx)
+            if (idx < 0)
                 return;
             var data = PkgDataFiles[idx];
             WpfPkgDataTrans wpfdataset = new WpfPkgDataTrans(m_pkgdb, MPkgID, BRAVATIXString.Str2Int(MPkgVersion), data.TransId);

@@ -73,7 +73,7 @@ namespace WelviVia.dialog.BaiduTrans
             //将翻译后的结果显示在文本框内
             if (TR.Error_code == null)
             {
-                this.VRichTextBoxB.AppendText(TR.Trans_result[0].Dst);
+                this.VRichTextBoxB.AppendText(string.Join("\n", TR.Trans_result.Select(r => r.Dst)));
                 return;
             }
             this.VRichTextBoxB.AppendText(TR.Error_msg);
@@ -141,7 +141,7 @@ namespace WelviVia.dialog.BaiduTrans
             //将翻译后的结果显示在文本框内
             if (TR.Error_code == null)
             {
-                this.VRichTextBoxB.AppendText(TR.Trans_result[0].Dst);
+                this.VRichTextBoxB.AppendText(string.Join("\n", TR.Trans_result.Select(r => r.Dst)));
                 return;
             }
             this.VRichTextBoxB.AppendText(TR.Error_msg);

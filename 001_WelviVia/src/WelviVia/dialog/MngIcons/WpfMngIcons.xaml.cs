@@ -274,6 +274,7 @@ namespace WelviVia.dialog.MngIcons {
             }
             var nv = new BeanIconCategoryNode {
                 ParentID = MCurCategory.CategoryID,
+                ParentNode = MCurCategory,
                 CategoryID = BRAVATIXString.GenDigitID(),
                 Name = "新增结点",
                 Description = "Desp",
@@ -289,12 +290,14 @@ namespace WelviVia.dialog.MngIcons {
             }
             var nv = new BeanIconCategoryNode {
                 ParentID = MCurCategory.ParentID,
+                ParentNode = MCurCategory.ParentNode,
                 CategoryID = BRAVATIXString.GenDigitID(),
                 Name = "新增兄弟结点",
                 Description = "Desp",
             };
             if (nv.SaveNew()) {
-                MCurCategory.Children.Add(nv);
+                if (nv.ParentNode != null) nv.ParentNode.Children.Add(nv);
+                else MTreeCategory.Add(nv);
             }
         }
         private void OnHideCategory(object sender, RoutedEventArgs e) {
@@ -556,6 +559,7 @@ namespace WelviVia.dialog.MngIcons {
                     PrefixType = _Jo.GetStr("prefixType"),
                     SuffixType = _Jo.GetStr("suffixType"),
                     ParentID = _Jo.GetStr("parentId"),
+                    ParentNode = tnd,
                     IsLoaded = false,
                 };
                 tnd.Children.Add(m_GrandSon);
