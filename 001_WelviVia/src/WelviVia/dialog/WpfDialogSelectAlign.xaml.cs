@@ -17,6 +17,8 @@ namespace WelviVia.dialog
         List<BRAVATIXBaseControl> listCtrls;
         private List<CheckBox> cboxlist = new List<CheckBox>();
         public BRAVATIXBaseControl SelectedCtrl;
+        // 非 0 模式下选中的全部基准元素（最多两个），SelectedCtrl 为其中最后一个
+        public List<BRAVATIXBaseControl> SelectedCtrls = new List<BRAVATIXBaseControl>();
         public WpfDialogSelAlignBase(List<BRAVATIXBaseControl> sellst)
         {
             InitializeComponent();
@@ -57,6 +59,7 @@ namespace WelviVia.dialog
                             if (ctrl0.m_ele.ID == cbox.Tag.ToString())
                             {
                                 SelectedCtrl = ctrl0;
+                                SelectedCtrls.Add(ctrl0);
                                 break;
                             }
                         }
