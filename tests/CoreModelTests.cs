@@ -203,5 +203,26 @@ namespace Tests
             chinese.SerialNext();
             Assert.Equal("二〇", chinese.Value);
         }
+
+        [Fact]
+        public void QrLogoIsLargestAtTheStrongestLevelH()
+        {
+            int LogoPixels(int level)
+            {
+                using (var logo = new Bitmap(8, 8))
+                {
+                    using (Graphics g = Graphics.FromImage(logo)) g.Clear(Color.Red);
+                    var qr = new PelriRio.draws.DrawsBarcode2D(0, 203, 200, 200, "LOGO", 0, 0, 0, level, 0, 0, logo);
+                    qr.BuildBitmap();
+                    Bitmap bmp = qr.originBmp;
+                    int n = 0;
+                    for (int y = 0; y < bmp.Height; y++)
+                        for (int x = 0; x < bmp.Width; x++)
+                            if (bmp.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) n++;
+                    return n;
+                }
+            }
+            Assert.True(LogoPixels(2) > LogoPixels(3));
+        }
     }
 }

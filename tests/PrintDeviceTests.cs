@@ -120,5 +120,19 @@ namespace Tests
                 }
             }
         }
+
+        [Fact]
+        public void SppOpenedOnlyToCheckClosesItself()
+        {
+            using (var printer = new PrinterDevice.PrinterDevice())
+            {
+                var ch = new StandInSppChannel(printer.Port, printer.Name) { MUsePrinterType = PrinterType.DPrinter };
+                Assert.True(ch.OpenPrinter(true));
+                Assert.True(ch.Connected);
+                WaitFor(() => !ch.Connected);
+                WaitFor(() => !ch.Connected);
+                Assert.False(ch.Connected);
+            }
+        }
     }
 }

@@ -137,10 +137,10 @@ namespace PelriRio.draws
                         destRect = new Rectangle((int)(m_width * 0.42), (int)(m_width * 0.42), (int)(m_width * 0.15), (int)(m_width * 0.15));
                         break;
                     case 2:
-                        destRect = new Rectangle((int)(m_width * 0.37), (int)(m_width * 0.37), (int)(m_width * 0.25), (int)(m_width * 0.25));
+                        destRect = new Rectangle((int)(m_width * 0.35), (int)(m_width * 0.35), (int)(m_width * 0.3), (int)(m_width * 0.3));
                         break;
                     case 3:
-                        destRect = new Rectangle((int)(m_width * 0.35), (int)(m_width * 0.35), (int)(m_width * 0.3), (int)(m_width * 0.3));
+                        destRect = new Rectangle((int)(m_width * 0.37), (int)(m_width * 0.37), (int)(m_width * 0.25), (int)(m_width * 0.25));
                         break;
                     default:
                         destRect = new Rectangle((int)(m_width * 0.46), (int)(m_width * 0.46), (int)(m_width * 0.07), (int)(m_width * 0.07));

@@ -117,6 +117,14 @@ namespace PelriRio.Print.Channel
                 threadReceiveData.Start();
 
                 MPrinterDev.SendInitialCmds(true);
+                if (bOnlyCheck)//4秒后断开
+                {
+                    new Thread(() =>
+                    {
+                        BRAVATIXTask.Sleep(1000 * 4);
+                        ClosePrinter();
+                    }).Start();
+                }
                 return true;
             }
             catch (Exception e)
