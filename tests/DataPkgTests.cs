@@ -35,7 +35,8 @@ namespace Tests
             YinIDDBPkg.RebuildDB(dir);
             var info = new WelviVia.pkg.bean.BeanPkgProjectUse();
             info.ReadFromSqlFile(Path.Combine(dir, "pkgdb.sql"));
-            info.WriteToFile(Path.Combine(dir, "pkgdb.ini"));
+            Assert.True(info.WriteToFile(Path.Combine(dir, "pkgdb.ini")));
+            Assert.False(info.WriteToFile(Path.Combine(dir, "missing", "pkgdb.ini")));
             var back = new WelviVia.pkg.bean.BeanPkgProjectUse();
             back.ReadFromFile(Path.Combine(dir, "pkgdb.ini"));
             Assert.Equal("P100", back.PkgID);

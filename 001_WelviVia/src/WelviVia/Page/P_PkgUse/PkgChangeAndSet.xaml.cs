@@ -402,13 +402,14 @@ namespace WelviVia.Page.P_PkgUse
                 }
                 else if (fitem.Name.EndsWith(".mdl"))
                 {
-                    // .mdl entries carry only the file name, with no Path, description or image.
+                    // .mdl entries carry only the file name and Path, with no description or image.
                     BeanPkgSelInfo file = new BeanPkgSelInfo()
                     {
                         TypId = BeanFileType.LOCAL_PROJECT,
                         Name = fitem.Name,
                         PkgID = fitem.Name,
-                        PkgName = fitem.Name
+                        PkgName = fitem.Name,
+                        Path = fitem.FullName
                     };
                     PkgProjectList.Add(file);
                 }
@@ -465,7 +466,11 @@ namespace WelviVia.Page.P_PkgUse
             string iniFile = MkIniFile();
             // The ini is written after the build so it describes the package actually built;
             // Window_Loaded and BtnSelPkgDir_Click read it back.
-            SelPkgInfo.WriteToFile(iniFile);
+            if (!SelPkgInfo.WriteToFile(iniFile))
+            {
+                BRAVATIXToast.Show("项目信息无法保存", 2);
+                return;
+            }
             SelPkgID = SelPkgInfo.PkgID;
             SelPkgName = SelPkgInfo.PkgName;
             AddMsg("生成完毕" );

@@ -208,8 +208,9 @@ namespace WelviVia.Page.P_PkgUse
             string insert = "insert into " + QuoteIdent(M_pkgtable.TableName) + " (uuid) values ('" + dr[0].ToString().Replace("'", "''") + "')";
             _ = m_pkgdb.ExecSQL(insert);
 
-            // A new row is last in Rows and, since the view is unsorted, also last in the list.
-            VpkgDataList.SelectedIndex = M_data.Rows.Count - 1;
+            // A new row is last in the view, since the view is unsorted; rows deleted earlier stay
+            // in Rows but not in the view, so the view's count gives its index.
+            VpkgDataList.SelectedIndex = VpkgDataList.Items.Count - 1;
             DataRowView drv = (DataRowView)VpkgDataList.SelectedItem;
             VpkgDataList.ScrollIntoView(drv);
             SendDataUpdated();
@@ -228,15 +229,12 @@ namespace WelviVia.Page.P_PkgUse
             // A row must be selected, because both the cast and drv[0] depend on it.
             DataRowView drv = (DataRowView)VpkgDataList.SelectedItem;
             string update = "update " + QuoteIdent(M_pkgtable.TableName) + " set ";
-            int j = 0;
-            // Field j is read from row column j, so the field order must match the column order.
-            // Entry 0 is skipped because column 0 holds uuid, which selects the row in the where
-            // clause.
+            // Each field is read from the row column of its name. The uuid field is skipped, as
+            // BuildCreateTable does, because uuid selects the row in the where clause.
             foreach (var fld in MListFlds)
             {
-                if (j != 0)
-                { update += QuoteIdent(fld.FldName) + " = '" + drv[j]?.ToString().Replace("'", "''") + "',"; }
-                j++;
+                if (!fld.FldName.Equals("uuid", StringComparison.OrdinalIgnoreCase))
+                { update += QuoteIdent(fld.FldName) + " = '" + drv[fld.FldName]?.ToString().Replace("'", "''") + "',"; }
             }
             // Every set clause ends in a comma and __submit='0' closes the list, for example:
             // update "T" set "code" = 'a', __submit='0' where uuid='x'.

@@ -774,7 +774,8 @@ namespace WelviVia.Page.P_PkgUse
             if (DialogAsk.Yes("真的要删除数据源文件" + PkgDataFiles[m_curFileIdx].TableName + "吗"))
             {
                 m_pkgdb.DeleteDataFile(PkgDataFiles[m_curFileIdx].UUID);
-                PkgDataFiles.RemoveAt(m_curFileIdx);
+                m_curFileIdx = -1;
+                LoadDataTables();
             }
         }
 

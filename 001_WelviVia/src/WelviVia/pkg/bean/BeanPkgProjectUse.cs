@@ -130,7 +130,7 @@ namespace WelviVia.pkg.bean
             {
             }
         }
-        public void WriteToFile(string path)
+        public bool WriteToFile(string path)
         {
             try
             {
@@ -148,9 +148,11 @@ namespace WelviVia.pkg.bean
 
                     sr.Close();
                 }
+                return true;
             }
             catch
             {
+                return false;
             }
 
 
