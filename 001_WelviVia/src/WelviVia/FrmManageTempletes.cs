@@ -101,6 +101,10 @@ namespace WelviVia
             {
                 cour = 2;
             }
+            if (topPages.SelectedIndex == cour)
+            {
+                tabTemplete_SelectedIndexChanged(topPages, EventArgs.Empty);
+            }
             topPages.SelectedTab = topPages.TabPages[cour];
         }
 
@@ -717,7 +721,7 @@ namespace WelviVia
                 }
                 return;
             }
-            addMyFileToPanel(bean);
+            myFileReshow(true);
         }
 
         private void btnRefresh_Click(object sender, EventArgs e)

@@ -166,12 +166,11 @@ namespace WelviVia.dialog
         {
             if (MCurIdx < 0) return;
             if (!Notify) return;
-            SerialNode node = mLabel.SerialSet.Get(MCurName);
+            SerialNode node = MSerialNodeList[MCurIdx];
             node.Pos = MCurPos;
             MSerialNodeList[MCurIdx] = node;
             VListSerialNode.SelectedIndex = MCurIdx;
             MCurValue = node.Value;
-            node.CommitSerialNow();
             HasChanged = true;
         }
 
@@ -179,12 +178,11 @@ namespace WelviVia.dialog
         {
             if (MCurIdx < 0) return;
             if (!Notify) return;
-            SerialNode node = mLabel.SerialSet.Get(MCurName);
+            SerialNode node = MSerialNodeList[MCurIdx];
             node.Format = MCurFormat;
             MSerialNodeList[MCurIdx] = node;
             VListSerialNode.SelectedIndex = MCurIdx;
             MCurValue = node.Value;
-            node.CommitSerialNow();
             HasChanged = true;
         }
 
@@ -192,12 +190,11 @@ namespace WelviVia.dialog
         {
             if (MCurIdx < 0) return;
             if (!Notify) return;
-            SerialNode node = mLabel.SerialSet.Get(MCurName);
+            SerialNode node = MSerialNodeList[MCurIdx];
             node.Step = MCurStep;
             MSerialNodeList[MCurIdx] = node;
             VListSerialNode.SelectedIndex = MCurIdx;
             MCurValue = node.Value;
-            node.CommitSerialNow();
             HasChanged = true;
         }
 
@@ -452,6 +449,7 @@ namespace WelviVia.dialog
                     snode.Format = node.Format;
                     snode.Pos = node.Pos;
                     snode.Step = node.Step;
+                    snode.CommitSerialNow();
                 }
             }
             this.DialogResult = true;

@@ -351,8 +351,8 @@ namespace WelviVia.form
             {
                 String desPath = this.m_localPkgPath;
                 String jsonArray = resjson.GetStr("data");
-                BRAVATIXFile.SaveStringToFile(desPath + "\\pkgdescription.json", jsonArray);
                 doBuildPkgProject();
+                BRAVATIXFile.SaveStringToFile(desPath + "\\pkgdescription.json", jsonArray);
             }
             catch (Exception)
             {
@@ -378,6 +378,7 @@ namespace WelviVia.form
         private void doBuildPkgProject()
         {
             BRAVATIXFile.DeleteFilePath(this.m_localPkgPath);
+            Directory.CreateDirectory(this.m_localPkgPath);
             BRAVATIXHttpArgs args = new BRAVATIXHttpArgs();
             args.Put("pid", m_pkgId);
             args.Put("version", m_pkgVersion);

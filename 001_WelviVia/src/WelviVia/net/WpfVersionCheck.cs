@@ -192,7 +192,7 @@ namespace WelviVia.net {
                     PrgBarDnld.Visibility = Visibility.Visible;
                     PrgBarDnld.Maximum = respone.ContentLength;
                 }));
-                System.Threading.ThreadPool.QueueUserWorkItem(obj => {
+                {
                     Stream netStream = respone.GetResponseStream();
                     Stream fileStream = new FileStream(Global.gl_localMsiPath, FileMode.Create);
                     byte[] read = new byte[1024];
@@ -219,7 +219,7 @@ namespace WelviVia.net {
                         PrgBarDnld.Visibility = Visibility.Collapsed;
                         ShowVerionInfo();
                     }));
-                });
+                }
             }
             catch (Exception e) {
                 AddMsg(LangUse.Get("VersionDnldErr") + e.Message);

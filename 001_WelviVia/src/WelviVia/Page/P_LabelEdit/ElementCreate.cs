@@ -189,6 +189,9 @@ namespace WelviVia.Page.P_LabelEdit
             //新建一个1:1的图片
             string BmpContent = logolist.MSelBmpContent;
             Bitmap bitmap = BRAVATIXBitmap.GetImageFromContent(BmpContent);
+            if (bitmap == null) {
+                bitmap = new Bitmap(100, 100);
+            }
             float xl = (float)MyLabel.Width;
             float yl = (float)MyLabel.Height;
             float iw = bitmap.Width;               //图片尺寸

@@ -448,8 +448,8 @@ namespace WelviVia.Page.P_PdfGenerate {
 			catch {
 			}
 
-			Bitmap bmpLabel = PDF2Image.ConvertPDF2Image(pdfFileName, 1, ImageFormat.Png, PDF2Image.Definition.Five);
-			SView.VPreviewImg.Source = BRAVATIXBitmapImage.BitmapToBitmapImage(bmpLabel);
+			m_bmpLabel = PDF2Image.ConvertPDF2Image(pdfFileName, 1, ImageFormat.Png, PDF2Image.Definition.Five);
+			SView.VPreviewImg.Source = BRAVATIXBitmapImage.BitmapToBitmapImage(m_bmpLabel);
 
 		}
 
@@ -459,6 +459,10 @@ namespace WelviVia.Page.P_PdfGenerate {
 
 			if (string.IsNullOrEmpty(MPdfPath)) {
 				MessageBox.Show("输出PDF文件未设置");
+				return;
+			}
+			if (MCurLabel == null) {
+				BRAVATIXToast.Show("未选择标签模板", 2);
 				return;
 			}
 
@@ -514,6 +518,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 			ShowMsg("开始生成PDF文件");
 			new Thread(delegate () {
 				FileStream output = null;
+				string msg = "已经生成PDF文件";
 				try {
 					doc = new iTextSharp.text.Document(psize, margin_left, margin_top, margin_right, margin_bottom);
 					PdfWriter writer = PdfWriter.GetInstance(doc, output = new FileStream(MPdfPath, FileMode.Create));
@@ -586,6 +591,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 					}
 				}
 				catch (Exception ex) {
+					msg = "生成PDF文件失败" + ex.Message;
 					Clog.V(ex.Message);
 					Clog.V(ex.StackTrace);
 				}
@@ -604,7 +610,7 @@ namespace WelviVia.Page.P_PdfGenerate {
 					bkgreader.Close();
 				}
 
-				ShowMsg("已经生成PDF文件");
+				ShowMsg(msg);
 			}).Start();
 
 		}

@@ -43,7 +43,7 @@ namespace WelviVia.Page.W_PrintView
 
         private void Window_Load(object sender, EventArgs e)
         {
-            MCheckGray.IsChecked = IMJini.GetInstance().GetBoolean("PRINT", "CHECKGRAY", false);
+            MCheckGray.IsChecked = m_chkGray = IMJini.GetInstance().GetBoolean("PRINT", "CHECKGRAY", false);
             if (m_KPTask.m_label.HasDataSet())
             {
                 MTSDataset.Text = "数据库共" + m_KPTask.RecordRangeNum.ToString() + "条记录";
@@ -67,6 +67,7 @@ namespace WelviVia.Page.W_PrintView
                 Clog.V("超过标签页");
                 m_numSubpageNum = PreviewPage.calcLargePage(m_KPTask);
                 m_curSubpage = 0;
+                m_curPageNo = m_pageSize > 0 ? m_curRecordNo / m_pageSize + 1 : 1;
                 MSubPagePanel.Visibility = Visibility.Visible;
             }else
             //计算页码跟记录直接的关系
@@ -88,7 +89,7 @@ namespace WelviVia.Page.W_PrintView
                 MHandle,
                     m_KPTask,
                     m_curPageNo, m_curSubpage,
-                    m_chkGray
+                    true
                     );
             }else
             {
@@ -96,7 +97,7 @@ namespace WelviVia.Page.W_PrintView
                 MHandle,
                     m_KPTask,
                     m_curPageNo,
-                    m_chkGray
+                    true, m_chkGray
                     );
             }
             MPageNo.Text = m_curPageNo.ToString() + "/" + m_KPTask.RealPageTotal.ToString();
@@ -141,6 +142,7 @@ namespace WelviVia.Page.W_PrintView
         private void checkGray_Click(object sender, EventArgs e)
         {
             bool value = MCheckGray.IsChecked.GetValueOrDefault();
+            m_chkGray = value;
             IMJini.GetInstance().PutBoolean("PRINT", "CHECKGRAY", value).Commit();
             DrawCurPage();
         }

@@ -59,7 +59,17 @@ namespace WelviVia.dialog.BaiduTrans
             // 请求超时时间
             request.Timeout = 6000;
             // 获取服务器的响应。  
-            System.IO.Stream s = (request.GetResponse() as HttpWebResponse).GetResponseStream();
+            System.IO.Stream s;
+            try
+            {
+                s = (request.GetResponse() as HttpWebResponse).GetResponseStream();
+            }
+            catch (WebException ex)
+            {
+                VRichTextBoxB.Document.Blocks.Clear();
+                this.VRichTextBoxB.AppendText(ex.Message);
+                return;
+            }
             System.IO.StreamReader readStream = new System.IO.StreamReader(s, Encoding.GetEncoding("utf-8"));
             string retString = readStream.ReadToEnd();
             // 关闭流
@@ -127,7 +137,17 @@ namespace WelviVia.dialog.BaiduTrans
             // 请求超时时间
             request.Timeout = 6000;
             // 获取服务器的响应。  
-            System.IO.Stream s = (request.GetResponse() as HttpWebResponse).GetResponseStream();
+            System.IO.Stream s;
+            try
+            {
+                s = (request.GetResponse() as HttpWebResponse).GetResponseStream();
+            }
+            catch (WebException ex)
+            {
+                VRichTextBoxB.Document.Blocks.Clear();
+                this.VRichTextBoxB.AppendText(ex.Message);
+                return;
+            }
             System.IO.StreamReader readStream = new System.IO.StreamReader(s, Encoding.GetEncoding("utf-8"));
             string retString = readStream.ReadToEnd();
             // 关闭流

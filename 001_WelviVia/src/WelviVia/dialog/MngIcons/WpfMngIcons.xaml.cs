@@ -524,6 +524,8 @@ namespace WelviVia.dialog.MngIcons {
                         initialBtc = btc;
                     m_Tree.Add(btc);
                 }
+                MTreeCategory.Clear();
+                MTreeCategory.AddRange(m_Tree);
                 if (initialBtc != null) {
                     LoadSubTree(initialBtc);
                 }
