@@ -77,6 +77,28 @@ namespace Tests
             Assert.Equal("Pear", file.DataTable.Rows[1]["name"]);
         }
 
+        [Fact]
+        public void ExcelPicturesAreListedForTheSheetWhoseDrawingHoldsThem()
+        {
+            // only the second sheet has a picture, so its drawing part is drawing1
+            string dir = NewDir();
+            string xls = Path.Combine(dir, "pics.xlsx");
+            var wb = new XSSFWorkbook();
+            wb.CreateSheet("S1").CreateRow(0).CreateCell(0).SetCellValue("no picture");
+            var ms = new MemoryStream();
+            new System.Drawing.Bitmap(4, 4).Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            int pic = wb.AddPicture(ms.ToArray(), NPOI.SS.UserModel.PictureType.PNG);
+            wb.CreateSheet("S2").CreateDrawingPatriarch().CreatePicture(new XSSFClientAnchor(0, 0, 0, 0, 2, 3, 4, 6), pic);
+            using (var fs = File.Create(xls)) wb.Write(fs);
+
+            var helper = new WelviVia.dialog.DataMng.ExcelHelper(Path.Combine(dir, "unzip"));
+            helper.ExtractExcel(xls);
+            Assert.Null(helper.LoadPicCellList(1));
+            var cell = helper.LoadPicCellList(2).Single();
+            Assert.Equal((3, 2), (cell.row, cell.col));
+            Assert.True(File.Exists(cell.path));
+        }
+
         static BeanPkgBindBase Src(params string[] colsThenRow)
         {
             var dt = new DataTable();

@@ -146,6 +146,8 @@ namespace WelviVia.Page.P_PdfGenerate {
 				string s = openTemplateFile.FileName;
 				MLabelPath = s;
 				MCurLabel = LabelFile.LoadFromFile(MLabelPath, false);
+				if (MCurLabel == null)
+					return;
 
 				SView.VGridData.ItemsSource = MCurLabel.dataSet.DefaultView;
 				SView.VtextNumRecord.Text = SView.VGridData.Items.Count.ToString();

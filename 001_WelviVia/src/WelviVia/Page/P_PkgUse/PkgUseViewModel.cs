@@ -875,6 +875,7 @@ namespace WelviVia.Page.P_PkgUse
                 return;
             m_pkgdb.RemoveTrans(PkgDataTrans[m_curTransIdx].TransID);
             PkgDataTrans.RemoveAt(m_curTransIdx);
+            m_curTransIdx = -1;
         }
 
         #endregion 相关转转参数处理列表

@@ -105,11 +105,24 @@ namespace WelviVia.dialog.DataMng
 
         /// <summary>
         /// Returns null when the sheet has no drawing part, otherwise one PictureCell per two-cell
-        /// anchor that holds a picture.
+        /// anchor that holds a picture. Drawing parts are numbered apart from sheets, so the
+        /// sheet's own relationships name its drawing.
         /// </summary>
         public List<PictureCell> LoadPicCellList(int sheet)
         {
-            String filePath = System.IO.Path.Combine(RootPath, "xl/drawings/drawing" + sheet + ".xml");
+            String sheetRels = System.IO.Path.Combine(RootPath, "xl/worksheets/_rels/sheet" + sheet + ".xml.rels");
+            if (!System.IO.File.Exists(sheetRels))
+            {
+                return null;
+            }
+            var drawingRel = System.Linq.Enumerable.FirstOrDefault(System.Xml.Linq.XDocument.Load(sheetRels).Root.Elements(),
+                r => ((String)r.Attribute("Type") ?? "").EndsWith("/drawing"));
+            if (drawingRel == null)
+            {
+                return null;
+            }
+            String drawingName = System.IO.Path.GetFileName((String)drawingRel.Attribute("Target"));
+            String filePath = System.IO.Path.Combine(RootPath, "xl/drawings/" + drawingName);
 
             if (!System.IO.File.Exists(filePath))
             {
@@ -119,7 +132,7 @@ namespace WelviVia.dialog.DataMng
             List<PictureCell> PictureList = new List<PictureCell>();
 
             List<Tuple<String, String>> PictureTargetList = new List<Tuple<String, String>>();
-            FindPicPathByID(ref PictureTargetList, sheet);
+            FindPicPathByID(ref PictureTargetList, drawingName);
 
             System.Xml.Linq.XNamespace xdrNS = "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing";
 
@@ -176,9 +189,9 @@ namespace WelviVia.dialog.DataMng
             return PictureList;
         }
         //从图片to表格映射，获取图片的真实保存路径;
-        private void FindPicPathByID(ref List<Tuple<String, String>> PictureTargetList, int _sheetid = 1)
+        private void FindPicPathByID(ref List<Tuple<String, String>> PictureTargetList, String _drawingName)
         {
-            string file = System.IO.Path.Combine(RootPath, String.Format("xl/drawings/_rels/drawing{0}.xml.rels", _sheetid));
+            string file = System.IO.Path.Combine(RootPath, String.Format("xl/drawings/_rels/{0}.rels", _drawingName));
 
             if (!System.IO.File.Exists(file))
             {

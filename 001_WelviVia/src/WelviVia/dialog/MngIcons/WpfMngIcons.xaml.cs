@@ -262,9 +262,17 @@ namespace WelviVia.dialog.MngIcons {
             HttpSyncUtils.ChkJson(rsp, eff);
         }
         private void OnNodeRefresh(object sender, RoutedEventArgs e) {
+            if (MCurCategory == null) {
+                BRAVATIXToast.Show("未选择当前结点");
+                return;
+            }
             MCurCategory.LoadFromCloud();
         }
         private void OnNodeSave(object sender, RoutedEventArgs e) {
+            if (MCurCategory == null) {
+                BRAVATIXToast.Show("未选择当前结点");
+                return;
+            }
             MCurCategory.SaveUpdate();
         }
         private void OnNodeAddSon(object sender, RoutedEventArgs e) {
@@ -435,6 +443,10 @@ namespace WelviVia.dialog.MngIcons {
             MCurIcon.AddScore();
         }
         private void OnIconAdd(object sender, RoutedEventArgs e) {
+            if (MCurCategory == null) {
+                BRAVATIXToast.Show("未选择当前结点");
+                return;
+            }
             var ic = BeanIcon.NewIcon(MCurCategory.CategoryID);
             if (ic != null) {
                 MListIcon.Add(ic);
